@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BackgroundCamera : MonoBehaviour
+{
+    // Methods
+    public void AInitialize()
+    {
+        
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class BusinessObjectTransaction : MonoBehaviour
+{
+    # region MONO METHODS
+
+    // Use this for initialization
+    void Start ()
+    {
+	
+	}
+	
+	// Update is called once per frame
+	void Update ()
+    {
+	
+	}
+
+    # endregion
+
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using Beltato.Backend;
+
+public class EventLogTransaction : MonoBehaviour
+{
+    # region MONO METHODS
+
+    // Use this for initialization
+    void Start ()
+    {
+	
+	}
+
+    // Update is called once per frame
+    void Update ()
+    {
+	
+	}
+
+    # endregion
+}

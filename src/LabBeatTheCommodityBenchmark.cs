@@ -1,0 +1,6 @@
+/// <summary>
+/// Same lesson as the equity benchmark lab; only the class differs.
+/// </summary>
+public class LabBeatTheCommodityBenchmark : LabBeatTheEquityBenchmark
+{
+}

@@ -1,0 +1,10 @@
+using Beltato.Misc.SecurityAttribute;
+using Beltato.Backend.VO;
+
+/// <summary>
+/// Mutual fund VO.
+/// </summary>
+public class MutualFundVO : PredefinedSecurityVO
+{
+
+}
