@@ -63,7 +63,7 @@ public class AlbezaDebug
     private static void InitializeDebugDataDictionary()
     {
         _dictDebugData = new Dictionary<DebugTagType, DebugData>();
-        DebugTagType[] debugTags = ExtensionMethods.GetEnumeratorValues<DebugTagType>();
+        DebugTagType[] debugTags = System.Linq.Enumerable.ToArray(ExtensionMethods.GetEnumeratorValues<DebugTagType>());
         for (int i = 0; i < debugTags.Length; i++)
         {
             // Every enum value gets a key even when loading fails. Those tags then map to null,

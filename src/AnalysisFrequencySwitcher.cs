@@ -1,4 +1,5 @@
 using System;
+using Beltato;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 
 /// <summary>
 /// Base for shapes placed inside a container. Only GetShapeRenderer and SetColor must be

@@ -1,3 +1,4 @@
+using Beltato;
 using System.Data;
 using Mono.Data.Sqlite;
 using System;

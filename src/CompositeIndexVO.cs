@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LinqTools;
-using Beltato.Misc;
-using Beltato.Misc.SecurityAttribute;
+using System.Linq;
 
 /// <summary>
 /// Price history for a composite index, with per-step returns and risk derived from the weekly

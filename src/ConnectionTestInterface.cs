@@ -1,6 +1,5 @@
 using Beltato.Backend.Request;
 using BestHTTP;
-using TycoonRush.Services;
 using UnityEngine;
 using UnityEngine.UI;
 using Beltato.Backend.Connector;
@@ -185,7 +184,7 @@ public class ConnectionTestInterface : MonoBehaviour {
 			    case RequestErrorType.CONNECTION_REFUSED:
 				    return new OnRequestFinishEventArgs(RequestErrorType.CONNECTION_REFUSED, p_originalRequest, new WebRequestResponse(0, "[ConnectionTestInterface] Connection refused", null), new WebRequestException(string.Empty));
 			    case RequestErrorType.ERROR:
-				    return new OnRequestFinishEventArgs(RequestErrorType.ERROR, p_originalRequest, webResponse: null, requestException: new WebRequestException(string.Empty));
+				    return new OnRequestFinishEventArgs(RequestErrorType.ERROR, p_originalRequest, null, new WebRequestException(string.Empty));
 			    case RequestErrorType.INTERNAL_SERVER_ERROR:
 				    // This expects the original request to already hold a response, because its
 				    // text and bytes are passed into the fake response.
@@ -214,15 +213,15 @@ public class ConnectionTestInterface : MonoBehaviour {
 		    // the current x, so a click mid-slide starts from where the panel is.
 		    var targetXpos = _isHidden ? -40f : 150f;
 		    
-		    _movementTweenService.StartNewTween(p_fromValue: _parentImageBackground.rectTransform.anchoredPosition.x,
-			    p_toValue: targetXpos,
-			    p_timeToMove: 1f,
+		    _movementTweenService.StartNewTween(p_startValue: _parentImageBackground.rectTransform.anchoredPosition.x,
+			    p_endValue: targetXpos,
+			    p_duration: 1f,
 			    p_easeType: EaseType.CUBIC_OUT,
-			    p_onMove: p_value =>
+			    p_callbackUpdate: p_value =>
 			    {
 				    // Only x is animated; y is kept as it is.
 				    _parentImageBackground.rectTransform.anchoredPosition = new Vector2(p_value, _parentImageBackground.rectTransform.anchoredPosition.y);
-			    }, p_onComplete: null, p_loopType: TweenLoopType.NONE,
+			    }, p_callbackFinish: null, p_tweenLoopType: TweenLoopType.NONE,
 			    p_updateTimeType: UpdateTimeType.UPDATE);
 
 		    // This flips when the tween starts, not when it completes, so the next click always

@@ -1,4 +1,4 @@
-using Beltato.Integrations.CloudBuildManager;
+using static Beltato.Integrations.CloudBuildManager;
 
 public static class CurrentPlataformVersionManager
 {

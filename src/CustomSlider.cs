@@ -3,7 +3,6 @@ using Beltato.Optimization.Render;
 using UnityEngine;
 using UnityEngine.UI;
 using Albeza;
-using EaseType = Albeza.TweenService.EaseType;
 
 public class CustomSlider : MonoBehaviour {
 

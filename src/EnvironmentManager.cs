@@ -15,7 +15,7 @@ public class EnvironmentManager : MonoBehaviour
     {
         ConnectorManager.BeltatoAPI.Configs.GetBeltatoVersion((p_sender, p_eventArgs) =>
         {
-            if (p_eventArgs.Error == Beltato.Backend.Request.OnRequestFinishEventArgs.ErroTypes.NO_ERROR)
+            if (p_eventArgs.Error == Beltato.Backend.Request.RequestErrorType.NONE)
             {
                 JSONNode __response = JSON.Parse(p_eventArgs.Response.dataAsString)["response"]["data"];
 

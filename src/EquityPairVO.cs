@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 using System;
 using System.Collections.Generic;
 using Beltato.Backend.VO;

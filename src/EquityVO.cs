@@ -1,9 +1,7 @@
 using UnityEngine;
+using Beltato;
 using System;
-using LitJson;
 using Beltato.Backend.VO;
-using Beltato.Misc.SecurityAttribute;
-using LinqTools;
 
 [System.Serializable()]
 public class EquityVO : PredefinedSecurityVO {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Beltato;
-using Beltato.BusinessObject;
+using static Beltato.BusinessObject;
 using Beltato.Optimization.Render;
 using TMPro;
 using UnityEngine;
@@ -35,13 +35,15 @@ public class FrontViewCanvas : CanvasScreen
 		NONE,
 		DISABLED,
 		COMPETITION_HUD,
-		UNLOCK_STRATEGY
+		UNLOCK_STRATEGY,
+		PORTFOLIO_NAME
 	}
 
 	public enum PlaybackButtonState
 	{
 		ENABLED,
-		DISABLED
+		DISABLED,
+		IDLE
 	}
 
 	public Action onCompeteStrategyPurchasePopupHide;
@@ -293,6 +295,8 @@ public class FrontViewCanvas : CanvasScreen
 	{
 		switch (p_state)
 		{
+		// IDLE is the button at rest, usable as when ENABLED.
+		case PlaybackButtonState.IDLE:
 		case PlaybackButtonState.ENABLED:
 			_buttonPlayback.interactable = true;
 			break;

@@ -1,8 +1,6 @@
-using briraTix.Explore.Controls.Groups;
-using briraTix.Explore.Controls.Quantiles;
+using Beltato;
 using UnityEngine;
 using UnityEngine.UI;
-using EaseType = Albeza.TweenService.EaseType;
 using Random = UnityEngine.Random;
 
 /// <summary>

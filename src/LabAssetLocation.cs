@@ -3,7 +3,7 @@
 using Beltato;
 using Beltato.Analytics;
 using Beltato.Experiments.Steps;
-using Beltato.ExperimentStrategy;
+using static Beltato.ExperimentStrategy;
 using static Beltato.BusinessObject;
 using static Beltato.Strategy;
 

@@ -2,7 +2,7 @@
 
 using Beltato;
 using Beltato.Experiments.Steps;
-using Beltato.ExperimentStrategy;
+using static Beltato.ExperimentStrategy;
 using static Beltato.BusinessObject;
 using static Beltato.Strategy;
 

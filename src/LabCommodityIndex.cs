@@ -1,5 +1,5 @@
-using Beltato.ExperimentStrategy;
-using Beltato.Strategy;
+using static Beltato.ExperimentStrategy;
+using static Beltato.Strategy;
 using Beltato;
 using Albeza;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 
 /// <summary>
 /// Equity-index lab: start, group creation in the sandbox, equity selection, trading during

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 
 /// <summary>
 /// Going-short lab: open a short position, close it, watch the swipe animation, then look at the

@@ -3,9 +3,8 @@
 using System;
 using System.Collections.Generic;
 using Beltato;
-using Beltato.ExperimentStrategy;
+using static Beltato.ExperimentStrategy;
 using Beltato.Experiments.Steps;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,17 +4,16 @@ using Beltato.Static;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Beltato.ExperimentStrategy;
+using static Beltato.ExperimentStrategy;
 using UnityEngine;
 using static Beltato.ExperimentStrategy.ViewStrategyStep;
 using static Beltato.Security;
 using static Beltato.Strategy;
-using static BusinessObject;
+using static Beltato.BusinessObject;
 using static FrontViewCanvas;
 using static PeriodData;
-using static Albeza.AudioService;
 using static Albeza.Timer;
-using static Albeza.TweenService;
+using Albeza.TweenService;
 
 /// <summary>
 /// Lesson flow: START shows the securities one by one, RULERS_PRESENTATION reveals the risk rulers,

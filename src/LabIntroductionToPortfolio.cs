@@ -3,12 +3,9 @@ using Albeza;
 using Beltato;
 using Beltato.Static;
 using Beltato.Optimization.Render;
-using Beltato.Optimization.Render.RenderSteps;
-using Beltato.Portfolios.Render;
 using Beltato.Experiments;
-using Beltato.ExperimentStrategy;
-using Beltato.TimePerspective;
-using Beltato.Securities.TradingHours.BusinessLogic;
+using static Beltato.ExperimentStrategy;
+using static Beltato.Strategy;
 
 /// <summary>
 /// Three-step lesson: START shows the portfolio on the card, FRONTVIEW_TAP_PLAY lets the learner

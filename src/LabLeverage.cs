@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using Beltato;
 using Beltato.Experiments.Steps;
-using Beltato.ExperimentStrategy;
+using static Beltato.ExperimentStrategy;
+using static Beltato.Strategy;
 using Beltato.Optimization.Render;
-using Beltato.Portfolios.Render;
 using Beltato.Static;
 using UnityEngine;
 using Albeza;

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Beltato;
 using Beltato.Analytics;
-using Beltato.DataBase;
-using Beltato.InfoCard;
-using Beltato.ExperimentStrategy;
-using Beltato.Strategy;
+using static Beltato.InfoCard;
+using static Beltato.ExperimentStrategy;
+using static Beltato.Strategy;
 using Beltato.Experiments.Steps;
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,13 +1,9 @@
 using Beltato;
-using Beltato.DataBase;
-using Beltato.InfoCard;
-using Beltato.ExperimentStrategy;
+using static Beltato.InfoCard;
+using static Beltato.ExperimentStrategy;
 using UnityEngine;
-using DG.Tweening;
-using Beltato.Strategy;
+using static Beltato.Strategy;
 using Beltato.Analytics;
-using Beltato.Common;
-using RotaryHeart.Lib.SerializableDictionary;
 
 /// <summary>
 /// Lesson that teaches spending all cash across several trades before playback runs.

@@ -1,9 +1,9 @@
-using DitzeGames.Effects;
 using UnityEngine;
 using Beltato;
 using UnityEngine.Events;
 using Albeza;
-using Event = Beltato.Event;
+using static Beltato.ExperimentStrategy;
+using static Beltato.Strategy;
 
 /// <summary>
 /// Tutorial lab that walks the player through buying a security, closing the position and opening

@@ -23,7 +23,8 @@ public class LoadingBar : MonoBehaviour {
 
     public enum LoadingBarType{
         NONE,
-        COMPETE_CALCULATE_RECURSION
+        COMPETE_CALCULATE_RECURSION,
+        PORTFOLIO_TO_GRID_CHANGE_LEVEL
     }
 
     #endregion
@@ -38,6 +39,15 @@ public class LoadingBar : MonoBehaviour {
         _currentLoadingBarType = LoadingBarType.NONE;
         InitializeLoadingBarForType();
         this.gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// Hides the bar only while it shows the given type, so another type's bar stays up.
+    /// </summary>
+    public void HideLoadingBar(LoadingBarType p_loadingBarType) {
+        if (_currentLoadingBarType == p_loadingBarType) {
+            HideLoadingBar();
+        }
     }
 
     #region HELPERS

@@ -1,4 +1,3 @@
-using Beltato.Misc.SecurityAttribute;
 using Beltato.Backend.VO;
 
 /// <summary>

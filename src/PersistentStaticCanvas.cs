@@ -5,6 +5,7 @@ using Beltato.Optimization.Render;
 using Albeza;
 using Albeza.TweenService;
 using Albeza.Utilities;
+using Beltato;
 
 /// <summary>
 /// Loading overlay shared across scenes. It can show a spinner or a message with fading text and an

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 
 /// <summary>
 /// Per-update pinch data in screen and world units, with changes since the last update and since

@@ -1,7 +1,7 @@
 using System;
+using Beltato;
 using System.Collections.Generic;
 using UnityEngine;
-using LinqTools;
 using Beltato.Backend.VO;
 
 /// <summary>

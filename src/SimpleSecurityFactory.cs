@@ -1,4 +1,5 @@
 using Beltato.Static;
+using Beltato;
 using UnityEngine;
 
 /// <summary>

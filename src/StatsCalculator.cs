@@ -1,6 +1,7 @@
 using System;
+using Beltato;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 
 [Serializable]
@@ -291,6 +292,14 @@ public static class StatsCalculator
 
     public class BestFit
     {
+        /// <summary>
+        /// A new straight-line fit with every term zero, the starting value of a model.
+        /// </summary>
+        public static BestFit linear
+        {
+            get { return new BestFit(); }
+        }
+
         public float slope = 0;
         public float rSquare = 0;
         public float sigma = 0;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Beltato;
 
 public class TOCDataService {
     List<DefaultTOCElementData> _listTOCElementData;

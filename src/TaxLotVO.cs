@@ -1,6 +1,6 @@
 using UnityEngine;
+using Beltato;
 using System;
-using Beltato.Misc.SecurityAttribute;
 
 [System.Serializable()]
 public class TaxLotVO : ICloneable{

@@ -1,4 +1,5 @@
 using System;
+using Beltato;
 using System.Collections.Generic;
 using UnityEngine;
 

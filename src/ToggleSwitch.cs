@@ -27,8 +27,8 @@ public class ToggleSwitch : MonoBehaviour, IToggleSwitch
     private bool _isOn;
 
     /// <summary>
-    /// Flips state, applies the visuals, then raises onToggle with the new value. Calling TurnOn or
-    /// TurnOff directly never changes _isOn or raises the event.
+    /// Flips state, applies the visuals, then raises onToggle with the new value. TurnOn and TurnOff
+    /// set the state without raising the event.
     /// </summary>
     public void Toggle()
     {
@@ -49,12 +49,14 @@ public class ToggleSwitch : MonoBehaviour, IToggleSwitch
 
     public void TurnOff()
     {
+        _isOn = false;
         _handle.anchoredPosition = Vector2.zero;
         _filling.enabled = true;
     }
 
     public void TurnOn()
     {
+        _isOn = true;
         // Puts the handle at the right edge: container width minus handle width, e.g. 120 - 40 =
         // 80. The y position is unchanged.
         _handle.anchoredPosition = new Vector2(_rectTransform.sizeDelta.x - _handle.sizeDelta.x, _handle.anchoredPosition.y);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 using System;
 using Mono.Data.Sqlite;
 using System.Data;
@@ -43,7 +44,7 @@ public class TransactionDAO  {
 			float txnValue = p_transactionVO.txnValue;
 			// BUY and CL rows are stored with the sign flipped, e.g. a txnValue of 150 is saved as
 			// -150; other types keep their sign.
-			if( p_transactionVO.type ==  TransactionType.BUY || p_transactionVO.type ==  TransactionType.CL){
+			if( p_transactionVO.type ==  TransactionType.OL || p_transactionVO.type ==  TransactionType.CL){
 				//from seller perspective
 				txnValue = p_transactionVO.txnValue * -1;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Beltato;
 using System;
 
 [System.Serializable()]

@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.Assertions;
 using Albeza.Utilities;
 using Albeza.TweenService;
 using Beltato;

@@ -1,4 +1,3 @@
-using UnityEngine.SceneManagement;
 
 namespace Albeza
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Beltato.UserInfo;
 using Beltato.Backend.Connector;
 
 
@@ -27,7 +26,16 @@ namespace Beltato
         SPATIAL_TILE,
         SPATIAL_POINT,
         STACKED_TILE,
-        TABLE
+        TABLE,
+        // Older names: the axis forms are charts (tiles 3D, points 2D), stacked tiles and the
+        // table the organized forms.
+        SPATIAL = SPATIAL_TILE,
+        CHART_3D = SPATIAL_TILE,
+        CHART_2D = SPATIAL_POINT,
+        SIMPLIFIED_VIEW = SPATIAL_TILE,
+        SIMPLIFIED_VIEW_EN_GARDE = SPATIAL_POINT,
+        STACKED = STACKED_TILE,
+        ORGANIZED = TABLE
     }
     
     /// <summary>
@@ -49,7 +57,8 @@ namespace Beltato
     {
         PINCH,
         DRAG,
-        NONE
+        NONE,
+        CIRCULAR
     }
 
     public interface IAppSuspendEventListener
@@ -209,7 +218,11 @@ namespace Beltato
         SpatialView,
         Name,
         None,
-        Mrap
+        Mrap,
+        Returns,
+        TReynoldsA,
+        RReynoldsA,
+        Ralpha
     }
 
     public enum LeaderboardsViewType
@@ -609,6 +622,12 @@ namespace Beltato
         F_SCORE = 5,
         PORTFOLIO_VIEWER = 6,
         BASIC_KNOWLEDGE = 7,
+        MINVOL = 8,
+        MAXVOL = 9,
+        BUILTIN = 10,
+        DIVIDEND = 11,
+        LINTNERHEURISTIC = 12,
+        FUTURE_BASIS_ARBITRAGE = 13,
     }
 
     /// <summary>

@@ -3,10 +3,10 @@ using Beltato.Static.Popup;
 using System;
 using System.Collections.Generic;
 using Albeza;
-using static ExperienceSpace;
-using static FrontView;
-using static Strategy;
-using static View;
+using static DBConnectionClasses.ExperienceSpace;
+using static Beltato.FrontView;
+using static Beltato.Strategy;
+using static Beltato.View;
 
 namespace Beltato
 {

@@ -379,7 +379,7 @@ namespace Beltato
 			{
 				// At portfolio inception with the date on the analysis end, only that single
 				// analysis date is requested, hence page size 1.
-				if ((_dictViews[View.ViewType.FRONT_VIEW] as FrontView).GetCompetitionTimeRangeType() == FrontView.CompetitionTimeRangeType.PORTFOLIO_INCEPTION &&
+				if ((_dictViews[View.ViewType.FRONT_VIEW] as FrontView).GetCompetitionTimeRangeType() == CompetitionHUDManager.TimeRangeType.PORTFOLIO_INCEPTION &&
 					p_date.Ticks == p_dictTimePeriods[TimePeriodType.ANALYSIS].currentPeriod.endDate.Ticks)
 				{
 					l_periodStartDate = p_dictTimePeriods[TimePeriodType.ANALYSIS].currentPeriod.startDate;

@@ -1,8 +1,5 @@
 using System;
-using Beltato.Util;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 using Object = UnityEngine.Object;

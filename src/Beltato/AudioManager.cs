@@ -708,7 +708,7 @@ namespace Beltato
 				switch (p_strategy)
 				{
 					case "momentum":
-						if (p_mode == ModeType.MODEL)
+						if (p_mode == ModeType.LEARN)
 						{
 							// The path is built from the level. For example, level 3 gives
 							// "Audio/bg/bg_momentum_l3". A level with no matching asset loads null
@@ -730,7 +730,7 @@ namespace Beltato
 
 						break;
 					case "pairsTrading":
-						if (p_mode == ModeType.MODEL)
+						if (p_mode == ModeType.LEARN)
 						{
 							// Two-part track: an intro and a loop. For example, level 2 gives
 							// "Audio/bg/bg_pairs_l2" followed by "Audio/bg/bg_pairs_l2_loop".
@@ -753,7 +753,7 @@ namespace Beltato
 
 						break;
 					case "value":
-						if (p_mode == ModeType.MODEL)
+						if (p_mode == ModeType.LEARN)
 						{
 							loopAudioClipPath = "Audio/bg/bg_value_l" + p_level;
 						}
@@ -770,7 +770,7 @@ namespace Beltato
 
 						break;
 					case "accrual":
-						if (p_mode == ModeType.MODEL)
+						if (p_mode == ModeType.LEARN)
 						{
 							loopAudioClipPath = "Audio/bg/bg_accrual_l" + p_level;
 
@@ -803,7 +803,7 @@ namespace Beltato
 						}
 						break;
 					case "fscore":
-						if (p_mode == ModeType.MODEL)
+						if (p_mode == ModeType.LEARN)
 						{
 							loopAudioClipPath = "Audio/bg/bg_fscore_l" + p_level;
 						}

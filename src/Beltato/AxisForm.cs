@@ -452,7 +452,7 @@ namespace Beltato
 
 			if (isSecurity)
 			{
-				((PredefinedSecurity)businessObjectInstance).SetSecurityTextColor(p_dataArg.Length > 0 ? (Card.CardBackgroundType)p_dataArg[0] : Card.CardBackgroundType.LIGHT);
+				((PredefinedSecurity)businessObjectInstance).SetSecurityTextColor(p_dataArg.Length > 0 ? (Card.CardBackgroundType)p_dataArg[0] : Card.CardBackgroundType.DEFAULT);
 			}
 
 			businessObjectInstance.transform.parent = GetBusinessObjectsParentTransformForType(p_businessObjectData.businessObjectType);
@@ -1221,7 +1221,7 @@ namespace Beltato
 					{
 						if (businessObject.GetBusinessObjectType() == BusinessObject.BusinessObjectType.PORTFOLIO)
 						{
-							Portfolio.PortfolioData portfolioData = (businessObject as Portfolio).GetPortfolioData();
+							PortfolioSerializedData portfolioData = (businessObject as Portfolio).GetPortfolioData();
 
 							// The portfolio only becomes activated when the user press the portfolio button
 							if (portfolioData.currentState != Portfolio.PortfolioState.DEACTIVATED)

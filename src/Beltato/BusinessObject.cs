@@ -18,7 +18,13 @@ namespace Beltato
             POSITION,
             CASH,
             PORTFOLIO,
-            SECURITY
+            SECURITY,
+            SECURITY_GROUP,
+            ETF,
+            EQUITY,
+            MUTUAL_FUNDS,
+            CAPITAL,
+            NONE
         }
 
         /// <summary>

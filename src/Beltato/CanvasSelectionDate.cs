@@ -1,7 +1,6 @@
 using Beltato.Optimization.Render;
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Albeza;
 using Albeza.Utilities;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AlbezaDebugging;
 
 namespace Beltato
 {
@@ -93,6 +92,8 @@ namespace Beltato
             ACCRUAL = 6,
             ALPHA = 7,
             BETA = 8,
+            ABSOLUTE = 9,
+            POSITIVE = 10,
         };
 
         public enum EquityGraphicComplementType
@@ -102,6 +103,14 @@ namespace Beltato
             RATIO_BOX_BOOK_TO_MARKET,
             RATIO_BOX_EARNINGS_TO_PRICE,
             RATIO_BOX_ACCRUAL
+        }
+
+        /// <summary>
+        /// Which pages a data request covers.
+        /// </summary>
+        public enum RequestDataScope
+        {
+            VISIBLE_PAGE
         }
 
         #region Class Vars
@@ -1938,7 +1947,7 @@ namespace Beltato
         /// </summary>
         public void ChangeAxisValueTypes(AxisValueType p_xAxisValueType, AxisValueType p_yAxisValueType, System.Action p_callbackFinish)
         {
-            AlbezaDebugging.AlbezaDebug.LogFormat(DebugTagType.CARD, "ChangeAxisValueTypes -> xAxis: {0} | yAxis: {1}", p_xAxisValueType, p_yAxisValueType);
+            AlbezaDebug.LogFormat(DebugTagType.CARD, "ChangeAxisValueTypes -> xAxis: {0} | yAxis: {1}", p_xAxisValueType, p_yAxisValueType);
             if (stripedBackgroundMinScalingUnderZero != null && filledBackgroundMinScalingUnderZero != null)
             {
                 if (p_xAxisValueType == AxisValueType.RISK)
@@ -2689,6 +2698,14 @@ namespace Beltato
         public int GetPageIndex(int p_datesPerPage)
         {
             return _cardData.GetPageIndex(p_datesPerPage);
+        }
+
+        /// <summary>
+        /// VISIBLE_PAGE: the page the card shows, at the card's own page size.
+        /// </summary>
+        public int GetPageIndex(RequestDataScope p_scope)
+        {
+            return _cardData.GetPageIndex(p_scope);
         }
 
         /// <summary>

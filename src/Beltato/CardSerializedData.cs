@@ -1,4 +1,3 @@
-using Beltato.Backend.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -537,6 +536,13 @@ namespace Beltato {
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// VISIBLE_PAGE: the page shown, at the current page's own size.
+        /// </summary>
+        public int GetPageIndex(Card.RequestDataScope p_scope) {
+            return GetPageIndex(timePeriodVO.currentPeriod.currentPage.datesPerPage);
         }
 
         public int GetPageIndex(int p_datesPerPage) {

@@ -84,7 +84,7 @@ namespace Beltato
 
         public override object[] DeactivateView(ViewType p_nextView)
         {
-            if (_businessObjectSelector.selectorState == BusinessObjectSelectorState.HIDDEN)
+            if (_businessObjectSelector.selectorState == BusinessObjectSelector.SelectorStateType.OPEN)
             {
                 _businessObjectSelector.HideImmediate();
             }
@@ -108,7 +108,7 @@ namespace Beltato
 			        _mainCard.GetXAxisValueType());
 	        }
 
-	        if (_businessObjectSelector.selectorState == BusinessObjectSelectorState.HIDDEN)
+	        if (_businessObjectSelector.selectorState == BusinessObjectSelector.SelectorStateType.OPEN)
 	        {
 		        _businessObjectSelector.AUpdate();
 	        }
@@ -379,7 +379,7 @@ namespace Beltato
 		        // Pair connectors count only while their pair is activated. Other connector types
 		        // always count. Each unique ID appears once, even when several connectors share a
 		        // security.
-		        if (p_connectorType == Connector.ConnectorType.PAIR_CONNECTOR &&
+		        if (p_connectorType == Connector.ConnectorType.EQUITY_PAIR_CONNECTOR &&
 		            !(__connector as EquityPairConnector).GetEquityPairConnectorSerializedData().pairActivated)
 		        {
 			        continue;

@@ -85,14 +85,14 @@ namespace Beltato
         }
         protected bool ClosedAllPositions()
         {
-            CardData data = _mainCard.GetCardData(true);
+            CardSerializedData data = _mainCard.GetCardData(true);
             List<PositionSerializedData> positions = data.GetListBusinessObjectDataForType<PositionSerializedData>(BusinessObject.BusinessObjectType.POSITION);
             return positions.Count == 0;
         }
 
         protected bool HasPositionsInObject(BusinessObject p_businessObject)
         {
-            CardData data = _mainCard.GetCardData(true);
+            CardSerializedData data = _mainCard.GetCardData(true);
             // Matching is by unique ID, so any position sharing the object's ID counts.
             return data.GetListBusinessObjectDataForType<PositionSerializedData>(BusinessObject.BusinessObjectType.POSITION).Find(x => x.GetUniqueID() == p_businessObject.GetUniqueID()) != null;
         }

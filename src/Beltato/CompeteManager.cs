@@ -1,5 +1,4 @@
 using System;
-using LinqTools;
 
 namespace Beltato
 {

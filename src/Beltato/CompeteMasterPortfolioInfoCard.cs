@@ -581,7 +581,7 @@ namespace Beltato
 				if( _canCreatePortfolios && !_analysedPortfolio.GetPortfolioData().isClosed )
 				{
 					//Only set the non-premium features.
-					if( listCreatePortfolioButton[i].GetStrategyType() == StrategyType.FREE_FORM || 
+					if( listCreatePortfolioButton[i].GetStrategyType() == StrategyType.AD_HOC || 
 					    BeltatoBackend.instance.InAppPurchaseManager.IsPremiumFeatureEnabled( listCreatePortfolioButton[i].GetStrategyType() ) )
 					{
 						// Removing the handler and then adding it keeps exactly one subscription

@@ -6,7 +6,6 @@ using Beltato.Backend.Request;
 using Beltato.Optimization.Render;
 using Beltato.Static;
 using Beltato.Static.Popup;
-using Stores;
 using TMPro;
 using UnityEngine;
 using Albeza;

@@ -4,7 +4,6 @@ using Albeza;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using AB_GraphQL;
 
 namespace Beltato
 {

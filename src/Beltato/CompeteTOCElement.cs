@@ -1,7 +1,4 @@
 namespace Beltato {
-    using Controllers;
-    using DG.Tweening;
-    using Newtonsoft.Json;
     using UnityEngine;
 
     public class ClickedSimulateResponse : ClickedStrategyTOCResponse {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Albeza.Tracking;
 using Beltato.Static;
 
 namespace Beltato

@@ -22,7 +22,10 @@ namespace Beltato {
 			SIX_MONTHS = 3,
 			THREE_MONTHS = 4,
 			ONE_MONTH = 5,
-			FIVE_YEARS = 1
+			FIVE_YEARS = 1,
+			// Older names: inception, and the longest range.
+			INCEPTION = PORTFOLIO_INCEPTION,
+			MAX = FIVE_YEARS
 		}
 
 		public Action<string> onRequestUpdateTimeRangeText = null;

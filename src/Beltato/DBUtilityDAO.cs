@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Mono.Data.Sqlite;
-using static Enums;
 using UnityEngine;
 
 namespace Beltato
@@ -40,7 +39,7 @@ namespace Beltato
 
             // Quarterly dates come from TradeDate, and every other frequency comes from
             // EquityHistory.
-            string whichTableUsed = (p_frequency == AnalysisFrequencyType.Quarterly) ? "TradeDate" : "EquityHistory";
+            string whichTableUsed = (p_frequency == AnalysisFrequencyType.QUARTERLY) ? "TradeDate" : "EquityHistory";
             string whichSecTableToJoin = (p_mode == ModeType.SIMULATE) ? "SimulateSecurities" : "SecurityFilter";
 
             string conditions = "countryCode = @region AND date BETWEEN @startDate AND @endDate";

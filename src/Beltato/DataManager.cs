@@ -1,13 +1,12 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using System.Data;
 using System.Text.RegularExpressions;
 
 #region - External classes import statements
 
-using evbeno;
 
 #endregion
 
@@ -692,7 +691,7 @@ namespace Beltato
 			DateTime __transactionDate = p_transactionVO.dateCreated;
 			// OF and OL open a position. They create a new tax lot and add the security to the
 			// portfolio.
-			if ((p_transactionVO.type == TransactionType.OF)
+			if ((p_transactionVO.type == TransactionType.OS)
 				|| (p_transactionVO.type == TransactionType.OL))
 			{
 				__taxLotVO = _taxLotDAO.createTaxLot(p_transactionVO);

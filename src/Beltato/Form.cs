@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Beltato.Optimization.Render;
 using Beltato.Static;
-using LinqTools;
 using UnityEngine;
 using UnityEngine.UI;
 using Albeza.TweenService;

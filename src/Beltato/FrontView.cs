@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Beltato.Analytics;
 using Beltato.Backend.Connector;
-using Beltato.Backend.RestConnector;
 using Beltato.Backend.Request;
 using Beltato.Extensions;
 using Beltato.Hub;
 using Beltato.Optimization.Render;
-using Beltato.Sandbox;
 using Beltato.Static;
 using Beltato.Static.Popup;
 using UnityEngine;
@@ -169,7 +167,11 @@ namespace Beltato {
 
 			TRADING_TRANSACTION_CLOSED_ALL_POSITIONS,
 			
-			TRADING_ATTEMPT_TO_ENTER_TIME_VIEW
+			TRADING_ATTEMPT_TO_ENTER_TIME_VIEW,
+
+			TRADING_TRANSACTION_OPEN_LONG_POSITION,
+
+			TRADING_TRANSACTION_OPEN_SHORT_POSITION
 
 			#endregion //Trading
 		}
@@ -756,7 +758,7 @@ namespace Beltato {
 		/// is kept.
 		/// </summary>
 		protected override void HandleOnScaleManagerStartGestureOnCard(GestureType p_gestureType) {
-			if (p_gestureType == GestureType.PAN) {
+			if (p_gestureType == GestureType.DRAG) {
 				CancelAttemptToCircularTransitionToSandbox();
 				CancelDynamicScaling();
 			}
@@ -915,7 +917,7 @@ namespace Beltato {
 		private void HandleOnPeriodSliderStartDragging(float p_value, TimePeriodType p_timePeriodType) {
 			_mainCardDimensionTweenService.CancelTween();
 			_onStopPlayforwardFinish?.Invoke();
-			if (_businessObjectSelector.selectorState == CardBusinessObjectSelector.SelectorStateType.SHOWN) {
+			if (_businessObjectSelector.selectorState == BusinessObjectSelector.SelectorStateType.OPEN) {
 				_businessObjectSelector.Hide();
 			}
 
@@ -3885,7 +3887,7 @@ namespace Beltato {
 		}
 
 		private void StartCircularTransitionToSandbox(FingerDownEvent p_fingerDownEvent, Action p_callbackFinish) {
-			Card.CardBackgroundType cardBackgroundType = Card.CardBackgroundType.STRIPPED;
+			Card.CardBackgroundType cardBackgroundType = Card.CardBackgroundType.SANDBOX;
 			ScreenRaycastData screenRaycastData = p_fingerDownEvent.Raycast;
 
 			ChangeCardBackgroundWithCircularFade(cardBackgroundType, screenRaycastData.Hit3D.point, () => {

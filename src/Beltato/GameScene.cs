@@ -5,18 +5,14 @@ using Beltato.VideoPlayer;
 using Albeza;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
-using LinqTools;
 using System;
-using EaseType = Albeza.EaseType;
 using Beltato.Optimization.Render;
 using Albeza.Utilities;
 using Beltato.Backend;
 using UO.Beltato.UI.Web;
 using Beltato.Backend.Connector.External;
-using Beltato.Backend.Service;
 using Beltato.Hub;
 using Beltato.Static.Popup;
-using UnityEngine.Scripting;
 
 namespace Beltato
 {

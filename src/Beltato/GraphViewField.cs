@@ -1,9 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using Brimetro.Miscellaneous.Runnables;
-using Brimetro.Utils;
-using Brimetro.UI;
-using Beltato.Optimization.Objects;
 using Albeza;
 using Beltato.Optimization.Render;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using LinqTools;
 using Beltato.Optimization.Render;
 using Albeza.TweenService;
 

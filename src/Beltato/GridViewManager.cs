@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LinqTools;
 using Albeza.TweenService;
 using Beltato.Optimization.Render;
 using Beltato.Static.Popup;

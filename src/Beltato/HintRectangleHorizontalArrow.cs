@@ -1,7 +1,6 @@
 using Beltato.Optimization.Render;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Albeza;
 using Albeza.TweenService;

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Beltato.Backend.VO;
-using Beltato.Backend.Util;
-using Beltato.Views.Menu;
 
 namespace Beltato
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Beltato.UI;
 using UnityEngine;
 using Albeza;
 using Albeza.TweenService;
@@ -33,7 +32,8 @@ namespace Beltato
             MASTER_PORTFOLIO_INFO,
             SIMULATE_RESULT_INFO,
             INTRO_MODULE_INFO,
-            PREDEFINED_SECURITY_INFO
+            PREDEFINED_SECURITY_INFO,
+            COMPETE_FEATURE_INFO
         }
         
         public enum HintEventType

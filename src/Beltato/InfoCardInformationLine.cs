@@ -1,16 +1,8 @@
-using DoozyUI;
 using TMPro;
 using UnityEngine;
 using Beltato.Optimization;
-using Albeza.Language;
-using Albeza.Localization.Service;
-using Stores;
-using Albeza.Color.Service;
-using Albeza.Color.Data;
 using Albeza.TweenService;
 using Beltato.Optimization.Render;
-using Albeza.FrameUpdate;
-using Beltato.Optimization.Cache;
 
 namespace Beltato
 {

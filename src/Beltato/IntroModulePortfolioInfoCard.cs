@@ -1,4 +1,3 @@
-using Beltato.Data;
 using UnityEngine;
 
 namespace Beltato {

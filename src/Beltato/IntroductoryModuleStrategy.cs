@@ -4,7 +4,7 @@ using Albeza.TweenService;
 using System.Collections.Generic;
 using Beltato.Static;
 using System;
-using LinqTools;
+using System.Linq;
 using Beltato.Backend.Connector;
 using Beltato.Optimization.Render;
 

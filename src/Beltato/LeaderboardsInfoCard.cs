@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using TMPro;
 using Albeza;
 using Albeza.TweenService;
-using BeltatoServer;
 using Beltato.Optimization.Render;
 using Beltato.Static;
 
@@ -131,7 +130,7 @@ namespace Beltato
 
         void InitializePlayerBio(bool p_isPlayer)
         {
-            _uiInfoCardBio.SetState(p_isPlayer ? UIInfoCardBio.PlayerBioState.DYNAMIC : UIInfoCardBio.PlayerBioState.STATIC);
+            _uiInfoCardBio.SetState(p_isPlayer ? UIInfoCardBio.PlayerBioState.EDIT : UIInfoCardBio.PlayerBioState.NONE);
         }
 
         void ListenEvents()

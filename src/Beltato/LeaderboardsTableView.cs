@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LinqTools;
+using System.Linq;
 using Albeza;
 using Albeza.TweenService;
 using Beltato.Static;

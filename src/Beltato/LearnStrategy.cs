@@ -6,7 +6,6 @@ using Beltato.Backend.VO;
 using static Beltato.BusinessObject;
 using UnityEngine;
 using Beltato.Backend.Analytics;
-using Beltato.Backend.Service;
 using Beltato.Backend;
 using static Beltato.Strategy;
 

@@ -1,6 +1,4 @@
 namespace Beltato {
-    using Controllers;
-    using DG.Tweening;
     using UnityEngine;
 
     public class LessonsTOCElement : BaseTOCElement {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Albeza;
 using Beltato.Optimization.Render;
 using Albeza.Utilities;

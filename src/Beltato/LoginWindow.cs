@@ -2,7 +2,6 @@ using System;
 using Albeza;
 using System.Collections.Generic;
 using UnityEngine;
-using Albeza.Calculation.Easing;
 using Albeza.TweenService;
 using Beltato.Optimization.Render;
 

@@ -1,6 +1,3 @@
-using Beltato.Data.Static;
-using Beltato.Enums;
-using Beltato.Services;
 using Beltato.Static;
 using System;
 using System.Collections.Generic;

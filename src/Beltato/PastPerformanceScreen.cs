@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Beltato.Backend.Connector;
 using Beltato.Backend.Internal;
 using Beltato.Static;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using LevelData.Businesses;
-using LevelData.Games.Steps;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.UIElements;
 using Albeza.TweenService;
 using Random = UnityEngine.Random;
 
@@ -718,7 +715,7 @@ namespace Beltato
                 // A portfolio with no strategy is reported as MASTER.
                 if (strat != StrategyType.NONE)
                 {
-                    builtStrategy = (strat == StrategyType.FREEFORM) ? "FREEFORM" : strat.ToString();
+                    builtStrategy = (strat == StrategyType.AD_HOC) ? "FREEFORM" : strat.ToString();
                 }
                 
                 Beltato.Analytics.AnalyticsManager.PortfolioSelectedEvent(builtStrategy);

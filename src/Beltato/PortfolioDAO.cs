@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 using Albeza;
 using Albeza.DataGateway;
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 
 namespace Beltato
 {

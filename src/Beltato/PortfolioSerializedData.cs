@@ -77,7 +77,7 @@ namespace Beltato
         /// general information and portfolio data
         /// </summary>
         /// <param name="p_dataArgs"> general information of Portfolio</param>
-        public override void InitializeData(TimePeriodVO p_timePeriod, List<DataRequestType> p_listDataRequestType, DataContainerType p_dataContainerType, params Object[] p_dataArgs)
+        public override void InitializeData(TimePeriodVO p_timePeriod, List<DataRequestType> p_listDataRequestType, DataContainerType p_dataContainerType, params object[] p_dataArgs)
         {
             // These are sentinels. MinValue makes every date count as after creation. MaxValue
             // makes no date count as after the first transaction until a real date is set.

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using TradeBlocks.Masters;
 using UnityEngine;
 using Beltato.Static;
-using TradeBlocks.Masters.Scenario;
 using Albeza;
 
 
@@ -712,6 +710,9 @@ namespace Beltato
             /// </summary>
             private int _currentPageIndex;
             private int _requestedPageIndex;
+
+            // The owning strategy, as the base step stores it.
+            private Strategy _applyStrategy => daj;
 
             private PortfolioViewerApplyStrategy _portfolioViewerApplyStrategy
             {

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
 using UnityEngine;
-using Beltato.Static.Utils;
-using Beltato.Backend.Connector.Endpoint;
-using Beltato.Backend.Listener;
 using Beltato.Backend.Request;
 using UnityEngine.Purchasing;
 using Albeza;
 using Beltato.Static.Popup;
-using Logger = Beltato.Backend.Utils.Logger;
 using TMPro;
 
 namespace Beltato
@@ -129,7 +125,7 @@ namespace Beltato
                 // This check depends on the investment strategy, not the portfolio type. It can
                 // run right after the master hints, and both disable inputs until their own
                 // callback.
-                if (p.GetPortfolioData().investmentStrategy == StrategyType.FREE_FORM && _portfolioViewerApplyStrategy.GetShowCompeteFreeformHints())
+                if (p.GetPortfolioData().investmentStrategy == StrategyType.AD_HOC && _portfolioViewerApplyStrategy.GetShowCompeteFreeformHints())
                 {
                     _frontView.EnableInputs(false);
                     _portfolioViewerApplyStrategy.ShowFreeformHints(() =>

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Beltato;
-using Beltato.AddPortfolioData;
 using Beltato.Backend;
 using Beltato.Backend.Connector;
-using Beltato.EventSystems;
-using Beltato.GraphicRaycasters.StackedTileView;
 using Beltato.Static;
 using Beltato.Static.Popup;
-using Beltato.Static.Utility;
-using Beltato.UI;
-using Beltato.UI.Popup;
 using TMPro;
 using Albeza;
-using static Strategy;
+using static Beltato.Strategy;
 
 namespace Beltato
 {
@@ -511,7 +505,7 @@ namespace Beltato
 
                             // The freeform hint and the sub-portfolio hint are checked one after
                             // the other, not as alternatives, so both can start in the same pass.
-                            if (p_portfolio.GetPortfolioData().investmentStrategy == StrategyType.FREEFORM && _portfolioViewerApplyStrategy.GetShowCompeteFreeformHints() == true)
+                            if (p_portfolio.GetPortfolioData().investmentStrategy == StrategyType.AD_HOC && _portfolioViewerApplyStrategy.GetShowCompeteFreeformHints() == true)
                             {
                                 _frontView.EnableInputs(false);
                                 _frontView.SetCompetitionPeriodDropdownInteractable(false, true);
@@ -644,6 +638,8 @@ namespace Beltato
             /// to a different apply strategy.
             /// </summary>
             private PortfolioViewerApplyStrategy _portfolioViewerApplyStrategy => GetApplyStrategy() as PortfolioViewerApplyStrategy;
+
+            private Strategy GetApplyStrategy() => daj;
         }
     }
 }

@@ -1,15 +1,9 @@
 using System;
 using UnityEngine;
-using Beltato.Iterable;
-using Beltato.UI;
 using Beltato.Backend.Connector;
 using Beltato.Backend;
-using Beltato.Hints;
-using Beltato.PersistentData;
 using Beltato.Static;
-using LinqTools;
 using Beltato.Static.Popup;
-using Beltato.Restriction;
 
 namespace Beltato
 {
@@ -68,7 +62,7 @@ namespace Beltato
 					}
 				}
 
-				if (activePortfolioObject.GetPortfolioData().investmentStrategy == StrategyType.FREEFORM)
+				if (activePortfolioObject.GetPortfolioData().investmentStrategy == StrategyType.AD_HOC)
 				{
 					if (_portfolioViewerApplyStrategy.GetShowCompeteFreeformHints())
 					{

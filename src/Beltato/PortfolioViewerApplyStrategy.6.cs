@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
-using Beltato.Backend.Connector.ResponseObject;
 using UnityEngine;
+using static Beltato.View;
 
 namespace Beltato
 {

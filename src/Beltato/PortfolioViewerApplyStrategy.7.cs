@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using LinqTools;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 using Albeza;
 using Albeza.TweenService;
-using Ab.Exceptions;
 using Beltato.Optimization;
 
 namespace Beltato

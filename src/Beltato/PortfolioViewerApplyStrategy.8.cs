@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 
-using LinqTools;
+using System.Linq;
 
 using Beltato.Backend;
 using Beltato.Backend.Connector;
 using Beltato.Static;
-using Beltato.Rest;
-using Beltato.UI;
+using Beltato.Static.Popup;
 
 namespace Beltato
 {

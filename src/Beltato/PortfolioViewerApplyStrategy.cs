@@ -1,12 +1,8 @@
 using Beltato.Backend.Connector;
-using Beltato.Backend.Downloading;
-using Beltato.Backend.UserManagement;
-using Beltato.Utils;
 using Beltato.UXAnimation;
 using System;
 using UnityEngine;
 using Albeza;
-using static Beltato.Backend.Analysis.AnalysisCompeteManager;
 using static Beltato.Backend.Connector.CompeteConnector;
 using static Beltato.Card;
 using static Beltato.UXTween.EaseFunctions;
@@ -438,7 +434,7 @@ namespace Beltato
             return (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).GetCompetitionTimeRangeType();
         }
         #region Gestures
-        private void TryEnableLateralTriggerGestures(FrontView p_frontView, bool p_activate)
+        private void TryEnableLateralTriggerGestures(FrontView p_frontView, bool p_activate = true)
         {
             // Lateral gestures stay off unless the axes are risk horizontally and return
             // vertically.
@@ -691,7 +687,7 @@ namespace Beltato
                 // FUTURE_BASIS_ARBITRAGE strategy is marked selected.
                 if (p_portfolioOrUserID != DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO)
                 {
-                    foreach (var __childPortfolio in __mainCard.GetListBusinessObjectDataForType<Data.PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO))
+                    foreach (var __childPortfolio in __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO))
                     {
                         if (__childPortfolio.investmentStrategy == StrategyType.FUTURE_BASIS_ARBITRAGE && __childPortfolio.portfolioType == PortfolioType.STRATEGY_SUB)
                         {
@@ -706,12 +702,12 @@ namespace Beltato
                 if (p_portfolioOrUserID == DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO && __mainCardSelectedPortfolio != null && freeformPortfolioPageList != null && freeformPortfolioPageList.Count > 0)
                 {
                     var masterPortfolio = p_pageRequestData.listPortfolioPageData.Find(p => p.portfolioType == PortfolioType.MASTER);
-                    var masterPortfolioInList = __mainCard.GetListBusinessObjectDataForType<Data.PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(select => select.id == masterPortfolio.portfolioID);
+                    var masterPortfolioInList = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(select => select.id == masterPortfolio.portfolioID);
                     if (masterPortfolioInList.isSelected)
                     {
                         foreach (var freeformPortfolioPage in freeformPortfolioPageList)
                         {
-                            var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<Data.PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.parentPortfolioID == masterPortfolio.portfolioID && p.creationDate == freeformPortfolioPage.inceptionDate && p.portfolioState == freeformPortfolioPage.portfolioState);
+                            var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.parentPortfolioID == masterPortfolio.portfolioID && p.creationDate == freeformPortfolioPage.inceptionDate && p.portfolioState == freeformPortfolioPage.portfolioState);
                             if (__childPortfolio != null)
                             {
                                 __childPortfolio.SetPortfolioState(Portfolio.PortfolioState.SELECTED);
@@ -724,7 +720,7 @@ namespace Beltato
 
                 foreach (var portfolioPageData in freeformPortfolioPageList)
                 {
-                    var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<Data.PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == portfolioPageData.portfolioID);
+                    var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == portfolioPageData.portfolioID);
 
                     // This only runs for free-form sub portfolios created on the current period's
                     // end date, or whose page covers a single date. Those have no history yet, so

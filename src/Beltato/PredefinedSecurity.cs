@@ -66,7 +66,7 @@ namespace Beltato
 
 			switch (p_securityTextColorBackground)
 			{
-					case Card.CardBackgroundType.GRAPH:
+					case Card.CardBackgroundType.DEFAULT:
 						colorText = EquityColors.EquityTextModeAdjustedColor.ColorByMode();
 						break;
 					

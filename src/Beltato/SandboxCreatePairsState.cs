@@ -716,7 +716,7 @@ namespace Beltato {
             // a restore in the middle of the fade.
             _mainCard.SetBusinessObjectCollidersEnabled(false);
 
-            List<EquityPairConnector> _listEquityPairConnectors = _mainCard.GetConnectorListByType<EquityPairConnector>(global::Connector.ConnectorType.EQUITY_PAIR_CONNECTOR);
+            List<EquityPairConnector> _listEquityPairConnectors = _mainCard.GetConnectorListByType<EquityPairConnector>(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR);
             List<EquityPairConnector> __listConnectorsToShow = new List<EquityPairConnector>();
 
             for (int i = 0; i < _listEquityPairConnectors.Count; i++) {
@@ -800,14 +800,14 @@ namespace Beltato {
         /// </summary>
         private void CreateEquityPairVOs() {
 
-            List<EquityPairConnector> _listEquityPairConnectors = _mainCard.GetConnectorListByType<EquityPairConnector>(global::Connector.ConnectorType.EQUITY_PAIR_CONNECTOR);
+            List<EquityPairConnector> _listEquityPairConnectors = _mainCard.GetConnectorListByType<EquityPairConnector>(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR);
             for (int i = 0; i < _listEquityPairConnectors.Count; i++) {
                 if (_listEquityPairConnectors[i].GetEquityPairConnectorSerializedData().pairActivated) {
 
                     string _predictedEquityID = _listEquityPairConnectors[i].GetListConnectedBOInfo()[0].businessObjectUniqueID;
-                    Equity _predictedEquity = (Equity)_mainCard.GetBusinessObjectByUniqueID(global::BusinessObject.BusinessObjectType.SECURITY, _predictedEquityID);
+                    Equity _predictedEquity = (Equity)_mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.SECURITY, _predictedEquityID);
                     string _predictorEquityID = _listEquityPairConnectors[i].GetListConnectedBOInfo()[1].businessObjectUniqueID;
-                    Equity _predictorEquity = (Equity)_mainCard.GetBusinessObjectByUniqueID(global::BusinessObject.BusinessObjectType.SECURITY, _predictorEquityID);
+                    Equity _predictorEquity = (Equity)_mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.SECURITY, _predictorEquityID);
 
                     if (_predictedEquity.IsActivated() && _predictorEquity.IsActivated()) {
 

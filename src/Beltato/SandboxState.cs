@@ -58,7 +58,7 @@ namespace Beltato
         Vector3 _pressInitialPosition;
         bool _isMainCardPressed = false;
         bool _isCircularFadeToFrontViewStarted = false;
-        TweenService.ITweenService _changeToFrontViewTweenService;
+        Albeza.TweenService.ITweenService _changeToFrontViewTweenService;
         #endregion
 
         #region Unity lifecycle
@@ -214,7 +214,7 @@ namespace Beltato
             _isCircularFadeToFrontViewStarted = true;
 
             // Card Background
-            _mainCard.ChangeBackgroundWithCircularFade(Card.CardBackgroundType.FRONT_VIEW, p_fingerDownEvent.Raycast.Hit3D.point, delegate 
+            _mainCard.ChangeBackgroundWithCircularFade(Card.CardBackgroundType.DEFAULT, p_fingerDownEvent.Raycast.Hit3D.point, delegate 
             {
                 // Clears the pressed flag once the fade completes, so a later button release in
                 // AUpdate does not rewind a transition that has already finished.

@@ -1,4 +1,3 @@
-using Beltato.Optimization.Media;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

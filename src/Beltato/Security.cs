@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Beltato.Analytics;
-using RalririxProduction;
 
 namespace Beltato
 {
@@ -347,7 +346,10 @@ namespace Beltato
 			COMMODITY = 2,
 			ETF = 3,
 			SECURITY_GROUP = 4,
-			MUTUAL_FUNDS = 5
+			MUTUAL_FUNDS = 5,
+			SECURITY = 6,
+			PREDEFINED = 7,
+			CRYPTOCURRENCY = 8
 		}
 		#endregion
 	}

@@ -461,7 +461,7 @@ namespace Beltato
 
         public void SetLeverageWarningAlpha(float p_alpha)
         {
-            Color _modeBased = BeltatoBackend.instance.CurrentMode == ModeType.INVEST ? Color.black : Color.white;
+            Color _modeBased = BeltatoBackend.instance.CurrentMode == ModeType.COMPETE ? Color.black : Color.white;
             _modeBased.a = p_alpha;
 
             _leveragedTradeWarningSign.material.SetColor("_Color", _modeBased);

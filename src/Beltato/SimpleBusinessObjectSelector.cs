@@ -179,7 +179,7 @@ namespace Beltato
 
                         switch (modeType)
                         {
-                            case ModeType.NORMAL:
+                            case ModeType.LEARN:
                                 string levelText = string.Format("{0} {1}", "Lab", statsPageBusinessObject.GetBusinessObjectUserPerformanceVO().level.ToString());
                                 extraInfoText = string.Format("{0} - {1}", levelText, formattedDate);
                                 break;

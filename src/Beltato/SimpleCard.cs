@@ -1,4 +1,3 @@
-using Beltato.Optimization.Caching;
 using Beltato.Optimization.Render;
 using System;
 using System.Collections.Generic;

@@ -34,7 +34,7 @@ namespace Beltato
 			string usedDate = p_userPerformanceVO.datePlayed.ToString( "yyyy-MM-dd" ).Replace( "-", "/" );
 			// Only play-and-learn sessions with a non-negative scenario get the "Lab N" prefix;
 			// everything else starts with " - ".
-			if (playModeEnum == ModeType.PLAY_AND_LEARN && p_userPerformanceVO.scenario >= 0)
+			if (playModeEnum == ModeType.LEARN && p_userPerformanceVO.scenario >= 0)
 			{
 				var nameOfLab = string.Format( "{0} {1}", "Lab", p_userPerformanceVO.level.ToString() );
 				dateString = string.Format(  "{0} - {1}", nameOfLab, usedDate );

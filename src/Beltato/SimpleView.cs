@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Brimetro.Miscellaneous.Runnables;
-using Brimetro.UI;
-using Brimetro.Miscellaneous.Runnables.Base;
 
 namespace Beltato
 {
@@ -350,8 +347,8 @@ namespace Beltato
 				_scaleManager?.CheckForZoomAndDragGesture(_simpleCard.GetMinScaling(), _simpleCard.GetMaxScaling(), _simpleCard.GetXAxisValueType());
 			}
 
-			// The picker is updated only while it is idle, not while it is opening or closing.
-			if (_simpleBusinessObjectSelector != null && _simpleBusinessObjectSelector.selectorState == BusinessObjectSelectorState.IDLE)
+			// The picker is updated only while it is open.
+			if (_simpleBusinessObjectSelector != null && _simpleBusinessObjectSelector.selectorState == SimpleBusinessObjectSelector.SelectorStateType.OPEN)
 			{
 				_simpleBusinessObjectSelector.AUpdate();
 			}

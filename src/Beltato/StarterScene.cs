@@ -67,12 +67,12 @@ namespace Beltato
                     {
                         RequestTargetEnvironment((EnvironmentManager.EnvironmentTarget p_targetEnvironment) =>
                         {
-                            // KEEP_CURRENT pins Production and SEND_TO_RC pins RC before going on.
+                            // SEND_TO_PROD pins PROD and SEND_TO_RC pins RC before going on.
                             // SEND_TO_STORE calls ForceAppUpdate and never goes on to sign-in. Any
                             // other result goes on without changing the environment.
-                            if (p_targetEnvironment == EnvironmentManager.EnvironmentTarget.KEEP_CURRENT)
+                            if (p_targetEnvironment == EnvironmentManager.EnvironmentTarget.SEND_TO_PROD)
                             {
-                                EnvironmentVariables.ForceSetCurrentEnvironment(EnvironmentType.Production);
+                                EnvironmentVariables.ForceSetCurrentEnvironment(EnvironmentType.PROD);
                                 HandleWhereWillUserGo();
                             }
                             else if (p_targetEnvironment == EnvironmentManager.EnvironmentTarget.SEND_TO_RC)

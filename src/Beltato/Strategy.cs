@@ -147,6 +147,11 @@ namespace Beltato
 
 			protected Strategy daj;
 
+			// The steps of the learn, simulate and experiment strategies name the owning strategy so.
+			protected Strategy _strategy { get { return daj; } set { daj = value; } }
+			protected Strategy strategy => daj;
+			protected Strategy ownerStrategy => daj;
+
 			/// <summary>
 			/// Stores the owning strategy in daj; subclasses that override Start without calling
 			/// base must set daj themselves or daj stays null.

@@ -48,17 +48,17 @@ namespace Beltato
             l_taxLotVO.bookPrice = p_transactionVO.price;
             l_taxLotVO.portfolioID = p_transactionVO.portfolioID;
             // FULL_SELL opens a SHORT lot; every other transaction type opens a LONG lot.
-            l_taxLotVO.directionType = p_transactionVO.type == TransactionType.FULL_SELL ? DirectionType.SHORT : DirectionType.LONG;
+            l_taxLotVO.directionType = p_transactionVO.type == TransactionType.OS ? DirectionType.SHORT : DirectionType.LONG;
 
             try
             {
                 string openDate = p_transactionVO.dateCreated.ToString("yyyy-MM-dd");
 
                 string l_status = TaxLotStatus.OPEN.ToString();
-                string l_direction = p_transactionVO.type == TransactionType.FULL_SELL ? DirectionType.SHORT.ToString() : DirectionType.LONG.ToString();
+                string l_direction = p_transactionVO.type == TransactionType.OS ? DirectionType.SHORT.ToString() : DirectionType.LONG.ToString();
                 // The tax type follows the same test: FULL_SELL gets LONGTERM, everything else
                 // SHORTTERM.
-                string l_taxType = p_transactionVO.type == TransactionType.FULL_SELL ? TaxType.LONGTERM.ToString() : TaxType.SHORTTERM.ToString();
+                string l_taxType = p_transactionVO.type == TransactionType.OS ? TaxType.LONGTERM.ToString() : TaxType.SHORTTERM.ToString();
 
                 //Calculate and round it to 0 decimal places
                 float l_bookValue = 0.0f;

@@ -1,4 +1,3 @@
-using Albeza.CommandService;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -230,7 +230,7 @@ namespace Beltato
                 }
                 else
                 {
-                    if(BeltatoBackend.instance.CurrentMode == BeltatoMode.SOLO_COMPETITION)
+                    if(BeltatoBackend.instance.CurrentMode == ModeType.COMPETE)
                     {
                         // In solo competition with the momentum or pairs-trading strategy, the
                         // slider opens 13 steps before the given date. For example, a date at step

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Beltato.Optimization.Render;
-using Beltato.Optimization.Time;
 using Beltato.Static;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Beltato.Backend.BeltatoModel;
+using static Beltato.Backend.BeltatoModel;
 using Beltato.Backend.Connector;
 using com.beltato.mobile;
 

@@ -42,7 +42,7 @@ namespace Albeza.DataGateway
 					SqliteSelect _sqliteSelect = new SqliteSelect(p_tableName);
 					_sqliteSelect.AddSqliteKey(SelectType.COUNT, null);
 					_command.Connection = _connection;
-					_command.CommandText = SqliteQueryConstructor.BuildSelectQuery(_sqliteSelect);
+					_command.CommandText = SqliteQueryConstructor.BuildSelectQuery(_sqliteSelect, _command);
 					try
 					{
 						using (var reader = _command.ExecuteReader())
@@ -379,7 +379,7 @@ namespace Albeza.DataGateway
 					_command.Transaction = transaction;
 					try
 					{
-						_command.CommandText = SqliteQueryConstructor.BuildInsertQuery(p_insert);
+						_command.CommandText = SqliteQueryConstructor.BuildInsertQuery(p_insert, _command);
 						_command.ExecuteNonQuery();
 						transaction.Commit();
 						return 1;
@@ -417,7 +417,7 @@ namespace Albeza.DataGateway
 					{
 						for (int i = 0; i < _listInsert.Count; i++)
 						{
-							_command.CommandText = SqliteQueryConstructor.BuildInsertQuery(_listInsert[i]);
+							_command.CommandText = SqliteQueryConstructor.BuildInsertQuery(_listInsert[i], _command);
 							_command.ExecuteNonQuery();
 						}
 
@@ -458,7 +458,7 @@ namespace Albeza.DataGateway
 					_command.Transaction = transaction;
 					try
 					{
-						_command.CommandText = SqliteQueryConstructor.BuildUpdateQuery(p_update);
+						_command.CommandText = SqliteQueryConstructor.BuildUpdateQuery(p_update, _command);
 						_command.ExecuteNonQuery();
 						transaction.Commit();
 						return 1;
@@ -491,7 +491,7 @@ namespace Albeza.DataGateway
 						{
 							for (int i = 0; i < p_listSqliteUpdate.Count; i++)
 							{
-								_command.CommandText = SqliteQueryConstructor.BuildUpdateQuery(p_listSqliteUpdate[i]);
+								_command.CommandText = SqliteQueryConstructor.BuildUpdateQuery(p_listSqliteUpdate[i], _command);
 								_command.ExecuteNonQuery();
 							}
 
@@ -537,7 +537,7 @@ namespace Albeza.DataGateway
 					{
 						for (int i = 0; i < p_listDelete.Count; i++)
 						{
-							_command.CommandText = SqliteQueryConstructor.BuildDeleteQuery(p_listDelete[i]);
+							_command.CommandText = SqliteQueryConstructor.BuildDeleteQuery(p_listDelete[i], _command);
 							_command.ExecuteNonQuery();
 						}
 
@@ -565,7 +565,7 @@ namespace Albeza.DataGateway
 						_command.Transaction = transaction;
 						try
 						{
-							_command.CommandText = SqliteQueryConstructor.BuildDeleteQuery(p_sqliteDelete);
+							_command.CommandText = SqliteQueryConstructor.BuildDeleteQuery(p_sqliteDelete, _command);
 							_command.ExecuteNonQuery();
 							transaction.Commit();
 							return 1;
@@ -600,7 +600,7 @@ namespace Albeza.DataGateway
 				using (SqliteCommand _command = p_connection.CreateCommand())
 				{
 					_command.Connection = p_connection;
-					_command.CommandText = p_sqliteSelect.IsCustom ? p_sqliteSelect.CustomQuery : SqliteQueryConstructor.BuildSelectQuery(p_sqliteSelect);
+					_command.CommandText = p_sqliteSelect.IsCustom ? p_sqliteSelect.CustomQuery : SqliteQueryConstructor.BuildSelectQuery(p_sqliteSelect, _command);
 
 					using (var reader = _command.ExecuteReader())
 					{
@@ -709,7 +709,7 @@ namespace Albeza.DataGateway
 					using (SqliteCommand _command = _connection.CreateCommand())
 					{
 						_command.Connection = _connection;
-						_command.CommandText = SqliteQueryConstructor.BuildMultipleSelectQuery(p_sqliteSelects);
+						_command.CommandText = SqliteQueryConstructor.BuildMultipleSelectQuery(p_sqliteSelects, _command);
 
 						try
 						{

@@ -1,6 +1,4 @@
 using System;
-using Albeza.Utilities.Systems;
-using Albeza.Utilities.Time;
 
 namespace Albeza.TimerService
 {

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Albeza.Utilities.Systems;
-using Albeza.Utilities.Time;
 
 namespace Albeza.TweenService
 {

@@ -1,5 +1,3 @@
-using Beltato.Backend.Controller;
-using Beltato.Backend.Service;
 using Beltato.PDFContent.View;
 using UnityEngine;
 using UnityEngine.UI;

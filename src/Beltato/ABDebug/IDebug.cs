@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace Beltato.ABDebug
 {
-    using Beltato.Backend.Controller;
-    using Beltato.Backend.Service;
 
     /// <summary>
     /// A debug tool that can be switched on and off, with IsActive reporting which.

@@ -1,4 +1,3 @@
-using Beltato.Backend.Connector.Stores;
 using System.Collections.Generic;
 
 namespace Beltato.Hub

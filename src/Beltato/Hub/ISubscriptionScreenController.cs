@@ -1,4 +1,3 @@
-using Beltato.Backend.Data;
 using Beltato.Backend.Request;
 using UnityEngine;
 

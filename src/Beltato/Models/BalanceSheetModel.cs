@@ -1,6 +1,5 @@
 using System;
 using Beltato.Backend.Connector;
-using Beltato.Backend.Connector.Events;
 using DBConnectionClasses;
 using SimpleJSON;
 using Albeza;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Beltato.ServiceContainers;
 using DBConnectionClasses;
 using SimpleJSON;
 using Albeza;

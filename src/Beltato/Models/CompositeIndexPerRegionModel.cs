@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
-using Beltato.Backend.Connector.Events;
 using DBConnectionClasses;
 using SimpleJSON;
 using Albeza;

@@ -1,5 +1,4 @@
 using System;
-using Beltato.ServiceContainers;
 using UnityEngine;
 
 namespace Beltato.Models

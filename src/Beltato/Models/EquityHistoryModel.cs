@@ -1,7 +1,6 @@
 using System;
 using Beltato.Backend.Connector;
 using DBConnectionClasses;
-using SimpleDatabase;
 
 namespace Beltato.Models
 {

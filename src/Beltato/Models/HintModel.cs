@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Beltato.ServiceContainers;
 using Albeza;
 using Albeza.DataGateway;
 

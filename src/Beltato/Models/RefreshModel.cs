@@ -1,5 +1,4 @@
 using DBConnectionClasses;
-using SimpleDatabase;
 
 namespace Beltato.Models
 {

@@ -1,6 +1,5 @@
 using Beltato.Backend.Connector;
 using DBConnectionClasses;
-using SimpleDatabase;
 
 namespace Beltato.Models
 {

@@ -1,7 +1,7 @@
 using Beltato.Backend.Connector;
-using Beltato.Exceptions;
 using SimpleJSON;
 using System.Collections.Generic;
+using Albeza.DataGateway;
 namespace Beltato.Models
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
 using DBConnectionClasses;
-using SimpleDatabase;
 using UnityEngine;
 
 namespace Beltato.Models

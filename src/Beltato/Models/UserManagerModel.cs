@@ -1,4 +1,3 @@
-using Beltato.Backend.API.DTO;
 using Beltato.Backend.Connector;
 using UnityEngine;
 

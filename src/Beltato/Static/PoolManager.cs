@@ -104,6 +104,7 @@ namespace Beltato.Static
             ETF_STACKED_TILE,
             MUTUAL_FUND,
             SIMPLE_MUTUAL_FUND,
+            LEADERBOARDS_PAGE_BO_CURRENT_USER,
         }
 
         public List<PoolData> poolData;

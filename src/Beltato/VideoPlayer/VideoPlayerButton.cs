@@ -1,7 +1,6 @@
 using System;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 
 namespace Beltato.VideoPlayer {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
-using Albeza.Utilities.Systems;
 
 namespace Albeza.Utilities.Navigations
 {

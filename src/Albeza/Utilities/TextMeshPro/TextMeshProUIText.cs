@@ -1,7 +1,5 @@
 using TMPro;
 using UnityEngine;
-using Albeza.Utilities.GameObjects.View;
-using Albeza.Utilities.Systems;
 
 namespace Albeza.Utilities.TextMeshPro
 {

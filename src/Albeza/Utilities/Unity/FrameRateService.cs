@@ -1,4 +1,3 @@
-using Albeza.Utilities.Systems;
 using UnityEngine;
 
 namespace Albeza.Utilities.Unity

@@ -1,4 +1,3 @@
-using Albeza.Utilities.Systems;
 using UnityEngine.Rendering;
 
 namespace Albeza.Utilities.Unity

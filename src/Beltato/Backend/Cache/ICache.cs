@@ -1,4 +1,3 @@
-using Beltato.UserInfo;
 
 namespace Beltato.Backend.Cache
 {

@@ -1,5 +1,3 @@
-using Beltato.Backend.Connector.Stores;
-using Beltato.InnAppPurchase;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -34,14 +34,16 @@ namespace Beltato.Backend.Connector
         FACEBOOK_REGISTERED,
         APPLE_REGISTERED,
         SUBSCRIPTION_EXPIRED,
-        DEFINE_PASSWORD
+        DEFINE_PASSWORD,
+        EMAIL_NOT_REGISTERED = VALID_EMAIL // "Valid E-mail": valid and not yet registered
     }
 
     public enum CheckUserIDResponse
     {
         NONE,
         USERID_REGISTRED,
-        USERID_NOT_REGISTRED
+        USERID_NOT_REGISTRED,
+        USERID_UNKNOWN = NONE // the request failed
     }
 
     /// <summary>
@@ -50,11 +52,12 @@ namespace Beltato.Backend.Connector
     public enum ForgetPasswordResponse
     {
         EMAIL_SENT,
-        EMAIL_NOT_SENT
+        EMAIL_NOT_SENT,
+        UNKNOWN
     }
 
     /// <summary>
-    /// There is no NONE member, so the default is EMAIL_EMPTY, not a neutral state.
+    /// NONE is not the first member, so the default is EMAIL_EMPTY, not a neutral state.
     /// </summary>
     public enum LoginResponse
     {
@@ -62,7 +65,9 @@ namespace Beltato.Backend.Connector
         LOGIN_FAIL,
         EXPIRED,
         SUCCESS,
-        NO_CONNECTION
+        NO_CONNECTION,
+        LOGIN_ERROR,
+        NONE
     }
 
     public enum RegisterResponse

@@ -1,4 +1,3 @@
-using LitJson;
 
 using Beltato.Backend.Request;
 using Beltato.Backend.Crypto;

@@ -1,6 +1,4 @@
-using Beltato.Backend.Crypto;
 using Beltato.Backend.Request;
-using LitJson;
 using System.Collections.Generic;
 
 namespace Beltato.Backend.Connector

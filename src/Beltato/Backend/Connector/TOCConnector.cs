@@ -1,8 +1,6 @@
 using System;
-using LitJson;
 
 using Beltato.Backend.Request;
-using Beltato.Backend.Crypto;
 using SimpleJSON;
 
 namespace Beltato.Backend.Connector

@@ -1,5 +1,4 @@
 using Beltato.Backend.Request;
-using LitJson;
 using SimpleJSON;
 using System;
 using System.Collections.Generic;

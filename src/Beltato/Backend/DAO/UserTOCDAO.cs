@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Albeza.DataGateway;
 using Beltato.Backend.Connector;
 
 namespace Beltato.Backend.DAO

@@ -1,12 +1,7 @@
 using Beltato.Backend.Connector;
-using Beltato.FrontView;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Albeza.Analysis;
-using Albeza.Calculation;
-using Albeza.Sector;
-using Albeza.Security;
 
 namespace Beltato.Backend.Internal
 {

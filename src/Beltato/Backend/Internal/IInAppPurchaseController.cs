@@ -1,5 +1,4 @@
 using Beltato.Backend.Connector;
-using Beltato.Backend.Connector.Stores;
 using System;
 
 namespace Beltato.Backend.Internal

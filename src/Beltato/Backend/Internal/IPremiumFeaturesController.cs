@@ -1,7 +1,5 @@
 using Beltato.Analytics.Events;
 using Beltato.Backend.Connector;
-using Beltato.Backend.Connector.Stores;
-using Beltato.InnAppPurchase;
 using System;
 using System.Collections.Generic;
 using Albeza;

@@ -4,7 +4,7 @@ namespace Beltato.Backend.Internal
     /// Product store filled from server data; all behaviour comes from DataStructProvider.
     /// </summary>
     public class ServerProductsProvider :
-        DataStructProvider<IAPConnector.StoreSpecificDefinition>, IIAPProductsBucket
+        DataStructProvider<IAPConnector.StoreSpecificDefinition>, IIAPProductsBucket, IIAPProductsProvider
     {
         
     }

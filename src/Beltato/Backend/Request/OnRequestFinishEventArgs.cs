@@ -18,7 +18,7 @@ namespace Beltato.Backend.Request
             Response = null;
         }
 
-        public OnRequestFinishEventArgs(RequestErrorType p_error, HTTPRequest p_originalRequest, WebRequestResponse p_response, WebRequestException p_exception)
+        public OnRequestFinishEventArgs(RequestErrorType p_error, HTTPRequest p_originalRequest, WebRequestResponse p_response, WebRequestException p_exception = null)
         {
             Error = p_error;
             OriginalRequest = p_originalRequest;

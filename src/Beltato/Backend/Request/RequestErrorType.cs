@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace Beltato.Backend.Request
 {
@@ -9,6 +8,7 @@ namespace Beltato.Backend.Request
     public enum RequestErrorType
     {
         NONE,
+        None = NONE, // the name DataConnector and three other connectors read
         ABORTED,
         CONNECTION_TIMED_OUT,
         TIMED_OUT,

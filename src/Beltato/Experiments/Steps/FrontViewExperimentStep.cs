@@ -1,5 +1,3 @@
-using Beltato.FrontView.Lesson;
-
 namespace Beltato.Experiments.Steps
 {
     public interface ILeverageChecker

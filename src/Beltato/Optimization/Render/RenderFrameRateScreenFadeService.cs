@@ -26,7 +26,7 @@ namespace Beltato.Optimization.Render {
             _coroutineService = p_coroutineService;
         }
 
-        public void FadeScreen(FadeScreenType p_fadeType, float p_duration, EaseType p_curve, Action p_callback = null) {
+        public void FadeScreen(FadeScreenType p_fadeType, float p_duration, EaseType p_curve = EaseType.LINEAR, Action p_callback = null) {
             _isActive = true;
             _callback = p_callback;
             // The wrapper's own callback goes to the base, so the caller's callback runs only

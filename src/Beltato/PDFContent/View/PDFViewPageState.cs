@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Beltato.Optimization.Render;
 using Beltato.PDFContent.Model;
-using BeltaToScripts.Module;
 using Paroxe.PdfRenderer;
 using UnityEngine;
 using UnityEngine.UI;

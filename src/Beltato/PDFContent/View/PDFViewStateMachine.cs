@@ -1,4 +1,3 @@
-using BeltaToScripts.Module;
 using Albeza;
 
 namespace Beltato.PDFContent.View

@@ -121,6 +121,7 @@ namespace Beltato.Static.Popup
                     break;
 
                 case AskType.PORTFOLIO_HAS_TRANSACTION_PAIRS:
+                case AskType.PAIRS_TRADING_ALREADY_TRADED:
                     _headerText.text = "Trading data can't be changed";
                     _questionText.text = "You've commited transactions, so you can't manage pairs.";
                     _buttonOKText.text = "Ok";
@@ -128,6 +129,7 @@ namespace Beltato.Static.Popup
                     break;
 
                 case AskType.PORTFOLIO_HAS_TRANSACTION_GROUP:
+                case AskType.LS_ALREADY_TRADED:
                     _headerText.text = "Trading data can't be changed";
                     _questionText.text = "You've commited transactions, so you can't manage groups.";
                     _buttonOKText.text = "Ok";

@@ -31,7 +31,9 @@ namespace Beltato.Static.Popup
         TRANSACTION_GREATER_THAN_TAXLOTS_VALUE,
         TRANSACTION_DIRECTION_MISMATCH,
         TAXLOT_ALREADY_ADDED,
-        EXIT_COMPETE
+        EXIT_COMPETE,
+        LS_ALREADY_TRADED,
+        PAIRS_TRADING_ALREADY_TRADED
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Beltato.Market.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Albeza.AssetLoaderService;
 using UnityEngine.UI;
 using System;
 using UnityEngine;

@@ -3,7 +3,6 @@ using AppleAuth;
 using AppleAuth.Interfaces;
 using AppleAuth.Native;
 using AppleAuth.Enums;
-using AppleAuth.Extensions;
 using System.Text;
 using System;
 using SimpleJSON;

@@ -1,0 +1,9 @@
+namespace Beltato
+{
+    public enum ActivityType
+    {
+        NONE,
+        STATS_PAGE,
+        LEADERBOARDS
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using Albeza;
+using Beltato.Backend.Request;
+using BestHTTP;
+
+namespace Beltato.Backend.Connector.External
+{
+    /// <summary>
+    /// Tells whether the game's server can be reached: any HTTP reply from its base URL counts as
+    /// connected, a failed request (no connection, time-out, server error) as not.
+    /// </summary>
+    public class ConnectionStatusConnector : BaseBeltatoConnector
+    {
+        private const float CHECK_INTERVAL_SECONDS = 5f;
+
+        /// <summary>
+        /// Checks now and then every CHECK_INTERVAL_SECONDS, reporting each result, changed or not,
+        /// until the check is aborted.
+        /// </summary>
+        public void StartContinuousCheckConnectionStatus(EventHandler<OnConnectFinishEventArgs> p_callbackFinish)
+        {
+            StartRequest(HTTPMethods.Get, RequestProcessType.PARALLEL, 0, GetBaseURL() + "/", null, (p_source, p_eventArgs) =>
+            {
+                if (p_eventArgs.Error == RequestErrorType.ABORTED)
+                {
+                    return;
+                }
+
+                p_callbackFinish?.Invoke(this, new OnConnectFinishEventArgs(p_eventArgs.Error));
+
+                Timer.WaitSeconds(CHECK_INTERVAL_SECONDS, () => StartContinuousCheckConnectionStatus(p_callbackFinish));
+            });
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Beltato
+{
+    public enum CurrencyType
+    {
+        USD
+    }
+}

@@ -1,0 +1,9 @@
+namespace Beltato.Hub
+{
+    public enum RefreshIconStateType
+    {
+        ENABLED,
+        IN_PROGRESS,
+        ERROR
+    }
+}

@@ -1,0 +1,8 @@
+namespace Beltato
+{
+    public enum TaxLotStatus
+    {
+        OPEN,
+        CLOSED
+    }
+}

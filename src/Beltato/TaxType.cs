@@ -1,0 +1,8 @@
+namespace Beltato
+{
+    public enum TaxType
+    {
+        SHORTTERM,
+        LONGTERM
+    }
+}
