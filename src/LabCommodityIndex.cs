@@ -76,7 +76,7 @@ public class LabCommodityIndex : LabExperimentBase
                 _view.onHoldFingerOnMainCard += HandleOnStrategyHoldFingerOnMainCard;
             });
 
-            StartSubSteps(initialDelay: 1f);
+            StartSubSteps(p_duration: 1f);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ public class LabCommodityIndex : LabExperimentBase
                 _view.onHoldFingerOnMainCard += HandleOnStrategyHoldFingerOnMainCard;
             });
 
-            StartSubSteps(initialDelay: 0f);
+            StartSubSteps(p_duration: 0f);
         }
 
         public override void Finish()

@@ -62,7 +62,7 @@ public class LabDiversification : LabExperimentBase
                 _view.onHoldFingerOnMainCard += HandleOnStrategyHoldFingerOnMainCard;
             });
 
-            StartSubSteps(initialDelay: 1f);
+            StartSubSteps(p_duration: 1f);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ public class LabDiversification : LabExperimentBase
                 _view.onHoldFingerOnMainCard += HandleOnStrategyHoldFingerOnMainCard;
             });
 
-            StartSubSteps(initialDelay: 0f);
+            StartSubSteps(p_duration: 0f);
         }
             
         protected override StepType GetNextStep()

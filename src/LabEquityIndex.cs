@@ -38,7 +38,7 @@ public class LabEquityIndex : LabExperimentBase
             _view.SetTargetPeriodState(TimePeriodType.TRADING, PeriodData.PeriodStateType.DEACTIVATED);
             _canvas.SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
             _canvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.DISABLED);
-            _view.InitializeCurrentPeriodType(resetDate: false);
+            _view.InitializeCurrentPeriodType(false);
             _mainCard.UpdateCardObjectsRepresentation();
             // Sets the main card's min/max scaling to 0.14, the same value the going-short start
             // step uses.
@@ -59,7 +59,7 @@ public class LabEquityIndex : LabExperimentBase
                 ShowHint(HintSettings.DefaultHintYellow());
                 // Inputs are limited to move, touch and confirm, so the player can confirm without
                 // holding a finger or opening a long transaction.
-                SetAllInputs(move: true, touch: true, hold: false, long_transaction: false, confirm: true, open_info: false);
+                SetAllInputs(p_cardinput: true, p_frontView: true, p_periodSlider: false, p_lateralTriggersGestures: false, p_cardBusinessObjects: true, p_cardConnectors: false);
                 var l_settings = TransactionSecuritySettings.DefaultTransactionSecuritySettings
                     .SetAllowLongTransaction(true)
                     .SetAllowShortTransaction(false)
@@ -233,7 +233,7 @@ public class LabEquityIndex : LabExperimentBase
                 // The hint ids are recorded so the base step can tell which hint belongs to the
                 // popup and which to the opened position.
                 _openPopupHintID = _currentHintId;
-                SetAllInputs(touch: true, confirm: true);
+                SetAllInputs(p_frontView: true, p_cardBusinessObjects: true);
                 var l_settings = TransactionSecuritySettings.DefaultTransactionSecuritySettings
                     .SetAllowLongTransaction(true)
                     .SetAllowShortTransaction(false)

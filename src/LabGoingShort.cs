@@ -53,7 +53,7 @@ public class LabGoingShort : LabExperimentBase
             _canvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.DISABLED);
             // Securities start fully transparent, at alpha 0.
             _securities.ForEach(x => x.SetAlpha(0f));
-            _view.InitializeCurrentPeriodType(resetDate: false);
+            _view.InitializeCurrentPeriodType(false);
             _mainCard.UpdateCardObjectsRepresentation();
             AdjustMinMaxScalingForMainCard(0.14f);
             SetAllInputs();
@@ -66,7 +66,7 @@ public class LabGoingShort : LabExperimentBase
             AddSubStep(() =>
             {
                 ShowHint(HintSettings.DefaultHintYellow());
-                SetAllInputs(touch: true, confirm: true);
+                SetAllInputs(p_frontView: true, p_cardBusinessObjects: true);
                 TransactionPlaySubstep();
             }, (Beltato.ExperimentStrategy.SubstepSetting)null);
             AddSubStep(() =>

@@ -75,14 +75,14 @@ public class LabHedging : LabExperimentBase
             AdjustMinMaxScalingForMainCard(0.14f);
 
             SetAllInputs(
-                p_mainCardScroll: true,
-                p_mainCardDrag: true,
-                p_infoCardScroll: false,
-                p_infoCardSlide: false,
+                p_cardinput: true,
+                p_frontView: true,
+                p_periodSlider: false,
+                p_lateralTriggersGestures: false,
     
-                p_playback: false,
-                p_periodSlideBar: false,
-                p_quickActions: false
+                p_cardBusinessObjects: false,
+                p_cardConnectors: false,
+                p_portfolioHierarachy: false
             );
             _view.EnableToggleButtonsInputs(true);
             _canvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.DISABLED);
@@ -109,14 +109,14 @@ public class LabHedging : LabExperimentBase
                  _openFirstPopupHintID = _currentHintId;
                 
                 SetAllInputs(
-                    p_mainCardScroll: true,
-                    p_mainCardDrag: true,
-                    p_infoCardScroll: false,
-                    p_infoCardSlide: false,
+                    p_cardinput: true,
+                    p_frontView: true,
+                    p_periodSlider: false,
+                    p_lateralTriggersGestures: false,
 
-                    p_playback: true,
-                    p_periodSlideBar: false,
-                    p_quickActions: false
+                    p_cardBusinessObjects: true,
+                    p_cardConnectors: false,
+                    p_portfolioHierarachy: false
                 );
                 
                 SetTransactionDisabled();
@@ -137,14 +137,14 @@ public class LabHedging : LabExperimentBase
             AddSubStep(() =>
             {
                 SetAllInputs(
-                    p_mainCardScroll: true,
-                    p_mainCardDrag: true,
-                    p_infoCardScroll: false,
-                    p_infoCardSlide: false,
+                    p_cardinput: true,
+                    p_frontView: true,
+                    p_periodSlider: false,
+                    p_lateralTriggersGestures: false,
 
-                    p_playback: false,
-                    p_periodSlideBar: false,
-                    p_quickActions: false
+                    p_cardBusinessObjects: false,
+                    p_cardConnectors: false,
+                    p_portfolioHierarachy: false
                 );
 
                 // While this hint shows, taps on the main card must not open the guided info card;
@@ -162,14 +162,14 @@ public class LabHedging : LabExperimentBase
                 _openSecondPopupHintID = _currentHintId;
                 
                 SetAllInputs(
-                    p_mainCardScroll: true,
-                    p_mainCardDrag: true,
-                    p_infoCardScroll: false,
-                    p_infoCardSlide: false,
+                    p_cardinput: true,
+                    p_frontView: true,
+                    p_periodSlider: false,
+                    p_lateralTriggersGestures: false,
 
-                    p_playback: true,
-                    p_periodSlideBar: false,
-                    p_quickActions: false
+                    p_cardBusinessObjects: true,
+                    p_cardConnectors: false,
+                    p_portfolioHierarachy: false
                 );
                 
                 _view.onTapMainCardBusinessObject -= HandleTapBusinessObject;

@@ -1,12 +1,5 @@
-using delegateDefinition;
 using System;
-using briraTix.Explore.Controls.Dates;
 using briraTix.Explore.Controls.DragDrop;
-using briraTix.Explore.Controls.Graph;
-using briraTix.Explore.Controls.Graph.Features;
-using briraTix.Explore.Controls.Groups;
-using briraTix.Explore.Controls.Quantiles;
-using Albeza.SVN;
 using UnityEngine;
 
 /// <summary>

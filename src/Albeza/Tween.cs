@@ -84,7 +84,7 @@ namespace Albeza
         /// <summary>
         /// Maps a linear progress from 0 to 1 to the eased one; every curve starts at 0 and ends at 1.
         /// </summary>
-        private static Func<float, float> GetEaseFunction(EaseType p_easeType)
+        internal static Func<float, float> GetEaseFunction(EaseType p_easeType)
         {
             switch (p_easeType)
             {

@@ -690,7 +690,7 @@ namespace Beltato
 			}
 		}
 
-		public void PlayBackground(string p_strategy, bool p_startFromBeginning, ModeType p_mode, int p_level)
+		public void PlayBackground(string p_strategy, bool p_startFromBeginning = true, ModeType p_mode = ModeType.SIMULATE, int p_level = 0)
 		{
 			AlbezaDebug.Log(DebugTagType.AUDIO_MANAGER, "PlayBackground: " + p_strategy + " | fromStart: " + p_startFromBeginning + " | Mode: " + p_mode + " | Level: " + p_level);
 

@@ -1204,7 +1204,7 @@ namespace Beltato
         /// stays disabled from the start of a real swap until the new form reports that its
         /// transition is done.
         /// </summary>
-        public virtual void ChangeForm(FormType p_nextFormType, System.Action p_callback)
+        public virtual void ChangeForm(FormType p_nextFormType, System.Action p_callback = null)
         {
             AlbezaDebug.Log(DebugTagType.CARD, "ChangeForm: " + p_nextFormType);
             FormType __previousForm = _cardData.currentForm;
@@ -2703,7 +2703,7 @@ namespace Beltato
         /// <summary>
         /// VISIBLE_PAGE: the page the card shows, at the card's own page size.
         /// </summary>
-        public int GetPageIndex(RequestDataScope p_scope)
+        public int GetPageIndex(RequestDataScope p_scope = RequestDataScope.VISIBLE_PAGE)
         {
             return _cardData.GetPageIndex(p_scope);
         }

@@ -208,7 +208,7 @@ namespace Beltato
             CompetePaginationObject __pageRequestData = null;
 
             bool __hasCachedData = HasCachedPageData(p_portfolioID, p_analysisFrequencyType, p_startPeriodDate, p_pageIndex);
-            AlbezaDebug.Log(DebugTagType.PRELOAD, __hasCachedData ? AlbezaDebug.DebugColor.LIGHT_BLUE : AlbezaDebug.DebugColor.ORANGE, "GetCachedPageData: " + p_portfolioID + " | " + p_analysisFrequencyType + " | " + p_startPeriodDate.ToString("yyyy-MM-dd") + " | PageIndex: " + p_pageIndex + " | Exists: " + __hasCachedData);
+            AlbezaDebug.Log(DebugTagType.PRELOAD, __hasCachedData ? AlbezaDebug.DebugColor.lightblue : AlbezaDebug.DebugColor.orange, "GetCachedPageData: " + p_portfolioID + " | " + p_analysisFrequencyType + " | " + p_startPeriodDate.ToString("yyyy-MM-dd") + " | PageIndex: " + p_pageIndex + " | Exists: " + __hasCachedData);
             if (__hasCachedData)
             {
                 __pageRequestData = new CompetePaginationObject();

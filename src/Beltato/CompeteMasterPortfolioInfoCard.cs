@@ -390,11 +390,11 @@ namespace Beltato
 			ShowHandheld( ANIMATION_DURATION );
 
 			//Fade In Portfolio Information.
-			_showHideInfoTweenService.StartNewTween( f:0, 
-				                                         t:1, 
-				                                         d:ANIMATION_DURATION, 
-				                                         easeType:EaseType.LINEAR, 
-				                                         onProgress:( p_value ) =>
+			_showHideInfoTweenService.StartNewTween( p_startValue:0, 
+				                                         p_endValue:1, 
+				                                         p_duration:ANIMATION_DURATION, 
+				                                         p_easeType:EaseType.LINEAR, 
+				                                         p_callbackUpdate:( p_value ) =>
 			                                                                  {
 				                                                                  int textLength;
 				                                                                  
@@ -437,7 +437,7 @@ namespace Beltato
 				                                                                  _informationPanel.DoTextAnimation( p_value );
 
 			                                                                  }, 
-			                                         onFinished:() =>
+			                                         p_callbackFinish:() =>
 			                                                                    {
 			                                                                        // Buttons are enabled only after the fade-in
 			                                                                        // finishes. EnableInputs from the open callback may
@@ -475,11 +475,11 @@ namespace Beltato
 			HideHandheld( ANIMATION_DURATION );
 			
 			//Fade Out Control Panel.
-			_showHideInfoTweenService.StartNewTween( f:_portfolioNameText.color.a, 
-				                                         t:0, 
-				                                         d:ANIMATION_DURATION, 
-				                                         easeType:EaseType.CUBIC_IN, 
-				                                         onProgress:( p_value ) =>
+			_showHideInfoTweenService.StartNewTween( p_startValue:_portfolioNameText.color.a, 
+				                                         p_endValue:0, 
+				                                         p_duration:ANIMATION_DURATION, 
+				                                         p_easeType:EaseType.CUBIC_IN, 
+				                                         p_callbackUpdate:( p_value ) =>
 			                                                                  {
 				                                                                  if( _portfolioPreviewCard.HasLoadedContents() )
 				                                                                  {
@@ -513,7 +513,7 @@ namespace Beltato
 																															 p_value );
 
 			                                                                  }, 
-			                                         onFinished:() =>
+			                                         p_callbackFinish:() =>
 			                                                                    {
 				                                                                  //Clean Portfolio Preview upon Finish.
 				                                                                  if( _portfolioPreviewCard.HasLoadedContents() )

@@ -29,6 +29,12 @@ namespace Beltato
         public int startPageRangeStep;
         public int endPageRangeStep;
 
+        /// <summary>
+        /// True when the server already holds the results of every portfolio of the page, so no
+        /// snapshot has to be requested.
+        /// </summary>
+        public bool calculated;
+
         public List<PortfolioPaginationObject> listPortfolioPageData;
         public List<CompositeIndexPaginationObject> listCompositeIndexPageData;
         public List<PredefinedSecurityPaginationObject> listSecurityPageData;

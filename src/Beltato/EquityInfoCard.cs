@@ -31,7 +31,7 @@ namespace Beltato
 			transform.position = __position;
 			EnableInfoCard(true);
 			SimplePredefinedSecurity __simpleEquity = _simpleCard.simpleSecurityFactory.SimpleSecurityFromSecurityType(_analysedSecurity.GetSecurityType());
-			__simpleEquity.AInitializePredefined(_analysedSecurity.GetSecurityData(), _analysedSecurity.GetShapeScale().x, false, _analysedSecurity.GetSecurityColor());
+			__simpleEquity.AInitializePredefined(_analysedPredefinedSecurity.GetPredefinedSecurityData(), _analysedSecurity.GetShapeScale().x, false, _analysedSecurity.GetSecurityColor());
 
 
 			__simpleEquity.SetShapeSize(_analysedSecurity.GetShapeScale());

@@ -207,7 +207,7 @@ namespace Beltato
                         {
                             p_callbackFinish?.Invoke(p_mainCardData, p_dictTimePeriods, p_backendBusinessObjectData);
                         });
-                    }, p_fetchParameters: new object[] { fakeLaunchDates });
+                    }, p_dataArgs: new object[] { fakeLaunchDates });
                 };
 
                 InitializeDataForExperienceSpace(p_userRegion, p_masterPortfolioVO, true, callbackFinish);

@@ -39,7 +39,7 @@ namespace Beltato
                 // Unlocks gestures and card input by default. Subclasses then narrow them down
                 // with SetAllInputs.
                 _view.SetMainCardGestureLocked(false);
-                _view.SetMainCardInputs(p_cardInput: true);
+                _view.SetMainCardInputs(true);
             }
 
             /// <summary>

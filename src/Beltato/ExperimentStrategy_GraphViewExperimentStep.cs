@@ -88,7 +88,7 @@ namespace Beltato
                     // card data.
                     SaveUserPortfolioPerformance();
                     _canvas.onDoneButtonClick -= HandleDoneButton;
-                    HintManager.instance.HideAndDestroyAllHints(endAction: () =>
+                    HintManager.instance.HideAndDestroyAllHints(p_callbackFinish: () =>
                     {
                         _canvas.Hide(false, () =>
                         {

@@ -2684,7 +2684,7 @@ namespace Beltato {
 		 /// scaling is applied. Otherwise they go to _dictPlayforwardZoomKeys, and when
 		 /// p_canDoScale is set the card tweens to the first key before p_callbackFinish runs.
 		 /// </summary>
-		 public void CreateZoomKeyStepsForPeriod(bool p_canDoScale,bool p_createKeysForSlider ,Action p_callbackFinish)
+		 public void CreateZoomKeyStepsForPeriod(bool p_canDoScale,bool p_createKeysForSlider ,Action p_callbackFinish = null)
 		{
 				// Despite the p_ prefix this is a local; it is assigned to one of the two key
 				// fields at the end.
@@ -3882,7 +3882,7 @@ namespace Beltato {
 				() => { StartCircularTransitionToSandbox(p_fingerDownEvent, p_callbackFinish); });
 		}
 
-		public void CancelCircularTransitionToSandbox(Action p_callbackFinish) {
+		public void CancelCircularTransitionToSandbox(Action p_callbackFinish = null) {
 			CancelAttemptToCircularTransitionToSandbox(p_callbackFinish);
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Albeza;
 using Albeza.TweenService;
 using Beltato.Optimization.Render;
 using Beltato.Static.Popup;

@@ -1505,7 +1505,7 @@ public class HintManager : MonoBehaviour
     /// A hint still in its delay (HIDDEN) is destroyed without animation. Otherwise all timers and
     /// tweens are stopped before the transition starts.
     /// </summary>
-    public void HideTargetHint(string p_hintID, HintTransitionType p_hintTransitionType)
+    public void HideTargetHint(string p_hintID, HintTransitionType p_hintTransitionType = HintTransitionType.NONE)
     {
         AlbezaDebug.Log(DebugTagType.HINT, "Hide Hint [" + p_hintID + " | " + p_hintTransitionType + "]");
         

@@ -6,17 +6,7 @@ using Albeza;
 using Albeza.TweenService;
 using TMPro;
 using UnityEngine.UI;
-using Albeza.Data;
-using Albeza.Utils;
-using Albeza.Achievement;
-using Albeza.Achievement.Internal;
-using Albeza.DeepLink;
-using Albeza.Minigame;
-using Albeza.Tournament;
-using Albeza.Tournament.Internal;
 using Beltato.Optimization.Render;
-using Albeza.Storage;
-using Albeza.Communication.Internal;
 
 namespace Beltato
 {

@@ -1588,8 +1588,7 @@ namespace Beltato
 					{
 						HandlePlayforwardFinished();
 					},
-					() => { HandlePlayforwardFinishArrange(); },
-					ignoreSeen: true
+					() => { HandlePlayforwardFinishArrange(); }
 				);
 
 				_frontView.onPeriodSliderStartDragging += HandleOnPeriodSliderStartDragging;
@@ -1676,8 +1675,7 @@ namespace Beltato
 							() =>
 							{
 								HandlePlayforwardFinishArrange();
-							},
-							ignoreSeen: true);
+							});
 					}
 				}, false);
 			}
@@ -2410,7 +2408,7 @@ namespace Beltato
 						this._introModuleStrategy.SetRebasingToZeroHintAsSeen(true);
 						HintManager.instance.HideTargetHint("EXPLANATION_REBASING_0", HintManager.HintTransitionType.NONE);
 					}
-				}, ignoreSeen: true);
+				});
 			}
 
 			public override void Finish()

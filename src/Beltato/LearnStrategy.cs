@@ -5,7 +5,6 @@ using System.Linq;
 using Beltato.Backend.VO;
 using static Beltato.BusinessObject;
 using UnityEngine;
-using Beltato.Backend.Analytics;
 using Beltato.Backend;
 using static Beltato.Strategy;
 
@@ -533,7 +532,7 @@ namespace Beltato
                 }
                 else
                 {
-                    _frontView.EnablePeriodSliderBarInputs();
+                    _frontView.EnablePeriodSliderBarInputs(true);
                 }
             }
 
@@ -660,7 +659,7 @@ namespace Beltato
             protected override void HandleOnPeriodSliderStopDragging(float p_step, TimePeriodType p_timePeriodType)
             {
                 base.HandleOnPeriodSliderStopDragging(p_step, p_timePeriodType);
-                _frontView.EnablePeriodSliderBarInputs();
+                _frontView.EnablePeriodSliderBarInputs(true);
 
                 // Playback ends when the card reaches the analysis end date, and only then does
                 // the step move on to waiting for the sandbox.
@@ -805,8 +804,8 @@ namespace Beltato
 
                 _frontViewCanvas.SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
                 _frontViewCanvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.DISABLED);
-                _frontView.EnableToggleButtonsInputs();
-                _frontView.EnablePeriodSliderBarInputs();
+                _frontView.EnableToggleButtonsInputs(true);
+                _frontView.EnablePeriodSliderBarInputs(true);
                 _frontView.EnableRulersBenchmarkMarkers();
                 HintManager.instance.ShowNewInstructionHint("ANALYSIS_END", 624f);
             }
@@ -820,7 +819,7 @@ namespace Beltato
 
             protected virtual void HandleOnStrategyFinishCloseInfoCard(InfoCard.InfoCardType p_infoCardType)
             {
-                _frontView.EnablePeriodSliderBarInputs();
+                _frontView.EnablePeriodSliderBarInputs(true);
             }
 
             protected virtual void HandleOnStrategyHoldFingerOnMainCard(Card p_card, FingerDownEvent p_fingerDownEvent)
@@ -988,7 +987,7 @@ namespace Beltato
 
             protected virtual void OnShowDoneButton()
             {
-                _graphView.EnableInputs();
+                _graphView.EnableInputs(true);
 
                 var hudCanvas = _graphView.canvas as GraphViewCanvas;
                 _strategy.onFinishStrategy?.Invoke(true);

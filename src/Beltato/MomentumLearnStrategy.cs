@@ -490,11 +490,11 @@ namespace Beltato
 						// from the strategy's flag when it closes.
 						_frontView.EnableInputs(false);
 						InstructionsPopup.Instance.Show(
-							options: new InstructionPopupOpenOptions(
-								strategyTypeName: StrategyType.MOMENTUM,
-								strategyTypeDifficulty: _momentumLearnStrategy._currentLevel
+							p_openOptions: new InstructionPopupOpenOptions(
+								p_strategyType: StrategyType.MOMENTUM,
+								p_level: _momentumLearnStrategy._currentLevel
 							), 
-							callback: () =>
+							p_callbackFinish: () =>
 							{
 								_frontView.EnableInputs(_strategy.inputsEnabled);
 

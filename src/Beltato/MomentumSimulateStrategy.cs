@@ -1,6 +1,5 @@
 namespace Beltato
 {
-    using Beltato.Static.Message;
     using Beltato.Static.Popup;
     using System;
     using System.Collections.Generic;

@@ -4,8 +4,6 @@ using UnityEngine;
 using Beltato.Static;
 using Beltato.Static.Popup;
 using Albeza;
-using Beltato.External.LivsT;
-using Beltato.External;
 
 namespace Beltato {
 

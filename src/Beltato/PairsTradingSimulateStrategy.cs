@@ -1,4 +1,3 @@
-using Beltato.Static.Analytics;
 using UnityEngine;
 using System.Collections.Generic;
 using Beltato.Static.Popup;

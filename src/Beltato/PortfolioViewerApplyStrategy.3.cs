@@ -58,8 +58,8 @@ namespace Beltato
 
                 CompetitionHUDManager.TimeRangeType minorTimeRange =
                     _portfolioViewerApplyStrategy.GetMinorTimeRangeForDate(
-                        cardDate: cardDate,
-                        latestEnvironmentDate: _frontView.GetMainCard().GetTimePeriodData().currentPeriod.endDate);
+                        cardDate,
+                        _frontView.GetMainCard().GetTimePeriodData().currentPeriod.endDate);
 
                 // Changing portfolio level needs the card date on or after the portfolio's
                 // creation date, and the period end strictly after it. For example, a portfolio
@@ -286,10 +286,10 @@ namespace Beltato
 
                         _portfolioViewerApplyStrategy.RequestPageDataForPage
                         (
-                            card: mainCard,
-                            dictTimePeriods: _frontView.GetTimePeriodsDictionary(),
-                            pageIndex: mainCard.GetPageIndex(),
-                            onSuccess: () =>
+                            p_card: mainCard,
+                            p_dictTimePeriods: _frontView.GetTimePeriodsDictionary(),
+                            p_page: mainCard.GetPageIndex(),
+                            p_callbackSuccess: () =>
                             {
                                 // The current index changes only on success. After a failure it
                                 // still points at the last loaded page, so sliding back to that
@@ -312,7 +312,7 @@ namespace Beltato
                                 // loaded.
                                 _portfolioViewerApplyStrategy._onFinishDownloadDataForDate?.Invoke(true);
                             },
-                            onFailure: () =>
+                            p_callbackFailure: () =>
                             {
 
                                 _portfolioViewerApplyStrategy._isDownloadingDataForDate = false;
@@ -377,14 +377,7 @@ namespace Beltato
                     {
                         _frontView.onFinishedCloseInfoCard -= __handleCloseCurrentInfoCard;
                         
-                        InfoCardTypeHelpers.CompeteFeatureData __data = new InfoCardTypeHelpers.CompeteFeatureData(__competeFeature.Value, 0);
-
-                        _frontView.OpenInfoCard(
-                        infoCardType: InfoCard.InfoCardType.COMPETE_FEATURE_INFO,
-                        listParam: InfoCardRepresentation.GetInfoCardArgumentsByType(InfoCard.InfoCardType.COMPETE_FEATURE_INFO, this),
-                        p_valueStrings: new string[] { SerializationHelpers.ConvertToBase64<InfoCardTypeHelpers.CompeteFeatureData>(__data) },
-                        anchoredPosition: null,
-                        showDesignGuides: false);
+                        _frontView.OpenCompetePortfolioCreationInfoCard(p_strategyType);
                     }
 
                     if (_frontView.GetCurrentInfoCardType() != InfoCard.InfoCardType.NONE)
@@ -405,7 +398,7 @@ namespace Beltato
                     {
                         _frontView.onFinishedCloseInfoCard -= __handleCloseCurrentInfoCard;
 
-                        _frontView.OpenPreGenericUseFeatureInfoCard(p_strategyType);
+                        _frontView.ShowCompetePurchaseStrategyPopup(p_strategyType, __competeFeature.Value);
                     }
 
                     // No open-card check is made here. The handler relies on CloseInfoCard raising
@@ -480,7 +473,7 @@ namespace Beltato
                     _frontView.GetTimePeriodsDictionary(),
                     __startDate,
                     __endDate,
-                    onSuccess: () =>
+                    p_callbackSuccess: () =>
                     {
                         _frontView.UpdatePortfolioInceptionCurrentStep(_frontView.GetMainCardPlayedSteps());
                         _frontView.UpdatePeriodSliderPeriodAndStep();
@@ -504,7 +497,7 @@ namespace Beltato
                             }
                         });
                     },
-                    onFailure: () =>
+                    p_callbackFailure: () =>
                     {
 
                         // On failure the card is not rescaled and swipe is not re-attached.
@@ -591,9 +584,9 @@ namespace Beltato
 
                 BeltatoBackend.instance.CompeteManager.ClosePortfolio
                 (
-                    portfolioId: p_portfolioID,
-                    p_endDate: _frontView.GetMainCard().GetCardDate(),
-                    listener: (p_src, p_args) =>
+                    p_portfolioID,
+                    _frontView.GetMainCard().GetCardDate(),
+                    (p_src, p_args) =>
                     {
                         if (p_args.IsSuccess)
                         {

@@ -36,7 +36,7 @@ namespace Beltato
                                                                                                 // before the hold began.
                                                                                                 PortfolioSerializedData serializedData = ((Portfolio)_frontView.GetMainCard().GetActivePortfolioObject()).GetPortfolioData();
                                                                                                 Card mainCard = _frontView.GetMainCard();
-                                                                                                Dictionary<DateTime, double> dictInitialPortfolioCash = mainCard.GetTimePeriodData().dictListEnvironmentDates[mainCard.GetAnalysisFrequency()];
+                                                                                                List<DateTime> dictInitialPortfolioCash = mainCard.GetTimePeriodData().dictListEnvironmentDates[mainCard.GetAnalysisFrequency()];
                                                                                                 // Past dates are checked before the traded flag, so
                                                                                                 // a traded portfolio viewed on an earlier date shows
                                                                                                 // the historical-data popup, not the already-traded

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
+using Beltato.Backend.Connector.ResponseObject;
 using UnityEngine;
 using static Beltato.View;
 
@@ -498,7 +499,7 @@ namespace Beltato
                         // The hold handler is added only after the axis change has finished, so
                         // the user cannot hold a finger to go to the front view before the card is
                         // ready.
-                        _sandboxView.onHoldFingerOnMainCard += HandleHoldFingerToFrontView;
+                        _sandboxView.onHoldFingerOnMainCard += HoldFingerToFrontView;
                         _sandboxView.EnableInputs(p_strategy.inputsEnabled);
                     });
                 };
@@ -533,7 +534,7 @@ namespace Beltato
             public override void Finish()
             {
                 _strategy._genericCanvas.ActivateSwitchFormButton(false);
-                _sandboxView.onHoldFingerOnMainCard -= HandleHoldFingerToFrontView;
+                _sandboxView.onHoldFingerOnMainCard -= HoldFingerToFrontView;
             }
 
             private void HandleOnClickSwitchFormButton()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
@@ -61,7 +62,7 @@ namespace Beltato
                     Card.EquityGraphicComplementType __previousEquityGraphComplementState = p_card.GetEquityGraphicComplementState();
                     // Complement graphics are switched off during the transition and restored only
                     // on the failure path; on success the front view redraws them.
-                    p_card.ChangeEquityGraphicComplementState(Card.EquityGraphicComplementType.NONE); // Problem: Bug #PFPCB-612 -> "when you drag with the finger a leftover empty graphic points appear"
+                    p_card.ChangeEquityGraphicComplementState(Card.EquityGraphicComplementType.NONE, true); // Problem: Bug #PFPCB-612 -> "when you drag with the finger a leftover empty graphic points appear"
                     // Inputs stay off while the save is in flight, so the user cannot edit groups
                     // that are about to be replaced.
                     _sandboxView.EnableInputs(false);
@@ -147,7 +148,7 @@ namespace Beltato
                                                                                                          _strategy._genericCanvas.EnableSwitchFormButtonInputs(true);
 
                                                                                                          // Return state to normal
-                                                                                                         p_card.ChangeEquityGraphicComplementState(__previousEquityGraphComplementState);
+                                                                                                         p_card.ChangeEquityGraphicComplementState(__previousEquityGraphComplementState, true);
                                                                                                          p_card.UpdateCardObjectsRepresentation();
                                                                                                      }
                                                                                                  }));
@@ -433,7 +434,7 @@ namespace Beltato
                                                                                                                 // Activated local connectors are removed and
                                                                                                                 // replaced by the pairs the backend returns, so none
                                                                                                                 // appear twice.
-                                                                                                                List<EquityPairConnector> __listEquityPairConnectorsForCommitedPairs = new List<EquityPairConnector>((_sandboxView.GetCardConnectorListByType<EquityPairConnector>(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR).Filter(x => x.GetEquityPairConnectorSerializedData().pairActivated == true)));
+                                                                                                                List<EquityPairConnector> __listEquityPairConnectorsForCommitedPairs = new List<EquityPairConnector>((_sandboxView.GetCardListConnectorByType<EquityPairConnector>(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR).Where(x => x.GetEquityPairConnectorSerializedData().pairActivated == true)));
                                                                                                                 for(int i = 0; i < __listEquityPairConnectorsForCommitedPairs.Count; i++)
                                                                                                                 {
                                                                                                                     _sandboxView.GetMainCard().RemoveConnector(__listEquityPairConnectorsForCommitedPairs[i]);

@@ -10,6 +10,11 @@ namespace Beltato
     {
         private sealed partial class jw
         {
+            public ChangePortfolioLevelContext crc;
+            public CompetePaginationObject p_pageData;
+            public Predicate<Portfolio> crd;
+            public Action cre;
+
             internal void ApplyPortfolioPageData()
             {
                 FadeOutContext fadeOut = new FadeOutContext();
@@ -367,6 +372,38 @@ namespace Beltato
                 {
                     (crc.p_frontView.canvas as FrontViewCanvas).ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
                 }
+            }
+        }
+
+        /// <summary>
+        /// What AttemptToChangePortfolioLevel hands to the page data it applies; crb runs once the
+        /// card has taken the new page (cqx caches it).
+        /// </summary>
+        private sealed class ChangePortfolioLevelContext
+        {
+            public PortfolioViewerApplyStrategy cqw;
+            public FrontView p_frontView;
+            public string p_portfolioOrUserID;
+            public bool p_isPortfolioCreation;
+            public Card __mainCard;
+            public Portfolio __mainCardSelectedPortfolio;
+            public bool __setPeriodToOneYear;
+            public Action __callbackRequestFailed;
+            public Action cqx;
+            public Action crb;
+        }
+
+        /// <summary>
+        /// The cached predicate that finds the MASTER portfolio.
+        /// </summary>
+        private sealed class jj
+        {
+            public static readonly jj cps = new jj();
+            public static Predicate<Portfolio> cpy;
+
+            internal bool cqf(Portfolio x)
+            {
+                return x.GetPortfolioData().portfolioType == PortfolioType.MASTER;
             }
         }
 

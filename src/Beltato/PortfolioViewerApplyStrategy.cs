@@ -889,9 +889,18 @@ namespace Beltato
                 }
             };
 
+            // The page is first applied to the main card (jw); the success path above runs once
+            // that transition has finished.
+            var __changeLevelContext = new ChangePortfolioLevelContext { cqw = this, p_frontView = p_frontView, p_portfolioOrUserID = p_portfolioOrUserID, p_isPortfolioCreation = p_isPortfolioCreation, __mainCard = __mainCard, __mainCardSelectedPortfolio = __mainCardSelectedPortfolio, __setPeriodToOneYear = __setPeriodToOneYear, __callbackRequestFailed = __callbackRequestFailed };
+            Action<CompetePaginationObject> __callbackApplyPageData = (p_pageData) =>
+            {
+                __changeLevelContext.crb = () => __callbackGetPaginationSuccess(p_pageData);
+                new jw { crc = __changeLevelContext, p_pageData = p_pageData }.ApplyPortfolioPageData();
+            };
+
             // The change is requested with 10 dates per page, at the page that holds the current
             // card date, using the card's frequency.
-            BeltatoBackend.instance.CompeteManager.GetPagination(Beltato.Backend.Connector.RequestProcessType.USER_GET, CompeteConnector.TagType.COMPETE, p_portfolioOrUserID, __startPeriodDate, __endPeriodDate, __datesPerPage, __mainCard.GetTimePeriodData().GetPageIndexForDate(__mainCard.GetCardDate()), __mainCard.GetAnalysisFrequency(), __callbackGetPaginationSuccess, __callbackRequestFailed, false);
+            BeltatoBackend.instance.CompeteManager.GetPagination(Beltato.Backend.Connector.RequestProcessType.USER_GET, CompeteConnector.TagType.COMPETE, p_portfolioOrUserID, __startPeriodDate, __endPeriodDate, __datesPerPage, __mainCard.GetTimePeriodData().GetPageIndexForDate(__mainCard.GetCardDate()), __mainCard.GetAnalysisFrequency(), __callbackApplyPageData, __callbackRequestFailed, false);
         }
 
         private T CreateBusinessObjectCopy<T>(BusinessObject p_businessObject, Card p_card, bool p_removeFromCard = true) where T : BusinessObject

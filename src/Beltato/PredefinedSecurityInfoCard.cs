@@ -34,7 +34,7 @@ namespace Beltato
 			transform.position = __position;
 			EnableInfoCard(true);
 			SimplePredefinedSecurity __simpleEquity = _simpleCard.simpleSecurityFactory.SimpleSecurityFromSecurityType(_analysedSecurity.GetSecurityType());
-			__simpleEquity.AInitializePredefined(_analysedSecurity.GetSecurityData(), _analysedSecurity.GetShapeScale().x, false, _analysedSecurity.GetSecurityColor());
+			__simpleEquity.AInitializePredefined(_analysedPredefinedSecurity.GetPredefinedSecurityData(), _analysedSecurity.GetShapeScale().x, false, _analysedSecurity.GetSecurityColor());
 
 			__simpleEquity.SetShapeSize(_analysedSecurity.GetShapeScale());
 
@@ -162,7 +162,7 @@ namespace Beltato
 		/// </summary>
 		private void UpdateSymbolTextForAnalysedSecurity()
 		{
-			string _symbol = _analysedSecurity.GetSecurityData().displaySymbol;
+			string _symbol = _analysedPredefinedSecurity.GetPredefinedSecurityData().displaySymbol;
 			if (_symbol == null)
 			{
 				_symbol = "";

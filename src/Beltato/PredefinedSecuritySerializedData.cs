@@ -4,7 +4,6 @@ using UnityEngine;
 using Beltato.Backend.VO;
 using Beltato.Static;
 using Security = Beltato.Security;
-using Beltato.Backend.Services;
 
 namespace Beltato
 {

@@ -305,7 +305,7 @@ namespace Beltato
                 // The portfolio is created before the sub-portfolio link, because the link uses
                 // this portfolio's ID.
                 DataManager.instance.createPortfolio(strategyPortfolioVO);
-                DataManager.instance.createSubPortfolio(p_masterPortfolioVO.portfolioID, strategyPortfolioVO.portfolioID, strategyPortfolioVO.initialCash);
+                DataManager.instance.createSubPortfolio(p_masterPortfolioVO.portfolioID, strategyPortfolioVO.portfolioID, strategyPortfolioVO.initialCash, 100f);
             }
 
             return strategyPortfolioVO;
@@ -729,7 +729,7 @@ namespace Beltato
                     if (_frontView.GetMainCard().GetBusinessObjectListByType<Position>(BusinessObject.BusinessObjectType.POSITION).Count == 0)
                     {
                         _frontView.onFinishedCloseInfoCard -= HandleCloseInfoCard;
-                        _frontView.GetMainCard().ScaleCardToShowAllBusinessObjects(true, 1, Ease.EaseType.LINEAR, delegate
+                        _frontView.GetMainCard().ScaleCardToShowAllBusinessObjects(true, 1, EaseType.LINEAR, delegate
                         {
                             // The null check makes the hint setup run only the first time. Later
                             // scale callbacks reuse the stored portfolio.
@@ -751,7 +751,7 @@ namespace Beltato
 									_portfolio.ShowResultHintPortfolio(showResultLeft);
                                 });
 
-								_frontView.EnablePeriodSliderBarInputs(false, useHalfLineColor: true);
+								_frontView.EnablePeriodSliderBarInputs(false, true);
 
 								
                                 // The tap handler is removed before it is added, so it stays
@@ -768,11 +768,11 @@ namespace Beltato
                         // locks it.
                         if (_initialPositionCount == _frontView.GetMainCard().GetBusinessObjectListByType<Position>(BusinessObject.BusinessObjectType.POSITION).Count)
                         {
-                            _frontView.EnablePeriodSliderBarInputs(true, useHalfLineColor: true);
+                            _frontView.EnablePeriodSliderBarInputs(true, true);
                         }
                         else
                         {
-                            _frontView.EnablePeriodSliderBarInputs(false, useHalfLineColor: true);
+                            _frontView.EnablePeriodSliderBarInputs(false, true);
                         }
                     }
                     
@@ -784,7 +784,7 @@ namespace Beltato
             {
                 base.HandleTapBusinessObjectWithTransactions(p_businessObject);
 
-                _frontView.EnablePeriodSliderBarInputs(false, useHalfLineColor: true);
+                _frontView.EnablePeriodSliderBarInputs(false, true);
                 // While positions are open, a tap opens the normal info card with transactions.
                 if (_frontView.GetMainCard().GetBusinessObjectListByType<Position>(BusinessObject.BusinessObjectType.POSITION).Count > 0)
                 {
@@ -904,7 +904,7 @@ namespace Beltato
             }
             protected virtual void HandleOnStrategyTapMainCardBusinessObjectWithoutTransations(BusinessObject p_businessObject)
             {
-                _frontView.EnablePeriodSliderBarInputs(false, useHalfLineColor: true);
+                _frontView.EnablePeriodSliderBarInputs(false, true);
                 OpenInfoCardForBusinessObject(p_businessObject, false);
             }
 
@@ -981,7 +981,7 @@ namespace Beltato
 
                 // When the card holds a security group, the stacked tile shows a restriction
                 // trigger that opens the group popup.
-                if (_frontView.GetCardData(useListenerData: true).GetListBusinessObjectDataForType<SecuritySerializedData>(BusinessObject.BusinessObjectType.SECURITY).Find(x => x.securityType == Security.SecurityType.SECURITY_GROUP) != null)
+                if (_frontView.GetCardData(true).GetListBusinessObjectDataForType<SecuritySerializedData>(BusinessObject.BusinessObjectType.SECURITY).Find(x => x.securityType == Security.SecurityType.SECURITY_GROUP) != null)
 				{
                     
                     StackedTileForm __stackedTileForm = _frontView.GetMainCard().GetCurrentFormData() as StackedTileForm;
@@ -993,7 +993,7 @@ namespace Beltato
                         __stackedTileForm.DeactivateRestrictionTrigger();
                         _strategy.OpenRestrictionPopup
                         (
-                            Popup.AskType.STRATEGY_HAS_GROUPS,
+                            Static.Popup.AskType.STRATEGY_HAS_GROUPS,
                             () =>
                             {
                                 __stackedTileForm.ActivateRestrictionTrigger();
@@ -1046,7 +1046,7 @@ namespace Beltato
                     _frontView.GetMainCard().ChangeForm(_previousFormType, callback);
                 }
                 _frontView.SetCardToAnalysisEndDate();
-                _frontView.EnablePeriodSliderBarInputs(false, useHalfLineColor: true);
+                _frontView.EnablePeriodSliderBarInputs(false, true);
             }
 
             protected override void HandleOnStrategyCloseSecurityInfoCard(InfoCard.InfoCardType p_type)
@@ -1128,11 +1128,11 @@ namespace Beltato
 
                 // The slider is locked until the playforward has stopped, and then unlocked in the
                 // callback.
-                _frontView.EnablePeriodSliderBarInputs(isEnabled: false, useHalfLineColor: true);
+                _frontView.EnablePeriodSliderBarInputs(false, true);
 
                 _frontView.StopPlayforward(() =>
                 {
-                    _frontView.EnablePeriodSliderBarInputs(isEnabled: true, useHalfLineColor: true);
+                    _frontView.EnablePeriodSliderBarInputs(true, true);
                     DateTime analysisEndDate = _frontView.GetTimePeriodsDictionary()[TimePeriodType.ANALYSIS].currentPeriod.endDate;
                     DateTime cardMainCardData = _frontView.GetMainCard().GetCardDate();
                     // When playback stops on the analysis end date, the step changes. Any other
@@ -1142,13 +1142,13 @@ namespace Beltato
                         _frontView.StopPlayforward(() =>
                         {
                             StepFrontViewAttemptToStartPlayForwardChangeStep();
-                        }, ignoredDelayToStopPlayForward: false);
+                        });
                     }
                     else
                     {
                         AttemptToStartPlayforward();
                     }
-                }, ignoredDelayToStopPlayForward: false);
+                });
 
             }
         }
@@ -1188,7 +1188,7 @@ namespace Beltato
                             __stackedTileForm.DeactivateRestrictionTrigger();
                             _strategy.OpenRestrictionPopup
                             (
-                                Popup.AskType.STRATEGY_HAS_GROUPS,
+                                Static.Popup.AskType.STRATEGY_HAS_GROUPS,
                                 () =>
                                 {
                                     __stackedTileForm.ActivateRestrictionTrigger();

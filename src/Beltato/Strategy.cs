@@ -2111,7 +2111,7 @@ namespace Beltato
 			}
         }
 
-		protected internal void OpenRestrictionPopup(Static.Popup.AskType p_askPopupType, System.Action p_callbackOk, System.Action p_callbackNo, bool p_showButtonNO = true)
+		protected internal void OpenRestrictionPopup(Static.Popup.AskType p_askPopupType, System.Action p_callbackOk = null, System.Action p_callbackNo = null, bool p_showButtonNO = true)
 		{
 			// The popup's OK callback reuses the view captured here, so colliders are restored on
 			// the same view even if the current view has changed meanwhile.

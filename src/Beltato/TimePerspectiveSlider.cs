@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Albeza;
 using Albeza.TweenService;
 using EventTriggerType = UnityEngine.EventSystems.EventTriggerType;
 

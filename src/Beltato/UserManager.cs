@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using static Beltato.Backend.BeltatoModel;
 using Beltato.Backend.Connector;
-using com.beltato.mobile;
 
 namespace Beltato
 {
@@ -21,7 +20,7 @@ namespace Beltato
 
         public UserProfileVO User => Beltato.Backend.BeltatoModel.User.GetCachedUser();
         
-        public void AddUserPerformance(UserPerformanceVO p_userPerformanceVO, List<PortfolioVO.PortfolioRiskReturn> p_listPortfolioRiskReturn, Action p_callbackFinish)
+        public void AddUserPerformance(UserPerformanceVO p_userPerformanceVO, List<PortfolioVO.PortfolioRiskReturn> p_listPortfolioRiskReturn, Action p_callbackFinish = null)
         {
             Beltato.Backend.BeltatoModel.User.AddUserPerformance(p_userPerformanceVO, p_listPortfolioRiskReturn, p_callbackFinish);
         }

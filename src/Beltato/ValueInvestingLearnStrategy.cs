@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Albeza;
 using Beltato.Static.Popup;
-using Beltato.Static.Analytics;
-using Beltato.Static.Data;
-using Beltato.Static.Backend;
 
 namespace Beltato
 {

@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Beltato.Hub
 {
 	/// <summary>
-	/// Collects skin receivers under the configured roots. Initialize must run before any service
-	/// applies a mode, or skinReceivers is null.
+	/// Collects skin receivers under the configured roots, on Awake, before any service applies a
+	/// mode.
 	/// </summary>
 	public abstract class ModeSkinSchemeProvider<TSchemeID, TSkinType> : MonoBehaviour, IModeSkinSchemeProvider<TSchemeID, TSkinType>
     {
@@ -17,6 +17,11 @@ namespace Beltato.Hub
 
         public IModeSkinScheme<TSchemeID, TSkinType>[] skinSchemes => _skinSchemes;
         public ISkinReceiver<TSchemeID, TSkinType>[] skinReceivers { get; private set; }
+
+        private void Awake()
+        {
+            Initialize();
+        }
 
         public void Initialize()
         {

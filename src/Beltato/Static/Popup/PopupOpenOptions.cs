@@ -85,7 +85,7 @@ namespace Beltato.Static.Popup
         public AskType AskType { get; private set; }
         public System.Action CallbackClickNO { get; private set; }
 
-        public AskPopupOpenOptions(AskType p_askType, System.Action p_callbackNO)
+        public AskPopupOpenOptions(AskType p_askType, System.Action p_callbackNO = null)
         {
             AskType = p_askType;
             CallbackClickNO = p_callbackNO;
