@@ -40,7 +40,7 @@ public class BeltatoLogoCanvas : MonoBehaviour
     /// Holds for the given number of frames, then fades alpha from 1 to 0, hides the overlay and
     /// invokes the callback, which may be null.
     /// </summary>
-    public void             FadeOutBeltatoLogo(int p_holdFramesDuration, float p_fadeOutDuration, Action p_callback)
+    public void             FadeOutBeltatoLogo(int p_holdFramesDuration, float p_fadeOutDuration, Action p_callback = null)
     {
         Timer.WaitFrames(p_holdFramesDuration, delegate()
         {

@@ -97,7 +97,7 @@ public static class ExtensionMethods
     /// Same as the TextMesh overload, but the first p_startIndex characters are treated as already
     /// typed and the animation spans only the rest.
     /// </summary>
-    public static int TypeTextByTotalDuration(this Text p_text, int p_startIndex, float p_duration, Action p_callbackFinish)
+    public static int TypeTextByTotalDuration(this Text p_text, int p_startIndex, float p_duration, Action p_callbackFinish = null)
     {        
         string __text = p_text.text;
 
@@ -271,6 +271,11 @@ public static class ExtensionMethods
         return width;
     }
 
+    public static int xRoundToInt(this float p_value)
+    {
+        return Mathf.RoundToInt(p_value);
+    }
+
     public static byte[] ConvertToByte(this string p_source)
     {
         return System.Text.Encoding.UTF8.GetBytes(p_source);
@@ -288,7 +293,7 @@ public static class ExtensionMethods
     /// <summary>
     /// Unknown or already finished keys are ignored.
     /// </summary>
-    public static void StopTextTweenNodule(int p_key)
+    public static void StopTextTweenNodule(this int p_key)
     {
         if (_dictTweenServices.ContainsKey(p_key))
         {

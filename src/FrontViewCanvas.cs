@@ -598,8 +598,8 @@ public class FrontViewCanvas : CanvasScreen
 	{
 		// Clears every other control so that only the unlock panel can be used while it is shown.
 		DeactivateCompetitionHUDState();
-		_toggleActivatePortfolio.Activate(BeltatoBackend.instance.CurrentMode, p_state: false);
-		_toggleActivateSecurity.Activate(BeltatoBackend.instance.CurrentMode, p_state: false);
+		_toggleActivatePortfolio.Activate(BeltatoBackend.instance.CurrentMode, false);
+		_toggleActivateSecurity.Activate(BeltatoBackend.instance.CurrentMode, false);
 		_buttonPlayback.gameObject.SetActive(false);
 		_timePeriodHUD.Deactivate();
 		_unlockStrategyPanel.Show(p_strategyType);

@@ -23,9 +23,10 @@ public abstract class LabExperimentBase : ILabExperiment
 
     public Beltato.Strategy.StrategyStep GetStepByType(Beltato.Strategy.StepType stepType)
     {
-        // The indexer throws KeyNotFoundException for a step type that was never registered; it
-        // never returns null for such a type.
-        return _dictSteps[stepType]?.Invoke();
+        // A step type the lab does not register gives null, so ExperimentStrategy.CreateStep
+        // falls back to the learn strategy's own step for it.
+        StrategyStepDelegate l_createStep;
+        return _dictSteps.TryGetValue(stepType, out l_createStep) ? l_createStep?.Invoke() : null;
     }
 
     public virtual void Clean()

@@ -79,7 +79,7 @@ public class PersistentStaticCanvas : MonoBehaviour, ILoadingIndicator {
 	/// The type passed here decides which stop routine StopLoadingIndicator runs later. A message
 	/// is shown only when it is not empty.
 	/// </summary>
-	public void StartLoadingIndicator(PersistentStaticCanvas.ActivityIndicatorType p_activityIndicatorType, bool p_withDarkBackground = false, float p_delayToShowMessage = 0f, string p_message = "", bool p_dotAnimation = false) {
+	public void StartLoadingIndicator(PersistentStaticCanvas.ActivityIndicatorType p_activityIndicatorType = PersistentStaticCanvas.ActivityIndicatorType.BELTATO, bool p_withDarkBackground = false, float p_delayToShowMessage = 0f, string p_message = "", bool p_dotAnimation = false) {
 		_indicatorType = p_activityIndicatorType;
 
 		if (_indicatorType == ActivityIndicatorType.BELTATO)

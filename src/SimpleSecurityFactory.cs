@@ -21,7 +21,7 @@ public class SimpleSecurityFactory : ISimpleSecurityFactory {
     public SimplePredefinedSecurity SimpleSecurityFromSecurityType(Security.SecurityType p_securityType) {
         PoolManager.PoolType? securityPoolType = PoolTypeFromSecurityType(p_securityType);
         if(securityPoolType != null) {
-            return _poolManager.Spawn((PoolManager.PoolType)securityPoolType, parent: null).GetComponent<SimplePredefinedSecurity>();
+            return _poolManager.Spawn((PoolManager.PoolType)securityPoolType, p_parent: null).GetComponent<SimplePredefinedSecurity>();
         }
         return null;
     }

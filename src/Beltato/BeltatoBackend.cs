@@ -1,10 +1,7 @@
 using Beltato.Backend.Internal;
 using UnityEngine;
-using Beltato.Data;
 using Beltato.Static.Popup;
-using Beltato.IAP;
 using System.Collections.Generic;
-using Beltato.IAP.Migration;
 using Beltato.InputHandling;
 using Beltato.Models;
 using Beltato.Backend.Connector;

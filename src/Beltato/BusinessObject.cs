@@ -465,7 +465,7 @@ namespace Beltato
             gameObject.name = p_name;
         }
 
-        public virtual void SetShapeSize(Vector3 p_shapeSize, bool p_updateColliders)
+        public virtual void SetShapeSize(Vector3 p_shapeSize, bool p_updateColliders = false)
         {
 
         }

@@ -1923,12 +1923,14 @@ namespace Beltato
 
         public void EnableStackedTileFormInput(bool p_isEnabled)
         {
-            _dictForms[FormType.STACKED_TILE].EnableAllFormInputs(p_isEnabled);
+            if (p_isEnabled) _dictForms[FormType.STACKED_TILE].EnableAllFormInputs();
+            else _dictForms[FormType.STACKED_TILE].DisableFormAllInputs();
         }
 
         public void EnableExpandTileFormInput(bool p_isEnabled)
         {
-            _dictForms[FormType.TABLE].EnableAllFormInputs(p_isEnabled);
+            if (p_isEnabled) _dictForms[FormType.TABLE].EnableAllFormInputs();
+            else _dictForms[FormType.TABLE].DisableFormAllInputs();
         }
 
         // Transitions
@@ -2247,7 +2249,7 @@ namespace Beltato
         /// again with the background currently showing reverses an unfinished reveal by shrinking
         /// the cut radius back to zero.
         /// </summary>
-        public void ChangeBackgroundWithCircularFade(CardBackgroundType p_backgroundType, Vector3 p_spotCenterPosition, System.Action p_finishCallback)
+        public void ChangeBackgroundWithCircularFade(CardBackgroundType p_backgroundType, Vector3 p_spotCenterPosition = default(Vector3), System.Action p_finishCallback = null)
         {
             Vector2 __textureOffset = _dictBackgroundStructs[_backgroundType].backgroundRenderer.material.mainTextureOffset;
             Vector2 __textureTiling = _dictBackgroundStructs[_backgroundType].backgroundRenderer.material.mainTextureScale;

@@ -467,7 +467,7 @@ namespace Beltato
             _mainCard.RemoveConnector(p_connector);
         }
         
-        public void ChangeCardBackgroundWithCircularFade(Card.CardBackgroundType p_cardBackgroundType, Vector3 p_centerPosition, System.Action p_callbackFinish)
+        public void ChangeCardBackgroundWithCircularFade(Card.CardBackgroundType p_cardBackgroundType, Vector3 p_centerPosition, System.Action p_callbackFinish = null)
         {
             _mainCard.ChangeBackgroundWithCircularFade(p_cardBackgroundType, p_centerPosition, p_callbackFinish);
         }

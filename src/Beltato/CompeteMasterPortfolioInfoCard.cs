@@ -445,8 +445,8 @@ namespace Beltato
 			                                                                        // before it is added, so this stays harmless.
 			                                                                        ActivateButtons();
 			                                                                    },
-			                                         loopType:TweenLoopType.NONE, 
-			                                         updateType:UpdateTimeType.UPDATE );
+			                                         p_tweenLoopType:TweenLoopType.NONE, 
+			                                         p_updateTimeType:UpdateTimeType.UPDATE );
 		}
 		
 		/// <summary>
@@ -524,8 +524,8 @@ namespace Beltato
 					                                                                  ClearPortfolioPreviewCard();
 				                                                                  }
 			                                                                    },
-			                                         loopType:TweenLoopType.NONE, 
-			                                         updateType:UpdateTimeType.UPDATE );
+			                                         p_tweenLoopType:TweenLoopType.NONE, 
+			                                         p_updateTimeType:UpdateTimeType.UPDATE );
 		}
 		
 		public override void SetAlpha( float p_alpha )

@@ -687,7 +687,7 @@ namespace Beltato {
 
 			switch (p_dragGesture.Phase) {
 				case ContinuousGesturePhase.Updated: {
-					InputHandler.TestForSwipe(p_dragGesture, p_swipeLeft: onLeftSwipeMainCard);
+					InputHandler.TestForSwipe(p_dragGesture, onLeftSwipeMainCard, null);
 					break;
 				}
 			}

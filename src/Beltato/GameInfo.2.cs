@@ -52,7 +52,7 @@ namespace Beltato
         /// </summary>
         public bool isInitialized;
 
-        public CompeteInfo(ContentType p_currentContentType, int p_contentID) : base(p_currentContentType, p_contentID)
+        public CompeteInfo(ContentType p_currentContentType, int p_contentID = 0) : base(p_currentContentType, p_contentID)
         {
         }
     }

@@ -129,7 +129,7 @@ namespace Beltato
         /// Mode and strategy are stored before the lookups below, which all index by the current
         /// pair; an unregistered pair throws KeyNotFoundException.
         /// </summary>
-        public void StartStrategy(ModeType p_modeType, StrategyType p_strategyType, int p_level = 0, bool p_inputsEnabled = true, Action p_callbackOnEnter = null, Action<bool> p_callbackOnFinish = null, Action p_callbackNextContent = null)
+        public void StartStrategy(ModeType p_modeType, StrategyType p_strategyType, int p_level = 0, bool p_inputsEnabled = true, Action p_callbackOnEnter = null, Action<bool> p_callbackOnFinish = null, Action p_callbackNextContent = null, bool p_animated = true, Action p_onStartStrategyFinish = null)
         {
             PersistentStaticCanvas.instance.StartLoadingIndicator(PersistentStaticCanvas.ActivityIndicatorType.BELTATO);
             
@@ -160,6 +160,7 @@ namespace Beltato
             _dictStrategies[_currentMode][_currentStrategy].onEnterStrategy   = () =>
             {
                 p_callbackOnEnter?.Invoke();
+                p_onStartStrategyFinish?.Invoke();
             };
             _dictStrategies[_currentMode][_currentStrategy].onFinishStrategy  = (bool p_completed) =>
             {
@@ -168,14 +169,14 @@ namespace Beltato
             _dictStrategies[_currentMode][_currentStrategy].onNextContent     = p_callbackNextContent;
             if (_currentMode == ModeType.COMPETE && _currentStrategy == StrategyType.PORTFOLIO_VIEWER)
             {
-                ((_dictStrategies[_currentMode][_currentStrategy] as PortfolioViewerApplyStrategy).onStartChangePortfolioLevel  = () =>
+                (_dictStrategies[_currentMode][_currentStrategy] as PortfolioViewerApplyStrategy).onStartChangePortfolioLevel  = () =>
                 {
                     onCompeteStartChangePortfolioLevel?.Invoke();
-                });
-                ((_dictStrategies[_currentMode][_currentStrategy] as PortfolioViewerApplyStrategy).onFinishChangePortfolioLevel = () =>
+                };
+                (_dictStrategies[_currentMode][_currentStrategy] as PortfolioViewerApplyStrategy).onFinishChangePortfolioLevel = () =>
                 {
                     onCompeteFinishChangePortfolioLevel?.Invoke();
-                });
+                };
             }
 
             // Callbacks must be wired before Activate in case the strategy raises them while

@@ -9,7 +9,6 @@ using System;
 using Beltato.Optimization.Render;
 using Albeza.Utilities;
 using Beltato.Backend;
-using UO.Beltato.UI.Web;
 using Beltato.Backend.Connector.External;
 using Beltato.Hub;
 using Beltato.Static.Popup;

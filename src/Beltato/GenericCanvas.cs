@@ -40,6 +40,14 @@ namespace Beltato {
 		[Header("Lab Experiment Title")]
 		[SerializeField]
 		private Text _textLabExperimentTitle;
+
+		[Header("Portfolio Creation")]
+		public Image portfolioCreationExitImage;
+		public Image portfolioCreationExitBackgroundImage;
+		public Image portfolioCreationConfirmImage;
+		public Image portfolioCreationConfirmBackgroundImage;
+		public Image portfolioCreationOuterGlow;
+		public FeedbackAnimator feedbackAnimatorReporting;
 		#endregion
 
 		/// <summary>

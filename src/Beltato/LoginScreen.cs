@@ -124,10 +124,10 @@ namespace Beltato
 
                 if (p_smoothTransition)
                 {
-                    RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(0, 1, 0.35f, scale: (float p_value) =>
+                    RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(0, 1, 0.35f, EaseType.LINEAR, p_callbackUpdate: (float p_value) =>
                     {
                         p_canvasGroup.alpha = p_value;
-                    }, end: () =>
+                    }, p_callbackFinish: () =>
                     {
                         p_canvasGroup.interactable = true;
                     });
@@ -152,10 +152,10 @@ namespace Beltato
 
                 if (p_smoothTransition)
                 {
-                    RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(1, 0, 0.35f, scale: (float p_value) =>
+                    RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(1, 0, 0.35f, EaseType.LINEAR, p_callbackUpdate: (float p_value) =>
                     {
                         p_canvasGroup.alpha = p_value;
-                    }, end: () =>
+                    }, p_callbackFinish: () =>
                     {
                         p_canvasGroup.gameObject.SetActive(false);
                     });
@@ -178,7 +178,7 @@ namespace Beltato
 
             if (p_smoothTransition)
             {
-                RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(p_canvasGroup.alpha, 1, (1 - p_canvasGroup.alpha) / 0.5f * 0.35f, scale: (float p_value) =>
+                RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(p_canvasGroup.alpha, 1, (1 - p_canvasGroup.alpha) / 0.5f * 0.35f, EaseType.LINEAR, p_callbackUpdate: (float p_value) =>
                 {
                     p_canvasGroup.alpha = p_value;
                 });
@@ -202,7 +202,7 @@ namespace Beltato
             {
                 _disableFieldsTweenService
                     .StartNewTween(p_canvasGroup.alpha, 0.5f, (0.5f - p_canvasGroup.alpha) / -0.5f * 0.35f, 
-                        scale: p_value =>
+                        EaseType.LINEAR, p_callbackUpdate: p_value =>
                         {
                             // The tween can outlive the group, so the callback checks the group is
                             // still there before writing to it.

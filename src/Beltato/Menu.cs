@@ -87,7 +87,7 @@ namespace Beltato {
 		/// Input stays off until the slide-in finishes, so taps during the tween are ignored. The
 		/// tab is set before the animation, so colours are already correct while it slides.
 		/// </summary>
-		public void Show (ModeType p_selectedModeType, bool p_immediately, Action p_callbackFinish) {
+		public void Show (ModeType p_selectedModeType, bool p_immediately, Action p_callbackFinish = null) {
 			gameObject.SetActive(true);
 			EnableInputs(false);
 			IsShowing = true;

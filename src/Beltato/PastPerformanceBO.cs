@@ -57,7 +57,7 @@ namespace Beltato
         /// <summary>
         /// Scales our shape to the desired size.
         /// </summary>
-        public override void SetShapeSize(Vector3 p_shapeSize, bool p_updateColliders)
+        public override void SetShapeSize(Vector3 p_shapeSize, bool p_updateColliders = false)
         {
             shapeRenderer.transform.localScale = p_shapeSize;
         }

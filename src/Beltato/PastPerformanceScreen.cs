@@ -151,10 +151,10 @@ namespace Beltato
 
             _simpleView.Initialize(
                 p_listSimpleBO: _listPastPerformanceBO,
-                p_positionSelectorScale: new Vector2(0, 0.1f),
-                p_positionSpatialViewPosition: new Vector2(0, 0.1f),
-                p_axisXValueType: Card.AxisValueType.RISK,
-                p_axisYValueType: Card.AxisValueType.RETURN
+                p_cardOffsetLeftTop: new Vector2(0, 0.1f),
+                p_cardOffsetRightBottom: new Vector2(0, 0.1f),
+                p_xAxisValueType: Card.AxisValueType.RISK,
+                p_yAxisValueType: Card.AxisValueType.RETURN
             );
 
             ListenSimpleViewEvents();

@@ -590,8 +590,8 @@ namespace Beltato
             // grid inputs are left alone during portfolio creation.
             Action<bool> __enableInputsForAnimation = (p_state) =>
             {
-                (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).ChangeAnimationState(!p_state);
-                (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).GetCardGestures().SetGesturesEnabled(p_state);
+                (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).SetMainCardGestureLocked(!p_state);
+                (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).SetMainCardInputs(p_state);
 
                 if (!p_isPortfolioCreation)
                 {
@@ -687,11 +687,11 @@ namespace Beltato
                 // FUTURE_BASIS_ARBITRAGE strategy is marked selected.
                 if (p_portfolioOrUserID != DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO)
                 {
-                    foreach (var __childPortfolio in __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO))
+                    foreach (var __childPortfolio in __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO))
                     {
                         if (__childPortfolio.investmentStrategy == StrategyType.FUTURE_BASIS_ARBITRAGE && __childPortfolio.portfolioType == PortfolioType.STRATEGY_SUB)
                         {
-                            __childPortfolio.SetPortfolioState(Portfolio.PortfolioState.SELECTED);
+                            __childPortfolio.currentState = Portfolio.PortfolioState.SELECTED;
                             break;
                         } 
                     }
@@ -702,15 +702,15 @@ namespace Beltato
                 if (p_portfolioOrUserID == DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO && __mainCardSelectedPortfolio != null && freeformPortfolioPageList != null && freeformPortfolioPageList.Count > 0)
                 {
                     var masterPortfolio = p_pageRequestData.listPortfolioPageData.Find(p => p.portfolioType == PortfolioType.MASTER);
-                    var masterPortfolioInList = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(select => select.id == masterPortfolio.portfolioID);
+                    var masterPortfolioInList = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(select => select.id == masterPortfolio.portfolioID);
                     if (masterPortfolioInList.isSelected)
                     {
                         foreach (var freeformPortfolioPage in freeformPortfolioPageList)
                         {
-                            var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.parentPortfolioID == masterPortfolio.portfolioID && p.creationDate == freeformPortfolioPage.inceptionDate && p.portfolioState == freeformPortfolioPage.portfolioState);
+                            var __childPortfolio = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.parentPortfolioID == masterPortfolio.portfolioID && p.creationDate == freeformPortfolioPage.inceptionDate && p.currentState == freeformPortfolioPage.portfolioState);
                             if (__childPortfolio != null)
                             {
-                                __childPortfolio.SetPortfolioState(Portfolio.PortfolioState.SELECTED);
+                                __childPortfolio.currentState = Portfolio.PortfolioState.SELECTED;
                                 break;
                             }
                         }
@@ -720,17 +720,17 @@ namespace Beltato
 
                 foreach (var portfolioPageData in freeformPortfolioPageList)
                 {
-                    var __childPortfolio = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == portfolioPageData.portfolioID);
+                    var __childPortfolio = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == portfolioPageData.portfolioID);
 
                     // This only runs for free-form sub portfolios created on the current period's
                     // end date, or whose page covers a single date. Those have no history yet, so
                     // their snapshot equity has to be built locally.
-                    if (__childPortfolio != null && (__childPortfolio.creationDate == __mainCard.GetTimePeriodData().currentPeriod.endDate || portfolioPageData.startDate == portfolioPageData.endDate))
+                    if (__childPortfolio != null && (__childPortfolio.creationDate == __mainCard.GetTimePeriodData().currentPeriod.endDate || portfolioPageData.analysisStartDate == portfolioPageData.analysisEndDate))
                     {
                         DateTime __creationDate = __childPortfolio.creationDate;
-                        var investmentStrategy = __mainCard.GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == p_pageRequestData.listPortfolioPageData[0].portfolioID);
+                        var investmentStrategy = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == p_pageRequestData.listPortfolioPageData[0].portfolioID);
 
-                        var tradeDates = BeltatoBackend.instance.CompeteManager.competeTradeDates.GetListTradeDatesForFrequency(AnalysisFrequencyType.DAILY);
+                        var tradeDates = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.DAILY];
                         var dateRange = tradeDates.FindAll(p => p <= __creationDate);
                         dateRange.Reverse();
                         // Walks back to the trade date just before the child's creation date. The
@@ -740,14 +740,14 @@ namespace Beltato
                         // creation date. For example, with creation on the 10th and trade dates
                         // 8th, 9th and 10th, this yields the 9th.
                         __creationDate = dateRange[1];
-                        var dates = BeltatoBackend.instance.CompeteManager.competeTradeDates.GetListTradeDatesForFrequency(AnalysisFrequencyType.DAILY);
+                        var dates = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.DAILY];
                         // Number of daily steps between the strategy portfolio's creation and the
                         // day before the child's creation. It is taken through
                         // MathUtil.GetAbsolutePeriodValue on the two IndexOf results, so the order
                         // of the arguments does not set its sign. For example, indices 40 and 55
                         // give a span of 15 steps.
                         var competitionInCompletedTimeframeRange = MathUtil.GetAbsolutePeriodValue(dates.IndexOf(investmentStrategy.creationDate), dates.IndexOf(__creationDate));
-                        BeltatoBackend.instance.CompeteManager.competeTradeDates.GetListTradeDatesForFrequency(AnalysisFrequencyType.WEEKLY);
+                        BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.WEEKLY];
 
 
                         #region Setto cache
@@ -830,8 +830,8 @@ namespace Beltato
 
                     // The visible trade dates are limited to the daily dates inside the returned
                     // period, inclusive at both ends.
-                    var __avaliableSegments = BeltatoBackend.instance.CompeteManager.competeTradeDates.listTradeDatesByFrequency[AnalysisFrequencyType.DAILY].FindAll(x => x >= p_pageRequestData.startPeriodDate && x <= p_pageRequestData.endPeriodDate);
-                    var __segmentsForBatchRequest = BeltatoBackend.instance.CompeteManager.GetFrequenceCompetitionRange(p_frontView.GetCurrentCard().GetAnalysisFrequency(), p_frontView.cardSerializedData.timePeriodVO.currentPeriod.currentPage.endPageStep);
+                    var __avaliableSegments = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.DAILY].FindAll(x => x >= p_pageRequestData.startPeriodDate && x <= p_pageRequestData.endPeriodDate);
+                    var __segmentsForBatchRequest = BeltatoBackend.instance.CompeteManager.GetFrequenceCompetitionRange(p_frontView.GetCardAnalysisFrequency(), p_frontView.GetCardTimePeriodData().currentPeriod.currentPage.endPageStep);
 
                     BeltatoBackend.instance.CompeteManager.competeVisibleTradeDates = __avaliableSegments;
 

@@ -308,7 +308,7 @@ namespace Beltato
                 var __portfolioIDInt = 0;
                 
                 // A portfolio ID that is not numeric falls back to 1.
-                if (!int.TryParse(_mainCard.GetActivePortfolioObject().GetUniqueID(), out __portfolioIDInt))
+                if (!int.TryParse(((Portfolio)_mainCard.GetActivePortfolioObject()).GetUniqueID(), out __portfolioIDInt))
                 {
                     __portfolioIDInt = 1;
                 }

@@ -318,7 +318,7 @@ namespace Beltato
 		{
 			for (int i = 0; i < p_listBusinessObjectInstances.Count; i++)
 			{
-				Transform tBusinessObject = _mainCard.GetBusinessObjectByUniqueID(p_listBusinessObjectInstances[i].businessObjectType, p_listBusinessObjectInstances[i].GetUniqueID());
+				BusinessObject tBusinessObject = _mainCard.GetBusinessObjectByUniqueID(p_listBusinessObjectInstances[i].businessObjectType, p_listBusinessObjectInstances[i].GetUniqueID());
 				tBusinessObject.gameObject.SetActive(true);
 				tBusinessObject.transform.localScale = Vector3.one;
 			}

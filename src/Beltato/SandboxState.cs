@@ -146,7 +146,7 @@ namespace Beltato
         #endregion
 
         #region Protected methods
-        protected virtual void EnableMainCardInputEvents(bool p_enabled, bool p_lockGestures = false)
+        protected virtual void EnableMainCardInputEvents(bool p_enabled = true, bool p_lockGestures = false)
         {
             if (onRequestEnableMainCardInputs != null)
             {

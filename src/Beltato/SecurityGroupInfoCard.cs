@@ -122,7 +122,7 @@ using Albeza;
                 _listSimpleBusinessObject, 
                 cacheSecurityPositions,
                 cacheSecurityScales,
-                onDone: () =>
+                p_callbackFinish: () =>
                 {
                     this._listSimpleEquityPositionInsideInfoCard = new List<Vector3>();
                     // The copies' final positions are read a few frames after the move ends, which
@@ -139,7 +139,7 @@ using Albeza;
                         }
                     );
                 },
-                onUpdate: (p_value) =>
+                p_callbackOnTween: (p_value) =>
                 {
                     SetAlpha(p_value);
                     // The exit trigger receives the tween value scaled by ANIMATION_DURATION, not

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TweenService = Albeza.TweenService;
+using Beltato.Extensions.TextMesh3D;
 
 namespace Beltato
 {

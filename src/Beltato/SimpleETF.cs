@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Albeza;
-using XeUiFramework;
 
 namespace Beltato
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Albeza;
-using XeUiFramework;
 
 namespace Beltato
 {

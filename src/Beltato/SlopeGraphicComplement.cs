@@ -77,8 +77,8 @@ namespace Beltato
 				p_endValue: 1.0f,
 				p_duration: 0.4f,
 				p_easeType: EaseType.LINEAR, 
-				p_updateCallback: (float p_value) => SetAlpha(p_value),
-				p_completeCallback: null
+				p_callbackUpdate: (float p_value) => SetAlpha(p_value),
+				p_callbackFinish: null
 			);
 		}
 
@@ -89,8 +89,8 @@ namespace Beltato
 				p_endValue: 0.0f,
 				p_duration: 0.4f,
 				p_easeType: EaseType.LINEAR, 
-				p_updateCallback: (float p_value) => SetAlpha(p_value),
-				p_completeCallback: () =>
+				p_callbackUpdate: (float p_value) => SetAlpha(p_value),
+				p_callbackFinish: () =>
 				{
 					if (p_callbackHideGraphicComplement != null)
 						p_callbackHideGraphicComplement();

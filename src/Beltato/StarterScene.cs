@@ -1,14 +1,6 @@
 using UnityEngine;
 using System;
 using Albeza;
-using Albeza.IO;
-using Albeza.Parsing.JSON;
-using Albeza.Animation;
-using Albeza.Asset;
-using Albeza.Display;
-using Albeza.Web;
-using Albeza.Graphics;
-using Albeza.Accessibility;
 using Albeza.Utilities.Unity;
 using Beltato.Optimization.Render;
 

@@ -1637,7 +1637,7 @@ namespace Beltato
 			}
 		}
 
-		public virtual void EnableCurrentView(bool p_value)
+		public virtual void EnableCurrentView(bool p_value = true)
 		{
 			if (_currentView != View.ViewType.NONE)
 			{

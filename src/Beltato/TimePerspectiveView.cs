@@ -984,7 +984,7 @@ namespace Beltato
                 {
                     // Each merged daily card flies to the first weekly card whose date is on or
                     // after its own. That is its week as seen from the nearer end.
-                    Card __weeklyParent = __listWeeklyCards.Find(x => x.card.GetCardDate().Ticks >= __listCardsToDespawn[i].card.GetCardDate().Ticks).card;
+                    TimeCardData __weeklyParent = __listWeeklyCards.Find(x => x.card.GetCardDate().Ticks >= __listCardsToDespawn[i].card.GetCardDate().Ticks);
 
                     __dictDailyCardsWeeklyParent.Add(__listCardsToDespawn[i],  __weeklyParent);
                     __listDailyCardsStartPosition.Add(__listCardsToDespawn[i].card.transform.position);

@@ -29,7 +29,7 @@ namespace Beltato
         /// Builds a new record marked as not yet sent (sentToServer = 0) and stamped with local
         /// time, then hands it to the record overload below.
         /// </summary>
-        public void AddUserTOC(string p_userEmail, int p_tocID, TOCVO.TOCVOStateType p_completionState, Action p_callbackFinish)
+        public void AddUserTOC(string p_userEmail, int p_tocID, TOCVO.TOCVOStateType p_completionState, Action p_callbackFinish = null)
         {
             AddUserTOC(new UserTOCVO()
             {

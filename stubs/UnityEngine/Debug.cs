@@ -37,6 +37,21 @@ namespace UnityEngine
 			Console.Error.WriteLine("Error: " + message);
 		}
 
+		public static void Log(object message, Object context)
+		{
+			Log(message);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			LogWarning(message);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			LogError(message);
+		}
+
 		public static void LogException(Exception exception)
 		{
 			Console.Error.WriteLine("Exception: " + exception);

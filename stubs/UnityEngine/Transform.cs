@@ -187,6 +187,11 @@ namespace UnityEngine
 			return _parent != null ? _parent.TransformPoint(l_inParent) : l_inParent;
 		}
 
+		public Vector3 TransformPoint(float x, float y, float z)
+		{
+			return TransformPoint(new Vector3(x, y, z));
+		}
+
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			Vector3 l_inParent = _parent != null ? _parent.InverseTransformPoint(position) : position;

@@ -19,6 +19,8 @@ namespace Beltato.Tests
             Environment.SetEnvironmentVariable("HOME", __root);
             Directory.CreateDirectory(Path.Combine(__root, "Documents"));
             EngineLoop.Reset();
+            Albeza.Timer.ClearAllNodes();
+            Albeza.Tween.ClearAllNodes();
             EngineLoop.SetPaths(AssetsFolder, Path.Combine(__root, "persistent"), Path.Combine(__root, "StreamingAssets"));
             Directory.CreateDirectory(Application.streamingAssetsPath);
             return __root;

@@ -31,7 +31,7 @@ namespace Beltato.VideoPlayer {
             }
         }
 
-        public void Initialize(Action p_playCallback, Action p_pauseCallback, PlayButtonState p_state) {
+        public void Initialize(Action p_playCallback, Action p_pauseCallback, PlayButtonState p_state = PlayButtonState.PLAY) {
             ClearEvents();
             // Sets the image before the callbacks are assigned; no events are sent here.
             SetState(p_state);

@@ -47,6 +47,18 @@ namespace UnityEngine
     {
         public int value { get; set; }
 
+        private static readonly System.Collections.Generic.List<string> _layerNames = new System.Collections.Generic.List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+
+        /// <summary>The engine's built-in layers; a project layer (the project's layer list is not here) gets the next free index when first named.</summary>
+        public static int NameToLayer(string layerName)
+        {
+            if (!_layerNames.Contains(layerName))
+            {
+                _layerNames.Add(layerName);
+            }
+            return _layerNames.IndexOf(layerName);
+        }
+
         public static implicit operator int(LayerMask mask)
         {
             return mask.value;

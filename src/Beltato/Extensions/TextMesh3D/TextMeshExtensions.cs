@@ -7,6 +7,10 @@ namespace Beltato.Extensions.TextMesh3D {
             p_textMesh.text = FormatText(p_text, p_maxLineCharacters);
         }
 
+        public static string WrapText(this string p_text, int p_maxLineCharacters) {
+            return FormatText(p_text, p_maxLineCharacters);
+        }
+
         /// <summary>
         /// Inserts at most one break, after the last space in the first p_maxLineCharacters
         /// characters, once existing newlines are turned into spaces. For "buy low sell high" with

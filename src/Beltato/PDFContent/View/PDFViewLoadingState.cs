@@ -3,11 +3,7 @@ using UnityEngine.UI;
 using Albeza;
 
 using Beltato;
-using Beltato.UI.Extensions;
-using Beltato.Services.Singleton;
 using Beltato.Optimization.Render;
-using Beltato.PDFContent.Animation;
-using Beltato.PDFContent.Event;
 using Paroxe.PdfRenderer;
 
 namespace Beltato.PDFContent.View
