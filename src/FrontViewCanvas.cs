@@ -112,6 +112,9 @@ public class FrontViewCanvas : CanvasScreen
 	[SerializeField]
 	private UnlockStrategyPanel _unlockStrategyPanel;
 
+	[Header("Sandbox Tooltip")]
+	public SandboxTooltipContentProvider sandboxTooltipContentProvider;
+
 	private FrontViewCanvasStateType _currentStateType;
 
 	private ITweenService _alphaCanvasTweenService;

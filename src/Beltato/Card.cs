@@ -2840,5 +2840,12 @@ namespace Beltato
             public MaterialMatchedToMode backgroundModeMaterialsRadiusTransparent;
         }
         #endregion Used to be Nested Classes
+
+        // The sandbox collection that PortfolioViewerApplyStrategy's create-groups step hands on to
+        // the front view: a card keeps no collection of its own, so each call starts a new one.
+        public TimePerspectiveSlider timePerspectiveSlider;
+        public Backend.Connector.ResponseObject.CardSerializedCollectionData GetSerializedCollectionData() { return new Backend.Connector.ResponseObject.CardSerializedCollectionData(); }
+        public object ExtractPortfolioFilterState() { return new Backend.Connector.ResponseObject.PortfolioFilterState(); }
+        public object GetSerializedCompareState() { return new Backend.Connector.ResponseObject.CompareSandboxCollectionState(); }
     }
 }

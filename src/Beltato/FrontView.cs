@@ -1141,6 +1141,33 @@ namespace Beltato {
 			_frontViewCanvas.SetLevelInCompetition(p_portfolioId);
 		}
 
+		/// <summary>
+		/// Switches the portfolio UI elements together: the level hierarchy, the portfolio toggle,
+		/// the period slider and the period dropdown.
+		/// </summary>
+		public void SetPortfolioUIElementsState(bool p_state) {
+			EnablePortfolioHierarchyInputs(p_state);
+			EnablePortfolioToggleButtonInput(p_state);
+			EnablePeriodSliderBarInputs(p_state, true);
+			SetCompetitionPeriodDropdownInteractable(p_state);
+		}
+
+		/// <summary>
+		/// Shows a portfolio of the new level on the card in the state its data holds (the change
+		/// of level may have selected it). p_levelColor is the colour of the level's glow.
+		/// </summary>
+		public void ChangeCardPortfolioToLevel(string p_portfolioId, Color p_levelColor) {
+			Portfolio __portfolio = GetCardBusinessObjectByUniqueID<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO, p_portfolioId);
+			__portfolio?.SetPortfolioState(__portfolio.GetPortfolioState());
+		}
+
+		// Each portfolio's equity over the visible trade dates, for the sandbox tooltip's chart.
+		private Dictionary<string, List<float>> _dictSnapshotChartData = new Dictionary<string, List<float>>();
+
+		public void SetSnapshotChartDataForPortfolio(string p_portfolioId, CompetePortfolioRequestType p_requestType, List<float> p_listEquity) {
+			_dictSnapshotChartData[p_portfolioId] = p_listEquity;
+		}
+
 		#endregion //OverridenMethods
 
 		#region CardMethods

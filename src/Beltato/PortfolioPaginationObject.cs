@@ -38,6 +38,15 @@ namespace Beltato
         }
 
         /// <summary>
+        /// The state a card portfolio of this page holds before it is selected: activated, or its
+        /// closed form when the server sent a close date.
+        /// </summary>
+        public Portfolio.PortfolioState portfolioState
+        {
+            get { return isClosed ? Portfolio.PortfolioState.ACTIVATED_CLOSED : Portfolio.PortfolioState.ACTIVATED; }
+        }
+
+        /// <summary>
         /// Figures for one date. asOfDate repeats the dictionary key that maps to this entry.
         /// </summary>
         public struct PerDateData

@@ -487,6 +487,14 @@ namespace Beltato
             return (investmentStrategy);
         }
 
+        /// <summary>
+        /// The portfolio's equity (its market value) at the last step the lists hold.
+        /// </summary>
+        public float GetEquity()
+        {
+            return listMarketValue[listMarketValue.Count - 1];
+        }
+
         public override String GetUniqueID()
         {
             return id;

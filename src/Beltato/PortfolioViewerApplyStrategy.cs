@@ -747,7 +747,7 @@ namespace Beltato
                         // of the arguments does not set its sign. For example, indices 40 and 55
                         // give a span of 15 steps.
                         var competitionInCompletedTimeframeRange = MathUtil.GetAbsolutePeriodValue(dates.IndexOf(investmentStrategy.creationDate), dates.IndexOf(__creationDate));
-                        BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.WEEKLY];
+                        _ = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.WEEKLY];
 
 
                         #region Setto cache
@@ -901,6 +901,16 @@ namespace Beltato
             // The change is requested with 10 dates per page, at the page that holds the current
             // card date, using the card's frequency.
             BeltatoBackend.instance.CompeteManager.GetPagination(Beltato.Backend.Connector.RequestProcessType.USER_GET, CompeteConnector.TagType.COMPETE, p_portfolioOrUserID, __startPeriodDate, __endPeriodDate, __datesPerPage, __mainCard.GetTimePeriodData().GetPageIndexForDate(__mainCard.GetCardDate()), __mainCard.GetAnalysisFrequency(), __callbackApplyPageData, __callbackRequestFailed, false);
+        }
+
+        /// <summary>
+        /// A portfolio that starts at its inception inside the range has no equity to chart yet:
+        /// its chart starts empty at the step p_step of the range.
+        /// </summary>
+        private void WaitInceptionDateRequest(Vector2Int p_stepRange, int p_step, Action p_callbackFinish, string p_portfolioID)
+        {
+            (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).SetSnapshotChartDataForPortfolio(p_portfolioID, CompetePortfolioRequestType.INCEPTION_DATE, new System.Collections.Generic.List<float>());
+            p_callbackFinish?.Invoke();
         }
 
         private T CreateBusinessObjectCopy<T>(BusinessObject p_businessObject, Card p_card, bool p_removeFromCard = true) where T : BusinessObject

@@ -102,6 +102,8 @@ namespace Beltato
         #region Properties
 
         public TimePerspectiveView.SliderModeType sliderModeType => _sliderModeType;
+        // The grouping rule the slider targets, read when a sandbox collection is handed on; nothing sets one.
+        public object targetGroupRuleType;
 
         #endregion
 

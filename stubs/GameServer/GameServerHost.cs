@@ -106,7 +106,9 @@ namespace Beltato.GameServer
                 string[] segments = p_context.Request.Url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
                 lock (_lock)
                 {
-                    reply = segments.Length > 1 && segments[0] == "api"
+                    // The base URL itself answers, so the game's connection check sees the server.
+                    reply = segments.Length == 0 ? Ok("Game server stand-in")
+                        : segments.Length > 1 && segments[0] == "api"
                         ? Route(p_context.Request.HttpMethod, segments.Skip(1).ToArray(), p_context.Request.QueryString, body)
                         : Fail(404, "NOT_FOUND");
                     if (p_context.Request.HttpMethod != "GET")
@@ -180,6 +182,9 @@ namespace Beltato.GameServer
             {
                 case "user_registration":
                     return UserRegistration(p_seg, p_query, p_body);
+                case "configs":
+                    // The current version of each platform's build, as the server is configured.
+                    return p_seg[1] == "getAllVersions" ? Ok(_seed["versions"].DeepClone()) : Fail(404, "NOT_FOUND");
                 case "products":
                     return Products(p_seg);
                 case "productsPurchase":

@@ -51,14 +51,17 @@ namespace UnityEngine
 			Application.s_streamingAssetsPath = p_streamingAssetsPath;
 		}
 
-		/// <summary>Runs frames until Application.Quit or p_maxFrames frames; returns the frames run.</summary>
+		/// <summary>Runs frames until Application.Quit or p_maxFrames frames, each lasting frameTime of real time (so replies of the network and of threads arrive as on a device); returns the frames run.</summary>
 		public static int Run(int p_maxFrames)
 		{
 			int l_frames = 0;
+			var l_clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!quitRequested && l_frames < p_maxFrames)
 			{
 				RunFrame();
 				l_frames++;
+				int l_ahead = (int)(l_frames * frameTime * 1000f - l_clock.ElapsedMilliseconds);
+				if (l_ahead > 0) System.Threading.Thread.Sleep(l_ahead);
 			}
 			return l_frames;
 		}

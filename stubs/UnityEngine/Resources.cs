@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: Resources (there are no assets: Load finds nothing) and JsonUtility
-// (handed on to System.Text.Json with public fields).
+// Stand-in for the Unity engine: Resources (a text asset is the file Application.dataPath/Resources/
+// <path>.txt or .json; there is no other asset: Load finds nothing else) and JsonUtility (handed on to
+// System.Text.Json with public fields).
 using System;
+using System.IO;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -9,12 +11,18 @@ namespace UnityEngine
 	{
 		public static Object Load(string path)
 		{
+			foreach (string extension in new[] { ".txt", ".json" })
+			{
+				string file = Path.Combine(Application.dataPath, "Resources", path + extension);
+				if (File.Exists(file))
+					return new TextAsset(File.ReadAllText(file));
+			}
 			return null;
 		}
 
 		public static T Load<T>(string path) where T : Object
 		{
-			return null;
+			return Load(path) as T;
 		}
 
 		public static void UnloadUnusedAssets()

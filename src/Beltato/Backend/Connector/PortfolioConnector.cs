@@ -455,6 +455,9 @@ namespace Beltato.Backend.Connector
                     case "endPeriodDate":
                         result.endPeriodDate = DateTime.Parse(p_node[key]);
                         break;
+                    case "calculated":
+                        result.calculated = p_node[key].AsBool;
+                        break;
                     case "thisPortfolioData":
                         // The portfolio list keeps JSON key order, so this portfolio comes first
                         // only if the server sends its key before the parent and child keys.

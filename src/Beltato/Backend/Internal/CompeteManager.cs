@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Beltato.Backend.Connector;
+using UnityEngine;
 
 namespace Beltato.Backend.Internal
 {
@@ -18,6 +19,20 @@ namespace Beltato.Backend.Internal
         {
             get { return BeltatoModel.Compete.dictPortfolioCache; }
         }
+
+        /// <summary>
+        /// The competition's trade dates per frequency, as the last compete entrance sent them.
+        /// </summary>
+        public Dictionary<AnalysisFrequencyType, List<DateTime>> competeTradeDates = new Dictionary<AnalysisFrequencyType, List<DateTime>>();
+
+        /// <summary>
+        /// The daily trade dates of the period that the current portfolio level shows.
+        /// </summary>
+        public List<DateTime> competeVisibleTradeDates = new List<DateTime>();
+
+        // Equity per portfolio, frequency and trade-date index, for days the server holds no
+        // history of (a portfolio created on the latest date).
+        private Dictionary<(string, AnalysisFrequencyType, int), float> _dictCreationSnapshotEquity = new Dictionary<(string, AnalysisFrequencyType, int), float>();
         #region Data Connectivity
 
         /// <summary>
@@ -109,7 +124,15 @@ namespace Beltato.Backend.Internal
         public void Enter(string p_userEmail, DateTime p_asOfDate,
                           int p_daysPerPage, EventHandler<OnEnterFinishEventArgs> p_callbackFinish)
         {
-            BeltatoModel.Compete.Enter(p_userEmail, p_asOfDate, p_daysPerPage, p_callbackFinish);
+            BeltatoModel.Compete.Enter(p_userEmail, p_asOfDate, p_daysPerPage, (p_src, p_args) =>
+            {
+                if (p_args.IsSuccess)
+                {
+                    competeTradeDates[AnalysisFrequencyType.DAILY] = p_args.CompeteEntranceData.tradeDates.listDailyDates;
+                    competeTradeDates[AnalysisFrequencyType.WEEKLY] = p_args.CompeteEntranceData.tradeDates.listWeeklyDates;
+                }
+                p_callbackFinish?.Invoke(p_src, p_args);
+            });
         }
 
         /// <summary>
@@ -208,6 +231,80 @@ namespace Beltato.Backend.Internal
             BeltatoModel.Compete.GetLeaderboardsRank(p_userEmail, p_filterOrGroup, p_callbackFinish);
         }
 
+        #endregion
+        #region Snapshots
+
+        /// <summary>
+        /// The steps of the current period that a batch of snapshots covers: from the first step
+        /// through p_endStep, at most as many as the frequency has trade dates. x is the first step
+        /// and y the number of steps, as in PaginationRequestData.
+        /// </summary>
+        public Vector2Int GetFrequenceCompetitionRange(AnalysisFrequencyType p_analysisFrequencyType, int p_endStep)
+        {
+            return new Vector2Int(0, Math.Min(p_endStep + 1, competeTradeDates[p_analysisFrequencyType].Count));
+        }
+
+        public void SetPortfolioCreationSnapshotEquityCachedResult(string p_portfolioID, AnalysisFrequencyType p_analysisFrequencyType, int p_step, float p_equity, StrategyType p_strategyType)
+        {
+            _dictCreationSnapshotEquity[(p_portfolioID, p_analysisFrequencyType, p_step)] = p_equity;
+        }
+
+        /// <summary>
+        /// Reads the portfolio's equity (market value) at each trade-date step of the request from
+        /// the compete cache, and hands each one to p_callbackStepEquity. Steps the cache holds no
+        /// data for are skipped.
+        /// </summary>
+        public void CalculatePortfoliosEquityIndividual(PaginationRequestData p_request, Action<string> p_callbackStart, Action<string, PortfolioCache.FixedPerDateData> p_callbackCashEquity,
+                                                        Action<string, AnalysisFrequencyType, Vector2Int, float> p_callbackStepEquity, Action<string> p_callbackFinishPortfolio, Action p_callbackFinish, Action p_callbackFailed)
+        {
+            if (!DictPortfolioCache.TryGetValue(p_request.portfolioID, out PortfolioCache __cache) || __cache.dictFixedPerDateData == null)
+            {
+                p_callbackFailed?.Invoke();
+                return;
+            }
+
+            p_callbackStart?.Invoke(p_request.portfolioID);
+            List<DateTime> __dates = competeTradeDates[p_request.analysisFrequencyType];
+            for (int i = p_request.stepRange.x; i < p_request.stepRange.x + p_request.stepRange.y && i < __dates.Count; i++)
+            {
+                if (i >= 0 && __cache.dictFixedPerDateData.TryGetValue(__dates[i], out PortfolioCache.FixedPerDateData __data))
+                {
+                    p_callbackCashEquity?.Invoke(p_request.portfolioID, __data);
+                    p_callbackStepEquity?.Invoke(p_request.portfolioID, p_request.analysisFrequencyType, new Vector2Int(i, 1), __data.marketValue);
+                }
+            }
+            p_callbackFinishPortfolio?.Invoke(p_request.portfolioID);
+            p_callbackFinish?.Invoke();
+        }
+
+        /// <summary>
+        /// Builds each portfolio's equity over the visible trade dates inside p_stepRange, from its
+        /// page data or else from the creation snapshot cache. A portfolio with no equity there yet
+        /// starts at its inception, and is answered with INCEPTION_DATE.
+        /// </summary>
+        public void GetPortfolioSnapshotForChartData(Color[] p_colors, List<PortfolioPaginationObject> p_listPortfolioPageData, Vector2Int p_stepRange,
+                                                     Action<string> p_callbackStart, Action<string, CompetePortfolioRequestType, List<float>> p_callbackData, Action p_callbackFinish, Action p_callbackFailed)
+        {
+            foreach (PortfolioPaginationObject __pageData in p_listPortfolioPageData)
+            {
+                p_callbackStart?.Invoke(__pageData.portfolioID);
+                List<float> __listEquity = new List<float>();
+                for (int i = p_stepRange.x; i < p_stepRange.x + p_stepRange.y && i < competeVisibleTradeDates.Count; i++)
+                {
+                    DateTime __date = competeVisibleTradeDates[i];
+                    if (__pageData.dictDataPerDate != null && __pageData.dictDataPerDate.TryGetValue(__date, out PortfolioPaginationObject.PerDateData __dateData))
+                    {
+                        __listEquity.Add(__dateData.marketValue);
+                    }
+                    else if (_dictCreationSnapshotEquity.TryGetValue((__pageData.portfolioID, AnalysisFrequencyType.DAILY, competeTradeDates[AnalysisFrequencyType.DAILY].IndexOf(__date)), out float __equity))
+                    {
+                        __listEquity.Add(__equity);
+                    }
+                }
+                p_callbackData?.Invoke(__pageData.portfolioID, __listEquity.Count > 0 ? CompetePortfolioRequestType.SNAPSHOT_EQUITY_AND_RISK_RETURN : CompetePortfolioRequestType.INCEPTION_DATE, __listEquity);
+            }
+            p_callbackFinish?.Invoke();
+        }
         #endregion
         /// <summary>
         /// Clears the model's compete cache, which also backs DictPortfolioCache.

@@ -11,5 +11,6 @@ namespace Beltato.Backend.Connector.ResponseObject
         public PortfolioFilterState filterState;
         public List<SecurityGroup> startingSecurityGroups;
         public CompareSandboxCollectionState comparePortfolioState;
+        public object groupRule;
     }
 }
