@@ -13,7 +13,7 @@ public static class CurrencyExtensionMethods
         // cultures share codes such as EUR, so the separators depend on that order.
         for (int i = 0; i < cultures.Length; i++)
         {
-            if (new RegionInfo(cultures[i].LCID).ISOCurrencySymbol?.ToUpper() == p_currencyCode?.ToUpper())
+            if (new RegionInfo(cultures[i].Name).ISOCurrencySymbol?.ToUpper() == p_currencyCode?.ToUpper())
             {
                 culture = cultures[i];
             }

@@ -413,7 +413,7 @@ namespace Beltato
 
 				//Need to use book value(initial investment) here rather than market value, since risk is based on initial cash
 				float cumulativeTotalReturn = totalUnrealizedGain/totalBookValue;
-				if (positionDirection == DirectionType.LONG)
+				if (positionDirection == DirectionType.SHORT)
 				{
 					cumulativeTotalReturn = cumulativeTotalReturn * (-1);
 				}

@@ -116,24 +116,38 @@ namespace UnityEngine
 
 		public static Component CreateSceneObject(Type p_type)
 		{
-			Component l_root;
+			Component l_root = Build(p_type);
+			l_root.gameObject.ActivateCreated();
+			return l_root;
+		}
+
+		/// <summary>A prefab asset (what Resources.Load gives): built as a scene object is, but outside the scene; only its copies live.</summary>
+		internal static GameObject CreatePrefab(Type p_type)
+		{
+			GameObject l_prefab = Build(p_type).gameObject;
+			foreach (GameObject l_go in l_prefab.Walk(true).ToArray()) GameObject.s_all.Remove(l_go);
+			return l_prefab;
+		}
+
+		static Component Build(Type p_type)
+		{
 			s_silent++;
 			try
 			{
 				var l_go = new GameObject(p_type.Name);
-				l_root = l_go.AddComponent(p_type);
+				Component l_root = l_go.AddComponent(p_type);
 				var l_perType = new Dictionary<Type, Component>();
 				l_perType[p_type] = l_root;
 				FillPlaceholders(l_root, l_root.transform, l_perType);
+				return l_root;
 			}
 			finally { s_silent--; }
-			l_root.gameObject.ActivateCreated();
-			return l_root;
 		}
 
 		// ---- placeholders ----
 		static void FillPlaceholders(Component p_component, Transform p_sceneRoot, Dictionary<Type, Component> p_perType)
 		{
+			var l_named = new HashSet<Type>();
 			for (Type l_t = p_component.GetType(); l_t != null && l_t.Assembly != typeof(Object).Assembly; l_t = l_t.BaseType)
 			{
 				foreach (FieldInfo l_f in l_t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -145,34 +159,50 @@ namespace UnityEngine
 						l_value = Placeholder(l_f.Name, typeof(Transform), p_component.transform).gameObject;
 					else if (typeof(Component).IsAssignableFrom(l_ft) && !l_ft.IsAbstract)
 					{
-						if (l_ft.Assembly == typeof(Object).Assembly)
-							l_value = Placeholder(l_f.Name, l_ft, p_component.transform);
-						else if (p_perType.TryGetValue(l_ft, out Component l_existing))
-							l_value = l_existing;
-						else
-						{
-							Component l_new = Placeholder(l_ft.Name, l_ft, p_sceneRoot);
-							p_perType[l_ft] = l_new;
-							FillPlaceholders(l_new, p_sceneRoot, p_perType);
-							l_value = l_new;
-						}
+						if (l_ft.Assembly == typeof(Object).Assembly) // the one it requires, or a child of its own
+							l_value = Requires(p_component.GetType(), l_ft) ? p_component.GetComponent(l_ft) : Placeholder(l_f.Name, l_ft, p_component.transform);
+						else // a component that names two objects of one type names two objects
+							l_value = SceneInstance(l_ft, p_sceneRoot, p_perType, !l_named.Add(l_ft));
 					}
 					else if (l_ft == typeof(AnimationCurve))
 						l_value = new AnimationCurve();
-					else if (l_ft.IsArray)
-						l_value = Array.CreateInstance(l_ft.GetElementType(), 0);
-					else if (l_ft.IsGenericType && l_ft.GetGenericTypeDefinition() == typeof(List<>))
-						l_value = Activator.CreateInstance(l_ft);
+					else if (l_ft.IsArray || l_ft.IsGenericType && l_ft.GetGenericTypeDefinition() == typeof(List<>))
+					{
+						// Empty, but a list of an abstract game component holds one of each of its kinds.
+						Type l_et = l_ft.IsArray ? l_ft.GetElementType() : l_ft.GetGenericArguments()[0];
+						Type[] l_kinds = l_et.IsAbstract && typeof(Component).IsAssignableFrom(l_et) && l_et.Assembly != typeof(Object).Assembly
+							? l_et.Assembly.GetTypes().Where(t => !t.IsAbstract && !t.ContainsGenericParameters && l_et.IsAssignableFrom(t)).ToArray()
+							: Type.EmptyTypes;
+						Array l_items = Array.CreateInstance(l_et, l_kinds.Length);
+						for (int i = 0; i < l_kinds.Length; i++)
+							l_items.SetValue(SceneInstance(l_kinds[i], p_sceneRoot, p_perType), i);
+						l_value = l_ft.IsArray ? l_items : Activator.CreateInstance(l_ft, l_items);
+					}
 					if (l_value != null) l_f.SetValue(p_component, l_value);
 				}
 			}
 		}
 
+		// The scene's one instance of a game component type (or, p_own, one more), its own references filled the same way.
+		static Component SceneInstance(Type p_type, Transform p_sceneRoot, Dictionary<Type, Component> p_perType, bool p_own = false)
+		{
+			if (!p_own && p_perType.TryGetValue(p_type, out Component l_existing))
+				return l_existing;
+			Component l_new = Placeholder(p_type.Name, p_type, p_sceneRoot);
+			if (!p_own) p_perType[p_type] = l_new;
+			FillPlaceholders(l_new, p_sceneRoot, p_perType);
+			return l_new;
+		}
+
+		static bool Requires(Type p_type, Type p_required)
+		{
+			return p_type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().Any(r => r.m_Type0 == p_required || r.m_Type1 == p_required || r.m_Type2 == p_required);
+		}
+
 		static Component Placeholder(string p_name, Type p_type, Transform p_parent)
 		{
-			bool l_rect = typeof(RectTransform) == p_type || p_parent is RectTransform
-				|| p_type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().Any(r => r.m_Type0 == typeof(RectTransform));
-			var l_go = new GameObject(p_name, l_rect ? typeof(RectTransform) : typeof(Transform), true);
+			bool l_rect = typeof(RectTransform) == p_type || p_parent is RectTransform || Requires(p_type, typeof(RectTransform));
+			var l_go = new GameObject(p_name, l_rect ? typeof(RectTransform) : typeof(Transform), true) { _placeholder = true };
 			l_go.transform.AttachTo(p_parent);
 			return typeof(Transform).IsAssignableFrom(p_type) ? l_go.transform : l_go.AddComponent(p_type);
 		}

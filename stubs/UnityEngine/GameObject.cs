@@ -13,6 +13,8 @@ namespace UnityEngine
 		internal readonly List<Component> _components = new List<Component>();
 		internal bool _activeSelf = true;
 		internal bool _dontDestroyOnLoad;
+		// A blank object that stands for one of a scene's: it holds whatever engine component is asked of it.
+		internal bool _placeholder;
 		Transform _transform;
 
 		public int layer { get; set; }
@@ -126,6 +128,8 @@ namespace UnityEngine
 		{
 			foreach (Component l_c in _components)
 				if (type.IsInstanceOfType(l_c) && !l_c._destroyed) return l_c;
+			if (_placeholder && type.Assembly == typeof(Object).Assembly && !type.IsAbstract && typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type))
+				return AddComponent(type);
 			return null;
 		}
 

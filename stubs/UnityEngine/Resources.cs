@@ -1,14 +1,19 @@
 // Stand-in for the Unity engine: Resources (a text asset is the file Application.dataPath/Resources/
-// <path>.txt or .json; there is no other asset: Load finds nothing else) and JsonUtility (handed on to
-// System.Text.Json with public fields).
+// <path>.txt or .json; a prefab is a blank object with the game's component named as the path's last
+// part, its references blank placeholders as in a scene; there is no other asset) and JsonUtility
+// (handed on to System.Text.Json with public fields).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 namespace UnityEngine
 {
 	public static class Resources
 	{
+		static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
+
 		public static Object Load(string path)
 		{
 			foreach (string extension in new[] { ".txt", ".json" })
@@ -17,7 +22,13 @@ namespace UnityEngine
 				if (File.Exists(file))
 					return new TextAsset(File.ReadAllText(file));
 			}
-			return null;
+			if (s_prefabs.TryGetValue(path, out GameObject l_prefab))
+				return l_prefab;
+			string l_name = Path.GetFileName(path);
+			Type l_type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly)
+				.SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+				.FirstOrDefault(t => t.Name == l_name && !t.IsAbstract && typeof(Component).IsAssignableFrom(t));
+			return l_type == null ? null : s_prefabs[path] = EngineLoop.CreatePrefab(l_type);
 		}
 
 		public static T Load<T>(string path) where T : Object

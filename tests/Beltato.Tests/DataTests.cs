@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Beltato.Backend;
+using Beltato.Backend.VO;
+using UnityEngine;
+using Xunit;
+
+namespace Beltato.Tests
+{
+    /// <summary>The local database as the start builds and opens it, and a portfolio's trades kept in it by the game's DAOs.</summary>
+    public class DataTests
+    {
+        private const string ALFA = "000000A01";
+
+        [Fact]
+        public void TheLocalDatabaseIsKeptForTheSameBundleVersionAndReplacedForAnother()
+        {
+            TestSupport.FreshEngine();
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                DataManager data = Start();
+                Assert.Equal("ALFA", data.getSecurity(ALFA).symbol);
+                data.createPortfolio(NewPortfolio());
+
+                data = Restart();
+                Assert.True(data.HavePortfolio("player@example.com", StrategyType.MOMENTUM, PortfolioType.GAME));
+
+                // The local copy now carries another bundle's version, as one written by an earlier build.
+                using (var command = data.localDB.GetPersistentSqliteConnection().CreateCommand())
+                {
+                    command.CommandText = "INSERT INTO BeltatoBundleVersionTable (bundleVersion, saveDate) VALUES (@version, @date)";
+                    command.Parameters.Add(new Mono.Data.Sqlite.SqliteParameter("@version", "0.9.0.earlier"));
+                    command.Parameters.Add(new Mono.Data.Sqlite.SqliteParameter("@date", "2024-01-01"));
+                    command.ExecuteNonQuery();
+                }
+                data = Restart();
+                Assert.False(data.HavePortfolio("player@example.com", StrategyType.MOMENTUM, PortfolioType.GAME));
+                Assert.Equal("ALFA", data.getSecurity(ALFA).symbol);
+            }
+            finally { Console.SetOut(console); }
+            Assert.DoesNotContain("SqliteException", log.ToString());
+        }
+
+        [Fact]
+        public void ALongPositionOpenedAndPartlyClosedIsStoredAndReadBackAsTheGameComputesIt()
+        {
+            TestSupport.FreshEngine();
+            DataManager data = Start();
+            DateTime open = new DateTime(2024, 1, 11), close = new DateTime(2024, 1, 19), end = new DateTime(2024, 1, 22);
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
+            time.SetCurrentPeriod(open, end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
+            PortfolioVO portfolio = NewPortfolio();
+            data.createPortfolio(portfolio);
+            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
+            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            float openPrice = Price(alfa, open), closePrice = Price(alfa, close);
+
+            TransactionVO opening = Trade(data, portfolio, alfa, time, TransactionType.OL, open, 40000f);
+            Trade(data, portfolio, alfa, time, TransactionType.CL, close, 20000f);
+            data.savePosition(portfolio, open);
+
+            // Half of the lot's book value is closed: its shares at book price, its gain at the closing price.
+            float closedShares = 20000f / openPrice, gain = closedShares * (closePrice - openPrice);
+            Assert.Equal(gain, data.getPriceGain(portfolio), 1);
+            Assert.Equal(100000f - 40000f + 20000f + gain, portfolio.getCurrentCash(), 1);
+
+            var restored = new PortfolioVO { portfolioID = portfolio.portfolioID };
+            data.restorePortfolioPosition(restored, end);
+            TaxLotVO lot = Assert.Single(restored.listTaxLot);
+            Assert.Equal((opening.ID, DirectionType.LONG, openPrice), (lot.transactionID, lot.directionType, lot.bookPrice));
+            Assert.Equal(40000f / openPrice - closedShares, lot.shares, 2);
+            Assert.Contains(ALFA, restored.securityList.Keys);
+            PortfolioVO.PositionRiskReturn position = restored.listPositionReturn.FindLast(p => p.asOfDate == end);
+            float unrealized = lot.shares * (Price(alfa, end) - openPrice);
+            Assert.Equal(20000f, position.bookValue);
+            Assert.Equal(gain, position.cumulativeRealizedGain, 1);
+            Assert.Equal(unrealized, position.unrealizedGain, 1);
+            Assert.Equal(unrealized / 20000f, position.cumulativeTotalReturn, 4);
+        }
+
+        /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
+        private static DataManager Start()
+        {
+            if (!File.Exists(DatabaseUtils.DB_STREAMING_ASSETS))
+            {
+                Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
+                SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
+            }
+            var data = new GameObject("DataManager", typeof(DataManager)).GetComponent<DataManager>();
+            data.AInitialize();
+            return data;
+        }
+
+        /// <summary>Quits the game (OnApplicationQuit encrypts the local copy) and starts it again in the same folders.</summary>
+        private static DataManager Restart()
+        {
+            Application.Quit();
+            EngineLoop.RunFrame();
+            EngineLoop.Reset();
+            return Start();
+        }
+
+        private static PortfolioVO NewPortfolio()
+        {
+            var portfolio = new PortfolioVO { userID = "player@example.com", portfolioType = PortfolioType.GAME, investmentStrategy = StrategyType.MOMENTUM, playMode = ModeType.LEARN, initialCash = 100000f };
+            portfolio.setCurrentCash(portfolio.initialCash);
+            return portfolio;
+        }
+
+        private static float Price(SecurityVO p_security, DateTime p_date)
+        {
+            return p_security.priceDataHistory.Find(p => p.date == p_date).adjustedPrice;
+        }
+
+        /// <summary>A trade as the front view records it (FrontView's old-api branch): the value in book terms, the day's price.</summary>
+        private static TransactionVO Trade(DataManager p_data, PortfolioVO p_portfolio, SecurityVO p_security, TimePeriodVO p_time, TransactionType p_type, DateTime p_date, float p_value)
+        {
+            var transaction = new TransactionVO { type = p_type, cusip = p_security.cusip, dateCreated = p_date, price = Price(p_security, p_date), txnValue = p_value, portfolioID = p_portfolio.portfolioID };
+            p_data.createTransaction(transaction, p_portfolio, p_security, p_time, p_time.currentPeriod.startDate);
+            return transaction;
+        }
+    }
+}
