@@ -201,8 +201,8 @@ namespace UnityEngine
 
 		static Component Placeholder(string p_name, Type p_type, Transform p_parent)
 		{
-			bool l_rect = typeof(RectTransform) == p_type || p_parent is RectTransform || Requires(p_type, typeof(RectTransform));
-			var l_go = new GameObject(p_name, l_rect ? typeof(RectTransform) : typeof(Transform), true) { _placeholder = true };
+			// A RectTransform, as a scene's UI objects have: it serves as a plain Transform too.
+			var l_go = new GameObject(p_name, typeof(RectTransform), true) { _placeholder = true };
 			l_go.transform.AttachTo(p_parent);
 			return typeof(Transform).IsAssignableFrom(p_type) ? l_go.transform : l_go.AddComponent(p_type);
 		}

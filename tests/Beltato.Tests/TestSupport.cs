@@ -21,6 +21,9 @@ namespace Beltato.Tests
             EngineLoop.Reset();
             Albeza.Timer.ClearAllNodes();
             Albeza.Tween.ClearAllNodes();
+            // A new process starts with no interpreters: the signed-in user and its caches go with the old ones.
+            foreach (var __field in typeof(Beltato.Backend.BeltatoModel).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                __field.SetValue(null, null);
             EngineLoop.SetPaths(AssetsFolder, Path.Combine(__root, "persistent"), Path.Combine(__root, "StreamingAssets"));
             Directory.CreateDirectory(Application.streamingAssetsPath);
             return __root;
