@@ -145,7 +145,7 @@ namespace Beltato.Backend.DAO {
             __sqliteLogData.Add("lastUpdated", p_userPerformanceVO.lastUpdated.ToString() );
 
             SqliteUpdate __sqliteUpdate                             = new SqliteUpdate(_tableName, __sqliteLogData);
-            List<SqliteWhere> __listSqliteWhere                     = new List<SqliteWhere>();
+            List<SqliteWhere> __listSqliteWhere                     = __sqliteUpdate.listSqliteWhere;
             __listSqliteWhere.Add(new SqliteWhere("ID", p_userPerformanceVO.Id.ToString(), WhereType.EQUAL));
 
             UpdateDataAsync( __sqliteUpdate, p_callbackFinish);
