@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Resources (a text asset is the file Application.dataPath/Resources/
 // <path>.txt or .json; a prefab is a blank object with the game's component named as the path's last
-// part, its references blank placeholders as in a scene; there is no other asset) and JsonUtility
+// part, its references blank placeholders as in a scene, or a bare blank object where the last part
+// names no component; there is no other asset) and JsonUtility
 // (handed on to System.Text.Json with public fields).
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,10 @@ namespace UnityEngine
 			Type l_type = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly)
 				.SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
 				.FirstOrDefault(t => t.Name == l_name && !t.IsAbstract && typeof(Component).IsAssignableFrom(t));
-			return l_type == null ? null : s_prefabs[path] = EngineLoop.CreatePrefab(l_type);
+			if (l_type != null) return s_prefabs[path] = EngineLoop.CreatePrefab(l_type);
+			var l_blank = new GameObject(l_name);
+			GameObject.s_all.Remove(l_blank);
+			return s_prefabs[path] = l_blank;
 		}
 
 		public static T Load<T>(string path) where T : Object
