@@ -23,9 +23,9 @@ namespace Beltato {
 			THREE_MONTHS = 4,
 			ONE_MONTH = 5,
 			FIVE_YEARS = 1,
-			// Older names: inception, and the longest range.
+			// Older names of the range from the portfolio's inception.
 			INCEPTION = PORTFOLIO_INCEPTION,
-			MAX = FIVE_YEARS
+			MAX = PORTFOLIO_INCEPTION
 		}
 
 		public Action<string> onRequestUpdateTimeRangeText = null;

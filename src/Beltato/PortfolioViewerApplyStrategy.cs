@@ -596,7 +596,7 @@ namespace Beltato
                 if (!p_isPortfolioCreation)
                 {
                     (_dictViews[View.ViewType.FRONT_VIEW] as FrontView).SetPortfolioUIElementsState(p_state);
-                    (_dictViews[View.ViewType.GRIDVIEW] as GridViewer).SetInputsState(p_state);
+                    _genericCanvas.EnableGridDisplayInputs(p_state);
                 }
             };
 
@@ -683,9 +683,9 @@ namespace Beltato
             {
                 (p_frontView.canvas as FrontViewCanvas).ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.IDLE);
 
-                // Outside the change-portfolio user id, the first free-form sub portfolio with the
-                // FUTURE_BASIS_ARBITRAGE strategy is marked selected.
-                if (p_portfolioOrUserID != DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO)
+                // Unless the user's own id (the master's level) was asked, the first free-form sub
+                // portfolio with the FUTURE_BASIS_ARBITRAGE strategy is marked selected.
+                if (p_portfolioOrUserID != BeltatoBackend.instance.UserManager.User.userID)
                 {
                     foreach (var __childPortfolio in __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO))
                     {
@@ -697,9 +697,9 @@ namespace Beltato
                     }
                 }
                 var freeformPortfolioPageList = p_pageRequestData.listPortfolioPageData.FindAll(p => p.portfolioType == PortfolioType.STRATEGY_SUB);
-                // Under the change-portfolio user id with a selected master, the first card child
-                // is selected whose parent, creation date and state match a page free-form entry.
-                if (p_portfolioOrUserID == DataConstants.USER_ID_FOR_CHANGE_PORTFOLIO && __mainCardSelectedPortfolio != null && freeformPortfolioPageList != null && freeformPortfolioPageList.Count > 0)
+                // At the user's own id with a selected master, the first card child is selected
+                // whose parent, creation date and state match a page free-form entry.
+                if (p_portfolioOrUserID == BeltatoBackend.instance.UserManager.User.userID && __mainCardSelectedPortfolio != null && freeformPortfolioPageList != null && freeformPortfolioPageList.Count > 0)
                 {
                     var masterPortfolio = p_pageRequestData.listPortfolioPageData.Find(p => p.portfolioType == PortfolioType.MASTER);
                     var masterPortfolioInList = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(select => select.id == masterPortfolio.portfolioID);
@@ -725,7 +725,7 @@ namespace Beltato
                     // This only runs for free-form sub portfolios created on the current period's
                     // end date, or whose page covers a single date. Those have no history yet, so
                     // their snapshot equity has to be built locally.
-                    if (__childPortfolio != null && (__childPortfolio.creationDate == __mainCard.GetTimePeriodData().currentPeriod.endDate || portfolioPageData.analysisStartDate == portfolioPageData.analysisEndDate))
+                    if (__childPortfolio != null && (__childPortfolio.creationDate == __mainCard.GetTimePeriodData().currentPeriod.endDate || portfolioPageData.dictDataPerDate.Count == 1))
                     {
                         DateTime __creationDate = __childPortfolio.creationDate;
                         var investmentStrategy = __mainCard.GetCardData().GetListBusinessObjectDataForType<PortfolioSerializedData>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(p => p.id == p_pageRequestData.listPortfolioPageData[0].portfolioID);
