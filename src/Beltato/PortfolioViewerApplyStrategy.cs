@@ -831,9 +831,8 @@ namespace Beltato
                     // The visible trade dates are limited to the daily dates inside the returned
                     // period, inclusive at both ends.
                     var __avaliableSegments = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.DAILY].FindAll(x => x >= p_pageRequestData.startPeriodDate && x <= p_pageRequestData.endPeriodDate);
-                    var __segmentsForBatchRequest = BeltatoBackend.instance.CompeteManager.GetFrequenceCompetitionRange(p_frontView.GetCardAnalysisFrequency(), p_frontView.GetCardTimePeriodData().currentPeriod.currentPage.endPageStep);
-
                     BeltatoBackend.instance.CompeteManager.competeVisibleTradeDates = __avaliableSegments;
+                    var __segmentsForBatchRequest = BeltatoBackend.instance.CompeteManager.GetFrequenceCompetitionRange(p_frontView.GetCardAnalysisFrequency(), p_frontView.GetCardTimePeriodData().currentPeriod.currentPage.endPageStep);
 
                     BeltatoBackend.instance.CompeteManager.GetPortfolioSnapshotForChartData((p_frontView.canvas as FrontViewCanvas).sandboxTooltipContentProvider.sandboxPlaybackBarGraphContentDrawer.dotContentDrawer.colorArray, p_pageRequestData.listPortfolioPageData, __segmentsForBatchRequest,
                         (p_id) => { },

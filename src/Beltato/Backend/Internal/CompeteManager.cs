@@ -235,13 +235,15 @@ namespace Beltato.Backend.Internal
         #region Snapshots
 
         /// <summary>
-        /// The steps of the current period that a batch of snapshots covers: from the first step
-        /// through p_endStep, at most as many as the frequency has trade dates. x is the first step
-        /// and y the number of steps, as in PaginationRequestData.
+        /// The visible daily trade dates that a batch of snapshots covers: from the period's first
+        /// through the date of its step p_endStep at the card's frequency. x is the first index
+        /// into competeVisibleTradeDates and y the number of dates, as in PaginationRequestData.
         /// </summary>
         public Vector2Int GetFrequenceCompetitionRange(AnalysisFrequencyType p_analysisFrequencyType, int p_endStep)
         {
-            return new Vector2Int(0, Math.Min(p_endStep + 1, competeTradeDates[p_analysisFrequencyType].Count));
+            List<DateTime> __periodDates = competeTradeDates[p_analysisFrequencyType].FindAll(x => competeVisibleTradeDates.Count > 0 && x >= competeVisibleTradeDates[0] && x <= competeVisibleTradeDates[competeVisibleTradeDates.Count - 1]);
+            int __endIndex = Math.Min(p_endStep, __periodDates.Count - 1);
+            return new Vector2Int(0, __endIndex < 0 ? 0 : competeVisibleTradeDates.FindAll(x => x <= __periodDates[__endIndex]).Count);
         }
 
         public void SetPortfolioCreationSnapshotEquityCachedResult(string p_portfolioID, AnalysisFrequencyType p_analysisFrequencyType, int p_step, float p_equity, StrategyType p_strategyType)
