@@ -90,7 +90,7 @@ namespace Beltato.Tests
         }
 
         /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
-        private static IDisposable StartGame()
+        internal static IDisposable StartGame()
         {
             TestSupport.FreshEngine();
             int port = FreePort();

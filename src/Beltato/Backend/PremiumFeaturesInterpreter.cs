@@ -160,8 +160,8 @@ namespace Beltato.Backend
       // Commands left over from an earlier refresh are dropped before the three new ones are
       // queued.
       _commandQuery.ClearQuery();
-      // These handlers are added on every refresh and never removed here, so repeated refreshes on
-      // the same instance register them more than once.
+      // ClearQuery also dropped the earlier refresh's handlers, so each refresh registers them
+      // once.
       _commandQuery.onCommandFinish += CommandQuery_OnCommandFinish;
       _commandQuery.onCommandStop += CommandQuery_OnCommandStop;
       for (var i = 0; i < LIST_UPDATE_PROCESS_ORDER.Count; i++)

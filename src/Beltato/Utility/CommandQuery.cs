@@ -29,10 +29,12 @@ namespace Beltato.Utility {
         }
 
         /// <summary>
-        /// Drops every command; a running one may still end, but is no longer heard. The handlers
-        /// stay subscribed.
+        /// Drops every command and handler; a running one may still end, but is no longer heard.
+        /// Each owner subscribes its handlers again after clearing.
         /// </summary>
         public void ClearQuery() {
+            onCommandFinish = null;
+            onCommandStop = null;
             if (_runningCommand != null) {
                 _runningCommand.onFinish -= Command_OnFinish;
                 _runningCommand.onStop -= Command_OnStop;
