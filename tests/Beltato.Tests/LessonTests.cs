@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using Beltato.Backend;
+using Mono.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +28,34 @@ namespace Beltato.Tests
                 Assert.Equal(1, __finished);
                 Assert.Equal(1f, __progress);
             }
+        }
+    
+        // A TOC video, opened as GameScene opens the item the user clicks: played to its end, its TOC item is stored finished.
+        [Fact]
+        public void AVideoPlayedToItsEndStoresItsTOCItemFinished()
+        {
+            using var __server = StrategyTests.StartGame();
+            string __clip = Path.Combine(TestSupport.AssetsFolder, "..", "..", "tests", "Beltato.Tests", "Data", "two-seconds.mp4");
+            using (var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH))
+            {
+                __connection.Open();
+                using var __command = __connection.CreateCommand();
+                __command.CommandText = "INSERT INTO TOC (id, type, parent_id, title, numOrder, region, mode, content, scenario, level, requiredFeature, product) VALUES (90, 'VIDEO', 1, 'Momentum in two seconds', 9, 'NA', 'LEARN', @content, 0, 0, 'null', 'null')";
+                __command.Parameters.AddWithValue("@content", __clip);
+                __command.ExecuteNonQuery();
+            }
+            TOCVO __video = BeltatoBackend.instance.UserManager.GetListUserTOC(ModeType.LEARN).Find(t => t.id == 90);
+
+            // The scene starts (in compete, up to GameManager.Initialize, where the pooled prefabs would be), then the user opens the video.
+            GameScene __scene = EngineLoop.CreateSceneObject<GameScene>();
+            TestSupport.RunUntil(() => BeltatoBackend.instance.CurrentMode == ModeType.COMPETE);
+            // The scene's play button has a sprite for each of its two states.
+            foreach (var __button in __scene.GetComponentsInChildren<Beltato.VideoPlayer.VideoPlayerButton>(true)) __button._sprites = new Sprite[2];
+            typeof(GameScene).GetMethod("InitializeVideoPlayerManager", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__scene, null);
+            typeof(GameScene).GetMethod("ActivateLessonsContent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__scene, new object[] { __video });
+            Func<TOCVO.TOCVOStateType> __state = () => BeltatoBackend.instance.UserManager.GetListUserTOC(ModeType.LEARN).Find(t => t.id == 90).completionState;
+            TestSupport.RunUntil(() => __state() == TOCVO.TOCVOStateType.HALF_FINISHED);
+            TestSupport.RunUntil(() => __state() == TOCVO.TOCVOStateType.FINISHED);
         }
     }
 }
