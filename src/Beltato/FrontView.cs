@@ -2259,6 +2259,12 @@ namespace Beltato {
 					if (_currentPeriodType == TimePeriodType.ANALYSIS) {
 						onHintEvent?.Invoke(FrontViewHintEventType.ANALYSIS_TRANSACTION_OPENED_POSITION);
 					}
+					else if (_currentPeriodType == TimePeriodType.TRADING && transactionVO.type == TransactionType.OL) {
+						onHintEvent?.Invoke(FrontViewHintEventType.TRADING_TRANSACTION_OPEN_LONG_POSITION);
+					}
+					else if (_currentPeriodType == TimePeriodType.TRADING && transactionVO.type == TransactionType.OS) {
+						onHintEvent?.Invoke(FrontViewHintEventType.TRADING_TRANSACTION_OPEN_SHORT_POSITION);
+					}
 				}
 				else {
 					if (positionOfThisSecurity != null) {

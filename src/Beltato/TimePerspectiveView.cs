@@ -1813,14 +1813,15 @@ namespace Beltato
                     (canvas as TimePerspectiveCanvas).ClearSliderEvents();
                     // Events are cleared before entering, so a second swipe cannot fire again.
                     ClearTimeViewCardsAndDragListenerEvents();
+                    onHintEvent?.Invoke(TimeViewHintEventType.SWIPE_SWIPE_LEFT_CARD);
                     
                     if (BeltatoBackend.instance.CurrentMode == ModeType.SIMULATE)
                     {
-                        (canvas as TimePerspectiveCanvas).HideTimeSliderReticle(() => onStrategyEnterSelectedPeriod());
+                        (canvas as TimePerspectiveCanvas).HideTimeSliderReticle(() => EnterSelectedPeriodBySwipe());
                     }
                     else
                     {
-                        onStrategyEnterSelectedPeriod();
+                        EnterSelectedPeriodBySwipe();
                         onHintEvent?.Invoke(TimeViewHintEventType.ATTEMPT_TO_ENTER_FRONT_VIEW);
                     }
                     
@@ -1831,6 +1832,16 @@ namespace Beltato
             {
                 _cardDragged = null;
             }
+        }
+
+        /// <summary>
+        /// The swipe left has ended on the front card, which takes the player to the selected period.
+        /// </summary>
+        private void EnterSelectedPeriodBySwipe()
+        {
+            onHintEvent?.Invoke(TimeViewHintEventType.SWIPE_SWIPE_LEFT_CARD_FINISHED);
+            onHintEvent?.Invoke(TimeViewHintEventType.SWIPE_TO_SELECTED_PERIOD);
+            onStrategyEnterSelectedPeriod();
         }
 
         private void HandleTrackpadDragOnTimeCard(DragInfo p_dragInfo)
@@ -1853,18 +1864,19 @@ namespace Beltato
                 {
                     (canvas as TimePerspectiveCanvas).ClearSliderEvents();
                     ClearTimeViewCardsAndDragListenerEvents();
+                    onHintEvent?.Invoke(TimeViewHintEventType.SWIPE_SWIPE_LEFT_CARD);
 
                     if (BeltatoBackend.instance.CurrentMode == ModeType.SIMULATE)
                     {
                         (canvas as TimePerspectiveCanvas).HideTimeSliderReticle(() =>
 						{
-							onStrategyEnterSelectedPeriod();
+							EnterSelectedPeriodBySwipe();
 							onHintEvent?.Invoke(TimeViewHintEventType.ATTEMPT_TO_ENTER_FRONT_VIEW);
 						});
                     }
                     else
                     {
-                        onStrategyEnterSelectedPeriod();
+                        EnterSelectedPeriodBySwipe();
                         onHintEvent?.Invoke(TimeViewHintEventType.ATTEMPT_TO_ENTER_FRONT_VIEW);
                     }
                     return;
