@@ -133,7 +133,9 @@ namespace Beltato
         {
             PersistentStaticCanvas.instance.StartLoadingIndicator(PersistentStaticCanvas.ActivityIndicatorType.BELTATO);
             
-            CameraManager.instance.SetBackgroundColorByMode(p_modeType);
+            // Started in sight (p_animated), the background fades to the mode's colour; at the
+            // game's start it is set at once.
+            CameraManager.instance.SetBackgroundColorByMode(p_modeType, p_animated);
 
             _currentMode     = p_modeType;
             _currentStrategy = p_strategyType;
