@@ -2841,8 +2841,10 @@ namespace Beltato
         }
         #endregion Used to be Nested Classes
 
-        // The sandbox collection that PortfolioViewerApplyStrategy's create-groups step hands on to
-        // the front view: a card keeps no collection of its own, so each call starts a new one.
+        // Only for PortfolioViewerApplyStrategy.6's HandleHoldFingerToFrontView, which nothing
+        // subscribes (its step subscribes .7's HoldFingerToFrontView), so they are kept as small as
+        // that call needs: it fills every field of the new collection itself. The slider is the one
+        // the card's prefab sets.
         public TimePerspectiveSlider timePerspectiveSlider;
         public Backend.Connector.ResponseObject.CardSerializedCollectionData GetSerializedCollectionData() { return new Backend.Connector.ResponseObject.CardSerializedCollectionData(); }
         public object ExtractPortfolioFilterState() { return new Backend.Connector.ResponseObject.PortfolioFilterState(); }
