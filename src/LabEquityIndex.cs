@@ -57,9 +57,9 @@ public class LabEquityIndex : LabExperimentBase
             AddSubStep(() =>
             {
                 ShowHint(HintSettings.DefaultHintYellow());
-                // Inputs are limited to move, touch and confirm, so the player can confirm without
-                // holding a finger or opening a long transaction.
-                SetAllInputs(p_cardinput: true, p_frontView: true, p_periodSlider: false, p_lateralTriggersGestures: false, p_cardBusinessObjects: true, p_cardConnectors: false);
+                // Inputs are limited to moving the card (whose hold leads to the sandbox), touching
+                // its securities and confirming in the info card.
+                SetAllInputs(p_cardinput: true, p_cardBusinessObjects: true, p_frontView: true);
                 var l_settings = TransactionSecuritySettings.DefaultTransactionSecuritySettings
                     .SetAllowLongTransaction(true)
                     .SetAllowShortTransaction(false)

@@ -74,15 +74,15 @@ public class LabHedging : LabExperimentBase
             _mainCard.UpdateCardObjectsRepresentation();
             AdjustMinMaxScalingForMainCard(0.14f);
 
+            // The main card scrolls and drags; the period slide bar stays off. The play button is
+            // the canvas's (see _allowPlayConditional): the substeps that ask for a position turn
+            // on the taps on the card's securities instead.
             SetAllInputs(
                 p_cardinput: true,
                 p_frontView: true,
                 p_periodSlider: false,
-                p_lateralTriggersGestures: false,
-    
-                p_cardBusinessObjects: false,
-                p_cardConnectors: false,
-                p_portfolioHierarachy: false
+
+                p_cardBusinessObjects: false
             );
             _view.EnableToggleButtonsInputs(true);
             _canvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.DISABLED);
@@ -112,11 +112,8 @@ public class LabHedging : LabExperimentBase
                     p_cardinput: true,
                     p_frontView: true,
                     p_periodSlider: false,
-                    p_lateralTriggersGestures: false,
 
-                    p_cardBusinessObjects: true,
-                    p_cardConnectors: false,
-                    p_portfolioHierarachy: false
+                    p_cardBusinessObjects: true
                 );
                 
                 SetTransactionDisabled();
@@ -140,11 +137,8 @@ public class LabHedging : LabExperimentBase
                     p_cardinput: true,
                     p_frontView: true,
                     p_periodSlider: false,
-                    p_lateralTriggersGestures: false,
 
-                    p_cardBusinessObjects: false,
-                    p_cardConnectors: false,
-                    p_portfolioHierarachy: false
+                    p_cardBusinessObjects: false
                 );
 
                 // While this hint shows, taps on the main card must not open the guided info card;
@@ -165,11 +159,8 @@ public class LabHedging : LabExperimentBase
                     p_cardinput: true,
                     p_frontView: true,
                     p_periodSlider: false,
-                    p_lateralTriggersGestures: false,
 
-                    p_cardBusinessObjects: true,
-                    p_cardConnectors: false,
-                    p_portfolioHierarachy: false
+                    p_cardBusinessObjects: true
                 );
                 
                 _view.onTapMainCardBusinessObject -= HandleTapBusinessObject;
