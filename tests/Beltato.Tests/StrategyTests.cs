@@ -20,6 +20,7 @@ namespace Beltato.Tests
         private sealed class OpenExperimentStrategy : ExperimentStrategy
         {
             public StrategyStep Step(StepType p_step) => CreateStep(p_step);
+            public void EndLesson(PortfolioSerializedData p_portfolio, int p_level) => SaveUserPortfolioPerformance(p_portfolio, null, null, p_level);
         }
 
         // A plain lab and a leverage lab. (Level 0 and unknown levels take the introduction lab, whose fixed 2011 series the shipped data does not cover.)
@@ -34,34 +35,46 @@ namespace Beltato.Tests
             }
         }
 
-        // The end of a lesson (SaveUserPortfolioPerformance) hands its row to UserManager.AddUserPerformance: it is stored,
-        // and marked sent once the server takes it; a row the server never got stays unsent for the next sync.
+        // The end of a lesson (the strategy's SaveUserPortfolioPerformance) stores the level's performance,
+        // and marks it sent once the server takes it; a row the server never got stays unsent for the next sync.
         [Fact]
         public void TheEndOfALessonStoresItsPerformanceAndMarksOnlyItSentOnceTheServerTakesIt()
         {
             using var server = StartGame();
-            UserManager users = BeltatoBackend.instance.UserManager;
-            string email = users.User.email, serverURL = Environment.GetEnvironmentVariable("BELTATO_SERVER_URL");
+            string email = BeltatoBackend.instance.UserManager.User.email, serverURL = Environment.GetEnvironmentVariable("BELTATO_SERVER_URL");
+            var strategy = new OpenExperimentStrategy();
 
             Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + FreePort());
-            AddPerformance(users, email, 1);
+            strategy.EndLesson(LevelPortfolio(), 2);
+            TestSupport.RunUntil(() => Performance(email).rows.Count == 1);
+            // The failed send ends before the server is back.
+            for (int i = 0; i < 60; i++) { EngineLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
             Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", serverURL);
-            AddPerformance(users, email, 2);
+            strategy.EndLesson(LevelPortfolio(), 3);
+            TestSupport.RunUntil(() => Performance(email) is var p && p.rows.Count == 2 && p.unsent.TrueForAll(r => r.level != 3));
 
-            List<UserPerformanceVO> rows = null, unsent = null;
-            users.GetListUserPerformance(email, ModeType.LEARN, r => rows = r);
-            new Beltato.Backend.DAO.UserPerformanceDAO("UserPerformance").GetUnsentUserPerformance(email, r => unsent = r);
-            TestSupport.RunUntil(() => rows != null && unsent != null);
-            Assert.Equal(new[] { (1, 0), (2, 1) }, rows.ConvertAll(r => (r.level, r.playAttempt)));
-            Assert.Equal(1, Assert.Single(unsent).level);
+            var (rows, unsent) = Performance(email);
+            Assert.Equal(new[] { (2, 0), (3, 1) }, rows.ConvertAll(r => (r.level, r.playAttempt)));
+            Assert.Equal(2, Assert.Single(unsent).level);
         }
 
-        private static void AddPerformance(UserManager p_users, string p_email, int p_level)
+        /// <summary>The level's portfolio at a lesson's end: one trading date, 3% up. (Scenario 1's levels 2 and 3 are not its last level, whose end would also close the portfolio.)</summary>
+        private static PortfolioSerializedData LevelPortfolio()
         {
-            var performance = new UserPerformanceVO { userEmail = p_email, scenario = 1, level = p_level, datePlayed = DateTime.Today, playMode = ModeType.LEARN.ToString(), portfolioInitialCash = 100000f, portfolioCumulativeReturn = 0.03f };
-            bool finished = false;
-            p_users.AddUserPerformance(performance, new List<PortfolioVO.PortfolioRiskReturn>(), () => finished = true);
-            TestSupport.RunUntil(() => finished);
+            var zero = new List<float> { 0f };
+            return new PortfolioSerializedData { portfolioVO = new PortfolioVO { playMode = ModeType.LEARN, investmentStrategy = (StrategyType)1 }, analysisEndDate = DateTime.Today,
+                listMarketValue = new List<float> { 103000f }, listInitialCash = new List<float> { 100000f }, listReturn = new List<float> { 0.03f }, listTotalGains = new List<float> { 3000f },
+                listAveragePeriodicReturns = zero, listRisk = zero, listSharpeRatio = zero };
+        }
+
+        /// <summary>The user's stored lesson performance, and the rows not yet sent.</summary>
+        private static (List<UserPerformanceVO> rows, List<UserPerformanceVO> unsent) Performance(string p_email)
+        {
+            List<UserPerformanceVO> rows = null, unsent = null;
+            BeltatoBackend.instance.UserManager.GetListUserPerformance(p_email, ModeType.LEARN, r => rows = r);
+            new Beltato.Backend.DAO.UserPerformanceDAO("UserPerformance").GetUnsentUserPerformance(p_email, r => unsent = r);
+            TestSupport.RunUntil(() => rows != null && unsent != null);
+            return (rows, unsent);
         }
 
         private static OpenExperimentStrategy Activate(int p_level)
