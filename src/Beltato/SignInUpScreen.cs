@@ -607,8 +607,8 @@ namespace Beltato
         {
             DisableInputs();
 
-            // The request uses the typed email lower-cased. Only UNKNOWN is treated as a failure,
-            // and after its popup the screen returns to EMAIL_VALID. Any other answer just
+            // The request uses the typed email lower-cased. Only UNKNOWN (the mail was sent) opens
+            // the popup, and after it the screen returns to EMAIL_VALID. Any other answer just
             // re-enables inputs and keeps the current state.
             BeltatoBackend.instance.UserManager.ForgetPassword(_emailTextField.text.ToLower(), p_forgetPasswordResponse =>
             {

@@ -53,7 +53,7 @@ namespace Beltato.Backend.Connector
     {
         EMAIL_SENT,
         EMAIL_NOT_SENT,
-        UNKNOWN
+        UNKNOWN = EMAIL_SENT // "E-mail sent": the instructions went out
     }
 
     /// <summary>
