@@ -321,13 +321,12 @@ namespace Beltato.Backend
 							if (p_serverUserProfileVO != null)
 							{
 								// A profile from the server is accepted only after its
-								// subscription data loads. A failed subscription request reports
-								// USER_EXPIRED.
+								// subscription data loads, and only if it has not expired. A failed
+								// subscription request or an expired profile reports USER_EXPIRED.
 								BeltatoBackend.instance.UserManager.GetSubscriptionData(p_serverUserProfileVO, (bool success) => 
                                 {
-									if (success)
+									if (success && SetLoggedInUserProfileData(p_serverUserProfileVO))
                                     {
-										SetLoggedInUserProfileData(p_serverUserProfileVO);
 										p_callbackFinish?.Invoke(AutoLogInResponseType.SUCCESS);										
                                     }
 									else
