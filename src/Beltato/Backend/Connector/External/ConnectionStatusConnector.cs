@@ -1,5 +1,5 @@
 using System;
-using Albeza;
+using System.Collections;
 using Beltato.Backend.Request;
 using BestHTTP;
 
@@ -28,8 +28,16 @@ namespace Beltato.Backend.Connector.External
 
                 p_callbackFinish?.Invoke(this, new OnConnectFinishEventArgs(p_eventArgs.Error));
 
-                Timer.WaitSeconds(CHECK_INTERVAL_SECONDS, () => StartContinuousCheckConnectionStatus(p_callbackFinish));
+                // A scene load clears Timer's waits; the wait runs on ExternalDataManager, which is
+                // kept across scenes, so the check goes on.
+                ExternalDataManager.instance.StartCoroutine(CheckAfterInterval(p_callbackFinish));
             });
+        }
+
+        private IEnumerator CheckAfterInterval(EventHandler<OnConnectFinishEventArgs> p_callbackFinish)
+        {
+            yield return new UnityEngine.WaitForSeconds(CHECK_INTERVAL_SECONDS);
+            StartContinuousCheckConnectionStatus(p_callbackFinish);
         }
     }
 }
