@@ -67,10 +67,12 @@ namespace Beltato
             // itself goes in as the IGameStateController, so sign-out can reset game state.
             _signOutService = new SignOutService(ConnectorManager.BeltatoAPI, BeltatoBackend.instance.UserManager, BeltatoBackend.instance.InAppPurchaseManager, BeltatoBackend.instance.CompeteManager, DataManager.instance.External, DataManager.instance.External, (IGameStateController)this, new SceneService(), BeltatoBackend.instance.featureDescriptionBucket, BeltatoBackend.instance.productsBucket);
 
-            // Removing before adding keeps this service's SignOut from being subscribed twice if
-            // SceneAwake runs again on the same instance.
-            AppleSignInConnector.instance.onSignInRevoke -= _signOutService.SignOut;
-            AppleSignInConnector.instance.onSignInRevoke += _signOutService.SignOut;
+            // The revoke controller signs out on Apple's revoke event and on a revoked credential
+            // at resume; its Enable subscribes once even if SceneAwake runs again, and sign-out
+            // disables it.
+            _appleLoginRevokeController = new AppleLoginRevokeController(AppleSignInConnector.instance, _signOutService, this, BeltatoBackend.instance.UserManager);
+            _appleLoginRevokeController.Enable();
+            _signOutService.SetAppleRevokeController(_appleLoginRevokeController);
         }
 
         public override void SceneStart(object[] p_argsToReceive = null, GameObject[] p_objectsToReceive = null)
