@@ -1,7 +1,8 @@
 // Stand-in for the Sign in with Apple plug-in (AppleAuth). Sign-in is not rebuilt: this machine is
 // not an Apple platform, so IsCurrentPlatformSupported is false, and even where a test makes it true
 // nobody is signed in (sign-in fails, a credential is NotFound) unless the test itself sets
-// SignedInCredential. As with the plug-in, answers come on the next Update.
+// SignedInCredential; its credential state is then the State that the test gave it. As with the
+// plug-in, answers come on the next Update.
 using System;
 using System.Collections.Generic;
 using AppleAuth.Enums;
@@ -59,7 +60,7 @@ namespace AppleAuth
         public void GetCredentialState(string p_userId, Action<CredentialState> p_successCallback, Action<IAppleError> p_errorCallback)
         {
             IAppleIDCredential __credential = SignedInCredential;
-            CredentialState __state = __credential != null && __credential.User == p_userId ? CredentialState.Authorized : CredentialState.NotFound;
+            CredentialState __state = __credential != null && __credential.User == p_userId ? __credential.State : CredentialState.NotFound;
             _queueAnswers.Enqueue(() => p_successCallback?.Invoke(__state));
         }
 
