@@ -1,9 +1,13 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.Json;
+using Beltato.Backend.Connector;
+using Beltato.GameServer;
 using Beltato.Hub;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,7 +17,7 @@ namespace Beltato.Tests
 {
     public class StartTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             var __listener = new TcpListener(IPAddress.Loopback, 0);
             __listener.Start();
@@ -23,25 +27,26 @@ namespace Beltato.Tests
         }
 
         /// <summary>What the user does in the scene: types into the screen's field and leaves it.</summary>
-        private static void Type(SignInUpScreen p_screen, string p_field, string p_text)
+        internal static void Type(SignInUpScreen p_screen, string p_field, string p_text)
         {
             var __field = (BeltatoInputField)typeof(SignInUpScreen).GetField(p_field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p_screen);
             __field.text = p_text;
             __field.GetComponent<InputField>().onEndEdit.Invoke(p_text);
         }
 
-        private static string ActiveScene()
+        internal static string ActiveScene()
         {
             return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         }
 
         [Fact]
-        public void NoUserGoesToLoginAndASignedInUserGoesToTheGameOnTheNextStart()
+        public void NoUserGoesToLoginASignedInUserToTheGameOnTheNextStartAndAnExpiredOneBackToLogin()
         {
             string __home = TestSupport.FreshEngine();
             int __port = FreePort();
             Environment.SetEnvironmentVariable(EnvironmentVariables.SERVER_URL_VARIABLE, "http://127.0.0.1:" + __port);
-            using var __server = Beltato.GameServer.GameServerHost.Start(__port, null);
+            string __serverFolder = Path.Combine(__home, "server");
+            using var __server = GameServerHost.Start(__port, __serverFolder);
 
             // No user signed in: the start chain ends in the login scene, whose window opens.
             Beltato.Player.Program.Start();
@@ -75,9 +80,28 @@ namespace Beltato.Tests
             TestSupport.RunUntil(() => BeltatoBackend.instance.CurrentGame != null);
             Assert.Equal("game", ActiveScene());
             Assert.Equal("ana@example.com", BeltatoBackend.instance.UserManager.User.email);
+
+            // The account expires on the server; the next start's auto sign-in ends in USER_EXPIRED and the login scene.
+            Application.Quit();
+            EngineLoop.RunFrame();
+            __server.Dispose();
+            string __statePath = Path.Combine(__serverFolder, "state.json");
+            var __state = JsonSerializer.Deserialize<ServerState>(File.ReadAllText(__statePath));
+            __state.Users[0].ExpirationDate = DateTime.Today.AddDays(-1);
+            File.WriteAllText(__statePath, JsonSerializer.Serialize(__state));
+            using var __restarted = GameServerHost.Start(__port, __serverFolder);
+            TestSupport.FreshEngine();
+            Environment.SetEnvironmentVariable("HOME", __home);
+            Beltato.Player.Program.Start();
+            TestSupport.RunUntil(() => ActiveScene() == "login");
+            Assert.Null(BeltatoBackend.instance.UserManager.User);
+            AutoLogInResponseType? __response = null;
+            BeltatoBackend.instance.UserManager.LogInLastLoggedInUser(p_response => __response = p_response);
+            TestSupport.RunUntil(() => __response != null);
+            Assert.Equal(AutoLogInResponseType.USER_EXPIRED, __response);
         }
 
-        private static string ReadState(SignInUpScreen p_screen)
+        internal static string ReadState(SignInUpScreen p_screen)
         {
             return typeof(SignInUpScreen).GetField("_currentStateType", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(p_screen).ToString();
         }
