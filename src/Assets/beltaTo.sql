@@ -42,7 +42,9 @@ INSERT INTO TOC (id, type, parent_id, title, numOrder, region, mode, content, sc
 (5, 'COMPETITION', 0, 'Compete', 3, 'NA', 'COMPETE', '', 0, 0, 'null', 'null'),
 (6, 'LEADERBOARDS', 0, 'Leaderboards', 4, 'NA', 'COMPETE', '', 0, 0, 'null', 'null');
 INSERT INTO ExperienceSpace (scenario, level, region, analysisFrequency, tradingFrequency, initialCash, analysisTimer, tradingTimer, tileMultiplier, baseCurrency, participationMode, analysisStartDate, analysisEndDate, tradingStartDate, tradingEndDate, compositeIndex) VALUES
-(1, 1, 'NA', 1, 1, 100000, 60, 60, 1, 'USD', 'LEARN', '2024-01-02', '2024-01-10', '2024-01-11', '2024-01-22', 'DOW');
+(1, 1, 'NA', 1, 1, 100000, 60, 60, 1, 'USD', 'LEARN', '2024-01-02', '2024-01-10', '2024-01-11', '2024-01-22', 'DOW'),
+(-1, 2, 'NA', 1, 1, 100000, 60, 60, 1, 'USD', 'LEARN', '2024-01-02', '2024-01-10', '2024-01-11', '2024-01-22', 'DOW'),
+(-1, 10, 'NA', 1, 1, 100000, 60, 60, 1, 'USD', 'LEARN', '2024-01-02', '2024-01-10', '2024-01-11', '2024-01-22', 'DOW');
 INSERT INTO CompositeIndexPerRegion (id, compositeIndex, region) VALUES
 (1, 'DOW', 'NA');
 INSERT INTO SimulateSecurities (cusip, symbol, latestMarketCap, companyName, sector, region, securityColor, effectiveStartDate, effectiveEndDate) VALUES
@@ -60,7 +62,13 @@ INSERT INTO SecurityIndex (compositeCode, cusip, symbol, weight, percentage) VAL
 INSERT INTO SecurityFilter (cusip, symbol, scenario, level, region) VALUES
 ('000000A01', 'ALFA', 1, 1, 'NA'),
 ('000000B02', 'BRVO', 1, 1, 'NA'),
-('000000C03', 'CHRL', 1, 1, 'NA');
+('000000C03', 'CHRL', 1, 1, 'NA'),
+('000000A01', 'ALFA', -1, 2, 'NA'),
+('000000B02', 'BRVO', -1, 2, 'NA'),
+('000000C03', 'CHRL', -1, 2, 'NA'),
+('000000A01', 'ALFA', -1, 10, 'NA'),
+('000000B02', 'BRVO', -1, 10, 'NA'),
+('000000C03', 'CHRL', -1, 10, 'NA');
 INSERT INTO CompositeIndex (code, date, frequency, price) VALUES
 ('DOW', '2024-01-02', 'WEEKLY', 37000.0),
 ('DOW', '2024-01-03', 'WEEKLY', 37198.54),

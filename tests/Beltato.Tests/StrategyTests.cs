@@ -7,7 +7,6 @@ using Beltato.Backend.Connector;
 using Albeza.TimerService;
 using Albeza.Utilities.Unity;
 using Beltato.Optimization.Render;
-using Mono.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +19,7 @@ namespace Beltato.Tests
         private sealed class OpenExperimentStrategy : ExperimentStrategy
         {
             public StrategyStep Step(StepType p_step) => CreateStep(p_step);
+            public View.ViewType CurrentView => _currentView;
         }
 
         // A plain lab and a leverage lab. (Level 0 and unknown levels take the introduction lab, whose fixed 2011 series the shipped data does not cover.)
@@ -32,6 +32,17 @@ namespace Beltato.Tests
                 OpenExperimentStrategy strategy = Activate(level);
                 Assert.Equal(lab, strategy.Step(Strategy.StepType.START).GetType().DeclaringType);
             }
+        }
+
+        // The lab that the seeded TOC lists builds its level's data from the shipped rows and moves to the front view,
+        // where its first step starts (the view's card is a pooled prefab, so the test stops at the move).
+        [Fact]
+        public void TheTOCsLabBuildsItsLevelAndOpensTheFrontView()
+        {
+            using var server = StartGame();
+            TOCVO lab = BeltatoBackend.instance.UserManager.GetListUserTOC(ModeType.LEARN).Find(t => t.type == ContentType.EXPERIMENT);
+            OpenExperimentStrategy strategy = Activate(lab.level);
+            TestSupport.RunUntil(() => strategy.CurrentView == View.ViewType.FRONT_VIEW);
         }
 
         // The end of a lesson (SaveUserPortfolioPerformance) hands its row to UserManager.AddUserPerformance: it is stored,
@@ -66,7 +77,6 @@ namespace Beltato.Tests
 
         private static OpenExperimentStrategy Activate(int p_level)
         {
-            AddExperimentLevel(p_level);
             var views = new Dictionary<View.ViewType, View>
             {
                 { View.ViewType.FRONT_VIEW, EngineLoop.CreateSceneObject<FrontView>() },
@@ -76,17 +86,6 @@ namespace Beltato.Tests
             strategy.AInitialize();
             strategy.Activate(views, EngineLoop.CreateSceneObject<GenericCanvas>(), null, p_level);
             return strategy;
-        }
-
-        /// <summary>The shipped data has no experiment (scenario -1) levels: the level borrows lesson 1's experience space and securities.</summary>
-        private static void AddExperimentLevel(int p_level)
-        {
-            using var connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = "INSERT INTO ExperienceSpace SELECT -1, " + p_level + ", region, analysisFrequency, tradingFrequency, initialCash, analysisTimer, tradingTimer, tileMultiplier, baseCurrency, participationMode, analysisStartDate, analysisEndDate, tradingStartDate, tradingEndDate, compositeIndex FROM ExperienceSpace WHERE scenario = 1 AND level = 1;"
-                + "INSERT INTO SecurityFilter SELECT cusip, symbol, -1, " + p_level + ", region FROM SecurityFilter WHERE scenario = 1 AND level = 1;";
-            command.ExecuteNonQuery();
         }
 
         /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
