@@ -1,7 +1,9 @@
 // Stands in for the game server's Compete side (not the real server): the users' portfolios and
 // their transactions, valued day by day on the seed's prices, answered as the pages, modify lists
-// and transaction replies that PortfolioConnector / PortfolioTransactionConnector parse, and the
-// leaderboards that LeaderboardsConnector parses.
+// and transaction replies that PortfolioConnector / PortfolioTransactionConnector parse; the
+// securities, pairs and groups that PortfolioSecurity(Pairs/Group)Connector parse, the past
+// performance that PastPerformanceSimulationConnector parses, and the leaderboards that
+// LeaderboardsConnector parses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +24,8 @@ namespace Beltato.GameServer
         public DateTime Inception { get; set; }
         public DateTime? CloseDate { get; set; }
         public List<TradeRecord> Trades { get; set; } = new List<TradeRecord>();
+        /// <summary>The cusips picked for the portfolio; its pages carry these (all of the region's before a pick).</summary>
+        public List<string> Securities { get; set; } = new List<string>();
     }
 
     public class TradeRecord
@@ -304,6 +308,7 @@ namespace Beltato.GameServer
                 ["companyName"] = Str(p_security, "companyName"),
                 ["securityColor"] = Str(p_security, "securityColor"),
                 ["latestMarketCap"] = p_security["latestMarketCap"]?.DeepClone(),
+                ["marketCapType"] = MarketCapType((double)p_security["latestMarketCap"]),
                 ["type"] = "EQUITY"
             };
             var prices = _prices[Str(p_security, "cusip")];
@@ -413,8 +418,10 @@ namespace Beltato.GameServer
                 ["parentPortfoliosData"] = new JsonArray(ParentsOf(p_portfolio).Select(p => (JsonNode)PortfolioJson(p, period, from, to, period[to])).ToArray()),
                 ["childPortfoliosData"] = new JsonArray(ChildrenOf(p_portfolio).Select(p => (JsonNode)PortfolioJson(p, period, from, to, period[to])).ToArray()),
                 ["compositeIndexData"] = new JsonArray(index),
-                ["equityData"] = new JsonArray(SecuritiesOf(region).Select(s => (JsonNode)EquityJson(s, period, from, to)).ToArray()),
-                ["positionData"] = PositionsJson(p_portfolio, period, from, to)
+                ["equityData"] = new JsonArray(SecuritiesOf(region).Where(s => p_portfolio.Securities.Count == 0 || p_portfolio.Securities.Contains(Str(s, "cusip"))).Select(s => (JsonNode)EquityJson(s, period, from, to)).ToArray()),
+                ["positionData"] = PositionsJson(p_portfolio, period, from, to),
+                // Values are worked out on every request, so every page comes back calculated.
+                ["calculated"] = true
             };
         }
 
@@ -454,13 +461,13 @@ namespace Beltato.GameServer
         public Reply Portfolio(string p_action, JsonObject p_body)
         {
             string email = Str(p_body, "email").ToLowerInvariant();
-            if (p_action == "competeEntrance" || p_action == "add" || p_action == "portfolioMasterReset" || (p_action == "paginatedData" && email.Length > 0))
+            if (p_action == "competeEntrance" || p_action == "add" || p_action == "preview" || p_action == "portfolioMasterReset" || (p_action == "paginatedData" && email.Length > 0))
             {
                 if (RegionOf(email) == null)
                     return Fail(400, "User not found");
             }
             DateTime date;
-            DateTime.TryParse(Str(p_body, p_action == "competeEntrance" ? "asOfDate" : p_action == "add" ? "inceptionDate" : p_action == "paginatedData" ? "endDate" : "date"), CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
+            DateTime.TryParse(Str(p_body, p_action == "competeEntrance" ? "asOfDate" : p_action == "add" || p_action == "preview" ? "inceptionDate" : p_action == "paginatedData" ? "endDate" : "date"), CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
             var portfolio = email.Length > 0 ? MasterOf(email) : Find(Str(p_body, "portfolioID"));
 
             switch (p_action)
@@ -520,6 +527,15 @@ namespace Beltato.GameServer
                     portfolio.CloseDate = date;
                     return Ok(ModifyLists(portfolio, date));
 
+                case "preview":
+                    // The strategy portfolio the user would create on that date: not stored.
+                    if (portfolio == null)
+                        return Fail(403, "NO_MASTER_PORTFOLIO");
+                    if (!_daily.Contains(date))
+                        return Fail(403, "PORTFOLIO_DATE_MISMATCH");
+                    var preview = new PortfolioRecord { Email = email, Type = "STRATEGY", Strategy = Str(p_body, "strategy"), InitialCash = Value(portfolio, date).ownCash, Inception = date, ParentId = portfolio.Id };
+                    return Ok(Page(preview, null, date, 1, 0, "daily"));
+
                 case "calculateRecursion":
                     // Values are worked out on every request, so there is nothing to recalculate.
                     return portfolio == null ? Fail(400, "PORTFOLIO_NOT_FOUND") : Ok("Portfolio " + portfolio.Id + " calculated");
@@ -548,8 +564,7 @@ namespace Beltato.GameServer
         }
 
         /// <summary>
-        /// OL/BUY open or add to a long, OS a short; CL and CS reduce them by a value, FULL_SELL
-        /// closes the position.
+        /// OL opens or adds to a long, OS a short; CL and CS reduce them by a value.
         /// </summary>
         public Reply AddTransaction(JsonObject p_body)
         {
@@ -570,7 +585,6 @@ namespace Beltato.GameServer
             switch (Str(p_body, "transactionType"))
             {
                 case "OL":
-                case "BUY":
                     if (held < 0)
                         return Fail(403, "TRANSACTION_DIRECTION_MISMATCH");
                     shares = value / price;
@@ -587,11 +601,6 @@ namespace Beltato.GameServer
                     if (value > Math.Abs(held) * price + 0.005)
                         return Fail(403, "TRANSACTION_GREATER_THAN_TAXLOTS_VALUE");
                     shares = -Math.Sign(held) * value / price;
-                    break;
-                case "FULL_SELL":
-                    if (held == 0)
-                        return Fail(403, "TRANSACTION_DIRECTION_MISMATCH");
-                    shares = -held;
                     break;
                 default:
                     return Fail(400, "INVALID_FIELD");
@@ -614,6 +623,233 @@ namespace Beltato.GameServer
                 ["unrealizedGain"] = Round(marketValue - after.cost).ToString(CultureInfo.InvariantCulture)
             };
             return Ok(reply);
+        }
+
+        #endregion
+
+        #region Securities, pairs and groups
+
+        static string MarketCapType(double p_marketCap)
+        {
+            return p_marketCap >= 10e9 ? "LARGE" : p_marketCap >= 2e9 ? "MID" : "SMALL";
+        }
+
+        /// <summary>The seeded security that p_id names by cusip or by symbol.</summary>
+        JsonObject SecurityOf(string p_id)
+        {
+            return Table("SimulateSecurities").FirstOrDefault(r => (Str(r, "cusip") == p_id || Str(r, "symbol") == p_id) && _prices.ContainsKey(Str(r, "cusip")));
+        }
+
+        /// <summary>Slope (per step, of the price over its first price) and correlation with time of a series.</summary>
+        static double[] Trend(IList<double> p_values)
+        {
+            int n = p_values.Count;
+            if (n < 2)
+                return new double[2];
+            double meanX = (n - 1) / 2.0, meanY = p_values.Average();
+            double sxy = 0, sxx = 0, syy = 0;
+            for (int i = 0; i < n; i++)
+            {
+                sxy += (i - meanX) * (p_values[i] - meanY);
+                sxx += (i - meanX) * (i - meanX);
+                syy += (p_values[i] - meanY) * (p_values[i] - meanY);
+            }
+            return new[] { sxy / sxx / p_values[0], syy == 0 ? 0 : sxy / Math.Sqrt(sxx * syy) };
+        }
+
+        static double Correlation(IList<double> p_a, IList<double> p_b)
+        {
+            double meanA = p_a.Average(), meanB = p_b.Average();
+            double sab = p_a.Select((a, i) => (a - meanA) * (p_b[i] - meanB)).Sum();
+            double saa = p_a.Sum(a => (a - meanA) * (a - meanA)), sbb = p_b.Sum(b => (b - meanB) * (b - meanB));
+            return saa == 0 || sbb == 0 ? 0 : sab / Math.Sqrt(saa * sbb);
+        }
+
+        List<double> PricesOn(string p_cusip, IEnumerable<DateTime> p_dates)
+        {
+            return p_dates.Select(d => PriceAt(_prices[p_cusip], d)).ToList();
+        }
+
+        /// <summary>
+        /// The request's period (startDate to endDate at its frequency) and the steps of its page: the
+        /// daysPerPage trade dates that end on asOfDate.
+        /// </summary>
+        List<DateTime> PeriodOf(JsonObject p_body, out int p_from, out int p_to)
+        {
+            DateTime start = DateTime.Parse(Str(p_body, "startDate"), CultureInfo.InvariantCulture);
+            DateTime end = DateTime.Parse(Str(p_body, "endDate"), CultureInfo.InvariantCulture);
+            DateTime asOf = DateTime.Parse(Str(p_body, "asOfDate"), CultureInfo.InvariantCulture);
+            var period = (Str(p_body, "frequency") == "weekly" ? _weekly : _daily).Where(d => d >= start && d <= end).ToList();
+            p_to = period.FindLastIndex(d => d <= asOf);
+            p_from = Math.Max(0, p_to - int.Parse(Str(p_body, "daysPerPage")) + 1);
+            return period;
+        }
+
+        /// <summary>The ratios of the region's securities up to the portfolio's inception (the seed holds no statements, so only the price ratios are sent).</summary>
+        public Reply Ratios(string p_portfolioId)
+        {
+            var portfolio = Find(p_portfolioId);
+            if (portfolio == null)
+                return Fail(400, "PORTFOLIO_NOT_FOUND");
+            var dates = _daily.Where(d => d <= portfolio.Inception).ToList();
+            var list = new JsonArray();
+            foreach (var security in SecuritiesOf(RegionOf(portfolio.Email)))
+            {
+                var trend = Trend(PricesOn(Str(security, "cusip"), dates));
+                list.Add(new JsonObject
+                {
+                    ["cusip"] = Str(security, "cusip"),
+                    ["sector"] = Str(security, "sector"),
+                    ["symbol"] = Str(security, "symbol"),
+                    ["companyName"] = Str(security, "companyName"),
+                    ["securityColor"] = Str(security, "securityColor"),
+                    ["slope"] = Round(trend[0]),
+                    ["correlation"] = Round(trend[1])
+                });
+            }
+            return Ok(new JsonObject { ["equityData"] = list });
+        }
+
+        public Reply SaveSecurities(JsonObject p_body)
+        {
+            var portfolio = Find(Str(p_body, "portfolioID"));
+            var securities = p_body["securities"].AsArray().Select(c => SecurityOf(c.ToString())).ToList();
+            if (portfolio == null || securities.Contains(null))
+                return Fail(400, "INVALID_FIELD");
+            portfolio.Securities = securities.Select(s => Str(s, "cusip")).ToList();
+            var period = PeriodOf(p_body, out int from, out int to);
+            return Ok(new JsonObject { ["equityData"] = new JsonArray(securities.Select(s => (JsonNode)EquityJson(s, period, from, to)).ToArray()) });
+        }
+
+        /// <summary>A pair over the dates: R² of the two price series, the correlation of their daily returns, and each date's spread in standard deviations.</summary>
+        JsonObject PairJson(JsonObject p_first, JsonObject p_second, List<DateTime> p_dates)
+        {
+            var first = PricesOn(Str(p_first, "cusip"), p_dates);
+            var second = PricesOn(Str(p_second, "cusip"), p_dates);
+            double correlation = Correlation(first, second);
+            var spread = first.Select((p, i) => Math.Log(p / second[i])).ToList();
+            double mean = spread.Average(), deviation = Math.Sqrt(spread.Sum(v => (v - mean) * (v - mean)) / spread.Count);
+            var returns = new List<double>[] { new List<double>(), new List<double>() };
+            for (int i = 1; i < p_dates.Count; i++)
+            {
+                returns[0].Add(first[i] / first[i - 1] - 1);
+                returns[1].Add(second[i] / second[i - 1] - 1);
+            }
+            return new JsonObject
+            {
+                ["cusip1"] = Str(p_first, "cusip"),
+                ["cusip2"] = Str(p_second, "cusip"),
+                ["rSquared"] = Round(correlation * correlation).ToString(CultureInfo.InvariantCulture),
+                ["reliability"] = Round(returns[0].Count < 2 ? 0 : Correlation(returns[0], returns[1])).ToString(CultureInfo.InvariantCulture),
+                ["perDateData"] = new JsonArray(p_dates.Select((d, i) => (JsonNode)new JsonObject
+                {
+                    ["date"] = Day(d),
+                    ["stepInPeriod"] = i,
+                    ["sigmaVariance"] = Round(deviation == 0 ? 0 : (spread[i] - mean) / deviation)
+                }).ToArray())
+            };
+        }
+
+        public Reply AllPossiblePairs(JsonObject p_body)
+        {
+            var securities = p_body["equities"].AsArray().Select(c => SecurityOf(c.ToString())).ToList();
+            if (securities.Contains(null))
+                return Fail(400, "INVALID_FIELD");
+            DateTime start = DateTime.Parse(Str(p_body, "startDate"), CultureInfo.InvariantCulture), end = DateTime.Parse(Str(p_body, "endDate"), CultureInfo.InvariantCulture);
+            var dates = _daily.Where(d => d >= start && d <= end).ToList();
+            var list = new JsonArray();
+            for (int i = 0; i < securities.Count; i++)
+                for (int j = i + 1; j < securities.Count; j++)
+                    list.Add(PairJson(securities[i], securities[j], dates));
+            return Ok(list);
+        }
+
+        /// <summary>The pairs of a portfolio over its days from inception.</summary>
+        public Reply SavePairs(JsonObject p_body)
+        {
+            var portfolio = Find(Str(p_body, "portfolioID"));
+            var pairs = p_body["pairs"].AsArray().Select(p => new[] { SecurityOf(Str(p.AsObject(), "symbol1")), SecurityOf(Str(p.AsObject(), "symbol2")) }).ToList();
+            if (portfolio == null || pairs.Any(p => p.Contains(null)))
+                return Fail(400, "INVALID_FIELD");
+            var dates = _daily.Where(d => d >= portfolio.Inception).ToList();
+            return Ok(new JsonObject { ["equityPairData"] = new JsonArray(pairs.Select(p => (JsonNode)PairJson(p[0], p[1], dates)).ToArray()) });
+        }
+
+        /// <summary>Each group as one equally weighted security: its price is the average of its members' prices over their first, times 100.</summary>
+        public Reply SaveGroups(JsonObject p_body)
+        {
+            var portfolio = Find(Str(p_body, "portfolioID"));
+            var groups = p_body["groups"].AsArray().Select(g => g.AsObject()).ToList();
+            if (portfolio == null || groups.Any(g => g["equities"].AsArray().Any(c => SecurityOf(c.ToString()) == null)))
+                return Fail(400, "INVALID_FIELD");
+            var period = PeriodOf(p_body, out int from, out int to);
+            var list = new JsonArray();
+            foreach (var group in groups)
+            {
+                var members = group["equities"].AsArray().Select(c => Str(SecurityOf(c.ToString()), "cusip")).ToList();
+                var all = _daily.Where(d => d <= period[period.Count - 1]).ToList();
+                var values = all.Select(d => members.Average(c => PriceAt(_prices[c], d) / _prices[c].Values[0]) * 100).ToList();
+                var trend = Trend(values.Take(all.IndexOf(period[to]) + 1).ToList());
+                var perDate = new JsonArray();
+                for (int i = from; i <= to; i++)
+                {
+                    double value = values[all.IndexOf(period[i])], first = values[all.IndexOf(period[0])];
+                    var statistics = Statistics(period.Take(i + 1).Select(d => values[all.IndexOf(d)]).ToList(), new double[i + 1]);
+                    perDate.Add(new JsonObject
+                    {
+                        ["date"] = Day(period[i]),
+                        ["stepInPeriod"] = i,
+                        ["cumulativeReturn"] = Round(value / first - 1),
+                        ["risk"] = Round(statistics[1]),
+                        ["adjustedPrice"] = Round(value),
+                        ["closePrice"] = Round(value)
+                    });
+                }
+                list.Add(new JsonObject
+                {
+                    ["groupNumber"] = Str(group, "groupName"),
+                    ["cusip"] = "GROUP-" + portfolio.Id + "-" + Str(group, "groupName"),
+                    ["creationDate"] = Str(p_body, "creationDate"),
+                    ["slope"] = Round(trend[0]),
+                    ["correlation"] = Round(trend[1]),
+                    ["listEquityIDs"] = new JsonArray(members.Select(c => (JsonNode)c).ToArray()),
+                    ["perDateData"] = perDate
+                });
+            }
+            return Ok(new JsonObject { ["securityGroupData"] = list });
+        }
+
+        /// <summary>
+        /// The strategy's past performance in a region: on each week's end but the last, the third of
+        /// the region's securities with the steepest trend so far (the seed holds no statements, so
+        /// every strategy ranks by price), bought in equal parts and held to the last trade date.
+        /// </summary>
+        public Reply PastPerformance(string p_region)
+        {
+            var securities = SecuritiesOf(p_region);
+            double initialCash = (double)_seed["account"]["masterInitialCash"];
+            int perGroup = Math.Max(1, securities.Count / 3);
+            var results = new JsonArray();
+            foreach (var analysisEnd in _weekly.Take(_weekly.Count - 1))
+            {
+                var past = _daily.Where(d => d <= analysisEnd).ToList();
+                var picked = securities.OrderByDescending(s => Trend(PricesOn(Str(s, "cusip"), past))[0]).Take(perGroup).Select(s => Str(s, "cusip")).ToList();
+                var held = _daily.Where(d => d >= analysisEnd).ToList();
+                var values = held.Select(d => picked.Average(c => PriceAt(_prices[c], d) / PriceAt(_prices[c], analysisEnd)) * initialCash).ToList();
+                var statistics = Statistics(values, IndexValues(p_region, held));
+                results.Add(new JsonObject
+                {
+                    ["return"] = Round(values[values.Count - 1] / initialCash - 1),
+                    ["risk"] = Round(statistics[1]),
+                    ["periodicReturn"] = Round(statistics[0]),
+                    ["gain"] = Round(values[values.Count - 1] - initialCash),
+                    ["sharpeRatio"] = Round(statistics[2]),
+                    ["marketCap"] = Round(values[values.Count - 1]),
+                    ["initialCash"] = initialCash,
+                    ["analysisEndDate"] = Day(analysisEnd)
+                });
+            }
+            return Ok(new JsonObject { ["perGroup"] = Round(100.0 * perGroup / Math.Max(1, securities.Count)), ["results"] = results });
         }
 
         #endregion

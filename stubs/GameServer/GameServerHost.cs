@@ -1,7 +1,7 @@
 // Stands in for the game server that the game reaches at <BELTATO_SERVER_URL>/api/<endpoint>/...
 // (not the real server): accounts, reference and market data, user progress, products and the
-// Compete calls (CompeteBook.cs). It keeps what it is sent in memory, and in <dataFolder>/state.json
-// when a data folder is given; its reference data is seed.json beside the assembly. Every reply is
+// Compete calls (CompeteBook.cs). It keeps what it is sent in memory; its reference data is
+// seed.json beside the assembly. Every reply is
 // the envelope {"response":{"type","data","dateTime","error_code"}} that the connectors read.
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 
@@ -24,33 +23,26 @@ namespace Beltato.GameServer
         public const string FORMAT_DATE = "yyyy-MM-dd";
         public const string FORMAT_DATE_TIME = "yyyy-MM-dd HH:mm:ss";
         const int PAGE_SIZE = 200;
+        static readonly string[] PERIOD_TYPES = { "DAILY", "WEEKLY", "MONTHLY", "YEARLY" };
 
         readonly HttpListener _listener = new HttpListener();
         readonly object _lock = new object();
-        readonly string _statePath;
         readonly JsonObject _seed;
         readonly ServerState _state;
         readonly CompeteBook _compete;
         readonly Thread _thread;
 
-        /// <summary>Starts listening on http://127.0.0.1:p_port/. p_dataFolder may be null (memory only).</summary>
+        /// <summary>Starts listening on http://127.0.0.1:p_port/. The state is kept in memory only: p_dataFolder is not read.</summary>
         public static GameServerHost Start(int p_port, string p_dataFolder)
         {
-            return new GameServerHost(p_port, p_dataFolder);
+            return new GameServerHost(p_port);
         }
 
-        GameServerHost(int p_port, string p_dataFolder)
+        GameServerHost(int p_port)
         {
             string folder = Path.GetDirectoryName(typeof(GameServerHost).Assembly.Location);
             _seed = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "seed.json"))).AsObject();
             _state = new ServerState();
-            if (p_dataFolder != null)
-            {
-                Directory.CreateDirectory(p_dataFolder);
-                _statePath = Path.Combine(p_dataFolder, "state.json");
-                if (File.Exists(_statePath))
-                    _state = JsonSerializer.Deserialize<ServerState>(File.ReadAllText(_statePath));
-            }
             _compete = new CompeteBook(_seed, _state);
 
             _listener.Prefixes.Add("http://127.0.0.1:" + p_port + "/");
@@ -73,7 +65,6 @@ namespace Beltato.GameServer
             lock (_lock)
             {
                 _state.Grants.Add(new GrantRecord { Email = p_email.ToLowerInvariant(), ProductId = p_productId, ExpirationDate = p_expirationDate });
-                Save();
             }
         }
 
@@ -111,8 +102,6 @@ namespace Beltato.GameServer
                         : segments.Length > 1 && segments[0] == "api"
                         ? Route(p_context.Request.HttpMethod, segments.Skip(1).ToArray(), p_context.Request.QueryString, body)
                         : Fail(404, "NOT_FOUND");
-                    if (p_context.Request.HttpMethod != "GET")
-                        Save();
                 }
             }
             catch (Exception exception)
@@ -135,12 +124,6 @@ namespace Beltato.GameServer
             p_context.Response.ContentType = reply.Raw != null ? "text/plain" : "application/json";
             p_context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             p_context.Response.Close();
-        }
-
-        void Save()
-        {
-            if (_statePath != null)
-                File.WriteAllText(_statePath, JsonSerializer.Serialize(_state));
         }
 
         internal class Reply
@@ -201,10 +184,41 @@ namespace Beltato.GameServer
                     return p_seg.Length > 1 && p_seg[1] == "registerPortfolio" ? AddPortfolioPerformance(p_body) : AddUserPerformance(p_body);
                 case "rank":
                     return p_seg[1] == "userRank" ? _compete.UserRank(p_seg[2], p_seg[3]) : _compete.Leaderboard(p_seg[2], p_seg[3]);
+                case "subscriptionPage":
+                    // The page of the region's products; a region without one has no content.
+                    var subscriptionPage = _seed["subscriptionPages"].AsArray().Select(r => r.AsObject()).FirstOrDefault(r => Str(r, "region") == last);
+                    return subscriptionPage == null ? Fail(400, "NO_CONTENT_FOUND") : Ok(new JsonObject { ["id"] = subscriptionPage["id"].DeepClone() });
+                case "productSubscriptionPage":
+                    return SubscriptionProducts(p_seg[1]);
                 case "portfolio":
                     return _compete.Portfolio(p_seg[1], p_body);
                 case "transaction":
                     return _compete.AddTransaction(p_body);
+                case "portfolioSecurity":
+                    return p_seg[1] == "getRatios" ? _compete.Ratios(p_seg[2]) : _compete.SaveSecurities(p_body);
+                case "portfolioPairs":
+                    return p_seg[1] == "allPossible" ? _compete.AllPossiblePairs(p_body) : _compete.SavePairs(p_body);
+                case "securityGroup":
+                    return _compete.SaveGroups(p_body);
+                case "pastPerformanceSimulation":
+                    // getStrategy/<strategy>/<region>
+                    return _compete.PastPerformance(p_seg[3]);
+                case "competeTest":
+                    // A tester's dates, as the tester panel last stored them.
+                    if (p_method == "POST")
+                    {
+                        _state.CompeteTests[Str(p_body, "email")] = new JsonObject
+                        {
+                            ["email"] = Str(p_body, "email"),
+                            ["currentDate"] = Str(p_body, "currentDate"),
+                            ["startDate"] = Str(p_body, "startDate"),
+                            ["latestDate"] = Str(p_body, "latestDate"),
+                            ["testMode"] = Str(p_body, "testMode") == "true" ? 1 : 0,
+                            ["firstPlayAttempt"] = Str(p_body, "firstPlayAttempt") == "true" ? 1 : 0
+                        };
+                        return Ok("The resource has been created");
+                    }
+                    return _state.CompeteTests.TryGetValue(p_seg[1], out var competeTest) ? Ok(competeTest.DeepClone()) : Ok("NO_DATA");
                 case "toc":
                     return Ok(Rows("TOC", r => Str(r, "region") == last));
                 case "experience_space":
@@ -255,6 +269,14 @@ namespace Beltato.GameServer
                     if (user == null)
                         return Ok("Valid E-mail");
                     return Ok(user.Type == "facebook" ? "Facebook registered" : user.Type == "apple" ? "Apple registered" : "E-mail registered");
+
+                case "defineRegion":
+                    // Every account the stand-in registers gets the seed's region.
+                    return Ok((string)_seed["account"]["region"]);
+
+                case "facebookLogin":
+                    // No Facebook sign-in reaches the stand-in, so no token is ever authorized.
+                    return Fail(400, "TOKEN_NOT_AUTHORIZED");
 
                 case "checkUserID":
                     return Ok(_state.Users.Any(u => u.UserID == p_query["userID"]) ? "UserID registered" : "UserID not registered");
@@ -447,11 +469,39 @@ namespace Beltato.GameServer
                 ["productName"] = product["productName"]?.DeepClone(),
                 ["label"] = product["label"]?.DeepClone(),
                 ["description"] = product["description"]?.DeepClone(),
-                ["period"] = product["period"]?.DeepClone(),
-                ["interval"] = product["interval"]?.DeepClone(),
+                // The game's subscription reads the number of intervals as the period and the kind
+                // of interval (SubscriptionPeriodType's number) as the interval.
+                ["period"] = product["interval"]?.DeepClone(),
+                ["interval"] = Array.IndexOf(PERIOD_TYPES, (string)product["period"]),
                 ["type"] = product["type"]?.DeepClone(),
                 ["expirationDate"] = grant.ExpirationDate.ToString(FORMAT_DATE, CultureInfo.InvariantCulture)
             });
+        }
+
+        /// <summary>The products of a subscription page, with their prices, as the purchase screen reads them.</summary>
+        Reply SubscriptionProducts(string p_pageId)
+        {
+            var page = _seed["subscriptionPages"].AsArray().Select(r => r.AsObject()).FirstOrDefault(r => Str(r, "id") == p_pageId);
+            if (page == null)
+                return Fail(400, "NO_CONTENT_FOUND");
+            var list = new JsonArray();
+            foreach (var id in page["products"].AsArray())
+            {
+                var product = Product(id.ToString());
+                list.Add(new JsonObject
+                {
+                    ["id"] = product["id"].DeepClone(),
+                    ["product_price_id"] = product["product_price_id"].DeepClone(),
+                    ["productName"] = product["productName"].DeepClone(),
+                    ["price_button_text"] = product["price_button_text"].DeepClone(),
+                    ["period"] = product["period"].DeepClone(),
+                    ["interval"] = product["interval"].DeepClone(),
+                    ["currency"] = product["currency"].DeepClone(),
+                    ["full_price"] = product["full_price"].DeepClone(),
+                    ["discount"] = product["discount"].DeepClone()
+                });
+            }
+            return Ok(list);
         }
 
         IEnumerable<GrantRecord> ActiveGrants(string p_email)
@@ -602,7 +652,7 @@ namespace Beltato.GameServer
         #endregion
     }
 
-    /// <summary>What the stand-in keeps between requests (and in state.json).</summary>
+    /// <summary>What the stand-in keeps between requests.</summary>
     public class ServerState
     {
         public List<UserRecord> Users { get; set; } = new List<UserRecord>();
@@ -611,6 +661,7 @@ namespace Beltato.GameServer
         public List<JsonObject> UserPerformances { get; set; } = new List<JsonObject>();
         public List<JsonObject> PortfolioPerformances { get; set; } = new List<JsonObject>();
         public List<PortfolioRecord> Portfolios { get; set; } = new List<PortfolioRecord>();
+        public Dictionary<string, JsonObject> CompeteTests { get; set; } = new Dictionary<string, JsonObject>();
     }
 
     public class UserRecord

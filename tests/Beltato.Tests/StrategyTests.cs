@@ -89,7 +89,7 @@ namespace Beltato.Tests
         }
 
         /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
-        private static IDisposable StartGame()
+        internal static IDisposable StartGame()
         {
             TestSupport.FreshEngine();
             int port = FreePort();
@@ -116,7 +116,7 @@ namespace Beltato.Tests
             return server;
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
