@@ -528,12 +528,10 @@ namespace Beltato.GameServer
                     return Ok(ModifyLists(portfolio, date));
 
                 case "preview":
-                    // The strategy portfolio the user would create on that date: not stored.
+                    // The strategy portfolio the user would create on that date: not stored (and no ID).
                     if (portfolio == null)
                         return Fail(403, "NO_MASTER_PORTFOLIO");
-                    if (!_daily.Contains(date))
-                        return Fail(403, "PORTFOLIO_DATE_MISMATCH");
-                    var preview = new PortfolioRecord { Email = email, Type = "STRATEGY", Strategy = Str(p_body, "strategy"), InitialCash = Value(portfolio, date).ownCash, Inception = date, ParentId = portfolio.Id };
+                    var preview = new PortfolioRecord { Id = -1, Email = email, Type = "STRATEGY", Strategy = Str(p_body, "strategy"), InitialCash = Value(portfolio, date).ownCash, Inception = date, ParentId = portfolio.Id };
                     return Ok(Page(preview, null, date, 1, 0, "daily"));
 
                 case "calculateRecursion":

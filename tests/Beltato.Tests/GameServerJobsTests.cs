@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Beltato.Backend.Connector;
+using Beltato.Backend.Internal;
+using Beltato.Hub;
+using UnityEngine;
+using Xunit;
+
+namespace Beltato.Tests
+{
+    /// <summary>Compete through the CompeteManager calls that PortfolioViewerApplyStrategy and its screens make, against the game-server stand-in.</summary>
+    public class CompeteTests
+    {
+        private static readonly DateTime INCEPTION = new DateTime(2024, 1, 10), LAST_DAY = new DateTime(2024, 1, 22);
+
+        internal static T Wait<T>(Action<Action<T>> p_request) where T : class
+        {
+            T __result = null;
+            p_request(r => __result = r);
+            TestSupport.RunUntil(() => __result != null);
+            return __result;
+        }
+
+        /// <summary>Enters Compete and creates a strategy portfolio; returns its ID and a fetch of its page as the viewer pages it.</summary>
+        private static string CreateStrategyPortfolio(StrategyType p_strategy, out Func<CompetePaginationObject> p_page)
+        {
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            Assert.True(Wait<OnEnterFinishEventArgs>(cb => __compete.Enter(__email, LAST_DAY, 10, (s, a) => cb(a))).IsSuccess);
+            var __created = Wait<OnCreateFinishEventArgs>(cb => __compete.CreatePortfolio(__email, PortfolioType.STRATEGY, p_strategy, 100000, INCEPTION, (s, a) => cb(a)));
+            Assert.True(__created.IsSuccess);
+            string __id = __created.CreatedPortfolioID;
+            p_page = () => Wait<CompetePaginationObject>(cb => __compete.GetPagination(RequestProcessType.USER_GET, CompeteConnector.TagType.COMPETE, __id, INCEPTION, LAST_DAY, 10, 0, AnalysisFrequencyType.DAILY, cb, null, true));
+            return __id;
+        }
+
+        // Create a strategy portfolio (its create card previews it first): its page comes back calculated (so the viewer's
+        // change of level calls its finish); pick two of its ratios' securities, buy one and sell part of it: the page carries
+        // the picks and the open position.
+        [Fact]
+        public void AStrategyPortfolioIsCreatedPickedBoughtAndSoldAndItsPageComesBackCalculated()
+        {
+            using var __server = StrategyTests.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __id = CreateStrategyPortfolio(StrategyType.MOMENTUM, out var __page);
+            __compete.StartCacheCreatePortfolioPreview(BeltatoBackend.instance.UserManager.User.email, INCEPTION);
+            Assert.Equal(3, Wait<CompetePaginationObject>(cb => __compete.GetCachedCreatePortfolioPreview(StrategyType.MOMENTUM, cb)).listSecurityPageData.Count);
+            Assert.True(__page().calculated);
+
+            var __ratios = Wait<List<EquityRatioPaginationObject>>(cb => __compete.GetEquityRatiosForPortfolio(RequestProcessType.USER_GET, __id, StrategyType.MOMENTUM, cb, null));
+            Assert.Equal(3, __ratios.Count);
+            var __picked = new List<string> { __ratios[0].cusip, __ratios[2].cusip };
+            var __saved = Wait<OnSaveSecurityFinishEventArgs>(cb => __compete.CommitEquitiesSelectionToPortfolio(__id, __picked, INCEPTION, INCEPTION, LAST_DAY, 10, AnalysisFrequencyType.DAILY, (s, a) => cb(a)));
+            Assert.Equal(__picked, __saved.ListSecurityPageData.ConvertAll(e => e.cusip));
+
+            foreach (var (__type, __value, __day) in new[] { (TransactionType.OL, 10000, 11), (TransactionType.CL, 4000, 12) })
+            {
+                var __transaction = Wait<OnAddTransactionFinishEventArgs>(cb => __compete.CommitTransactionInPortfolio(__id, AnalysisFrequencyType.DAILY, INCEPTION, Security.SecurityType.EQUITY, __picked[0], __ratios[0].symbol, __day - 10, __type, __value, new DateTime(2024, 1, __day), (s, a) => cb(a)));
+                Assert.True(__transaction.IsSuccess);
+            }
+
+            CompetePaginationObject __traded = __page();
+            Assert.Equal(__picked, __traded.listSecurityPageData.ConvertAll(e => e.cusip));
+            Assert.Equal("LARGE", __traded.listSecurityPageData[0].marketCapType);
+            Assert.Equal(__picked[0], Assert.Single(__traded.listPositionPageData).cusip);
+        }
+
+        // A pairs-trading portfolio's sandbox: every pair of its securities is offered, the picked pair and a group are saved.
+        [Fact]
+        public void APortfoliosPairsAreOfferedAndItsPairAndGroupSaved()
+        {
+            using var __server = StrategyTests.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __id = CreateStrategyPortfolio(StrategyType.PAIRS_TRADING, out var __page);
+            __page();
+            var __securities = new List<string> { "000000A01", "000000B02", "000000C03" };
+
+            var __offered = Wait<OnCheckAllPossibleFinishEventArgs>(cb => __compete.GetAllPossibleSecurityPairs(INCEPTION, LAST_DAY, __securities, (s, a) => cb(a)));
+            Assert.Equal(3, __offered.ListSecurityPairsPageData.Count);
+            var __pairs = Wait<OnSaveSecurityPairsFinishEventArgs>(cb => __compete.CommitSecurityPairsToPortfolio(__id, AnalysisFrequencyType.DAILY, INCEPTION, new List<List<string>> { new List<string> { "000000A01", "000000C03" } }, (s, a) => cb(a)));
+            var __pair = Assert.Single(__pairs.ListSecurityPairsPageData);
+            Assert.Equal(("000000A01", "000000C03"), (__pair.predictorEquityCUSIP, __pair.predictedEquityCUSIP));
+            Assert.Equal(9, __pair.dictDataPerDate.Count);
+
+            var __groups = Wait<OnSaveSecurityGroupFinishEventArgs>(cb => __compete.CommitSecurityGroupsToPortfolio(__id, new Dictionary<string, List<string>> { { "1", new List<string> { "000000A01", "000000B02" } } }, INCEPTION, LAST_DAY, INCEPTION, LAST_DAY, 10, AnalysisFrequencyType.DAILY, (s, a) => cb(a)));
+            var __group = Assert.Single(__groups.ListSecurityGroupPageData);
+            Assert.Equal(new[] { "000000A01", "000000B02" }, __group.listSecurityCUSIPs);
+        }
+
+        // The past-performance screen's simulation: one result per week's end before the last, a third of the region per group.
+        [Fact]
+        public void ThePastPerformanceOfAStrategyHasAResultPerPastWeek()
+        {
+            using var __server = StrategyTests.StartGame();
+            var __simulation = Wait<OnCheckPastPerformanceSimulationFinishEventArgs>(cb => BeltatoBackend.instance.CompeteManager.GetPastPerformanceSimulation(StrategyType.MOMENTUM, "NA", (s, a) => cb(a))).PastPerformanceSimulation;
+            Assert.Equal(new[] { new DateTime(2024, 1, 5), new DateTime(2024, 1, 12), new DateTime(2024, 1, 19) }, __simulation.ListPastPerformancePortfolio.ConvertAll(p => p.AnalysisEndDate));
+            Assert.Equal(33.33f, __simulation.PerGroup, 2);
+        }
+
+        // The tester panel's dates: none until the panel stores some, then those.
+        [Fact]
+        public void TheTesterPanelsDatesAreNoneUntilStored()
+        {
+            using var __server = StrategyTests.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            var __none = Wait<OnGetCompeteTestDataFinishEventArgs>(cb => __compete.GetCompeteTestData(__email, (s, a) => cb(a)));
+            Assert.True(__none.IsSuccess);
+            Assert.Null(__none.CompeteTestUser);
+
+            Assert.True(Wait<OnAddCompeteTestDataFinishEventArgs>(cb => __compete.AddCompeteTestData(__email, LAST_DAY, INCEPTION, LAST_DAY, true, false, (s, a) => cb(a))).IsSuccess);
+            var __stored = Wait<OnGetCompeteTestDataFinishEventArgs>(cb => __compete.GetCompeteTestData(__email, (s, a) => cb(a))).CompeteTestUser;
+            Assert.Equal((LAST_DAY, INCEPTION, true, false), (__stored.CurrentDate, __stored.StartDate, __stored.TestMode, __stored.FirstPlayAttempt));
+        }
+    }
+
+    /// <summary>The subscription screen, its products and descriptions synced from the game-server stand-in at start-up.</summary>
+    public class SubscriptionTests
+    {
+        // The start-up's sync fills the products and feature descriptions; a locked lab of the TOC opens the menu's
+        // subscription screen, which lists the region's products with the lab's banner.
+        [Fact]
+        public void ALockedLabOpensTheSubscriptionScreenWithTheRegionsProducts()
+        {
+            using var __server = StrategyTests.StartGame();
+            bool __synced = false;
+            BeltatoBackend.instance.SyncDataService.Sync(null, () => __synced = true, null);
+            TestSupport.RunUntil(() => __synced);
+
+            // HUBManager.Initialize's first part builds the screen (its menu states come from the scene); then the TOC click's path.
+            HUBManager __hub = EngineLoop.CreateSceneObject<HUBManager>();
+            typeof(HUBManager).GetMethod("RegisterObjectGraph", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__hub, new object[] { null, null });
+            TOCVO __lab = BeltatoBackend.instance.UserManager.GetListUserTOC(ModeType.LEARN).Find(t => t.type == ContentType.EXPERIMENT);
+            typeof(HUBManager).GetMethod("WindowsShowHideSubscriptionScreen", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__hub, new object[] { __lab });
+
+            var __screen = (SubscriptionScreenContainer)typeof(HUBManager).GetField("_subscriptionScreenContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(__hub);
+            var __products = __screen.parentProducts.GetComponentsInChildren<SubscriptionProductView>();
+            // 59.99 less 5 a year is dearer per month than 49.99 a year, which is listed last as the best value.
+            Assert.Equal(new[] { "VALUE INVESTING", "MOMENTUM" }, Array.ConvertAll(__products, p => p.transform.Find("_textButton").GetComponent<TMPro.TextMeshProUGUI>().text));
+            Assert.Equal("Momentum", __screen.textBannerHeader.text);
+        }
+    }
+
+    /// <summary>Facebook sign-in's poll of the game-server stand-in.</summary>
+    public class FacebookSignInTests
+    {
+        // No Facebook sign-in reaches the stand-in: the poll is refused until it gives up, and the sign-in gets no account.
+        [Fact]
+        public void AnUnauthorizedFacebookPollEndsWithNoAccount()
+        {
+            using var __server = StrategyTests.StartGame();
+            var __finish = CompeteTests.Wait<GetFacebookAccountFinish>(cb => BeltatoBackend.instance.UserManager.GetFacebookAccount((s, a) => cb(a)));
+            Assert.False(__finish.IsSuccess);
+            Assert.Null(__finish.FacebookAccount);
+        }
+    }
+}
