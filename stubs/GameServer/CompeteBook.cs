@@ -312,23 +312,28 @@ namespace Beltato.GameServer
                 ["type"] = "EQUITY"
             };
             var prices = _prices[Str(p_security, "cusip")];
-            var values = p_period.Select(d => PriceAt(prices, d)).ToList();
+            json["perDateData"] = PricePerDate(p_period, p_period.Select(d => PriceAt(prices, d)).ToList(), p_from, p_to);
+            return json;
+        }
+
+        /// <summary>The per-date data of a price series over the page's steps p_from to p_to.</summary>
+        static JsonArray PricePerDate(List<DateTime> p_period, List<double> p_values, int p_from, int p_to)
+        {
             var perDate = new JsonArray();
             for (int i = p_from; i <= p_to && i < p_period.Count; i++)
             {
-                var statistics = Statistics(values.Take(i + 1).ToList(), values.Take(i + 1).ToList());
+                var statistics = Statistics(p_values.Take(i + 1).ToList(), p_values.Take(i + 1).ToList());
                 perDate.Add(new JsonObject
                 {
                     ["date"] = Day(p_period[i]),
                     ["stepInPeriod"] = i,
-                    ["cumulativeReturn"] = Round(values[i] / values[0] - 1),
+                    ["cumulativeReturn"] = Round(p_values[i] / p_values[0] - 1),
                     ["risk"] = Round(statistics[1]),
-                    ["adjustedPrice"] = values[i],
-                    ["closePrice"] = values[i]
+                    ["adjustedPrice"] = p_values[i],
+                    ["closePrice"] = p_values[i]
                 });
             }
-            json["perDateData"] = perDate;
-            return json;
+            return perDate;
         }
 
         JsonArray PositionsJson(PortfolioRecord p_portfolio, List<DateTime> p_period, int p_from, int p_to)
@@ -641,18 +646,12 @@ namespace Beltato.GameServer
         /// <summary>Slope (per step, of the price over its first price) and correlation with time of a series.</summary>
         static double[] Trend(IList<double> p_values)
         {
-            int n = p_values.Count;
-            if (n < 2)
+            if (p_values.Count < 2)
                 return new double[2];
-            double meanX = (n - 1) / 2.0, meanY = p_values.Average();
-            double sxy = 0, sxx = 0, syy = 0;
-            for (int i = 0; i < n; i++)
-            {
-                sxy += (i - meanX) * (p_values[i] - meanY);
-                sxx += (i - meanX) * (i - meanX);
-                syy += (p_values[i] - meanY) * (p_values[i] - meanY);
-            }
-            return new[] { sxy / sxx / p_values[0], syy == 0 ? 0 : sxy / Math.Sqrt(sxx * syy) };
+            var steps = Enumerable.Range(0, p_values.Count).Select(i => (double)i).ToList();
+            double meanStep = steps.Average(), meanValue = p_values.Average();
+            double slope = steps.Sum(x => (x - meanStep) * (p_values[(int)x] - meanValue)) / steps.Sum(x => (x - meanStep) * (x - meanStep));
+            return new[] { slope / p_values[0], Correlation(steps, p_values) };
         }
 
         static double Correlation(IList<double> p_a, IList<double> p_b)
@@ -785,24 +784,8 @@ namespace Beltato.GameServer
             foreach (var group in groups)
             {
                 var members = group["equities"].AsArray().Select(c => Str(SecurityOf(c.ToString()), "cusip")).ToList();
-                var all = _daily.Where(d => d <= period[period.Count - 1]).ToList();
-                var values = all.Select(d => members.Average(c => PriceAt(_prices[c], d) / _prices[c].Values[0]) * 100).ToList();
-                var trend = Trend(values.Take(all.IndexOf(period[to]) + 1).ToList());
-                var perDate = new JsonArray();
-                for (int i = from; i <= to; i++)
-                {
-                    double value = values[all.IndexOf(period[i])], first = values[all.IndexOf(period[0])];
-                    var statistics = Statistics(period.Take(i + 1).Select(d => values[all.IndexOf(d)]).ToList(), new double[i + 1]);
-                    perDate.Add(new JsonObject
-                    {
-                        ["date"] = Day(period[i]),
-                        ["stepInPeriod"] = i,
-                        ["cumulativeReturn"] = Round(value / first - 1),
-                        ["risk"] = Round(statistics[1]),
-                        ["adjustedPrice"] = Round(value),
-                        ["closePrice"] = Round(value)
-                    });
-                }
+                Func<DateTime, double> price = d => members.Average(c => PriceAt(_prices[c], d) / _prices[c].Values[0]) * 100;
+                var trend = Trend(_daily.Where(d => d <= period[to]).Select(price).ToList());
                 list.Add(new JsonObject
                 {
                     ["groupNumber"] = Str(group, "groupName"),
@@ -811,7 +794,7 @@ namespace Beltato.GameServer
                     ["slope"] = Round(trend[0]),
                     ["correlation"] = Round(trend[1]),
                     ["listEquityIDs"] = new JsonArray(members.Select(c => (JsonNode)c).ToArray()),
-                    ["perDateData"] = perDate
+                    ["perDateData"] = PricePerDate(period, period.Select(d => Round(price(d))).ToList(), from, to)
                 });
             }
             return Ok(new JsonObject { ["securityGroupData"] = list });

@@ -1,8 +1,8 @@
 // Stands in for the game server that the game reaches at <BELTATO_SERVER_URL>/api/<endpoint>/...
 // (not the real server): accounts, reference and market data, user progress, products and the
 // Compete calls (CompeteBook.cs). It keeps what it is sent in memory; its reference data is
-// seed.json beside the assembly. Every reply is
-// the envelope {"response":{"type","data","dateTime","error_code"}} that the connectors read.
+// seed.json beside the assembly. Every reply is the envelope
+// {"response":{"type","data","dateTime","error_code"}} that the connectors read.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -490,7 +490,6 @@ namespace Beltato.GameServer
                 var product = Product(id.ToString());
                 list.Add(new JsonObject
                 {
-                    ["id"] = product["id"].DeepClone(),
                     ["product_price_id"] = product["product_price_id"].DeepClone(),
                     ["productName"] = product["productName"].DeepClone(),
                     ["price_button_text"] = product["price_button_text"].DeepClone(),
