@@ -6,18 +6,15 @@ namespace UnityEngine
 {
 	public enum LogType
 	{
-		Error,
-		Assert,
-		Warning,
-		Log,
-		Exception
+		Error = 0,
+		Warning = 2,
+		Log = 3
 	}
 
 	public enum StackTraceLogType
 	{
 		None,
-		ScriptOnly,
-		Full
+		ScriptOnly
 	}
 
 	public static class Debug

@@ -138,11 +138,6 @@ namespace UnityEngine
 			return _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return _components.Where(c => type.IsInstanceOfType(c) && !c._destroyed).ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -151,11 +146,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
 		}
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -171,11 +161,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			return Walk(includeInactive).SelectMany(g => g._components).Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			return Walk(includeInactive).SelectMany(g => g._components).Where(c => type.IsInstanceOfType(c) && !c._destroyed).ToArray();
 		}
 
 		// This object and its descendants, depth first (the inactive ones only when asked).
@@ -224,11 +209,6 @@ namespace UnityEngine
 
 	public enum PrimitiveType
 	{
-		Sphere,
-		Capsule,
-		Cylinder,
-		Cube,
-		Plane,
-		Quad
+		Quad = 5
 	}
 }

@@ -4,11 +4,9 @@ namespace UnityEngine
 {
 	public enum TouchPhase
 	{
-		Began,
-		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		Began = 0,
+		Moved = 1,
+		Ended = 3
 	}
 
 	public struct Touch
@@ -53,11 +51,6 @@ namespace UnityEngine
 		public static int touchCount
 		{
 			get { return 0; }
-		}
-
-		public static bool anyKeyDown
-		{
-			get { return false; }
 		}
 
 		public static bool GetMouseButton(int button)

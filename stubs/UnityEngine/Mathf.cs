@@ -26,7 +26,6 @@ namespace UnityEngine
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static float Max(params float[] values) { float l_max = values[0]; foreach (float l_v in values) l_max = l_v > l_max ? l_v : l_max; return l_max; }
 		public static int Max(int a, int b) { return a > b ? a : b; }

@@ -8,12 +8,6 @@ namespace UnityEngine
 	{
 		public float time { get; set; }
 		public float value { get; set; }
-
-		public Keyframe(float time, float value)
-		{
-			this.time = time;
-			this.value = value;
-		}
 	}
 
 	[Serializable]

@@ -75,19 +75,9 @@ namespace UnityEngine
 			return Clone(original, parent, false, null, null);
 		}
 
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Clone(original, parent, instantiateInWorldSpace, null, null);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Clone(original, null, true, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Clone(original, parent, true, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -100,19 +90,9 @@ namespace UnityEngine
 			return (T)Clone(original, parent, false, null, null);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Clone(original, parent, worldPositionStays, null, null);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Clone(original, null, true, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Clone(original, parent, true, position, rotation);
 		}
 
 		static Object Clone(Object p_original, Transform p_parent, bool p_worldStays, Vector3? p_position, Quaternion? p_rotation)
@@ -157,12 +137,6 @@ namespace UnityEngine
 			EngineLoop.QueueDestroy(obj, t);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			if (IsNull(obj)) return;
-			obj.DestroyNow();
-		}
-
 		[Obsolete("use Object.Destroy instead.")]
 		public static void DestroyObject(Object obj)
 		{
@@ -189,11 +163,6 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type)
 		{
 			return FindObjectsOfType(type).FirstOrDefault();
-		}
-
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			return FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 		}
 
 		public static Object[] FindObjectsOfType(Type type)

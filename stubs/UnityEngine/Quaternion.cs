@@ -102,27 +102,6 @@ namespace UnityEngine
 			return LookRotation(forward, Vector3.up);
 		}
 
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float l_dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-			if (l_dot < 0f)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				l_dot = -l_dot;
-			}
-			float l_wa = 1f - t, l_wb = t;
-			if (l_dot < 0.9995f)
-			{
-				double l_angle = Math.Acos(l_dot), l_sin = Math.Sin(l_angle);
-				l_wa = (float)(Math.Sin((1f - t) * l_angle) / l_sin);
-				l_wb = (float)(Math.Sin(t * l_angle) / l_sin);
-			}
-			var l_q = new Quaternion(a.x * l_wa + b.x * l_wb, a.y * l_wa + b.y * l_wb, a.z * l_wa + b.z * l_wb, a.w * l_wa + b.w * l_wb);
-			float l_n = (float)Math.Sqrt(l_q.x * l_q.x + l_q.y * l_q.y + l_q.z * l_q.z + l_q.w * l_q.w);
-			return new Quaternion(l_q.x / l_n, l_q.y / l_n, l_q.z / l_n, l_q.w / l_n);
-		}
-
 		public static Quaternion Inverse(Quaternion rotation)
 		{
 			float l_n = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public float yMin { get { return _y; } }
 		public float xMax { get { return _x + _width; } }
 		public float yMax { get { return _y + _height; } }
-		public Vector2 position { get { return new Vector2(_x, _y); } }
 		public Vector2 size { get { return new Vector2(_width, _height); } }
 		public Vector2 min { get { return new Vector2(xMin, yMin); } }
 		public Vector2 max { get { return new Vector2(xMax, yMax); } }

@@ -284,19 +284,6 @@ namespace UnityEngine
 			}
 		}
 
-		public enum Axis
-		{
-			Horizontal,
-			Vertical
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect l_p = parentRect;
-			if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - l_p.width * (anchorMax.x - anchorMin.x), sizeDelta.y);
-			else sizeDelta = new Vector2(sizeDelta.x, size - l_p.height * (anchorMax.y - anchorMin.y));
-		}
-
 		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
 			Rect l_r = rect;

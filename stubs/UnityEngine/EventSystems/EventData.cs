@@ -71,11 +71,6 @@ namespace UnityEngine.EventSystems
         void OnDrag(PointerEventData eventData);
     }
 
-    public interface IEndDragHandler : IEventSystemHandler
-    {
-        void OnEndDrag(PointerEventData eventData);
-    }
-
     public interface ISelectHandler : IEventSystemHandler
     {
         void OnSelect(BaseEventData eventData);

@@ -17,7 +17,7 @@ namespace UnityEngine.EventSystems
     }
 
     public class EventTrigger : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler,
-        IBeginDragHandler, IDragHandler, IEndDragHandler
+        IBeginDragHandler, IDragHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -54,6 +54,5 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
         public virtual void OnBeginDrag(PointerEventData eventData) { Execute(EventTriggerType.BeginDrag, eventData); }
         public virtual void OnDrag(PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
-        public virtual void OnEndDrag(PointerEventData eventData) { Execute(EventTriggerType.EndDrag, eventData); }
     }
 }

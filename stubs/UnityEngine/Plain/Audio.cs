@@ -13,9 +13,6 @@ namespace UnityEngine
 
     public enum AudioRolloffMode
     {
-        Logarithmic = 0,
-        Linear = 1,
-        Custom = 2
     }
 
     public class AudioClip : Object

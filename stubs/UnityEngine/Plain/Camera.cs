@@ -90,9 +90,7 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceCamera = 1
     }
 
     public class Canvas : Behaviour

@@ -154,7 +154,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
 
         public Color color { get; set; } = Color.white;
     }

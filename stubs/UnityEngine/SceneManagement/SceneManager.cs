@@ -24,21 +24,11 @@ namespace UnityEngine.SceneManagement
 		{
 			get { return _name; }
 		}
-
-		public int buildIndex
-		{
-			get { return _buildIndex; }
-		}
 	}
 
 	public static class SceneManager
 	{
 		internal static Scene s_activeScene = new Scene("", -1);
-
-		public static void LoadScene(string sceneName)
-		{
-			LoadScene(sceneName, LoadSceneMode.Single);
-		}
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{

@@ -27,22 +27,10 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value); }
-        }
-
         public float maxValue
         {
             get { return m_MaxValue; }
             set { m_MaxValue = value; Set(m_Value); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value); }
         }
 
         public virtual float value
@@ -233,12 +221,6 @@ namespace UnityEngine.UI
             set { m_AlphaFadeSpeed = value; }
         }
 
-        public Text captionText
-        {
-            get { return m_CaptionText; }
-            set { m_CaptionText = value; RefreshShownValue(); }
-        }
-
         /// <summary>The chosen option: kept within the options; with no options a new value is ignored.</summary>
         public int value
         {
@@ -257,12 +239,6 @@ namespace UnityEngine.UI
         {
             foreach (var __option in options)
                 m_Options.Add(new OptionData(__option));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            m_Options.AddRange(options);
             RefreshShownValue();
         }
 
@@ -300,8 +276,6 @@ namespace UnityEngine.UI
         }
 
         public bool vertical { get; set; } = true;
-
-        public bool horizontal { get; set; } = true;
 
         public float scrollSensitivity { get; set; } = 1f;
 
@@ -343,12 +317,6 @@ namespace UnityEngine.UI
         {
             get { return m_NormalizedPosition.y; }
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         }
 
         public void StopMovement()

@@ -38,10 +38,6 @@ namespace UnityEngine.UI
     {
         public enum Mode
         {
-            None = 0,
-            Horizontal = 1,
-            Vertical = 2,
-            Automatic = 3,
             Explicit = 4
         }
     }
