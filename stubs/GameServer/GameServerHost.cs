@@ -77,6 +77,13 @@ namespace Beltato.GameServer
             }
         }
 
+        /// <summary>Test-only: the version of the windows build that configs/getAllVersions answers (seed.json's otherwise).</summary>
+        public void SetWindowsVersionForTest(string p_version)
+        {
+            lock (_lock)
+                _seed["versions"]["windows_version"]["value"] = p_version;
+        }
+
         #region Transport
 
         void Listen()

@@ -105,6 +105,7 @@ namespace UnityEngine
 			quitRequested = false;
 			s_quitting = false;
 			Time.Reset();
+			AudioListener.volume = 1f;
 			SceneManager.s_activeScene = new Scene("", -1);
 		}
 

@@ -26,7 +26,7 @@ namespace Beltato.Tests
         [Fact]
         public void TheLevelPicksItsLabForTheStartStep()
         {
-            using var server = StartGame();
+            using var server = TestSupport.StartGame();
             foreach (var (level, lab) in new[] { (2, typeof(LabMakingTrades)), (10, typeof(LabLeverage)) })
             {
                 OpenExperimentStrategy strategy = Activate(level);
@@ -39,11 +39,11 @@ namespace Beltato.Tests
         [Fact]
         public void TheEndOfALessonStoresItsPerformanceAndMarksOnlyItSentOnceTheServerTakesIt()
         {
-            using var server = StartGame();
+            using var server = TestSupport.StartGame();
             UserManager users = BeltatoBackend.instance.UserManager;
             string email = users.User.email, serverURL = Environment.GetEnvironmentVariable("BELTATO_SERVER_URL");
 
-            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + FreePort());
+            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + TestSupport.FreePort());
             AddPerformance(users, email, 1);
             Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", serverURL);
             AddPerformance(users, email, 2);
@@ -87,43 +87,6 @@ namespace Beltato.Tests
             command.CommandText = "INSERT INTO ExperienceSpace SELECT -1, " + p_level + ", region, analysisFrequency, tradingFrequency, initialCash, analysisTimer, tradingTimer, tileMultiplier, baseCurrency, participationMode, analysisStartDate, analysisEndDate, tradingStartDate, tradingEndDate, compositeIndex FROM ExperienceSpace WHERE scenario = 1 AND level = 1;"
                 + "INSERT INTO SecurityFilter SELECT cusip, symbol, -1, " + p_level + ", region FROM SecurityFilter WHERE scenario = 1 AND level = 1;";
             command.ExecuteNonQuery();
-        }
-
-        /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
-        private static IDisposable StartGame()
-        {
-            TestSupport.FreshEngine();
-            int port = FreePort();
-            var server = Beltato.GameServer.GameServerHost.Start(port, null);
-            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + port);
-
-            Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
-            SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
-            // What the scenes set up: StarterScene's render services, GameScene's camera.
-            var frameRateController = new RenderFrameRateController(new OnDemandRenderingService(), new FrameRateService(), new TimerService());
-            new RenderFrameRateServiceLocator(new RenderFrameRateTweenServiceFactory(frameRateController), frameRateController);
-            EngineLoop.CreateSceneObject<CameraManager>().Initialize();
-            BeltatoBackend.instance.Initialize();
-            new GameObject("DataManager", typeof(DataManager)).GetComponent<DataManager>().AInitialize();
-
-            string email = "lab" + port + "@example.com";
-            RegisterResponse? registered = null;
-            BeltatoBackend.instance.UserManager.RegisterWithEmail(email, "Lab", "Player", "Secret12", r => registered = r);
-            TestSupport.RunUntil(() => registered != null);
-            OnLogInFinishEventArgs login = null;
-            BeltatoBackend.instance.UserManager.LogInWithEmail(email, "Secret12", a => login = a);
-            TestSupport.RunUntil(() => login != null);
-            Assert.Equal(LoginResponse.SUCCESS, login.LoginResponse);
-            return server;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -1,5 +1,12 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Albeza.TimerService;
+using Albeza.Utilities.Unity;
+using Beltato.Backend;
+using Beltato.Backend.Connector;
+using Beltato.Optimization.Render;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +26,7 @@ namespace Beltato.Tests
             Environment.SetEnvironmentVariable("HOME", __root);
             Directory.CreateDirectory(Path.Combine(__root, "Documents"));
             EngineLoop.Reset();
+            EnvironmentVariables.ForceSetCurrentEnvironment(EnvironmentType.PROD);
             Albeza.Timer.ClearAllNodes();
             Albeza.Tween.ClearAllNodes();
             // A new process starts with no interpreters: the signed-in user and its caches go with the old ones.
@@ -39,6 +47,43 @@ namespace Beltato.Tests
                 if (i % 10 == 9) System.Threading.Thread.Sleep(1);
             }
             Assert.True(p_condition(), "the condition did not hold within " + p_maxFrames + " frames");
+        }
+
+        /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
+        public static Beltato.GameServer.GameServerHost StartGame()
+        {
+            FreshEngine();
+            int port = FreePort();
+            var server = Beltato.GameServer.GameServerHost.Start(port, null);
+            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + port);
+
+            Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
+            SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
+            // What the scenes set up: StarterScene's render services, GameScene's camera.
+            var frameRateController = new RenderFrameRateController(new OnDemandRenderingService(), new FrameRateService(), new TimerService());
+            new RenderFrameRateServiceLocator(new RenderFrameRateTweenServiceFactory(frameRateController), frameRateController);
+            EngineLoop.CreateSceneObject<CameraManager>().Initialize();
+            BeltatoBackend.instance.Initialize();
+            new GameObject("DataManager", typeof(DataManager)).GetComponent<DataManager>().AInitialize();
+
+            string email = "lab" + port + "@example.com";
+            RegisterResponse? registered = null;
+            BeltatoBackend.instance.UserManager.RegisterWithEmail(email, "Lab", "Player", "Secret12", r => registered = r);
+            RunUntil(() => registered != null);
+            OnLogInFinishEventArgs login = null;
+            BeltatoBackend.instance.UserManager.LogInWithEmail(email, "Secret12", a => login = a);
+            RunUntil(() => login != null);
+            Assert.Equal(LoginResponse.SUCCESS, login.LoginResponse);
+            return server;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string FindRepositoryRoot()
