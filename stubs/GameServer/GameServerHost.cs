@@ -117,6 +117,9 @@ namespace Beltato.GameServer
                     reply = segments.Length == 0 ? Ok("Game server stand-in")
                         : segments.Length > 1 && segments[0] == "api"
                         ? Route(p_context.Request.HttpMethod, segments.Skip(1).ToArray(), p_context.Request.QueryString, body)
+                        // The content files that TOC rows name (lesson PDFs): <dataFolder>/files/<name>.
+                        : segments.Length == 2 && segments[0] == "files" && _statePath != null && File.Exists(Path.Combine(Path.GetDirectoryName(_statePath), "files", Path.GetFileName(segments[1])))
+                        ? new Reply { File = Path.Combine(Path.GetDirectoryName(_statePath), "files", Path.GetFileName(segments[1])) }
                         : Fail(404, "NOT_FOUND");
                     if (p_context.Request.HttpMethod != "GET")
                         Save();
@@ -137,9 +140,9 @@ namespace Beltato.GameServer
                     ["error_code"] = reply.Status.ToString()
                 }
             }.ToJsonString();
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            byte[] bytes = reply.File != null ? File.ReadAllBytes(reply.File) : Encoding.UTF8.GetBytes(text);
             p_context.Response.StatusCode = reply.Status;
-            p_context.Response.ContentType = reply.Raw != null ? "text/plain" : "application/json";
+            p_context.Response.ContentType = reply.File != null ? "application/octet-stream" : reply.Raw != null ? "text/plain" : "application/json";
             p_context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             p_context.Response.Close();
         }
@@ -156,6 +159,7 @@ namespace Beltato.GameServer
             public string Type = "success";
             public JsonNode Data;
             public string Raw;
+            public string File;
         }
 
         internal static Reply Ok(JsonNode p_data) { return new Reply { Data = p_data }; }
