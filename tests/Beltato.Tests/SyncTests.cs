@@ -1,0 +1,60 @@
+using System.Net.Http;
+using System.Text;
+using Beltato.Backend;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace Beltato.Tests
+{
+    /// <summary>The start's sync (SyncDataService with the models BeltatoBackend hands it) and the market-data refresh after it (DataManager.StartDataRefreshAsync).</summary>
+    public class SyncTests
+    {
+        private static long Count(string p_sql)
+        {
+            using var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
+            __connection.Open();
+            using var __command = __connection.CreateCommand();
+            __command.CommandText = p_sql;
+            return (long)__command.ExecuteScalar();
+        }
+
+        private static void Refresh()
+        {
+            DataManager.instance.StartDataRefreshAsync();
+            TestSupport.RunUntil(() => DataManager.instance.External.state == RefreshStateType.DONE, 30000);
+        }
+
+        // A lesson finished on another device reaches the local UserTOC at the sync; the refresh brings the server's weekly
+        // prices into a local EquityHistory that lacks them, and a second refresh adds none.
+        [Fact]
+        public void TheSyncAndTheRefreshBringTheServersRowsOnce()
+        {
+            using var __server = TestSupport.StartGame();
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            using (var __http = new HttpClient())
+            {
+                var __body = new StringContent("{\"email\":\"" + __email + "\",\"toc_id\":\"2\",\"completionState\":\"FINISHED\"}", Encoding.UTF8, "application/json");
+                Assert.True(__http.PostAsync(EnvironmentVariables.serverURL + "/api/userToc/", __body).Result.IsSuccessStatusCode);
+            }
+            using (var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH))
+            {
+                __connection.Open();
+                using var __command = __connection.CreateCommand();
+                __command.CommandText = "DELETE FROM EquityHistory";
+                __command.ExecuteNonQuery();
+            }
+
+            bool? __synced = null;
+            BeltatoBackend.instance.SyncDataService.Sync(null, () => __synced = true, () => __synced = false);
+            TestSupport.RunUntil(() => __synced != null);
+            Assert.True(__synced);
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM UserTOC WHERE toc_id = 2 AND completionState = 'FINISHED'"));
+
+            Refresh();
+            long __weekly = Count("SELECT COUNT(*) FROM EquityHistory");
+            Assert.True(__weekly > 0);
+            Refresh();
+            Assert.Equal(__weekly, Count("SELECT COUNT(*) FROM EquityHistory"));
+        }
+    }
+}
