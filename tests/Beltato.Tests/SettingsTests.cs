@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Beltato.GameServer;
+using Beltato.Hub;
 using Beltato.Static.Popup;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,13 +17,17 @@ namespace Beltato.Tests
             return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
         }
 
-        // The user panel's sound toggle stores the setting in PlayerPreferencesManager; the next start's GameScene applies it to the AudioManager.
+        // The user panel's sound toggle (joined as Menu.RegisterObjectGraph joins it) stores the setting; the next start's GameScene applies it.
         [Fact]
         public void MutingIsStoredAndTheNextStartAppliesIt()
         {
             TestSupport.FreshEngine();
             string __persistent = Application.persistentDataPath;
-            PlayerPreferencesManager.MusicMuted = true;
+            ToggleSwitch __toggle = EngineLoop.CreateSceneObject<UserPanelContainer>().toggleSoundEffects;
+            new SoundSettingsController(__toggle, AudioManager.instance).Enable();
+            __toggle.Toggle();
+            Assert.True(PlayerPreferencesManager.MusicMuted);
+            Assert.Equal(0f, AudioListener.volume);
 
             // A new start on the same PlayerPrefs file.
             TestSupport.FreshEngine();
