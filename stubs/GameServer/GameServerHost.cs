@@ -32,14 +32,17 @@ namespace Beltato.GameServer
         readonly CompeteBook _compete;
         readonly Thread _thread;
 
-        /// <summary>Starts listening on http://127.0.0.1:p_port/. The state is kept in memory only: p_dataFolder is not read.</summary>
-        public static GameServerHost Start(int p_port, string p_dataFolder)
+        /// <summary>Starts listening on http://127.0.0.1:p_port/, serving the content files of p_filesFolder (may be null) at /files/<name>. The state is kept in memory only.</summary>
+        public static GameServerHost Start(int p_port, string p_filesFolder)
         {
-            return new GameServerHost(p_port);
+            return new GameServerHost(p_port, p_filesFolder);
         }
 
-        GameServerHost(int p_port)
+        readonly string _filesFolder;
+
+        GameServerHost(int p_port, string p_filesFolder)
         {
+            _filesFolder = p_filesFolder;
             string folder = Path.GetDirectoryName(typeof(GameServerHost).Assembly.Location);
             _seed = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "seed.json"))).AsObject();
             _state = new ServerState();
@@ -66,6 +69,20 @@ namespace Beltato.GameServer
             {
                 _state.Grants.Add(new GrantRecord { Email = p_email.ToLowerInvariant(), ProductId = p_productId, ExpirationDate = p_expirationDate });
             }
+        }
+
+        /// <summary>Test-only: the account of p_email expires on p_expirationDate (registration gives it the seed's account days).</summary>
+        public void SetExpirationForTest(string p_email, DateTime p_expirationDate)
+        {
+            lock (_lock)
+                FindUser(p_email).ExpirationDate = p_expirationDate;
+        }
+
+        /// <summary>Test-only: the version of the windows build that configs/getAllVersions answers (seed.json's otherwise).</summary>
+        public void SetWindowsVersionForTest(string p_version)
+        {
+            lock (_lock)
+                _seed["versions"]["windows_version"]["value"] = p_version;
         }
 
         #region Transport
@@ -101,6 +118,9 @@ namespace Beltato.GameServer
                     reply = segments.Length == 0 ? Ok("Game server stand-in")
                         : segments.Length > 1 && segments[0] == "api"
                         ? Route(p_context.Request.HttpMethod, segments.Skip(1).ToArray(), p_context.Request.QueryString, body)
+                        // The content files that TOC rows name (lesson PDFs): <filesFolder>/<name>.
+                        : segments.Length == 2 && segments[0] == "files" && _filesFolder != null && File.Exists(Path.Combine(_filesFolder, Path.GetFileName(segments[1])))
+                        ? new Reply { File = Path.Combine(_filesFolder, Path.GetFileName(segments[1])) }
                         : Fail(404, "NOT_FOUND");
                 }
             }
@@ -119,9 +139,9 @@ namespace Beltato.GameServer
                     ["error_code"] = reply.Status.ToString()
                 }
             }.ToJsonString();
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            byte[] bytes = reply.File != null ? File.ReadAllBytes(reply.File) : Encoding.UTF8.GetBytes(text);
             p_context.Response.StatusCode = reply.Status;
-            p_context.Response.ContentType = reply.Raw != null ? "text/plain" : "application/json";
+            p_context.Response.ContentType = reply.File != null ? "application/octet-stream" : reply.Raw != null ? "text/plain" : "application/json";
             p_context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             p_context.Response.Close();
         }
@@ -132,6 +152,7 @@ namespace Beltato.GameServer
             public string Type = "success";
             public JsonNode Data;
             public string Raw;
+            public string File;
         }
 
         internal static Reply Ok(JsonNode p_data) { return new Reply { Data = p_data }; }

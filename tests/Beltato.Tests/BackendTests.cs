@@ -17,15 +17,6 @@ namespace Beltato.Tests
             + "\"email\":\"ana@example.com\",\"region\":\"US\",\"active\":1,\"changePassword\":0,\"activationDate\":\"2024-01-02\",\"expirationDate\":\"2030-05-06\"},"
             + "\"dateTime\":\"2024-01-02 10:00:00\",\"error_code\":\"200\"}}";
 
-        private static int FreePort()
-        {
-            var __listener = new TcpListener(IPAddress.Loopback, 0);
-            __listener.Start();
-            int __port = ((IPEndPoint)__listener.LocalEndpoint).Port;
-            __listener.Stop();
-            return __port;
-        }
-
         /// <summary>Answers each request on 127.0.0.1 with p_status and p_body, and keeps the path and query it was asked.</summary>
         private static HttpListener Listen(int p_port, int p_status, string p_body, Action<string> p_onPath)
         {
@@ -51,7 +42,7 @@ namespace Beltato.Tests
         private static OnCheckUserDetailsFinishEventArgs CheckUserDetails(int p_status, string p_body, out string p_path)
         {
             TestSupport.FreshEngine();
-            int __port = FreePort();
+            int __port = TestSupport.FreePort();
             Environment.SetEnvironmentVariable(EnvironmentVariables.SERVER_URL_VARIABLE, "http://127.0.0.1:" + __port);
             string __path = null;
             OnCheckUserDetailsFinishEventArgs __result = null;
@@ -95,7 +86,7 @@ namespace Beltato.Tests
             TestSupport.FreshEngine();
             Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
             SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
-            int __port = FreePort();
+            int __port = TestSupport.FreePort();
             Environment.SetEnvironmentVariable(EnvironmentVariables.SERVER_URL_VARIABLE, "http://127.0.0.1:" + __port);
             using var __server = Beltato.GameServer.GameServerHost.Start(__port, null);
             BeltatoBackend.instance.Initialize();

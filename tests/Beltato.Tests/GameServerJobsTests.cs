@@ -41,7 +41,7 @@ namespace Beltato.Tests
         [Fact]
         public void AStrategyPortfolioIsCreatedPickedBoughtAndSoldAndItsPageComesBackCalculated()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
             string __id = CreateStrategyPortfolio(StrategyType.MOMENTUM, out var __page);
             __compete.StartCacheCreatePortfolioPreview(BeltatoBackend.instance.UserManager.User.email, INCEPTION);
@@ -70,7 +70,7 @@ namespace Beltato.Tests
         [Fact]
         public void APortfoliosPairsAreOfferedAndItsPairAndGroupSaved()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
             string __id = CreateStrategyPortfolio(StrategyType.PAIRS_TRADING, out var __page);
             __page();
@@ -92,7 +92,7 @@ namespace Beltato.Tests
         [Fact]
         public void ThePastPerformanceOfAStrategyHasAResultPerPastWeek()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             var __simulation = Wait<OnCheckPastPerformanceSimulationFinishEventArgs>(cb => BeltatoBackend.instance.CompeteManager.GetPastPerformanceSimulation(StrategyType.MOMENTUM, "NA", (s, a) => cb(a))).PastPerformanceSimulation;
             Assert.Equal(new[] { new DateTime(2024, 1, 5), new DateTime(2024, 1, 12), new DateTime(2024, 1, 19) }, __simulation.ListPastPerformancePortfolio.ConvertAll(p => p.AnalysisEndDate));
             Assert.Equal(33.33f, __simulation.PerGroup, 2);
@@ -102,7 +102,7 @@ namespace Beltato.Tests
         [Fact]
         public void TheTesterPanelsDatesAreNoneUntilStored()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
             string __email = BeltatoBackend.instance.UserManager.User.email;
             var __none = Wait<OnGetCompeteTestDataFinishEventArgs>(cb => __compete.GetCompeteTestData(__email, (s, a) => cb(a)));
@@ -112,6 +112,27 @@ namespace Beltato.Tests
             Assert.True(Wait<OnAddCompeteTestDataFinishEventArgs>(cb => __compete.AddCompeteTestData(__email, LAST_DAY, INCEPTION, LAST_DAY, true, false, (s, a) => cb(a))).IsSuccess);
             var __stored = Wait<OnGetCompeteTestDataFinishEventArgs>(cb => __compete.GetCompeteTestData(__email, (s, a) => cb(a))).CompeteTestUser;
             Assert.Equal((LAST_DAY, INCEPTION, true, false), (__stored.CurrentDate, __stored.StartDate, __stored.TestMode, __stored.FirstPlayAttempt));
+        }
+
+        // A weekly card: the page's end step is a week, and the snapshot walks the period's visible daily dates through that week's date.
+        [Fact]
+        public void ALevelSnapshotOfAWeeklyCardCoversTheDailyDatesThroughThePageEndWeek()
+        {
+            var __compete = new CompeteManager();
+            var __daily = new List<DateTime>();
+            for (int i = 0; i < 15; i++) __daily.Add(new DateTime(2024, 1, 1).AddDays(i));
+            __compete.competeTradeDates[AnalysisFrequencyType.DAILY] = __daily;
+            __compete.competeTradeDates[AnalysisFrequencyType.WEEKLY] = __daily.FindAll(x => x.DayOfWeek == DayOfWeek.Friday);
+            __compete.competeVisibleTradeDates = __daily.GetRange(2, 12);
+            var __page = new PortfolioPaginationObject { portfolioID = "p1", dictDataPerDate = new Dictionary<DateTime, PortfolioPaginationObject.PerDateData>() };
+            foreach (DateTime __date in __compete.competeVisibleTradeDates)
+                __page.dictDataPerDate[__date] = new PortfolioPaginationObject.PerDateData { asOfDate = __date, marketValue = __date.Day };
+
+            List<float> __chart = null;
+            Vector2Int __range = __compete.GetFrequenceCompetitionRange(AnalysisFrequencyType.WEEKLY, 0);
+            __compete.GetPortfolioSnapshotForChartData(new Color[0], new List<PortfolioPaginationObject> { __page }, __range, null, (p_id, p_requestType, p_data) => __chart = p_data, null, null);
+
+            Assert.Equal(new[] { 3f, 4f, 5f }, __chart);
         }
     }
 
@@ -123,7 +144,7 @@ namespace Beltato.Tests
         [Fact]
         public void ALockedLabOpensTheSubscriptionScreenWithTheRegionsProducts()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             bool __synced = false;
             BeltatoBackend.instance.SyncDataService.Sync(null, () => __synced = true, null);
             TestSupport.RunUntil(() => __synced);
@@ -149,7 +170,7 @@ namespace Beltato.Tests
         [Fact]
         public void AnUnauthorizedFacebookPollEndsWithNoAccount()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             var __finish = CompeteTests.Wait<GetFacebookAccountFinish>(cb => BeltatoBackend.instance.UserManager.GetFacebookAccount((s, a) => cb(a)));
             Assert.False(__finish.IsSuccess);
             Assert.Null(__finish.FacebookAccount);

@@ -17,7 +17,7 @@ namespace Beltato.Tests
         [Fact]
         public void ASecondPremiumSyncReportsItsFinishOnce()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             for (int i = 0; i < 2; i++)
             {
                 int __finished = 0;
@@ -34,7 +34,7 @@ namespace Beltato.Tests
         [Fact]
         public void AVideoPlayedToItsEndStoresItsTOCItemFinished()
         {
-            using var __server = StrategyTests.StartGame();
+            using var __server = TestSupport.StartGame();
             string __clip = Path.Combine(TestSupport.AssetsFolder, "..", "..", "tests", "Beltato.Tests", "Data", "two-seconds.mp4");
             using (var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH))
             {

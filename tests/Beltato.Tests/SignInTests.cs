@@ -43,7 +43,7 @@ namespace Beltato.Tests
         private static Beltato.GameServer.GameServerHost StartAtLogin(string p_path, string p_body, out string p_url)
         {
             TestSupport.FreshEngine();
-            int __port = StartTests.FreePort();
+            int __port = TestSupport.FreePort();
             p_url = "http://127.0.0.1:" + __port;
             Environment.SetEnvironmentVariable(EnvironmentVariables.SERVER_URL_VARIABLE, p_url);
             var __server = Beltato.GameServer.GameServerHost.Start(__port, null);

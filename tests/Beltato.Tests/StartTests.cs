@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Text.Json;
 using Beltato.Backend.Connector;
 using Beltato.GameServer;
 using Beltato.Hub;
@@ -17,15 +15,6 @@ namespace Beltato.Tests
 {
     public class StartTests
     {
-        internal static int FreePort()
-        {
-            var __listener = new TcpListener(IPAddress.Loopback, 0);
-            __listener.Start();
-            int __port = ((IPEndPoint)__listener.LocalEndpoint).Port;
-            __listener.Stop();
-            return __port;
-        }
-
         /// <summary>What the user does in the scene: types into the screen's field and leaves it.</summary>
         internal static void Type(SignInUpScreen p_screen, string p_field, string p_text)
         {
@@ -43,10 +32,9 @@ namespace Beltato.Tests
         public void NoUserGoesToLoginASignedInUserToTheGameOnTheNextStartAndAnExpiredOneBackToLogin()
         {
             string __home = TestSupport.FreshEngine();
-            int __port = FreePort();
+            int __port = TestSupport.FreePort();
             Environment.SetEnvironmentVariable(EnvironmentVariables.SERVER_URL_VARIABLE, "http://127.0.0.1:" + __port);
-            string __serverFolder = Path.Combine(__home, "server");
-            using var __server = GameServerHost.Start(__port, __serverFolder);
+            using var __server = GameServerHost.Start(__port, null);
 
             // No user signed in: the start chain ends in the login scene, whose window opens.
             Beltato.Player.Program.Start();
@@ -84,12 +72,7 @@ namespace Beltato.Tests
             // The account expires on the server; the next start's auto sign-in ends in USER_EXPIRED and the login scene.
             Application.Quit();
             EngineLoop.RunFrame();
-            __server.Dispose();
-            string __statePath = Path.Combine(__serverFolder, "state.json");
-            var __state = JsonSerializer.Deserialize<ServerState>(File.ReadAllText(__statePath));
-            __state.Users[0].ExpirationDate = DateTime.Today.AddDays(-1);
-            File.WriteAllText(__statePath, JsonSerializer.Serialize(__state));
-            using var __restarted = GameServerHost.Start(__port, __serverFolder);
+            __server.SetExpirationForTest("ana@example.com", DateTime.Today.AddDays(-1));
             TestSupport.FreshEngine();
             Environment.SetEnvironmentVariable("HOME", __home);
             Beltato.Player.Program.Start();

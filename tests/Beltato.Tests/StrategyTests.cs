@@ -27,7 +27,7 @@ namespace Beltato.Tests
         [Fact]
         public void TheLevelPicksItsLabForTheStartStep()
         {
-            using var server = StartGame();
+            using var server = TestSupport.StartGame();
             foreach (var (level, lab) in new[] { (2, typeof(LabMakingTrades)), (10, typeof(LabLeverage)) })
             {
                 OpenExperimentStrategy strategy = Activate(level);
@@ -40,7 +40,7 @@ namespace Beltato.Tests
         [Fact]
         public void TheTOCsLabBuildsItsLevelAndOpensTheFrontView()
         {
-            using var server = StartGame();
+            using var server = TestSupport.StartGame();
             TOCVO lab = BeltatoBackend.instance.UserManager.GetListUserTOC(ModeType.LEARN).Find(t => t.type == ContentType.EXPERIMENT);
             OpenExperimentStrategy strategy = Activate(lab.level);
             TestSupport.RunUntil(() => strategy.CurrentView == View.ViewType.FRONT_VIEW);
@@ -51,11 +51,11 @@ namespace Beltato.Tests
         [Fact]
         public void TheEndOfALessonStoresItsPerformanceAndMarksOnlyItSentOnceTheServerTakesIt()
         {
-            using var server = StartGame();
+            using var server = TestSupport.StartGame();
             string email = BeltatoBackend.instance.UserManager.User.email, serverURL = Environment.GetEnvironmentVariable("BELTATO_SERVER_URL");
             var strategy = new OpenExperimentStrategy();
 
-            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + FreePort());
+            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + TestSupport.FreePort());
             strategy.EndLesson(LevelPortfolio(), 2);
             TestSupport.RunUntil(() => Performance(email).rows.Count == 1);
             // The failed send ends before the server is back.
@@ -99,43 +99,6 @@ namespace Beltato.Tests
             strategy.AInitialize();
             strategy.Activate(views, EngineLoop.CreateSceneObject<GenericCanvas>(), null, p_level);
             return strategy;
-        }
-
-        /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
-        internal static IDisposable StartGame()
-        {
-            TestSupport.FreshEngine();
-            int port = FreePort();
-            var server = Beltato.GameServer.GameServerHost.Start(port, null);
-            Environment.SetEnvironmentVariable("BELTATO_SERVER_URL", "http://127.0.0.1:" + port);
-
-            Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
-            SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
-            // What the scenes set up: StarterScene's render services, GameScene's camera.
-            var frameRateController = new RenderFrameRateController(new OnDemandRenderingService(), new FrameRateService(), new TimerService());
-            new RenderFrameRateServiceLocator(new RenderFrameRateTweenServiceFactory(frameRateController), frameRateController);
-            EngineLoop.CreateSceneObject<CameraManager>().Initialize();
-            BeltatoBackend.instance.Initialize();
-            new GameObject("DataManager", typeof(DataManager)).GetComponent<DataManager>().AInitialize();
-
-            string email = "lab" + port + "@example.com";
-            RegisterResponse? registered = null;
-            BeltatoBackend.instance.UserManager.RegisterWithEmail(email, "Lab", "Player", "Secret12", r => registered = r);
-            TestSupport.RunUntil(() => registered != null);
-            OnLogInFinishEventArgs login = null;
-            BeltatoBackend.instance.UserManager.LogInWithEmail(email, "Secret12", a => login = a);
-            TestSupport.RunUntil(() => login != null);
-            Assert.Equal(LoginResponse.SUCCESS, login.LoginResponse);
-            return server;
-        }
-
-        internal static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
