@@ -140,10 +140,17 @@ namespace Beltato.GameServer
                 }
             }.ToJsonString();
             byte[] bytes = reply.File != null ? File.ReadAllBytes(reply.File) : Encoding.UTF8.GetBytes(text);
-            p_context.Response.StatusCode = reply.Status;
-            p_context.Response.ContentType = reply.File != null ? "application/octet-stream" : reply.Raw != null ? "text/plain" : "application/json";
-            p_context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            p_context.Response.Close();
+            try
+            {
+                p_context.Response.StatusCode = reply.Status;
+                p_context.Response.ContentType = reply.File != null ? "application/octet-stream" : reply.Raw != null ? "text/plain" : "application/json";
+                p_context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                p_context.Response.Close();
+            }
+            catch (Exception)
+            {
+                // The server was stopped, or the client left, while the reply was made: it goes nowhere.
+            }
         }
 
         internal class Reply
