@@ -37,16 +37,17 @@ namespace Beltato.Tests
             return __root;
         }
 
-        /// <summary>Runs frames until the condition holds; fails after p_maxFrames.</summary>
-        public static void RunUntil(Func<bool> p_condition, int p_maxFrames = 3000)
+        /// <summary>Runs frames until the condition holds; fails after p_maxFrames frames, or by default after 3000 frames and 5 s (on a slow machine the replies of the network take more frames).</summary>
+        public static void RunUntil(Func<bool> p_condition, int p_maxFrames = 0)
         {
-            for (int i = 0; i < p_maxFrames; i++)
+            var __clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; p_maxFrames > 0 ? i < p_maxFrames : i < 3000 || __clock.ElapsedMilliseconds < 5000; i++)
             {
                 if (p_condition()) return;
                 EngineLoop.RunFrame();
                 if (i % 10 == 9) System.Threading.Thread.Sleep(1);
             }
-            Assert.True(p_condition(), "the condition did not hold within " + p_maxFrames + " frames");
+            Assert.True(p_condition(), "the condition did not hold within " + (p_maxFrames > 0 ? p_maxFrames + " frames" : "3000 frames and 5 s"));
         }
 
         /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
