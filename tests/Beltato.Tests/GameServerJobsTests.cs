@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Reflection;
 using Beltato.Backend.Connector;
 using Beltato.Backend.Internal;
@@ -88,7 +89,8 @@ namespace Beltato.Tests
             Assert.Equal(new[] { "000000A01", "000000B02" }, __group.listSecurityCUSIPs);
         }
 
-        // The past-performance screen's simulation: one result per week's end before the last, a third of the region per group.
+        // The past-performance screen's simulation: one result per week's end before the last, a third of the region per group,
+        // each result's (and its benchmark's) Risk and CumulativeReturn the reply's risk and return.
         [Fact]
         public void ThePastPerformanceOfAStrategyHasAResultPerPastWeek()
         {
@@ -96,6 +98,14 @@ namespace Beltato.Tests
             var __simulation = Wait<OnCheckPastPerformanceSimulationFinishEventArgs>(cb => BeltatoBackend.instance.CompeteManager.GetPastPerformanceSimulation(StrategyType.MOMENTUM, "NA", (s, a) => cb(a))).PastPerformanceSimulation;
             Assert.Equal(new[] { new DateTime(2024, 1, 5), new DateTime(2024, 1, 12), new DateTime(2024, 1, 19) }, __simulation.ListPastPerformancePortfolio.ConvertAll(p => p.AnalysisEndDate));
             Assert.Equal(33.33f, __simulation.PerGroup, 2);
+            using var __http = new HttpClient();
+            var __results = SimpleJSON.JSON.Parse(__http.GetStringAsync(EnvironmentVariables.serverURL + "/api/pastPerformanceSimulation/getStrategy/MOMENTUM/NA").Result)["response"]["data"]["results"];
+            for (int i = 0; i < __results.Count; i++)
+            {
+                var __result = __simulation.ListPastPerformancePortfolio[i];
+                Assert.Equal((__results[i]["risk"].AsFloat, __results[i]["return"].AsFloat), (__result.Performance.Risk, __result.Performance.CumulativeReturn));
+                Assert.Equal((__results[i]["risk"].AsFloat, __results[i]["return"].AsFloat), (__result.Benchmark.Risk, __result.Benchmark.CumulativeReturn));
+            }
         }
 
         // The tester panel's dates: none until the panel stores some, then those.

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Beltato.Backend;
@@ -24,7 +25,8 @@ namespace Beltato.Tests
             TestSupport.RunUntil(() => DataManager.instance.External.state == RefreshStateType.DONE, 30000);
         }
 
-        // A lesson finished on another device reaches the local UserTOC at the sync; the refresh brings the server's weekly
+        // A lesson finished on another device reaches the local UserTOC at the sync; a second sync (GameScene.Resync's) finishes
+        // too and leaves the products and feature descriptions as the first left them; the refresh brings the server's weekly
         // prices into a local EquityHistory that lacks them, and a second refresh adds none.
         [Fact]
         public void TheSyncAndTheRefreshBringTheServersRowsOnce()
@@ -49,6 +51,16 @@ namespace Beltato.Tests
             TestSupport.RunUntil(() => __synced != null);
             Assert.True(__synced);
             Assert.Equal(1, Count("SELECT COUNT(*) FROM UserTOC WHERE toc_id = 2 AND completionState = 'FINISHED'"));
+            var __products = BeltatoBackend.instance.productsProvider.products.Select(p => p.storeIndependentID).ToList();
+            var __description = BeltatoBackend.instance.featureDescriptionProvider.GetDescriptionData("learn_momentum");
+            Assert.NotEmpty(__products);
+
+            __synced = null;
+            BeltatoBackend.instance.SyncDataService.Sync(null, () => __synced = true, () => __synced = false);
+            TestSupport.RunUntil(() => __synced != null);
+            Assert.True(__synced);
+            Assert.Equal(__products, BeltatoBackend.instance.productsProvider.products.Select(p => p.storeIndependentID));
+            Assert.Equal(__description, BeltatoBackend.instance.featureDescriptionProvider.GetDescriptionData("learn_momentum"));
 
             Refresh();
             long __weekly = Count("SELECT COUNT(*) FROM EquityHistory");

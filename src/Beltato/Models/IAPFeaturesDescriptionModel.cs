@@ -30,6 +30,7 @@ namespace Beltato.Models
                 // A success with a null list still counts as a failure.
                 if (p_featureDescriptions != null && p_isSuccess)
                 {
+                    _bucket.Clear();
                     _bucket.Add(p_featureDescriptions);
                     onUpdate?.Invoke(1);
                     // Stamped with device time, since this reply has no server time.

@@ -44,6 +44,7 @@ namespace Beltato.Models
                                 {
                                     if (p_productsSuccess)
                                     {
+                                        _productsBucket.Clear();
                                         AddProductsToBucket(p_products);
                                         onUpdate?.Invoke(1);
                                         onCompleted?.Invoke(1, DateTime.Now);

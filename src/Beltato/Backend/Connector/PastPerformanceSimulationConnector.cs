@@ -49,10 +49,10 @@ namespace Beltato.Backend.Connector
             {
                 JSONNode resultNode = p_jsonData["results"][i];
 
-                // The benchmark is built from the same return, risk, periodic return, gain and
+                // The benchmark is built from the same risk, return, periodic return, gain and
                 // Sharpe ratio fields as the portfolio, so both hold the same figures.
-                PortfolioPerformanceObject performance = new PortfolioPerformanceObject(resultNode["return"].AsFloat, resultNode["risk"].AsFloat, resultNode["periodicReturn"].AsFloat, resultNode["gain"].AsFloat, resultNode["sharpeRatio"].AsFloat, resultNode["marketCap"].AsFloat, resultNode["initialCash"].AsFloat);
-                BenchmarkObject benchmark = new BenchmarkObject(resultNode["return"].AsFloat, resultNode["risk"].AsFloat, resultNode["periodicReturn"].AsFloat, resultNode["gain"].AsFloat, resultNode["sharpeRatio"].AsFloat);
+                PortfolioPerformanceObject performance = new PortfolioPerformanceObject(resultNode["risk"].AsFloat, resultNode["return"].AsFloat, resultNode["periodicReturn"].AsFloat, resultNode["gain"].AsFloat, resultNode["sharpeRatio"].AsFloat, resultNode["marketCap"].AsFloat, resultNode["initialCash"].AsFloat);
+                BenchmarkObject benchmark = new BenchmarkObject(resultNode["risk"].AsFloat, resultNode["return"].AsFloat, resultNode["periodicReturn"].AsFloat, resultNode["gain"].AsFloat, resultNode["sharpeRatio"].AsFloat);
                 // DateTime.Parse throws when analysisEndDate is missing or malformed.
                 DateTime analysisEndDate = DateTime.Parse((string)resultNode["analysisEndDate"]);
 
