@@ -163,4 +163,5 @@ INSERT INTO Hint (ID, state, type, initialDelay, finalDelay, mobileText, standal
 (26, 'TUTORIAL_POPUP_TRANSACTION_ACTION', 'RECTANGLE_ARROW', 0, 0, 'Choose the transaction here.', 'Choose the transaction here.', 'NONE', 'NA', 'LEARN', 'MOMENTUM'),
 (27, 'TUTORIAL_POPUP_TRANSACTION_ACTION_2', 'RECTANGLE_ARROW', 0, 0, 'Confirm the transaction here.', 'Confirm the transaction here.', 'NONE', 'NA', 'LEARN', 'MOMENTUM'),
 (28, 'TUTORIAL_FINISH_CHANGING_AXES', 'RECTANGLE', 0, 0, 'The graph now shows the values you chose.', 'The graph now shows the values you chose.', 'NONE', 'NA', 'LEARN', 'MOMENTUM'),
-(29, 'TUTORIAL_FINISH_CHANGING_AXES_MOMENTUM_LAB3', 'RECTANGLE', 0, 0, 'The graph now shows the momentum of each security.', 'The graph now shows the momentum of each security.', 'NONE', 'NA', 'LEARN', 'MOMENTUM');
+(29, 'TUTORIAL_FINISH_CHANGING_AXES_MOMENTUM_LAB3', 'RECTANGLE', 0, 0, 'The graph now shows the momentum of each security.', 'The graph now shows the momentum of each security.', 'NONE', 'NA', 'LEARN', 'MOMENTUM'),
+(30, 'PAIR_TRANSACTION_TIP', 'INSTRUCTION', 0, 0, 'A pair trade opens two positions: long on one security and short on the other.', 'A pair trade opens two positions: long on one security and short on the other.', 'NONE', 'NA', 'LEARN', 'PAIRS_TRADING');

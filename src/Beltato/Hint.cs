@@ -44,6 +44,12 @@ namespace Beltato
         // Used to determine if this Hint will be destroyed once displayed
         [System.NonSerialized]
         public bool dontDestroy = false;
+
+        protected virtual void Awake()
+        {
+            rectTransform = GetComponent<RectTransform>();
+            canvasGroup = GetComponent<CanvasGroup>();
+        }
         
         // Tells the Renderer how to build the highlight in this hint
         public virtual void SetColor(HintManager.HintColorsStruct p_hintColor)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Beltato.Backend;
+using Beltato.Static;
 using Mono.Data.Sqlite;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,40 @@ namespace Beltato.Tests
             }
         }
     
+        // A lesson step's instruction hint (the pairs lesson's tip on opening a position), shown once GameScene has loaded the hints:
+        // it holds its Hint row's text.
+        [Fact]
+        public void ALessonStepShowsItsInstructionHintWithItsRowsText()
+        {
+            using var __server = TestSupport.StartGame();
+            // The scene's pool of rectangle hints: a prefab of the game's own hint, a UI object that fades through its CanvasGroup.
+            GameObject __prefab = EngineLoop.CreateSceneObject<HintRectangle>().gameObject;
+            __prefab.AddComponent<RectTransform>();
+            __prefab.AddComponent<CanvasGroup>();
+            PoolManager __pool = EngineLoop.CreateSceneObject<PoolManager>();
+            __pool.poolData = new List<PoolManager.PoolData> { new PoolManager.PoolData { type = PoolManager.PoolType.HINT_RECTANGLE, prefabObject = __prefab, buffer = 1 } };
+            TestSupport.RunUntil(() => PoolManager.Instance != null);
+            // The HintManager resource is the hints' canvas, a UI object.
+            HintManager.instance.gameObject.AddComponent<RectTransform>();
+            bool __loaded = false;
+            HintManager.instance.Initialize("NA", () => __loaded = true);
+            TestSupport.RunUntil(() => __loaded);
+
+            HintManager.instance.ShowNewInstructionHint("PAIR_TRANSACTION_TIP", 624f, HintManager.ColorType.YELLOW);
+
+            using var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
+            __connection.Open();
+            using var __command = __connection.CreateCommand();
+            __command.CommandText = "SELECT standaloneText FROM Hint WHERE state = @state AND region = @region";
+            __command.Parameters.AddWithValue("@state", "PAIR_TRANSACTION_TIP");
+            __command.Parameters.AddWithValue("@region", "NA");
+            HintRectangle __hint = HintManager.instance.GetHint<HintRectangle>("PAIR_TRANSACTION_TIP");
+            Assert.Equal("PAIR_TRANSACTION_TIP", HintManager.instance.GetCurrentInstructionHintState());
+            Assert.Equal((string)__command.ExecuteScalar(), __hint.hintText.text);
+            // It fades in over its show animation.
+            TestSupport.RunUntil(() => __hint.gameObject.activeInHierarchy && __hint.canvasGroup.alpha == 1f);
+        }
+
         // A TOC video, opened as GameScene opens the item the user clicks: played to its end, its TOC item is stored finished.
         [Fact]
         public void AVideoPlayedToItsEndStoresItsTOCItemFinished()
