@@ -103,8 +103,9 @@ namespace Beltato.Tests
             for (int i = 0; i < __results.Count; i++)
             {
                 var __result = __simulation.ListPastPerformancePortfolio[i];
-                Assert.Equal((__results[i]["risk"].AsFloat, __results[i]["return"].AsFloat), (__result.Performance.Risk, __result.Performance.CumulativeReturn));
-                Assert.Equal((__results[i]["risk"].AsFloat, __results[i]["return"].AsFloat), (__result.Benchmark.Risk, __result.Benchmark.CumulativeReturn));
+                var __served = (__results[i]["risk"].AsFloat, __results[i]["return"].AsFloat);
+                Assert.Equal(__served, (__result.Performance.Risk, __result.Performance.CumulativeReturn));
+                Assert.Equal(__served, (__result.Benchmark.Risk, __result.Benchmark.CumulativeReturn));
             }
         }
 

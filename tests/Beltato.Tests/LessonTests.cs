@@ -52,15 +52,9 @@ namespace Beltato.Tests
 
             HintManager.instance.ShowNewInstructionHint("PAIR_TRANSACTION_TIP", 624f, HintManager.ColorType.YELLOW);
 
-            using var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
-            __connection.Open();
-            using var __command = __connection.CreateCommand();
-            __command.CommandText = "SELECT standaloneText FROM Hint WHERE state = @state AND region = @region";
-            __command.Parameters.AddWithValue("@state", "PAIR_TRANSACTION_TIP");
-            __command.Parameters.AddWithValue("@region", "NA");
             HintRectangle __hint = HintManager.instance.GetHint<HintRectangle>("PAIR_TRANSACTION_TIP");
             Assert.Equal("PAIR_TRANSACTION_TIP", HintManager.instance.GetCurrentInstructionHintState());
-            Assert.Equal((string)__command.ExecuteScalar(), __hint.hintText.text);
+            Assert.Equal(TestSupport.Scalar("SELECT standaloneText FROM Hint WHERE state = @state AND region = @region", ("@state", "PAIR_TRANSACTION_TIP"), ("@region", "NA")), __hint.hintText.text);
             // It fades in over its show animation.
             TestSupport.RunUntil(() => __hint.gameObject.activeInHierarchy && __hint.canvasGroup.alpha == 1f);
         }

@@ -10,14 +10,7 @@ namespace Beltato.Tests
     /// <summary>The start's sync (SyncDataService with the models BeltatoBackend hands it) and the market-data refresh after it (DataManager.StartDataRefreshAsync).</summary>
     public class SyncTests
     {
-        private static long Count(string p_sql)
-        {
-            using var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
-            __connection.Open();
-            using var __command = __connection.CreateCommand();
-            __command.CommandText = p_sql;
-            return (long)__command.ExecuteScalar();
-        }
+        private static long Count(string p_sql) => (long)TestSupport.Scalar(p_sql);
 
         private static void Refresh()
         {

@@ -7,6 +7,7 @@ using Albeza.Utilities.Unity;
 using Beltato.Backend;
 using Beltato.Backend.Connector;
 using Beltato.Optimization.Render;
+using Mono.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +49,17 @@ namespace Beltato.Tests
                 if (i % 10 == 9) System.Threading.Thread.Sleep(1);
             }
             Assert.True(p_condition(), "the condition did not hold within " + (p_maxFrames > 0 ? p_maxFrames + " frames" : "3000 frames and 5 s"));
+        }
+
+        /// <summary>The first value that a query of the local database gives, its values taken as parameters.</summary>
+        public static object Scalar(string p_sql, params (string name, object value)[] p_parameters)
+        {
+            using var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH);
+            __connection.Open();
+            using var __command = __connection.CreateCommand();
+            __command.CommandText = p_sql;
+            foreach (var __parameter in p_parameters) __command.Parameters.AddWithValue(__parameter.name, __parameter.value);
+            return __command.ExecuteScalar();
         }
 
         /// <summary>The start's database, managers and a signed-in player, against an in-process game server.</summary>
