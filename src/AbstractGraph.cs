@@ -412,7 +412,7 @@ public abstract class AbstractGraph : MonoBehaviour {
         {
             if (_YLabelValues[i] >= _graphMinYValue && _YLabelValues[i] <= _graphMaxYValue)
             {
-                _YLabelTransformList[__index].gameObject.SetActive(true);
+                _YLabelTransformList[__index].gameObject.SetActive(_showingYLabels);
                 _YLabelTransformList[__index].GetComponent<TextMesh>().text = _YLabelValues[i] + "";
                 _YLabelTransformList[__index].GetComponent<TextMesh>().anchor = TextAnchor.MiddleRight;
 
@@ -870,10 +870,10 @@ public abstract class AbstractGraph : MonoBehaviour {
                 _graphMaxYValue += __difference;
                 _graphMinYValue += __difference;
 
-                // The offset's y is reset to 0 before it is applied, so lines and the area are
-                // positioned at zero local y during a soft pan.
-                _linesTemporaryCenterOffset.y = 0;
+                // The offset's y is the accumulated value shift converted to local y, so lines and
+                // the area move with the labels during a soft pan.
                 _temporaryYValueOffset += __difference;
+                _linesTemporaryCenterOffset.y = -_temporaryYValueOffset / YValueScale * _graphTotalLocalY;
 
                 for (int i = 0; i < _listLine3DGraphLines.Count; i++)
                 {
