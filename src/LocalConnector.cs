@@ -130,8 +130,8 @@ public class LocalConnector
             this._persistentSqliteConnection.Open();
 
             var cmd = this._persistentSqliteConnection.CreateCommand();
-            // Journaling is turned off, so writes cannot be rolled back after a crash.
-            cmd.CommandText = "PRAGMA journal_mode = OFF";
+            // The rollback journal is kept, so a failed transaction can be rolled back.
+            cmd.CommandText = "PRAGMA journal_mode = DELETE";
             cmd.ExecuteNonQuery();
         }
         catch (Mono.Data.Sqlite.SqliteException e)

@@ -344,7 +344,7 @@ namespace Albeza.DataGateway
 				SqliteConnection _connection = new SqliteConnection(Path.Combine(_databasePath, _databaseName));
 				_connection.Open();
 				var _sqlCommand = _connection.CreateCommand();
-				string _sql = "PRAGMA journal_mode = OFF";
+				string _sql = "PRAGMA journal_mode = DELETE";
 				_sqlCommand.CommandText = _sql;
 				_sqlCommand.ExecuteNonQuery();
 				return _connection;
@@ -718,19 +718,23 @@ namespace Albeza.DataGateway
 								while (reader.Read())
 								{
 									Dictionary<string, string> _valueDict = new Dictionary<string, string>();
+									var readerIndex = 0;
 									for (int i = 0; i < p_sqliteSelects.listSqliteSelects.Count; i++)
 									{
 
 										SqliteSelect _sqliteSelect = p_sqliteSelects.listSqliteSelects[i];
 										for (int j = 0; j < _sqliteSelect.listSelectKeys.Count; j++)
 										{
-											string _value = reader.GetString(i);
+											for (int k = 0; k < _sqliteSelect.listSelectKeys[j].keys.Length; k++)
+											{
+												string _value = reader.GetString(readerIndex);
 
-											_valueDict.Add(_sqliteSelect.listSelectKeys[i].keys[j], _value);
+												_valueDict.Add(_sqliteSelect.listSelectKeys[j].keys[k], _value);
+												readerIndex++;
+											}
 										}
-
-										response.Add(_valueDict);
 									}
+									response.Add(_valueDict);
 								}
 							}
 						}
