@@ -36,8 +36,12 @@ namespace Albeza.Utilities
 			_resourcesLoadPaths = p_resourcesLoadPaths;
 			// Initialize loadedResources.
 			loadedResources = new T[_resourcesLoadPaths.Length];
-			// Loading starts again from the first path; state is left unchanged.
+			// Loading starts again from the first path; a finished loader can load again.
 			ResetLoadIndex();
+			if (state == AssetLoaderState.DONE)
+			{
+				state = AssetLoaderState.NOT_STARTED;
+			}
 		}
 
 		// Load target resources one by one.
