@@ -42,6 +42,7 @@ namespace Albeza.Utilities
 			else
 			{
 				// execution finished
+				_index = _listCallbacks.Count - 1;
 				_executionEndCallback?.Invoke();
 			}
 		}
