@@ -56,9 +56,8 @@ namespace Beltato
             // All hints are removed before the step finishes, so no instruction hint is left on
             // screen after the lesson ends.
             HintManager.instance.HideAndDestroyAllHints();
-            // Deactivate calls Finish on the current step without a null check, so it relies on a
-            // step having been set by the time the strategy is left.
-            _currentStep.Finish();
+            // No step is set yet when the strategy is left before the data load has finished.
+            _currentStep?.Finish();
         }
         private void InitializeDataForLevel(PortfolioVO p_masterPortfolioVO, int p_level, Action<CardSerializedData, Dictionary<TimePeriodType, TimePeriodVO>, BackendBusinessObjectData> p_callbackFinish)
         {
