@@ -207,6 +207,8 @@ namespace Beltato
 			switch (p_timeRangeType)
 			{
 				case CompetitionHUDManager.TimeRangeType.PORTFOLIO_INCEPTION:
+					if (l_portfolio == null)
+						break;
 					if (p_analysisFrequencyType == AnalysisFrequencyType.DAILY)
 					{
 						beginDate = (p_card.GetActivePortfolioObject() as Portfolio).GetPortfolioData().creationDate;
