@@ -122,7 +122,7 @@ namespace Beltato
             float rwidth = Mathf.Sqrt((ratioAbs * shapeTotalArea) / shapeScaleProportion);
             float rheight = rwidth * shapeScaleProportion;
 
-            if (!float.IsNaN(rwidth) || !float.IsNaN(rheight))
+            if (!float.IsNaN(rwidth) && !float.IsNaN(rheight))
             {
                 _ratioTransform.localScale = new Vector3(rwidth, rheight);
             }
