@@ -57,6 +57,8 @@ namespace Beltato
 		private AudioClip _zoomOutAudioClip = null;
 		private AudioClip _popSoundAudioClip = null;
 		private AudioClip _incorretAudioClip = null;
+		private AudioClip _alertAudioClip = null;
+		private AudioClip _hintAudioClip = null;
 		private AudioClip _saveAudioClip = null;
 		private AudioClip _graphMovementAudioClip = null;
 		private AudioClip _graphShowAudioClip = null;
@@ -89,6 +91,7 @@ namespace Beltato
 		private static AudioManager _instance;
 
 		private TweenNode _continuousSoundVolumeTween;
+		private float? _continuousSoundLayerVolume;
 
 		/// <summary>
 		/// Created on first access as a new GameObject carrying this component. DontDestroyOnLoad
@@ -353,6 +356,10 @@ namespace Beltato
 				_incorretAudioClip = (AudioClip)Resources.Load("Audio/sfx/sfx_notification_error_2");
 			}
 			_incorrectSoundNode = Albeza.Sound.Play2DSound(_incorretAudioClip, false, _SFXVolume, SoundLayerType.HUD_FX);
+			_incorrectSoundNode.onFinishedPlaying += () =>
+			{
+				_incorrectSoundNode = null;
+			};
 		}
 
 		public void PlayErrorMessage()
@@ -376,22 +383,30 @@ namespace Beltato
 
 		public void PlayAlertMessage()
 		{
-			if (_incorretAudioClip == null)
+			if (_alertAudioClip == null)
 			{
-				_incorretAudioClip = (AudioClip) Resources.Load("Audio/sfx/sfx_notification_alert");
+				_alertAudioClip = (AudioClip) Resources.Load("Audio/sfx/sfx_notification_alert");
 			}
 
-			_incorrectSoundNode = Albeza.Sound.Play2DSound(_incorretAudioClip, false, _SFXVolume, SoundLayerType.HUD_FX);
+			_incorrectSoundNode = Albeza.Sound.Play2DSound(_alertAudioClip, false, _SFXVolume, SoundLayerType.HUD_FX);
+			_incorrectSoundNode.onFinishedPlaying += () =>
+			{
+				_incorrectSoundNode = null;
+			};
 		}
 
 		public void PlayHint()
 		{
-			if (_incorretAudioClip == null)
+			if (_hintAudioClip == null)
 			{
-				_incorretAudioClip = (AudioClip) Resources.Load("Audio/sfx/sfx_notification");
+				_hintAudioClip = (AudioClip) Resources.Load("Audio/sfx/sfx_notification");
 			}
 
-			_incorrectSoundNode = Albeza.Sound.Play2DSound(_incorretAudioClip, false, _SFXVolume, SoundLayerType.HUD_FX);
+			_incorrectSoundNode = Albeza.Sound.Play2DSound(_hintAudioClip, false, _SFXVolume, SoundLayerType.HUD_FX);
+			_incorrectSoundNode.onFinishedPlaying += () =>
+			{
+				_incorrectSoundNode = null;
+			};
 		}
 
 		public void PlayCorrect()
@@ -478,6 +493,7 @@ namespace Beltato
 			// The node starts silent and the tween below raises it to _SFXVolume linearly over 2
 			// s. For example, with _SFXVolume 0.4 the volume is 0.2 after 1 s.
 			_graphMovementSoundNode = Albeza.Sound.Play2DSound(_graphMovementAudioClip, false, 0.0f, SoundLayerType.GAMEPLAY_FX);
+			RestoreContinuousSoundLayerVolume();
 			// One tween field serves all three continuous sounds and the stop fade. Starting any
 			// of them cancels whatever fade was running.
 			if (_continuousSoundVolumeTween != null)
@@ -505,6 +521,7 @@ namespace Beltato
 			// Same fade-in scheme as the graph-movement sound: silent start, then 0 to _SFXVolume
 			// over 2 s.
 			_scalingPinchSoundNode = Albeza.Sound.Play2DSound(_pinchAudioClip, false, 0.0f, SoundLayerType.GAMEPLAY_FX);
+			RestoreContinuousSoundLayerVolume();
 
 			if (_continuousSoundVolumeTween != null)
 			{
@@ -529,6 +546,7 @@ namespace Beltato
 			}
 			// Same fade-in scheme as the graph-movement sound.
 			_scalingSpreadSoundNode = Albeza.Sound.Play2DSound(_spreadAudioClip, false, 0.0f, SoundLayerType.GAMEPLAY_FX);
+			RestoreContinuousSoundLayerVolume();
 			if (_continuousSoundVolumeTween != null)
 			{
 				_continuousSoundVolumeTween.Cancel();
@@ -541,8 +559,8 @@ namespace Beltato
 
 		/// <summary>
 		/// Fades the whole GAMEPLAY_FX layer, not a single node, from its current volume to 0 over
-		/// 2 s. Nodes keep playing, muted by the layer. The fade-in methods set node volume only,
-		/// not layer volume.
+		/// 2 s. Nodes keep playing, muted by the layer. The fade-in methods restore the layer
+		/// volume this fade started from, then fade their own node in.
 		/// </summary>
 		public void StopContinuousSound()
 		{
@@ -550,10 +568,23 @@ namespace Beltato
 			{
 				_continuousSoundVolumeTween.Cancel();
 			}
+			if (!_continuousSoundLayerVolume.HasValue)
+			{
+				_continuousSoundLayerVolume = Albeza.Sound.GetLayerVolume(SoundLayerType.GAMEPLAY_FX);
+			}
 			_continuousSoundVolumeTween = Albeza.Tween.FloatTo(Albeza.Sound.GetLayerVolume(SoundLayerType.GAMEPLAY_FX), 0.0f, 2.0f, EaseType.LINEAR, (float p_value) =>
 			{
 				Albeza.Sound.SetLayerVolume(SoundLayerType.GAMEPLAY_FX, p_value);
 			});
+		}
+
+		private void RestoreContinuousSoundLayerVolume()
+		{
+			if (_continuousSoundLayerVolume.HasValue)
+			{
+				Albeza.Sound.SetLayerVolume(SoundLayerType.GAMEPLAY_FX, _continuousSoundLayerVolume.Value);
+				_continuousSoundLayerVolume = null;
+			}
 		}
 
 		public void PlayPickUpObject()
@@ -696,7 +727,7 @@ namespace Beltato
 
 			// Single-track selections leave the second clip null, so this branch runs on every
 			// call for them.
-			if ((_gameBGAudioClip1 == null || _gameBGAudioClip2 == null) || p_startFromBeginning || (_lastBackgroundMusicPlayed != p_strategy && _lastBackgroundMusicPlayedMode != p_mode && _lastBackgroundMusicPlayedLevel != p_level))
+			if ((_gameBGAudioClip1 == null || _gameBGAudioClip2 == null) || p_startFromBeginning || (_lastBackgroundMusicPlayed != p_strategy || _lastBackgroundMusicPlayedMode != p_mode || _lastBackgroundMusicPlayedLevel != p_level))
 			{
 				string balanceAudioClipPath;
 				string loopAudioClipPath;
