@@ -26,6 +26,7 @@ namespace Beltato.Backend
         /// </summary>
         private readonly StrategyType[] _previewStrategies = new[] { StrategyType.MOMENTUM, StrategyType.PAIRS_TRADING, StrategyType.VALUE_INVESTING, StrategyType.ACCRUAL, StrategyType.AD_HOC };
         private Dictionary<StrategyType, CreatePortfolioPreviewCache> _dictCachedCreatePortfolioPreview;
+        private int _previewRequestId;
 
         public CompeteInterpreter()
         {
@@ -48,6 +49,8 @@ namespace Beltato.Backend
         /// </summary>
         public void StartCacheCreatePortfolioPreview(string p_userEmail, DateTime p_date)
         {
+            _previewRequestId++;
+            var requestId = _previewRequestId;
             for (int i = 0; i < _previewStrategies.Length; i++)
             {
                 // Copied into a loop-local so that each callback below captures its own strategy,
@@ -59,6 +62,11 @@ namespace Beltato.Backend
                 _dictCachedCreatePortfolioPreview[strategyType].requestState = CreatePortfolioPreviewCache.RequestState.STARTED;
                 GetPortfolioPreviewData(p_userEmail, strategyType, p_date, (p_pagination) =>
                 {
+                    if (requestId != _previewRequestId)
+                    {
+                        return;
+                    }
+
                     // State is set to FINISHED before the waiter is invoked, so a
                     // GetCachedCreatePortfolioPreview call made from inside that waiter returns at
                     // once from the cache.
@@ -91,10 +99,12 @@ namespace Beltato.Backend
             }
 
             // Cache in progress
+            var previousWaiter = cache.onCacheFinished;
             cache.onCacheFinished = () =>
             {
                 // Cleared before invoking so that the same waiter can't fire again.
                 cache.onCacheFinished = null;
+                previousWaiter?.Invoke();
                 p_callbackFinish?.Invoke(cache.pagination);
             };
         }
