@@ -1,6 +1,7 @@
 using BestHTTP;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Beltato.Backend.Request;
 using SimpleJSON;
@@ -179,9 +180,9 @@ namespace Beltato.Backend.Connector
             }
 
             // float.Parse throws when rSquared or reliability is missing or not a number, and it
-            // follows the current culture's decimal separator.
-            securityPairDataObject.rSquared = float.Parse((string)p_node["rSquared"]);
-            securityPairDataObject.reliability = float.Parse((string)p_node["reliability"]);
+            // reads the dot as the decimal separator whatever the current culture.
+            securityPairDataObject.rSquared = float.Parse((string)p_node["rSquared"], CultureInfo.InvariantCulture);
+            securityPairDataObject.reliability = float.Parse((string)p_node["reliability"], CultureInfo.InvariantCulture);
 
             if (p_node.Keys.Contains("perDateData"))
             {
@@ -266,7 +267,7 @@ namespace Beltato.Backend.Connector
             // numeric still throws.
             if (p_node["cumulativeReturn"] != null)
             {
-                positionPageData.cumulativeReturn = float.Parse((string)p_node["cumulativeReturn"]);
+                positionPageData.cumulativeReturn = float.Parse((string)p_node["cumulativeReturn"], CultureInfo.InvariantCulture);
             }
 
             if (p_node.Keys.Contains("perDateData"))
@@ -297,7 +298,7 @@ namespace Beltato.Backend.Connector
             }
             else if (p_node.Keys.Contains("unrealizedGain"))
             {
-                positionPageData.unrealizedGain = float.Parse((string)p_node["unrealizedGain"]);
+                positionPageData.unrealizedGain = float.Parse((string)p_node["unrealizedGain"], CultureInfo.InvariantCulture);
             }
 
             return positionPageData;
