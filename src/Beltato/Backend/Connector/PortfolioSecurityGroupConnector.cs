@@ -67,8 +67,8 @@ namespace Beltato.Backend.Connector
                 strToReturn += "{ \"groupName\" : \"" + pair.Key + "\",";
                 strToReturn += "\"equities\" : [";
 
-                // The closing bracket of "equities" is written only with the last element, so a
-                // group with an empty list leaves that array unclosed.
+                // The closing bracket of "equities" is written after the elements, so a
+                // group with an empty list still gets a closed array.
                 for (int i = 0; i < pair.Value.Count; i++)
                 {
                     if (i < pair.Value.Count - 1)
@@ -77,9 +77,11 @@ namespace Beltato.Backend.Connector
                     }
                     else
                     {
-                        strToReturn += $"\"{pair.Value[i]}\"]";
+                        strToReturn += $"\"{pair.Value[i]}\"";
                     }
                 }
+
+                strToReturn += "]";
 
                 // The separator is chosen by position, so the last group gets no trailing comma;
                 // dictionary order decides which group that is.
