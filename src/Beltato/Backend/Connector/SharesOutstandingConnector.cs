@@ -20,7 +20,7 @@ namespace Beltato.Backend.Connector
             string url = string.Format("{0}/index/{1}/{2}/{3}/{4}", GetBaseURL(false), p_compositeIndex, p_page, p_lastRefreshDate, p_currentDateString);
             StartRequest(BestHTTP.HTTPMethods.Get, RequestProcessType.PARALLEL, 0, url, null, (object p_source, OnRequestFinishEventArgs p_eventArgs) =>
             {
-                p_callbackFinish?.Invoke(null, CreateGetRefreshDataFinishEventArgs(p_eventArgs.Error, p_eventArgs.Response.dataAsString));
+                p_callbackFinish?.Invoke(null, CreateGetRefreshDataFinishEventArgs(p_eventArgs.Error, p_eventArgs.Response?.dataAsString));
             });
         }
     }
