@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Beltato.Backend.Connector;
 using DBConnectionClasses;
 namespace Beltato.Models
@@ -37,7 +38,7 @@ namespace Beltato.Models
 			// The deletion check formats the date itself with this fixed pattern instead of
 			// _dateHourFormat.
 			CheckForDeletedData(BeltatoBackend.instance.UserManager.User.region,
-				lastRefreshDate.ToString("yyyy-MM-dd/HH-mm-ss"), () =>
+				lastRefreshDate.ToString("yyyy-MM-dd/HH-mm-ss", CultureInfo.InvariantCulture), () =>
 				{
 					// Fetching starts only after DeleteWrongTableData calls back, so deletions
 					// come before inserts.

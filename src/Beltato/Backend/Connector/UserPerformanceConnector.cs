@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Beltato.Backend.Request;
 using BestHTTP;
 using SimpleJSON;
@@ -49,8 +50,8 @@ namespace Beltato.Backend.Connector
         }
 
         /// <summary>
-        /// Numbers are sent as strings via ToString(), which follows the current culture. Under a
-        /// comma-decimal culture, 0.5 is sent as "0,5".
+        /// Numbers are sent as strings in the invariant culture, so 0.5 is sent as "0.5" whatever the
+        /// device's culture.
         /// </summary>
         public void AddUserPerformance(UserPerformanceVO p_userPerformanceVO, EventHandler<OnAddUserPerformanceFinishEventArgs> p_callbackFinish)
         {
@@ -60,22 +61,22 @@ namespace Beltato.Backend.Connector
             __JSONBody["level"] = p_userPerformanceVO.level.ToString();
             __JSONBody["datePlayed"] = p_userPerformanceVO.datePlayed.ToString(FORMAT_DATE);
             __JSONBody["portfolioID"] = p_userPerformanceVO.portfolioID.ToString();
-            __JSONBody["portfolioCumulativeReturn"] = p_userPerformanceVO.portfolioCumulativeReturn.ToString();
-            __JSONBody["portfolioGain"] = p_userPerformanceVO.portfolioGain.ToString();
-            __JSONBody["portfolioPeriodicReturn"] = p_userPerformanceVO.portfolioPeriodicReturn.ToString();
-            __JSONBody["portfolioRisk"] = p_userPerformanceVO.portfolioRisk.ToString();
-            __JSONBody["portfolioSharpeRatio"] = p_userPerformanceVO.portfolioSharpeRatio.ToString();
-            __JSONBody["benchmarkCumulativeReturn"] = p_userPerformanceVO.benchmarkCumulativeReturn.ToString();
-            __JSONBody["benchmarkGain"] = p_userPerformanceVO.benchmarkGain.ToString();
-            __JSONBody["benchmarkPeriodicReturn"] = p_userPerformanceVO.benchmarkPeriodicReturn.ToString();
-            __JSONBody["benchmarkRisk"] = p_userPerformanceVO.benchmarkRisk.ToString();
-            __JSONBody["benchmarkSharpeRatio"] = p_userPerformanceVO.benchmarkSharpeRatio.ToString();
-            __JSONBody["alpha"] = p_userPerformanceVO.alpha.ToString();
-            __JSONBody["beta"] = p_userPerformanceVO.beta.ToString();
+            __JSONBody["portfolioCumulativeReturn"] = p_userPerformanceVO.portfolioCumulativeReturn.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["portfolioGain"] = p_userPerformanceVO.portfolioGain.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["portfolioPeriodicReturn"] = p_userPerformanceVO.portfolioPeriodicReturn.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["portfolioRisk"] = p_userPerformanceVO.portfolioRisk.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["portfolioSharpeRatio"] = p_userPerformanceVO.portfolioSharpeRatio.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["benchmarkCumulativeReturn"] = p_userPerformanceVO.benchmarkCumulativeReturn.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["benchmarkGain"] = p_userPerformanceVO.benchmarkGain.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["benchmarkPeriodicReturn"] = p_userPerformanceVO.benchmarkPeriodicReturn.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["benchmarkRisk"] = p_userPerformanceVO.benchmarkRisk.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["benchmarkSharpeRatio"] = p_userPerformanceVO.benchmarkSharpeRatio.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["alpha"] = p_userPerformanceVO.alpha.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["beta"] = p_userPerformanceVO.beta.ToString(CultureInfo.InvariantCulture);
             // The server field "marketCap" carries portfolioMarketValue, and "initialCash" carries
             // portfolioInitialCash.
-            __JSONBody["marketCap"] = p_userPerformanceVO.portfolioMarketValue.ToString();
-            __JSONBody["initialCash"] = p_userPerformanceVO.portfolioInitialCash.ToString();
+            __JSONBody["marketCap"] = p_userPerformanceVO.portfolioMarketValue.ToString(CultureInfo.InvariantCulture);
+            __JSONBody["initialCash"] = p_userPerformanceVO.portfolioInitialCash.ToString(CultureInfo.InvariantCulture);
             __JSONBody["compositeIndex"] = p_userPerformanceVO.compositeIndex;
             __JSONBody["playMode"] = p_userPerformanceVO.playMode;
 
@@ -122,13 +123,13 @@ namespace Beltato.Backend.Connector
             for (int i = 0; i < p_listPortfolioRiskReturn.Count; i++)
             {
                 __JSONBody["portfolio"][i]["asOfDate"] = p_listPortfolioRiskReturn[i].asOfDate.ToString(FORMAT_DATE);
-                __JSONBody["portfolio"][i]["capitalAppreciation"] =  p_listPortfolioRiskReturn[i].capitalAppreciation.ToString();
-                __JSONBody["portfolio"][i]["cumulativeTotalReturn"] = p_listPortfolioRiskReturn[i].cumulativeTotalReturn.ToString();
-                __JSONBody["portfolio"][i]["periodicTotalReturn"] = p_listPortfolioRiskReturn[i].periodicTotalReturn.ToString();
-                __JSONBody["portfolio"][i]["marketCap"] =  p_listPortfolioRiskReturn[i].marketCap.ToString();
-                __JSONBody["portfolio"][i]["risk"] = p_listPortfolioRiskReturn[i].risk.ToString();
-                __JSONBody["portfolio"][i]["cumulativeRealizedGain"] =  p_listPortfolioRiskReturn[i].cumulativeRealizedGain.ToString();
-                __JSONBody["portfolio"][i]["totalBookValue"] =  p_listPortfolioRiskReturn[i].totalBookValue.ToString();
+                __JSONBody["portfolio"][i]["capitalAppreciation"] =  p_listPortfolioRiskReturn[i].capitalAppreciation.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["cumulativeTotalReturn"] = p_listPortfolioRiskReturn[i].cumulativeTotalReturn.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["periodicTotalReturn"] = p_listPortfolioRiskReturn[i].periodicTotalReturn.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["marketCap"] =  p_listPortfolioRiskReturn[i].marketCap.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["risk"] = p_listPortfolioRiskReturn[i].risk.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["cumulativeRealizedGain"] =  p_listPortfolioRiskReturn[i].cumulativeRealizedGain.ToString(CultureInfo.InvariantCulture);
+                __JSONBody["portfolio"][i]["totalBookValue"] =  p_listPortfolioRiskReturn[i].totalBookValue.ToString(CultureInfo.InvariantCulture);
             }
             
 
@@ -145,7 +146,7 @@ namespace Beltato.Backend.Connector
         /// </summary>
         public void CheckUserPerformanceDetails(string p_userEmail, DateTime p_lastUpdated, EventHandler<OnCheckUserPerformanceDetailsFinishEventArgs> p_callbackFinish)
         {
-            StartRequest(HTTPMethods.Get, RequestProcessType.REQUIRED, (int)TagType.USER_PERFORMANCE, GetBaseURL() + "/" + p_userEmail + "/" + p_lastUpdated.ToString("yyyy-MM-dd/HH-mm-ss"), null,
+            StartRequest(HTTPMethods.Get, RequestProcessType.REQUIRED, (int)TagType.USER_PERFORMANCE, GetBaseURL() + "/" + p_userEmail + "/" + p_lastUpdated.ToString("yyyy-MM-dd/HH-mm-ss", CultureInfo.InvariantCulture), null,
                 delegate (object p_source, OnRequestFinishEventArgs p_eventArgs)
                 {
                     List<UserPerformanceObject> __results = null;
