@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using BestHTTP;
 using SimpleJSON;
 using UnityEngine;
@@ -58,9 +59,9 @@ namespace Beltato.Backend.Connector
             parameters["email"] = p_userTOCVO.userEmail;
             parameters["toc_id"] = p_userTOCVO.tocID.ToString();
             parameters["completionState"] = p_userTOCVO.completionState.ToString();
-            // Uses the current culture's default DateTime format, so the text sent depends on the
-            // device locale.
-            parameters["lastUpdated"] = p_userTOCVO.lastUpdated.ToString();
+            // Uses the invariant culture's default DateTime format, so the text sent does not depend
+            // on the device locale.
+            parameters["lastUpdated"] = p_userTOCVO.lastUpdated.ToString(CultureInfo.InvariantCulture);
 
             StartRequest(
                 HTTPMethods.Post,
@@ -114,7 +115,7 @@ namespace Beltato.Backend.Connector
                 
                 0,
 
-                GetBaseURL(false) + "/" + p_userEmail + "/" + p_lastUpdated.ToString("yyyy-MM-dd/HH-mm-ss"),
+                GetBaseURL(false) + "/" + p_userEmail + "/" + p_lastUpdated.ToString("yyyy-MM-dd/HH-mm-ss", CultureInfo.InvariantCulture),
                 null,
                 
                 (p_source, p_eventArgs) =>
