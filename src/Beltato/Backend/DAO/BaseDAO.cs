@@ -27,6 +27,7 @@ namespace Beltato.Backend.DAO
         /// dictionary.
         /// </summary>
         private Dictionary<int, Albeza.ThreadNode>             _dictAsyncNodes                     = new Dictionary<int, Albeza.ThreadNode>();
+        private readonly object                             _asyncNodesLock                     = new object();
 
         public BaseDAO(string p_tableName) { 
 
@@ -276,7 +277,7 @@ namespace Beltato.Backend.DAO
 
             int __index                                     = 0;
 
-            do {
+            lock (_asyncNodesLock) do {
 
                 __index                                     = UnityEngine.Random.Range(Int32.MinValue , Int32.MaxValue);
 
@@ -321,7 +322,7 @@ namespace Beltato.Backend.DAO
             Albeza.ThreadNode __node                           = null;
 
             Albeza.Thread.StartThread(        p_callbackUpdate , () => {
-                if (_dictAsyncNodes.ContainsKey(__id)){
+                lock (_asyncNodesLock) if (_dictAsyncNodes.ContainsKey(__id)){
                     _dictAsyncNodes.Remove(__id);
                 }                
 
@@ -329,14 +330,14 @@ namespace Beltato.Backend.DAO
             });
             // The stored node is always null here, so any later Cancel on it does nothing. The
             // entry exists only to track the id.
-            _dictAsyncNodes.Add(__id, __node);
+            lock (_asyncNodesLock) _dictAsyncNodes.Add(__id, __node);
             return __id;
         }
 
         //If you're not sure if there's task still executing. Provide callback.
         private void CancelAsyncProcess(int p_index , Action p_callbackFinish = null) {
 
-            if(_dictAsyncNodes.ContainsKey(p_index)) {
+            lock (_asyncNodesLock) if(_dictAsyncNodes.ContainsKey(p_index)) {
 
                 _dictAsyncNodes[p_index]?.Cancel();
                 _dictAsyncNodes.Remove(p_index);
@@ -355,7 +356,7 @@ namespace Beltato.Backend.DAO
         private void CancelAllAsyncProcess(Action p_callbackFinish = null) {
 
             int __count = _dictAsyncNodes.Count;
-            if (_dictAsyncNodes.Count > 0) { 
+            lock (_asyncNodesLock) if (_dictAsyncNodes.Count > 0) { 
             
                 foreach (Albeza.ThreadNode __node in _dictAsyncNodes.Values) {
                     __node?.Cancel();
@@ -364,7 +365,7 @@ namespace Beltato.Backend.DAO
                 return;
             }
 
-            _dictAsyncNodes.Clear();
+            lock (_asyncNodesLock) _dictAsyncNodes.Clear();
 
             //Callback after cancelling the process.
             p_callbackFinish?.Invoke();
