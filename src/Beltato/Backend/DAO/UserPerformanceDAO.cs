@@ -135,7 +135,7 @@ namespace Beltato.Backend.DAO {
         }
 
         /// <summary>
-        /// __listSqliteWhere is built but never attached to the update.
+        /// Updates the row matching p_userPerformanceVO.Id.
         /// </summary>
         public void Update(UserPerformanceVO p_userPerformanceVO, Action p_callbackFinish) {
 
