@@ -195,21 +195,23 @@ namespace Beltato.Backend.DAO {
         }
 
         /// <summary>
-        /// Reports DateTime.MinValue when nothing is found or the value cannot be parsed. MAX
-        /// compares the stored text, not real dates.
+        /// Reports DateTime.MinValue when nothing is found or no value can be parsed. The stored
+        /// texts are parsed and compared as dates.
         /// </summary>
         public void GetNearestLastUpdatedUserPerformance( string p_userEmail , Action<DateTime> p_callbackFinished ) {
             var __sqliteSelect                              = new SqliteSelect(_tableName);
-            //Assign the key and where
-            __sqliteSelect.AddSqliteKey(SelectType.MAX, new string[] { "lastUpdated" });
+            //Assign the where
             __sqliteSelect.AddSqliteWhere("userEmail", p_userEmail, WhereType.EQUAL);
 
             //Select and get results
             SelectDataFromTableAsync(__sqliteSelect , (p_listDictData) => {
 
                 DateTime        __lastUpdated                           = DateTime.MinValue;
-                if (p_listDictData.Count > 0) {
-                    DateTime.TryParse(p_listDictData[0]["lastUpdated"], out __lastUpdated);
+                for (int i = 0; i < p_listDictData.Count; i++) {
+                    DateTime    __date;
+                    if (DateTime.TryParse(p_listDictData[i]["lastUpdated"], out __date) && __date > __lastUpdated) {
+                        __lastUpdated                                   = __date;
+                    }
                 }
 
                 p_callbackFinished?.Invoke( __lastUpdated);

@@ -60,6 +60,7 @@ namespace Beltato.Backend.DAO
             l_dicData.Add("lastUpdated", p_userTOCVO.lastUpdated.ToString());
 
             SqliteUpdate l_sqliteUpdate = new SqliteUpdate(_tableName, l_dicData);
+            l_sqliteUpdate.AddSqliteWhere("userEmail", p_userTOCVO.userEmail, WhereType.EQUAL);
             l_sqliteUpdate.AddSqliteWhere("toc_id", p_userTOCVO.tocID.ToString(), WhereType.EQUAL);
 
             UpdateDataAsync(l_sqliteUpdate, p_callbackFinish);
@@ -79,13 +80,15 @@ namespace Beltato.Backend.DAO
         
         public void GetNearestLastUpdatedUserTOC (string p_userEmail, Action<DateTime> p_callbackFinish) {
             SqliteSelect l_sqliteSelect = new SqliteSelect(_tableName);
-            l_sqliteSelect.AddSqliteKey(SelectType.MAX, new string[] { "lastUpdated" });
             l_sqliteSelect.AddSqliteWhere("userEmail", p_userEmail, WhereType.EQUAL);
 
             SelectDataFromTableAsync(l_sqliteSelect, (List<Dictionary<string, string>> p_listDictData) => {
                 DateTime l_lastUserTOCUpdated = DateTime.MinValue;
-                if (p_listDictData.Count > 0) {
-                    DateTime.TryParse(p_listDictData[0]["lastUpdated"], out l_lastUserTOCUpdated);
+                for (int i = 0; i < p_listDictData.Count; i++) {
+                    DateTime l_date;
+                    if (DateTime.TryParse(p_listDictData[i]["lastUpdated"], out l_date) && l_date > l_lastUserTOCUpdated) {
+                        l_lastUserTOCUpdated = l_date;
+                    }
                 }
 
                 if (p_callbackFinish != null) {
