@@ -16,13 +16,13 @@ namespace Beltato.Backend.Internal
             {
                 // The view is rebuilt lazily once after any Add or Clear, then reused until the
                 // next change.
-                if (_wasModified)
+                if (_wasModified || _cachedProductsCollection == null)
                 {
                     _cachedProductsCollection = _products.AsReadOnly();
                     _wasModified = false;
                 }
 
-                // Stays null until the first Add or Clear, because _wasModified starts false.
+                // Also built on the first read, so it is never null even before any Add or Clear.
                 return _cachedProductsCollection;
             }
         }
