@@ -15,13 +15,10 @@ namespace BestHTTP
 
     public class HTTPRequest
     {
-        /// <summary>How long the whole request may take.</summary>
-        private static readonly TimeSpan REQUEST_TIMEOUT = TimeSpan.FromSeconds(60);
-
         private static readonly HttpRequestOptionsKey<TimeSpan> _connectTimeoutKey = new HttpRequestOptionsKey<TimeSpan>("ConnectTimeout");
         private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { ConnectCallback = ConnectAsync, UseCookies = false, UseProxy = false })
         {
-            Timeout = Timeout.InfiniteTimeSpan
+            Timeout = System.Threading.Timeout.InfiniteTimeSpan
         };
 
         private readonly Uri _uri;
@@ -36,11 +33,15 @@ namespace BestHTTP
             _method = p_method;
             State = HTTPRequestStates.Initial;
             ConnectTimeout = TimeSpan.FromSeconds(20);
+            Timeout = TimeSpan.FromSeconds(60);
         }
 
         public OnRequestFinishedDelegate Callback { get; set; }
 
         public TimeSpan ConnectTimeout { get; set; }
+
+        /// <summary>The longest the whole request may take before it ends in TimedOut.</summary>
+        public TimeSpan Timeout { get; set; }
 
         /// <summary>The body, sent as it is.</summary>
         public byte[] RawData { get; set; }
@@ -118,7 +119,7 @@ namespace BestHTTP
 
         private async Task SendAsync(HttpRequestMessage p_message)
         {
-            using (CancellationTokenSource __timeout = new CancellationTokenSource(REQUEST_TIMEOUT))
+            using (CancellationTokenSource __timeout = new CancellationTokenSource(Timeout))
             {
                 try
                 {

@@ -114,8 +114,8 @@ namespace Beltato.Backend.Request
         }
 
         /// <summary>
-        /// GET form with no body. p_timeOutTime is accepted but never assigned to the request, so
-        /// only the fixed connect timeout applies.
+        /// GET form with no body. p_timeOutTime sets the request timeout; the connect timeout stays
+        /// fixed.
         /// </summary>
         private static HTTPRequest Send(HTTPMethods p_methodType, string p_url, Dictionary<string, string> p_headers,
             TimeSpan p_timeOutTime, EventHandler<OnRequestFinishEventArgs> p_callbackFinish)
@@ -127,6 +127,7 @@ namespace Beltato.Backend.Request
             // The callback must be attached before Send, or a fast completion could finish with no
             // handler.
             InitializeRequest(request, p_callbackFinish);
+            request.Timeout = p_timeOutTime;
 
             AddRequestHeaders(request, p_headers);
 
@@ -149,6 +150,7 @@ namespace Beltato.Backend.Request
 
             AddRequestHeaders(request, p_headers);
             AddRequestData(request, p_rawData);
+            request.Timeout = p_timeOutTime;
 
             request.Send();
 
@@ -168,6 +170,7 @@ namespace Beltato.Backend.Request
 
             AddRequestHeaders(request, p_headers);
             AddRequestData(request, p_binaryData);
+            request.Timeout = p_timeOutTime;
 
             request.Send();
 
@@ -329,7 +332,7 @@ namespace Beltato.Backend.Request
                     break;
 
                 // Raised when the whole request took longer than the request timeout. That is
-                // BestHTTP's own default, since Send never sets it.
+                // the timeout each Send sets from p_timeOutTime.
                 case HTTPRequestStates.TimedOut:
                     UnityEngine.Debug.LogError("Processing the request Timed Out!");
                     p_callbackFinish?.Invoke(null,
