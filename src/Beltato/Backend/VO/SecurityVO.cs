@@ -164,7 +164,7 @@ namespace Beltato.Backend.VO
                     }
                     else
                     {
-                        if (listSecurityRiskReturn[i].cumulativeReturn < ultimaRiskReturn)
+                        if (listSecurityRiskReturn[i].cumulativeReturn > ultimaRiskReturn)
                         {
                             ultimaRiskReturn = listSecurityRiskReturn[i].cumulativeReturn;
                         }
@@ -210,7 +210,7 @@ namespace Beltato.Backend.VO
                     }
                     else
                     {
-                        if (listSecurityRiskReturn[i].periodicReturn < ultimaRiskReturn)
+                        if (listSecurityRiskReturn[i].periodicReturn > ultimaRiskReturn)
                         {
                             ultimaRiskReturn = listSecurityRiskReturn[i].periodicReturn;
                         }
