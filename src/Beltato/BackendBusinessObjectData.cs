@@ -356,11 +356,11 @@ namespace Beltato
                         if (p_businessObjectVO is PortfolioVO)
                         {
                             PortfolioVO __portfolioVO = (PortfolioVO)p_businessObjectVO;
-                            // This start/end marker is held once per instance, not per portfolio.
-                            // After one portfolio is calculated for a given start and end, any
-                            // later portfolio with the same bounds finishes at once without
+                            // This start/end marker is held once per instance, together with the
+                            // portfolios already calculated for those bounds. A portfolio already
+                            // calculated for the same start and end finishes at once without
                             // computing. ResetPortfolioLastCalculatedPeriod clears the marker.
-                            if (_portfolioLastRecalculatedPeriodStartDate == __currentPeriodStartDate && _portfolioLastRecalculatedPeriodEndDate == __currentPeriodEndDate)
+                            if (_portfolioLastRecalculatedPeriodStartDate == __currentPeriodStartDate && _portfolioLastRecalculatedPeriodEndDate == __currentPeriodEndDate && _setPortfolioVORecalculatedForLastPeriod.Contains(__portfolioVO))
                             {
                                 if (p_callbackFinish != null)
                                 {
@@ -370,9 +370,15 @@ namespace Beltato
                             else
                             {
                                 // The marker is set before the calculation runs, so a later call
-                                // with the same bounds skips even if this run has not finished.
+                                // for this portfolio with the same bounds skips even if this run
+                                // has not finished.
+                                if (_portfolioLastRecalculatedPeriodStartDate != __currentPeriodStartDate || _portfolioLastRecalculatedPeriodEndDate != __currentPeriodEndDate)
+                                {
+                                    _setPortfolioVORecalculatedForLastPeriod.Clear();
+                                }
                                 _portfolioLastRecalculatedPeriodStartDate = __currentPeriodStartDate;
                                 _portfolioLastRecalculatedPeriodEndDate = __currentPeriodEndDate;
+                                _setPortfolioVORecalculatedForLastPeriod.Add(__portfolioVO);
 
                                 if (__portfolioVO.portfolioType == PortfolioType.STRATEGY || __portfolioVO.portfolioType == PortfolioType.MASTER)
                                 {
@@ -462,6 +468,7 @@ namespace Beltato
         {
             _portfolioLastRecalculatedPeriodEndDate = DateTime.MinValue;
             _portfolioLastRecalculatedPeriodStartDate = DateTime.MinValue;
+            _setPortfolioVORecalculatedForLastPeriod.Clear();
         }
 
         #endregion
@@ -745,6 +752,7 @@ namespace Beltato
         /// </summary>
         private DateTime _portfolioLastRecalculatedPeriodStartDate;
         private DateTime _portfolioLastRecalculatedPeriodEndDate;
+        private HashSet<object> _setPortfolioVORecalculatedForLastPeriod = new HashSet<object>();
 
         /// <summary>
         /// The temporary snapshot is filled by BuildCacheBusinessObjectVOsDataStructureForPeriod
