@@ -93,10 +93,11 @@ namespace Beltato
 
         public virtual void AUpdate()
         {
-            // The ray starts at the pointer's world position and points along the main camera's
-            // forward axis. It works for any camera projection and needs Camera.main to exist.
-            Vector3 position = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            Vector3 forward = Camera.main.transform.TransformDirection(Vector3.forward);
+            // The ray runs from the main camera through the pointer's screen position.
+            // It works for any camera projection and needs Camera.main to exist.
+            Ray l_ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+            Vector3 position = l_ray.origin;
+            Vector3 forward = l_ray.direction;
             RaycastHit hit;
             if (Physics.Raycast(position, forward, out hit))
             {

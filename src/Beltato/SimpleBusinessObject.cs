@@ -106,14 +106,13 @@ namespace Beltato
 
         public virtual void AUpdate()
         {
-            // Casts from the mouse's world point along the camera's forward axis, so this relies
-            // on Camera.main being set every frame.
-            Vector3 direction = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            Vector3 dir = Camera.main.transform.TransformDirection(Vector3.forward);
+            // Casts from the main camera through the mouse's screen point, so this relies on
+            // Camera.main being set every frame.
+            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 
             RaycastHit hitInfo;
 
-            if (Physics.Raycast(direction, dir, out hitInfo))
+            if (Physics.Raycast(ray.origin, ray.direction, out hitInfo))
             {
                 if (onMouseOver != null)
                 {
