@@ -636,9 +636,8 @@ namespace Beltato
                                                             }
                                                         }
 
-                                                        // The instances go back to the pool;
-                                                        // _listBusinessObjectSelectionInfo still holds them
-                                                        // until the next Show.
+                                                        // The instances go back to the pool and
+                                                        // _listBusinessObjectSelectionInfo is emptied.
                                                         DespawnBusinessObjectInstances();
                                                     });
 
@@ -752,6 +751,8 @@ namespace Beltato
                     Beltato.Static.PoolManager.Instance.Despawn(Beltato.Static.PoolManager.PoolType.CASH, _listBusinessObjectSelectionInfo[i].businessObjectInstance.gameObject);
                 }
             }
+
+            _listBusinessObjectSelectionInfo.Clear();
         }
 
         private string GetStrategyNameFromEnum(StrategyType p_strategyType)

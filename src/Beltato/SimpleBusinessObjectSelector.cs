@@ -501,9 +501,9 @@ namespace Beltato
         }
 
         /// <summary>
-        /// This closes at once without waiting for the tween. The copies are despawned right after
-        /// the scale tween starts, so that tween may keep touching instances that are already back
-        /// in their pools. It is safe to call before Show, since the list is null then.
+        /// This closes at once without waiting for the tween. The copies are despawned and the list
+        /// emptied right after the scale tween starts, so that tween finds no copies to scale. It
+        /// is safe to call before Show, since the list is null then.
         /// </summary>
         public void CloseAndDespawnBusinessObjectInstances()
         {
@@ -712,6 +712,8 @@ namespace Beltato
                             break;
                     }
                 }
+
+                _listBusinessObjects.Clear();
             }
         }
 
