@@ -128,6 +128,7 @@ namespace Beltato
                 // before the server values arrive.
                 ListenButtonEvents();
                 EnableInputs(true);
+                CheckIfRemoveButtonsAreEnabled();
             });
         }
 
@@ -184,7 +185,7 @@ namespace Beltato
             });
 
             // Set Button(Apply or Reset)
-            SetResetApplyButtonState(true);
+            SetResetApplyButtonState(AreAllRemoveButtonsDisabled());
 
             // Sync Button
             _buttonSync.onClick.RemoveAllListeners();
@@ -207,6 +208,7 @@ namespace Beltato
                     }
                     UpdateCanvasSelectionDate();
                     EnableInputs(true);
+                    CheckIfRemoveButtonsAreEnabled();
                 });
             });
 
