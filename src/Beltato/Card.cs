@@ -212,8 +212,10 @@ namespace Beltato
 
             _businessObjectCollidersEnabled = p_businessObjectCollidersEnabled;
             _connectorCollidersEnabled = p_connectorCollidersEnabled;
-            _stripedBackgroundRenderer = stripedBackgroundMinScalingUnderZero.GetComponent<Renderer>();
-            _filledBackgroundRenderer = filledBackgroundMinScalingUnderZero.GetComponent<Renderer>();
+            if (stripedBackgroundMinScalingUnderZero != null)
+                _stripedBackgroundRenderer = stripedBackgroundMinScalingUnderZero.GetComponent<Renderer>();
+            if (filledBackgroundMinScalingUnderZero != null)
+                _filledBackgroundRenderer = filledBackgroundMinScalingUnderZero.GetComponent<Renderer>();
                 
             // The restored data is cloned, so edits on this card never change the caller's copy.
             if (p_dataArgs[0] is CardSerializedData)    // Exist a previus Card data to deserialize
