@@ -251,8 +251,10 @@ namespace Beltato {
         public void RecalculateMinMaxAxisValuesForStep(int p_step) {
             List<BusinessObjectSerializedData> __listData = new List<BusinessObjectSerializedData>();
 
-            foreach (BusinessObject.BusinessObjectType __type in dictBusinessObjectsData.Keys) {
-                __listData.AddRange(dictBusinessObjectsData[__type]);
+            if (dictBusinessObjectsData != null) {
+                foreach (BusinessObject.BusinessObjectType __type in dictBusinessObjectsData.Keys) {
+                    __listData.AddRange(dictBusinessObjectsData[__type]);
+                }
             }
 
             RecalculateMinMaxAxisValuesForStep(p_step, __listData);
@@ -281,6 +283,10 @@ namespace Beltato {
             ResetMinMaxRiskReturn();
 
             AlbezaDebug.Log(DebugTagType.CARD, "RecalculateMinMaxAxisValuesForAllSteps");
+
+            if (dictBusinessObjectsData == null) {
+                return;
+            }
 
             foreach (BusinessObject.BusinessObjectType __key in dictBusinessObjectsData.Keys) {
 
@@ -312,6 +318,9 @@ namespace Beltato {
 
             float __totalAspectRatio = 0;
             float __count = 0;
+            if (dictBusinessObjectsData == null) {
+                return __totalAspectRatio / __count;
+            }
             foreach (BusinessObject.BusinessObjectType __key in dictBusinessObjectsData.Keys) {
 
                 List<BusinessObjectSerializedData> __listData = dictBusinessObjectsData[__key];
