@@ -1263,6 +1263,11 @@ namespace Beltato
                     __cacheData.dictCachedEquityRatios.Add(StrategyType.ACCRUAL , false);
                 }
 
+                if (__cacheData.dictFixedPerDateData == null)
+                {
+                    continue;
+                }
+
                 if (__pageData.dictDataPerDate != null && __pageData.dictDataPerDate.Count > 0)
                 {
                     var __cacheDictFixedPerDateData = __cacheData.dictFixedPerDateData;
