@@ -78,6 +78,7 @@ namespace Beltato{
 
 			InitializeButtons ();
 			InitializeSliders ();
+			InitializeRestrictionTrigger ();
 			DeactivateRestrictionTriggers ();
 		}
 
@@ -103,8 +104,10 @@ namespace Beltato{
 
 		private void InitializeRestrictionTrigger () {
 			_sliderRestrictionTrigger.AInitialize ();
+			_sliderRestrictionTrigger.onFingerDown -= HandleTapReistrictionTrigger;
 			_sliderRestrictionTrigger.onFingerDown += HandleTapReistrictionTrigger;
 			_buttonsRestrictionTrigger.AInitialize ();
+			_buttonsRestrictionTrigger.onFingerDown -= HandleTapReistrictionTrigger;
 			_buttonsRestrictionTrigger.onFingerDown += HandleTapReistrictionTrigger;
 		}
 
