@@ -1094,9 +1094,8 @@ namespace Beltato
                     DateTime __endPeriodDate = GetCompetePortfolioPreviewEndDate(__portfolioAttr);
                     AnalysisFrequencyType __frequencyType = __portfolioAttr.analysisFrequencyType;
 
-                    // Declared first and assigned afterwards, so the lambda can pass itself as the
-                    // failure callback. Every failure therefore retries indefinitely, with no
-                    // delay or limit.
+                    // A failure shows an error popup, then the card shows "Not Available" and
+                    // the timeout indicator instead of sending the request again.
                     Action __retryGetPagination = null;
 
                     __retryGetPagination = () =>
@@ -1111,7 +1110,20 @@ namespace Beltato
                             __portfolioAttr.timePeriodVO.GetPageIndexForDate(__portfolioAttr.currentDate, __frequencyType),
                             __frequencyType,
                             GetPortfolioPreviewSuccess,
-                            __retryGetPagination
+                            () =>
+                            {
+                                if (_analysedPortfolio == null)
+                                {
+                                    return;
+                                }
+                                ExternalDataManager.instance.onInternetConnectionLost -= HandleOnConnectionFailed;
+                                HandleNoConnectionCases(RequestErrorType.ERROR, "", () =>
+                                {
+                                    HideHandheld(0);
+                                    _numberSecuritiesText.text = "Not Available";
+                                    EnableTimeOut(ANIMATION_DURATION);
+                                });
+                            }
                             );
                     };
 
