@@ -578,7 +578,7 @@ namespace Beltato
 
 			// Apply and Cancel are offered only while the whole-number slider value differs from
 			// the opening value.
-			if (_percentageNominalSlider.GetCurrentPercentInt () != this._initialSliderValue)
+			if (_percentageNominalSlider.GetCurrentPercentInt () != Mathf.RoundToInt (this._initialSliderValue))
 			{
 				// Buttons are activated only on a state change, and never for a closed or
 				// read-only portfolio.
