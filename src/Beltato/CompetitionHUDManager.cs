@@ -395,18 +395,20 @@ namespace Beltato {
 
 		void AddLevel(string p_levelName, string p_portfolioId, int p_currentIndex, bool p_isCurrentLevel) {
 			_listSubLevels[p_currentIndex].Activate(p_levelName, p_portfolioId);
-			// A handler is added on every activation and never removed, so reused slots accumulate
-			// handlers and raise the click once per prior add.
-			_listSubLevels[p_currentIndex].onButtonClick += (string p_id) => {
-				// Clicking the level already current raises nothing.
-				if (onLevelButtonClick != null && p_id != _currentLevelId) {
-					onLevelButtonClick(p_id);
-				}
-			};
+			// The handler is removed before being added, so a reused slot keeps a single handler.
+			_listSubLevels[p_currentIndex].onButtonClick -= HandleSubLevelButtonClick;
+			_listSubLevels[p_currentIndex].onButtonClick += HandleSubLevelButtonClick;
 			_dictActiveSubLevels.Add(p_portfolioId, _listSubLevels[p_currentIndex]);
 
 			if (p_isCurrentLevel == true) {
 				_currentLevelId = p_portfolioId;
+			}
+		}
+
+		void HandleSubLevelButtonClick(string p_id) {
+			// Clicking the level already current raises nothing.
+			if (onLevelButtonClick != null && p_id != _currentLevelId) {
+				onLevelButtonClick(p_id);
 			}
 		}
 
