@@ -132,7 +132,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -159,7 +159,7 @@ public class SecurityDAO{
 			Debug.Log("SqliteException: " + l_e);
 			return returnValue;
 		} finally {
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -241,7 +241,7 @@ public class SecurityDAO{
 				}
 				finally
 				{
-					_reader3.Close();
+					_reader3?.Close();
 				}
 
 				// volume is never read from the reader here, so every price row is stored with
@@ -255,7 +255,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_reader2.Close();
+			_reader2?.Close();
 			// _reader3 is closed in finally block above
 			_dbcmd2.Dispose();
 			_dbcmd3.Dispose();
@@ -304,7 +304,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -338,7 +338,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 
@@ -425,7 +425,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -608,7 +608,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -643,7 +643,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_reader2.Close();
+			_reader2?.Close();
 			_dbcmd2.Dispose();
 		}
 		return l_securityGroup;
@@ -675,7 +675,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_reader2.Close();
+			_reader2?.Close();
 			_dbcmd2.Dispose();
 		}
 		return l_listCusip;
@@ -800,7 +800,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 
@@ -870,7 +870,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}
@@ -926,7 +926,7 @@ public class SecurityDAO{
 		}
 		finally
 		{
-			_dbReader.Close();
+			_dbReader?.Close();
 			_dbCommand.Dispose();
 		}
 	}

@@ -109,7 +109,7 @@ public class TransactionDAO  {
 				Debug.Log("Sql exception " + e);
 			}
 			finally{
-				this._reader.Close();
+				this._reader?.Close();
 				this._dbcmd.Dispose();
 				
 			}
@@ -223,7 +223,7 @@ public class TransactionDAO  {
 				}
 				finally
 				{
-					this._reader.Close();
+					this._reader?.Close();
 					this._dbcmd.Dispose();
 
 				}

@@ -90,7 +90,7 @@ namespace Beltato
             }
             finally
             {
-                _reader.Close();
+                _reader?.Close();
                 _dbcmd.Dispose();
             }
 

@@ -280,7 +280,7 @@ namespace Beltato
             {
                 // If CreateCommand or the reader fails before this point, _dbReader may be null or
                 // may still hold an older, closed reader.
-                _dbReader.Close();
+                _dbReader?.Close();
                 _dbCommand.Dispose();
             }
             return symbolPairs;

@@ -112,7 +112,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 
@@ -513,7 +513,7 @@ namespace Beltato
 			catch (SqliteException e) {
 				Debug.Log ("Sql exception " + e);
 			} finally {
-				_reader.Close ();
+				_reader?.Close ();
 				_dbcmd.Dispose ();
 			}
 			return listPortfolioVO;
@@ -592,7 +592,7 @@ namespace Beltato
 			catch (SqliteException e) {
 				Debug.Log ("Sql exception " + e);
 			} finally {
-				_reader.Close ();
+				_reader?.Close ();
 				_dbcmd.Dispose ();
 			}
 			return listPortfolioVO;
@@ -670,7 +670,7 @@ namespace Beltato
 			catch (SqliteException e) {
 				Debug.Log ("Sql exception " + e);
 			} finally {
-				_reader.Close ();
+				_reader?.Close ();
 				_dbcmd.Dispose ();
 			}
 			return listPortfolioVO;
@@ -787,7 +787,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 			return priceGain;
@@ -818,7 +818,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 			return priceGain;
@@ -849,7 +849,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 			return priceGain;
@@ -886,7 +886,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 			return priceGain;
@@ -930,7 +930,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 			return rr;
@@ -969,7 +969,7 @@ namespace Beltato
 			}
 			finally
 			{
-				_reader.Close();
+				_reader?.Close();
 				_dbcmd.Dispose();
 			}
 

@@ -126,7 +126,7 @@ namespace Beltato
             }
             finally
             {
-                _reader.Close();
+                _reader?.Close();
                 _dbcmd.Dispose();
             }
 
@@ -407,7 +407,7 @@ namespace Beltato
             }
             finally
             {
-                _reader.Close();
+                _reader?.Close();
                 _dbcmd.Dispose();
             }
         }
