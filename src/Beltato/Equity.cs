@@ -254,6 +254,7 @@ namespace Beltato
                 // The old overlay fades out and returns to its pool when the hide finishes, while
                 // the new one is spawned at once.
                 HideGraphicComplement(_currentGraphicComplementInstance);
+                _currentGraphicComplementInstance = null;
 
                 switch (p_graphicComplementType)
                 {
@@ -278,12 +279,16 @@ namespace Beltato
         }
         
         /// <summary>
-        /// Pools the overlay right away with no fade. The instance field is not cleared.
+        /// Pools the overlay right away with no fade. The instance field is cleared.
         /// </summary>
         public void DespawnCurrentGraphicComplement()
         {
             if (_currentGraphicComplementState != Card.EquityGraphicComplementType.NONE)
+            {
                 DespawnGraphicComplement(_currentGraphicComplementInstance);
+                _currentGraphicComplementInstance = null;
+                _currentGraphicComplementState = Card.EquityGraphicComplementType.NONE;
+            }
         }
 
         /// <summary>
