@@ -79,9 +79,14 @@ namespace Beltato
                         string sqlQuery = "SELECT MIN(date) FROM EquityHistory WHERE countryCode = @region";
                         _dbCommand.CommandText = sqlQuery;
                         _dbReader = _dbCommand.ExecuteReader();
-                        // MIN over an empty region returns one NULL row, and GetDateTime on it
-                        // throws an exception that the SqliteException handler does not catch.
+                        // MIN over an empty region returns one NULL row, and then there is
+                        // nothing to refresh, so the transaction ends without a commit.
                         _dbReader.Read();
+                        if (_dbReader.IsDBNull(0))
+                        {
+                            _dbReader.Close();
+                            return;
+                        }
                         earliestDate = _dbReader.GetDateTime(0);
                         _dbReader.Close();
 
@@ -189,7 +194,8 @@ namespace Beltato
 						{
 							// Going through a yyyy-MM-dd string drops the time of day, so
 							// 2020-03-05 14:30 becomes 2020-03-05 00:00.
-							earliestDate = DateTime.Parse(((DateTime)_dbReader.GetDateTime(0)).ToString("yyyy-MM-dd"));
+							if (!_dbReader.IsDBNull (0))
+								earliestDate = DateTime.Parse(((DateTime)_dbReader.GetDateTime(0)).ToString("yyyy-MM-dd"));
 						}
 						_dbReader.Close ();
 					}
@@ -221,7 +227,8 @@ namespace Beltato
                 {
                     _dbReader = _dbCommand.ExecuteReader();
                     _dbReader.Read();
-                    latestPositionDate = DateTime.Parse(_dbReader.GetDateTime(0).ToString("yyyy-MM-dd"));
+                    if (!_dbReader.IsDBNull(0))
+                        latestPositionDate = DateTime.Parse(_dbReader.GetDateTime(0).ToString("yyyy-MM-dd"));
                     _dbReader.Close();
                 }
 				catch (SqliteException ex)
