@@ -73,10 +73,8 @@ namespace Beltato
                     expSpaceData.tradingEndDate = _reader.GetDateTime(5);
                     expSpaceData.analysisTimer = _reader.GetInt32(6);
                     expSpaceData.tradingTimer = _reader.GetInt32(7);
-                    // This cast works only when the column holds a float; a stored double would
-                    // cause an InvalidCastException, which the SqliteException handler does not
-                    // catch.
-                    expSpaceData.tileMultiplier = (float) _reader.GetValue(8);
+                    // The stored numeric value (float or double) is converted to float.
+                    expSpaceData.tileMultiplier = Convert.ToSingle(_reader.GetValue(8));
                     expSpaceData.analysisFrequency = int.Parse(_reader.GetValue(9).ToString());
                     expSpaceData.initialCash = int.Parse(_reader.GetValue(10).ToString());
                     expSpaceData.region = _reader.GetValue(11).ToString();
@@ -91,7 +89,10 @@ namespace Beltato
 
             finally
             {
-                _reader.Close ();
+                if (_reader != null)
+                {
+                    _reader.Close ();
+                }
                 _dbcmd.Dispose ();
             }
             return expSpaceData;
@@ -142,7 +143,7 @@ namespace Beltato
 
             finally
             {
-                _reader.Close ();
+                _reader?.Close ();
                 _dbcmd.Dispose ();
             }
             return scenarioList;
@@ -176,7 +177,7 @@ namespace Beltato
 
             finally
             {
-                _reader.Close ();
+                _reader?.Close ();
                 _dbcmd.Dispose ();
             }
             return totalLevels;
