@@ -89,8 +89,9 @@ namespace Beltato
 
             protected virtual void PlaybackSubstep()
             {
-                // Reset so that the next play start runs OnStartPlayingTimeline again.
-                _isPlaybackStarted = false;
+                // Reset before the end of playback, so that the next play start runs
+                // OnStartPlayingTimeline again; once playback has finished, trading stays locked.
+                if (_isPlaybackFinished == false) _isPlaybackStarted = false;
                 ListenPlaybackButton(true);
                 _canvas.SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
                 _canvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
