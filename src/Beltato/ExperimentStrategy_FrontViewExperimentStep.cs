@@ -385,7 +385,7 @@ namespace Beltato
 
                         for (int i = 0; i < list.Count; i++)
                         {
-                            if (list[i].GetPositionData().listPositionType[i] == DirectionType.LONG)
+                            if (list[i].GetPositionData().listPositionType[j] == DirectionType.LONG)
                             {
                                 agregatedLongsValue += list[i].GetPositionData().listBookValue[j];
                             }
@@ -398,7 +398,7 @@ namespace Beltato
                 }
 
                 totalLeverage = UnityEngine.Mathf.Max(UnityEngine.Mathf.Abs(agregatedLongsValue), UnityEngine.Mathf.Abs(agregatedShortsValue));
-                if (_portfolioBO.GetPortfolioData().listInitialCash[_mainCard.GetCardRoundedCurrentStepInPeriod()] + _portfolioBO.GetPortfolioData().listRealizedGains[_mainCard.GetCardRoundedCurrentStepInPeriod()] < totalLeverage)
+                if (_portfolioBO != null && _portfolioBO.GetPortfolioData().listInitialCash[_mainCard.GetCardRoundedCurrentStepInPeriod()] + _portfolioBO.GetPortfolioData().listRealizedGains[_mainCard.GetCardRoundedCurrentStepInPeriod()] < totalLeverage)
                 {
                     _strategy._hasLeveraged = true;
                 }

@@ -922,7 +922,7 @@ namespace Beltato
                 }
                 float _maxLeverage = Mathf.Max(Mathf.Abs(_longusage), Mathf.Abs(_shortusage));
 
-                if (_portfolio.GetPortfolioData().listInitialCash[_frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()] + _portfolio.GetPortfolioData().listRealizedGains[_frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()] < _maxLeverage)
+                if (_portfolio != null && _portfolio.GetPortfolioData().listInitialCash[_frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()] + _portfolio.GetPortfolioData().listRealizedGains[_frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()] < _maxLeverage)
                 {
                     ((LearnStrategy)this._strategy)._hasLeveraged = true;
                 }
