@@ -344,9 +344,9 @@ namespace Beltato
 
             private void HandleCloseGridView()
             {
-                // Closing the grid checks the minimum for StrategyType.MOMENTUM, not AD_HOC. Below
+                // Closing the grid checks the minimum for StrategyType.AD_HOC. Below
                 // that count the grid stays open.
-                if (this._sandboxView.GetMainCard().GetCardData().numberOfActiveEquities >= ownerStrategy._genericCanvas.GetSecurityLimitForStrategy(StrategyType.MOMENTUM).MinActivated)
+                if (this._sandboxView.GetMainCard().GetCardData().numberOfActiveEquities >= ownerStrategy._genericCanvas.GetSecurityLimitForStrategy(StrategyType.AD_HOC).MinActivated)
                 {
                     ownerStrategy._genericCanvas.HideGridDisplay();
 
