@@ -1364,6 +1364,7 @@ namespace Beltato {
 			GetCardListBusinessObjectByType<Cash>(BusinessObject.BusinessObjectType.CASH)[0].HideCashInfoText();
 
 			_currentInfoCardType = p_infoCardType;
+			_viewState = FrontViewStateType.OPEN_INFO_CARD;
 
 			_dictInfoCards[_currentInfoCardType].OpenInfoCard(p_attributes);
 		}
