@@ -85,6 +85,7 @@ namespace Beltato
                 _viewParent.transform.parent = transform;
                 _introductoryModule.Deactivate();
                 Destroy(_introductoryModule.gameObject);
+                _introductoryModule = null;
             }
 
             var l_deactivateCurrentStrategy = false;
