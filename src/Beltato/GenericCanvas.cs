@@ -112,10 +112,6 @@ namespace Beltato {
 		private void ListenGridDisplayEvents() {
 			_gridDisplay.onSelectAllClick += () => onGridViewSelectAll?.Invoke();
 			_gridDisplay.onSelectNoneClick += () => onGridViewSelectNone?.Invoke();
-			// This subscribes the delegate held at this moment, which is usually null, in addition
-			// to the lambda above. A handler set here would then run along with the lambda's own
-			// call.
-			_gridDisplay.onSelectNoneClick += onGridViewSelectNone;
 			_gridDisplay.onRequestStackedTileFormIsAllTilesActivated += HandleOnRequestStackedTileFormIsAllTilesActivated;
 			_gridDisplay.onRequestStackedTileFormGetNumberOfEquitiesBySector += HandleOnRequestStackedTileGetNumberOfEquitiesBySector;
 			_gridDisplay.onRequestStackedTileDeactivateAllActiveTiles += () => onRequestStackedTileDeactivateAllActiveTiles?.Invoke();
@@ -159,9 +155,8 @@ namespace Beltato {
 		}
 
 		public void ShowGridDisplay(StrategyType p_strategyType, bool p_gridInputs = true) {
-			// Showing always sets the flag, but HideGridDisplay clears it only outside ACTIVITY
-			// and NONE modes.
-			BeltatoBackend.instance.CurrentGame.Strategy.showingGridDisplay = true;
+			// Like HideGridDisplay, the flag is set only outside ACTIVITY and NONE modes.
+			if (BeltatoBackend.instance.CurrentMode != ModeType.ACTIVITY && BeltatoBackend.instance.CurrentMode != ModeType.NONE) BeltatoBackend.instance.CurrentGame.Strategy.showingGridDisplay = true;
 			onShowGridDisplay?.Invoke();
 			_gridDisplay.Show(p_strategyType, p_gridInputs);
 		}
