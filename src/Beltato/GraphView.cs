@@ -556,6 +556,11 @@ public class GraphView : View
                         lLineHeaderObservationSecurity.SetShapeColor(SecurityGroupColors.SecurityGroupColor.ColorByMode());
                         lLineHeaderObservationSecurity.SetSymbolColor(lIteratedSecurityData.securityColor);
                         _dictGraphLineHeaders[TimePeriodType.ANALYSIS].Add(lLineHeaderObservationSecurity);
+                        if (_securityGroupExists)
+                        {
+                            PoolManager.Instance.Despawn(lHeadstonePoolType, lLineHeader.gameObject);
+                            lLineHeader = null;
+                        }
                     }
                 }
 
@@ -643,7 +648,7 @@ public class GraphView : View
                                 _dictLineColors[lTimePeriodType].Add(lLineColor);
                             }
 
-                            if (lSecurityHasTransaction)
+                            if (lSecurityHasTransaction && lLineHeader != null)
                             {
                                 ITweenService lTweenLineActivate = RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create();
 
@@ -652,8 +657,8 @@ public class GraphView : View
                                 var lDuration = 0.5f;
                                 var lEaseType = EaseType.CUBIC_OUT;
 
-                                // Only traded securities get a header, so lLineHeader is non-null
-                                // whenever this runs.
+                                // Only traded securities whose trading header is kept reach this,
+                                // so lLineHeader is non-null whenever this runs.
                                 void lEaseValueUpdatedCallback(float p_alphaValue)
                                 {
                                     lLineHeader.SetShapeAlpha(p_alphaValue);
