@@ -716,9 +716,14 @@ public class HintManager : MonoBehaviour
 
     public void ShowNewRectangleHintAtHint(string p_hintID, string p_referenceHintID, bool p_isRounded, float p_width, AlignmentType p_alligmentType, HintOptions p_hintOptions)
     {
-        // The check is on p_hintID, but the log names p_referenceHintID. A missing reference id
-        // throws at the lookup below.
+        // Both the hint text and the on-screen reference hint must exist before anything is created.
         if (!_dictHintVO.ContainsKey(p_hintID))
+        {
+            Debug.LogError(String.Format("Hint \"{0}\" was not found", p_hintID));
+            return;
+        }
+
+        if (!_dictHints.ContainsKey(p_referenceHintID))
         {
             Debug.LogError(String.Format("Reference Hint \"{0}\" was not found", p_referenceHintID));
             return;
@@ -1197,7 +1202,7 @@ public class HintManager : MonoBehaviour
                 p_hint.arrowBorderImage.rectTransform.anchoredPosition += new Vector2(0, spawningPositionY);
                 p_hint.arrowBorderImage.rectTransform.eulerAngles = Vector3.forward * -90f;
                 
-                p_hint.rectTransform.anchoredPosition += new Vector2(0, -arrowWidth);
+                p_hint.rectTransform.anchoredPosition += new Vector2(-arrowWidth, 0);
                 
                resultPosition = (p_hint.rectTransform.rect.max.x - p_hint.rectTransform.rect.min.x) * p_offsetPercentage + p_hint.rectTransform.rect.min.x;
                resultPosition = Mathf.Clamp(resultPosition, p_hint.rectTransform.rect.min.x, p_hint.rectTransform.rect.max.x);
