@@ -76,6 +76,7 @@ namespace Beltato.Hub
                 this._panelGameObject.SetActive(false);
 
                 this._refreshButtonController.DisableAnimation();
+                p_callback?.Invoke();
             });
         }
 
