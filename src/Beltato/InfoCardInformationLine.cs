@@ -76,12 +76,13 @@ namespace Beltato
         }
 
         /// <summary>
-        /// Only changes the displayed label; the stored label string stays, so a later typing
-        /// animation restores the old text.
+        /// Changes the displayed label and the stored label string, so a later typing animation
+        /// shows the new text.
         /// </summary>
         public void SetLabel(string p_label)
         {
             _labelText.text = p_label;
+            _labelString = p_label;
         }
 
         public void SetFirstColumnValue(string p_firstValue)
