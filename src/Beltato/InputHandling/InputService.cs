@@ -52,9 +52,12 @@ namespace Beltato.InputHandling {
                 if (_action.keys != null) {
 
                     for (int i = 0; i < _action.keys.Length; i++) {
-                        // Removes every key listed for the action, even a key that has since been
-                        // rebound to another action.
-                        _dictActions.Remove((int)_action.keys[i]);
+                        // Removes each key listed for the action that is still bound to it; a key
+                        // since rebound to another action is kept.
+                        InputAction bound;
+                        if (_dictActions.TryGetValue((int)_action.keys[i], out bound) && bound.name == p_actionName) {
+                            _dictActions.Remove((int)_action.keys[i]);
+                        }
                     }
                 }
             }
@@ -62,10 +65,11 @@ namespace Beltato.InputHandling {
 
         public void AUpdate() {
             if (_dictActions != null) {
-                foreach (int key in _dictActions.Keys) {
+                foreach (int key in new List<int>(_dictActions.Keys)) {
                     // Fires on the frame the key goes down, not while it is held.
-                    if (Input.GetKeyDown((KeyCode)key)) {
-                        _dictActions[key].action?.Invoke();
+                    InputAction bound;
+                    if (Input.GetKeyDown((KeyCode)key) && _dictActions.TryGetValue(key, out bound)) {
+                        bound.action?.Invoke();
                     }
                 }
             }
