@@ -172,6 +172,7 @@ namespace Beltato
       for (int i = 0; i < _listParents.Count; ++i)
       {
         _listParents[i].listQuadsStartLocalPosition = new List<Vector3>();
+        _listParents[i].listShakeDurationByQuad.Clear();
 
         for (int j = 0; j < _listParents[i].transform.childCount; ++j)
         {
@@ -222,6 +223,7 @@ namespace Beltato
 
       List<Security> __listEquities = _mainCard.GetBusinessObjectListByType<Security>(
           BusinessObject.BusinessObjectType.SECURITY);
+      _listDeactivatedEquities.Clear();
       // Only equities that are active now get hidden and recorded, so ReactivateEquities only
       // brings back what this step hid.
       for (int i = 0; i < __listEquities.Count; ++i)
@@ -231,8 +233,7 @@ namespace Beltato
         {
           __listEquities[i].gameObject.SetActive(false);
 
-          // This list is never cleared, so running Animate again on the same instance adds the
-          // same equities a second time.
+          // This list is cleared before this loop, so each equity is recorded once per run.
           _listDeactivatedEquities.Add((Equity)__listEquities[i]);
         }
       }
@@ -364,11 +365,12 @@ namespace Beltato
       {
         List<Vector3> __listStartPositions = new List<Vector3>();
         List<Vector3> __listFinalPositions = new List<Vector3>();
+        _listParents[i].listNextShakeRecalculateTime.Clear();
+        _listParents[i].listLastShakeRecalculateTime.Clear();
 
         for (int j = 0; j < _listParents[i].transform.childCount; ++j)
         {
-          // These lists are appended to on every run and never cleared; the code reads them by
-          // child index only, so any stale entries from earlier runs would be read first.
+          // These lists are cleared at the start of each run and read by child index only.
           _listParents[i].listNextShakeRecalculateTime.Add(_listParents[i].listShakeDurationByQuad[j]);
           _listParents[i].listLastShakeRecalculateTime.Add(0.0f);
 
