@@ -2811,8 +2811,8 @@ namespace Beltato
 
 				// Both orders are ascending, so riskOrder[0] is the lowest-risk equity and
 				// returnOrder[0] the lowest-return one, each read at the step the card currently
-				// shows. Keys "A", "B" and "C" take the ends of these lists, and "D" takes the
-				// last item of returnOrder, which is the highest-return equity.
+				// shows. "A" and "C" take the two lowest-risk equities (both get the low-risk
+				// feedback), "B" the lowest-return one and "D" the highest-return one.
 				List<Equity> riskOrder = listEquities.OrderBy(x => (x.GetAxisValueByStep(Card.AxisValueType.RISK, currentStep))).ToList();
 				List<Equity> returnOrder = listEquities.OrderBy(x => (x.GetAxisValueByStep(Card.AxisValueType.RETURN, currentStep))).ToList();
 
@@ -3124,6 +3124,7 @@ namespace Beltato
 
 					// Retry and Continue are wired up only after the info card has finished
 					// opening, so a tap during the open animation cannot fire them.
+					this._frontView.onFinishedOpenInfoCard -= HandleOnFinishedOpenInfoCard;
 					this._frontView.onFinishedOpenInfoCard += HandleOnFinishedOpenInfoCard;
 
 					this.OpenIntroModuleInfoCard((Portfolio)p_businessObject, _introModuleStrategy._isFromHUB);
@@ -3142,7 +3143,9 @@ namespace Beltato
 
 			void HandleOnFinishedOpenInfoCard(InfoCard.InfoCardType p_infoCardType)
 			{
+				this._frontView.onIntroModulePortfolioInfoCardPressedOnRetryButton -= HandleOnInfoCardRetryButtonTap;
 				this._frontView.onIntroModulePortfolioInfoCardPressedOnRetryButton += HandleOnInfoCardRetryButtonTap;
+				this._frontView.onIntroModulePortfolioInfoCardPressedOnContinueButton -= HandleOnInfoCardContinueButtonTap;
 				this._frontView.onIntroModulePortfolioInfoCardPressedOnContinueButton += HandleOnInfoCardContinueButtonTap;
 			}
 
