@@ -104,8 +104,8 @@ namespace Beltato
                 _betaValue = _userPerformanceVO.beta;
 
                 _riskValue = _userPerformanceVO.portfolioRisk;
-                // The return here is periodic, while RecalculateData uses cumulative return, so
-                // the plotted return changes meaning after the first recalculation.
+                // The return here is periodic, the same as in RecalculateData, so the plotted
+                // return keeps its meaning after a recalculation.
                 _returnValue = _userPerformanceVO.portfolioPeriodicReturn;
 
                 ShowInfoText(true);
@@ -132,7 +132,7 @@ namespace Beltato
                 _alphaValue = _userPerformanceVO.alpha;
                 _betaValue = _userPerformanceVO.beta;
                 _riskValue = _userPerformanceVO.portfolioRisk;
-                _returnValue = _userPerformanceVO.portfolioCumulativeReturn;
+                _returnValue = _userPerformanceVO.portfolioPeriodicReturn;
             }
         }
 
