@@ -260,10 +260,12 @@ namespace Beltato
 			_simpleView.onSimpleBusinessObjectFinishClose -= HandleOnSimpleBusinessObjectFinishClose;
 			_simpleView.onSimpleBusinessObjectFinishClose += HandleOnSimpleBusinessObjectFinishClose;
 
-			// These two lambdas are added on every call and cannot be removed, so each
-			// reinitialization of the same SimpleView adds another tap handler.
-			_simpleView.onTapSimpleBusinessObject += (SimpleBusinessObject p_simpleBO) => HandleOnTapSimpleBusinessObject((LeaderboardsPageBusinessObject) p_simpleBO);
-			_simpleView.onBusinessObjectSelectorSelectBusinessObject += (SimpleBusinessObject.SimpleBusinessObjectType p_simpleBOType, SimpleBusinessObject p_selectedSimpleBO, List<SimpleBusinessObject> p_listBusinessObjectInstances) => HandleOnTapSimpleBusinessObject((LeaderboardsPageBusinessObject)p_selectedSimpleBO);
+			// The tap handlers are also removed before being added, so each reinitialization of
+			// the same SimpleView keeps a single tap handler.
+			_simpleView.onTapSimpleBusinessObject -= HandleOnTapSimpleBusinessObjectEvent;
+			_simpleView.onTapSimpleBusinessObject += HandleOnTapSimpleBusinessObjectEvent;
+			_simpleView.onBusinessObjectSelectorSelectBusinessObject -= HandleOnSelectorSelectBusinessObject;
+			_simpleView.onBusinessObjectSelectorSelectBusinessObject += HandleOnSelectorSelectBusinessObject;
 		}
 
 		private void CreateBusinessObjects(List<UserPerformanceVO> p_listUserPerformanceVO)
@@ -321,9 +323,9 @@ namespace Beltato
 
 		private void RecalculateBusinessObjectsData(List<LeaderboardMember> p_listLeaderboardsMember)
 		{
-			// Nothing is rebuilt before the first activation has created the objects; an empty
-			// list also means there is nothing to recalculate.
-			if(_listLeaderboardsPageBusinessObject == null || _listLeaderboardsPageBusinessObject.Count == 0)
+			// Nothing is rebuilt before the first activation has created the objects or while no
+			// SimpleView exists.
+			if(_listLeaderboardsPageBusinessObject == null || _simpleView == null)
 			{
 				return;
 			}
@@ -341,6 +343,16 @@ namespace Beltato
 		{
 			LeaderboardMember leaderboardsMember = _listLeaderboardMembersDisplayed.Find(x => x.Email == p_simpleBO.GetBusinessObjectUserPerformanceVO().userEmail);
 			onRequestOpenLeaderboardsInfoCard?.Invoke(null, new RequestOpenLeaderboardsInfoCardEventArgs(leaderboardsMember));
+		}
+
+		private void HandleOnTapSimpleBusinessObjectEvent(SimpleBusinessObject p_simpleBO)
+		{
+			HandleOnTapSimpleBusinessObject((LeaderboardsPageBusinessObject) p_simpleBO);
+		}
+
+		private void HandleOnSelectorSelectBusinessObject(SimpleBusinessObject.SimpleBusinessObjectType p_simpleBOType, SimpleBusinessObject p_selectedSimpleBO, List<SimpleBusinessObject> p_listBusinessObjectInstances)
+		{
+			HandleOnTapSimpleBusinessObject((LeaderboardsPageBusinessObject) p_selectedSimpleBO);
 		}
 
 		private void DespawnSimpleView()

@@ -236,6 +236,7 @@ namespace Beltato
             // later checks see Count 0.
             if (_simpleView != null)
             {
+                _simpleView.ClearSimpleView();
                 PoolManager.Instance.Despawn(PoolManager.PoolType.SIMPLE_VIEW, _simpleView.gameObject);
             }
 
