@@ -364,9 +364,8 @@ namespace Beltato
             }
 
             /// <summary>
-            /// Sets _hasLeveraged when the larger of the absolute long and short book value exceeds
-            /// initial cash plus realised gains at the current step. The sums are reset on every j,
-            /// so only the last step's totals remain.
+            /// Sets _hasLeveraged when the larger of the absolute long and short book value at the
+            /// card's current step exceeds initial cash plus realised gains at that step.
             /// </summary>
             private void CheckLeverageTrade()
             {
@@ -380,6 +379,7 @@ namespace Beltato
                 {
                     for (int j = 0; j < _portfolioBO.GetPortfolioData().listBookValue.Count; j++)
                     {
+                        if (j != _mainCard.GetCardRoundedCurrentStepInPeriod()) continue;
                         agregatedLongsValue = 0;
                         agregatedShortsValue = 0;
 

@@ -46,6 +46,7 @@ namespace Beltato
             // Cleared on every activation so that gains recorded in an earlier run of the lesson
             // do not reach this run's graph.
             _listOfSecuritiesWithTransactionsGains.Clear();
+            _hasLeveraged = false;
             SetDataContainerTypeToViews(DataContainerType.VALUE_OBJECT);
         }
 
@@ -905,6 +906,7 @@ namespace Beltato
                 {
                     for (int i = 0; i < _portfolio.GetPortfolioData().listBookValue.Count; i++)
                     {
+                        if (i != _frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()) continue;
                         _longusage = 0;
                         _shortusage = 0;
                         for (int j = 0; j < _listofpositions.Count; j++)
@@ -990,7 +992,6 @@ namespace Beltato
                 _graphView.EnableInputs(true);
 
                 var hudCanvas = _graphView.canvas as GraphViewCanvas;
-                _strategy.onFinishStrategy?.Invoke(true);
 
                 // The done button is shown only when another content element is available, and it
                 // is only wired to a handler in that case.
@@ -1009,11 +1010,21 @@ namespace Beltato
             protected virtual void HandleDoneButton()
             {
                 Debug.Log("LEARN STRATEGY HANDLE DONE BUTTON ");
+                (_graphView.canvas as GraphViewCanvas).onDoneButtonClick -= HandleDoneButton;
                 // Clicks that arrive after the strategy has been deactivated are ignored.
                 if (_strategy.isActive)
                 {
                     (_graphView.canvas as GraphViewCanvas).Hide(false, () => { (_graphView.canvas as GraphViewCanvas).SetDoneButtonVisibility(false, 0f); _strategy.onNextContent?.Invoke(); });
                 }
+            }
+
+            public override void Finish()
+            {
+                if (_graphView != null && _graphView.canvas is GraphViewCanvas hudCanvas)
+                {
+                    hudCanvas.onDoneButtonClick -= HandleDoneButton;
+                }
+                base.Finish();
             }
         }
     }

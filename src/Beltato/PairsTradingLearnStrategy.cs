@@ -454,7 +454,7 @@ namespace Beltato {
 				float shortsMarketValue = 0f;
 				if(portfolio != null) {
                     for (int i = 0; i < portfolio.GetPortfolioData().listBookValue.Count; i++) {
-
+                        if (i != _frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()) continue;
                         longsMarketValue = 0f;
                         shortsMarketValue = 0f;
 
@@ -565,7 +565,7 @@ namespace Beltato {
 				float shortsMarketValue = 0f;
 				if (portfolio != null) {
 					for (int i = 0; i < portfolio.GetPortfolioData().listBookValue.Count; i++) {
-
+						if (i != _frontView.GetMainCard().GetCardRoundedCurrentStepInPeriod()) continue;
 						longsMarketValue = 0f;
 						shortsMarketValue = 0f;
 
