@@ -35,6 +35,9 @@ namespace Beltato
 
         [SerializeField] private Beltato.Static.Popup.AskPopup _askPopup;
 
+        private Action _callbackSkip;
+        private Action _callbackKeepPlaying;
+
         public event Action onLoginWindowClosed;
         public event Action onLoginWindowOpened;
         public event Action onLoginSuccess;
@@ -85,17 +88,19 @@ namespace Beltato
             _loginWindow.onLoginWindowOpened -= HandleLoginOpened;
             _loginWindow.onLoginWindowOpened += HandleLoginOpened;
 
-            // This lambda cannot be removed, so each call to ListenLoginWindowEvents adds another
-            // success handler and another ask popup.
-            _loginWindow.onLoginSuccessfull += ()=>
-            {
+            _callbackSkip = p_callbackSkip;
+            _callbackKeepPlaying = p_callbackKeepPlaying;
+            _loginWindow.onLoginSuccessfull -= HandleLoginSuccessfull;
+            _loginWindow.onLoginSuccessfull += HandleLoginSuccessfull;
+        }
 
-                HandleLoginSuccess();
-                PersistentStaticCanvas.instance.StopLoadingIndicator(false);
-                // Ask Popup
-                Beltato.Static.Popup.AskPopup.Instance.Show(new
-                            Beltato.Static.Popup.AskPopupOpenOptions(Beltato.Static.Popup.AskType.CONTINUE_ON_TUTORIAL, p_callbackKeepPlaying), p_callbackSkip);
-            };
+        private void HandleLoginSuccessfull()
+        {
+            HandleLoginSuccess();
+            PersistentStaticCanvas.instance.StopLoadingIndicator(false);
+            // Ask Popup
+            Beltato.Static.Popup.AskPopup.Instance.Show(new
+                        Beltato.Static.Popup.AskPopupOpenOptions(Beltato.Static.Popup.AskType.CONTINUE_ON_TUTORIAL, _callbackKeepPlaying), _callbackSkip);
         }
 
         private void HandlerLoginClosed()
