@@ -327,13 +327,13 @@ namespace Beltato
         }
 
         /// <summary>
-        /// Unlike the other handlers this doesn't call CheckCanContinue.
-        /// ValidateTypedConfirmPassword may run from here, but the continue state only updates on a
-        /// later edit of another field.
+        /// Like the other handlers this calls CheckCanContinue after validating.
+        /// ValidateTypedConfirmPassword may run from here.
         /// </summary>
         void HandleOnPasswordValueChange(string p_text)
         {
             ValidateTypedPassword();
+            CheckCanContinue();
         }
 
         void ListenInputs()
@@ -395,7 +395,7 @@ namespace Beltato
         private void AuthenticateTypedEmail()
         {
             // The server checks the e-mail before registration. Any response other than the ones
-            // listed stops the loader, but inputs stay disabled.
+            // listed stops the loader and restores the inputs.
             var l_emailToVerify = _emailTextField.text;
 
             BeltatoBackend.instance.UserManager.CheckEmail(l_emailToVerify, (CheckEmailResponse p_response) =>
@@ -423,6 +423,7 @@ namespace Beltato
                     default:
                         PersistentStaticCanvas.instance.StopLoadingIndicator();
                         _emailTextField.SetEnabled();
+                        EnableInputs();
                         break;
                 }
             });
@@ -665,8 +666,8 @@ namespace Beltato
         {
             DisableInputs();
 
-            // On any response other than REGISTRY_CREATED, only the inputs come back and no popup
-            // is shown.
+            // On any response other than REGISTRY_CREATED, the loader stops, the inputs come back
+            // and no popup is shown.
             System.Action<RegisterResponse> l_registerCallback = (RegisterResponse response) =>
             {
                 switch (response)
@@ -675,6 +676,7 @@ namespace Beltato
                         LogIn(p_email, p_firstName, p_lastName, p_password);
                         break;
                     default:
+                        PersistentStaticCanvas.instance.StopLoadingIndicator();
                         EnableInputs();
                         break;
                 }
@@ -721,6 +723,7 @@ namespace Beltato
                 }
                 else
                 {
+                    PersistentStaticCanvas.instance.StopLoadingIndicator();
                     switch (p_eventArgs.LoginResponse)
                     {
                         case LoginResponse.EMAIL_EMPTY:
