@@ -80,6 +80,11 @@ namespace Beltato
         /// Bool to block Compete TOC
         /// </summary>
         private bool _blockCompeteTOC;
+
+        /// <summary>
+        /// The Leaderboards TOCElementData that a rank retry applies to
+        /// </summary>
+        private ActivityTOCElementData _leaderboardsRankRetryData;
         #endregion
 
 
@@ -304,10 +309,9 @@ namespace Beltato
         {
             if (p_menuTab == ModeType.COMPETE)
             {
-                // Throws if the cache holds no MASTER portfolio, since FirstOrDefault returns
-                // null. Without per-date data on the master, DAILY is used with a null cache,
-                // which still reaches the non-empty branch when DictPortfolioCache has entries.
-                if (BeltatoBackend.instance.CompeteManager.DictPortfolioCache.Values.FirstOrDefault(x => x.portfolioType == PortfolioType.MASTER).dictFixedPerDateData != null)
+                // A missing cache, or one with no MASTER portfolio, goes to the last branch,
+                // whose null cache gives the BLANK 'Enter Compete' row.
+                if (BeltatoBackend.instance.CompeteManager.DictPortfolioCache?.Values.FirstOrDefault(x => x.portfolioType == PortfolioType.MASTER).dictFixedPerDateData != null)
                 {
                     if(BeltatoBackend.instance.CurrentMode == ModeType.COMPETE)
                     {
@@ -691,7 +695,7 @@ namespace Beltato
         {
             // An empty or missing portfolio cache gives a single BLANK "Enter Compete" row keyed
             // by the user ID. TOC_OnClick forwards clicks for BLANK as it does for MASTER.
-            if (BeltatoBackend.instance.CompeteManager.DictPortfolioCache == null || BeltatoBackend.instance.CompeteManager.DictPortfolioCache.Count == 0)
+            if (p_args.DictPortfolioCache == null || p_args.DictPortfolioCache.Count == 0)
             {
                 CompeteTOCElementData __emptyTOCData = new CompeteTOCElementData();
                 __emptyTOCData.contentID = BeltatoBackend.instance.UserManager.User.userID;
@@ -715,16 +719,15 @@ namespace Beltato
             }
             else
             {
-                // With a non-null list, Count > 0 is true whenever the list has rows, so the
-                // update branch below is reached only for an empty, non-null list, whose [0] index
-                // would throw. The master row is therefore rebuilt from scratch on almost every
-                // reload.
-                if (p_listTOCElementData == null || p_listTOCElementData.Count > 0 || p_listTOCElementData[0].contentID == BeltatoBackend.instance.UserManager.User.userID)
+                // A missing or empty list, or one holding only the BLANK row keyed by the user ID,
+                // is rebuilt from scratch; otherwise the update branch below keeps the existing
+                // rows.
+                if (p_listTOCElementData == null || p_listTOCElementData.Count == 0 || p_listTOCElementData[0].contentID == BeltatoBackend.instance.UserManager.User.userID)
                 {
                     p_listTOCElementData = new List<BaseTOCElementData>();
 
-                    // FirstOrDefault on an empty match returns a default pair whose Value is null,
-                    // so a cache with no MASTER entry fails at the next dereference.
+                    // ReloadData passes a null cache when there is no MASTER entry, so one is
+                    // always found here.
                     PortfolioCache __masterPortfolioCache = p_args.DictPortfolioCache.FirstOrDefault(x => x.Value.portfolioType == PortfolioType.MASTER).Value;
                     CompeteTOCElementData __masterData = CreateMasterTOCElementData(__masterPortfolioCache);
 
@@ -765,10 +768,9 @@ namespace Beltato
                                 PortfolioCache __subPortfolioCache = p_args.DictPortfolioCache[__strategyPortfolioCache.dictPeriodicChildPortfolioIDs[p_args.AnalysisFrequencyType][0][0]];
                                 __strategyData.contentID = __subPortfolioCache.portfolioID;
                                 // The side note is the market value at the latest date key; for
-                                // example, keys for the 1st and 3rd give the 3rd's value. This
-                                // create path has no empty check, so an empty dictFixedPerDateData
-                                // throws.
-                                __strategyData.textSideNote = __subPortfolioCache.dictFixedPerDateData[__subPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString();
+                                // example, keys for the 1st and 3rd give the 3rd's value. An
+                                // empty dictFixedPerDateData gives an empty side note.
+                                __strategyData.textSideNote = __subPortfolioCache.dictFixedPerDateData.Count > 0 ? __subPortfolioCache.dictFixedPerDateData[__subPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString() : "";
                                 __strategyData.portfolioType = __subPortfolioCache.portfolioType;
                                 __strategyData.creationDate = __subPortfolioCache.inceptionDate;
                                 __strategyData.listChildren = null;
@@ -972,7 +974,7 @@ namespace Beltato
                             {
                                 PortfolioCache __subPortfolioCache = p_args.DictPortfolioCache[__strategyPortfolioCache.dictPeriodicChildPortfolioIDs[p_args.AnalysisFrequencyType][0][0]];
                                 __strategyData.contentID = __subPortfolioCache.portfolioID;
-                                __strategyData.textSideNote = __subPortfolioCache.dictFixedPerDateData[__subPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString();
+                                __strategyData.textSideNote = __subPortfolioCache.dictFixedPerDateData.Count > 0 ? __subPortfolioCache.dictFixedPerDateData[__subPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString() : "";
                                 __strategyData.portfolioType = __subPortfolioCache.portfolioType;
                                 __strategyData.creationDate = __subPortfolioCache.inceptionDate;
                                 __strategyData.listChildren = null;
@@ -980,9 +982,7 @@ namespace Beltato
                             else
                             {
                                 __strategyData.contentID = __strategyPortfolioCache.portfolioID;
-                                // Unlike the create path, this reads Keys.Max() without a Count
-                                // check, and Max throws on an empty key set.
-                                __strategyData.textSideNote = __strategyPortfolioCache.dictFixedPerDateData[__strategyPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString();
+                                __strategyData.textSideNote = __strategyPortfolioCache.dictFixedPerDateData.Count > 0 ? __strategyPortfolioCache.dictFixedPerDateData[__strategyPortfolioCache.dictFixedPerDateData.Keys.Max()].marketValue.ToString() : "";
                                 __strategyData.portfolioType = __strategyPortfolioCache.portfolioType;
                                 __strategyData.creationDate = __strategyPortfolioCache.inceptionDate;
 
@@ -1090,20 +1090,18 @@ namespace Beltato
             {
                 if (p_rank != null)
                 {
-                    // Unsubscribing a new lambda removes nothing, because each lambda expression
-                    // creates a distinct delegate instance; the earlier subscription made in the
-                    // null-rank branch stays attached.
-                    DataManager.instance.External.onInternetConnectionSuccess -= () => { TryGetLeaderboardsRank(p_activityTOCElementData); };
+                    // Removes the retry handler subscribed in the null-rank branch, if any.
+                    DataManager.instance.External.onInternetConnectionSuccess -= RetryLeaderboardsRank;
 
                     p_activityTOCElementData.textSideNote = String.Format("{0} of {1}", p_rank.rank, p_rank.totalUsersAmount);
                 }
                 else
                 {
-                    // Same limit as above: this removal never matches the handler added earlier,
-                    // so each failed rank request adds one more retry handler to
-                    // onInternetConnectionSuccess.
-                    DataManager.instance.External.onInternetConnectionSuccess -= () => { TryGetLeaderboardsRank(p_activityTOCElementData); };
-                    DataManager.instance.External.onInternetConnectionSuccess += () => { TryGetLeaderboardsRank(p_activityTOCElementData); };
+                    // A single retry handler stays subscribed to onInternetConnectionSuccess,
+                    // applied to the latest Leaderboards data.
+                    _leaderboardsRankRetryData = p_activityTOCElementData;
+                    DataManager.instance.External.onInternetConnectionSuccess -= RetryLeaderboardsRank;
+                    DataManager.instance.External.onInternetConnectionSuccess += RetryLeaderboardsRank;
 
                     p_activityTOCElementData.textSideNote = "-";
                 }
@@ -1116,6 +1114,11 @@ namespace Beltato
                     TryReloadForMenuTab(_currentMenuTab);
                 }
             });
+        }
+
+        private void RetryLeaderboardsRank()
+        {
+            TryGetLeaderboardsRank(_leaderboardsRankRetryData);
         }
 
         private CompeteTOCElementData CreateCompeteAddStrategyTOCElementData(CompeteTOCElementData __masterData)
