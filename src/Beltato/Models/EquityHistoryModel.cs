@@ -61,6 +61,12 @@ namespace Beltato.Models
         {
             ConnectorManager.BeltatoAPI.Data.EquityHistory.CheckForDeletedData(p_region, p_lastRefreshDateString, (p_source, p_eventArgs) =>
             {
+                if (!p_eventArgs.IsSuccess)
+                {
+                    // Nothing has been fetched yet, so a retry starts from the first page of the first index.
+                    onFailed?.Invoke(new object[] { 0, 0 });
+                    return;
+                }
                 DeleteWrongTableData(p_eventArgs.ListDataToDelete, p_callbackFinish);
             });
         }

@@ -55,6 +55,11 @@ namespace Beltato.Models
 		{
 			ConnectorManager.BeltatoAPI.Data.Security.CheckForDeletedData(p_region, p_lastRefreshDateString, (p_source, p_eventArgs) =>
 			{
+				if (!p_eventArgs.IsSuccess)
+				{
+					onFailed?.Invoke(new object[] { 0 });
+					return;
+				}
 				DeleteWrongTableData(p_eventArgs.ListDataToDelete, p_callbackFinish);
 			});
 		}

@@ -56,6 +56,11 @@ namespace Beltato.Models
         {
             ConnectorManager.BeltatoAPI.Data.SecuritySimulate.CheckForDeletedData(p_region, p_lastRefreshDateString, (p_source, p_eventArgs) =>
             {
+                if (!p_eventArgs.IsSuccess)
+                {
+                    onFailed?.Invoke((object[]) null);
+                    return;
+                }
                 DeleteWrongTableData(p_eventArgs.ListDataToDelete, p_callbackFinish);
             });
         }
