@@ -150,13 +150,13 @@ namespace Beltato.PDFContent.Controller
                 HandlePDFLastPage(false);
             });
 
-            // Subscribed on every construction and never removed here, so each return from
-            // thumbnails adds another handler.
+            // Subscribed on every construction and removed when this state is left or disabled.
             _view.onSwitchToThumbnailTapped += HandleSwitchToThumbnail;
         }
 
         public override void OnDisable()
         {
+            _view.onSwitchToThumbnailTapped -= HandleSwitchToThumbnail;
             _state?.DisableInteractions();
         }
 
