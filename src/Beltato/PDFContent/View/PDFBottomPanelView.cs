@@ -82,6 +82,7 @@ namespace Beltato.PDFContent.View
                 }
                 else
                 {
+                    _canvasGroupFadeTweenService.CancelTween();
                     _bottomPanelCanvasGroup.alpha = 1f;
                     p_onFinished?.Invoke();
                 }
