@@ -46,9 +46,9 @@ namespace Beltato.PDFContent.View
 
             if (!PDFPageIsWide(p_pdfPage))
             {
-                // A page that is not wide takes the full area width and a height of width times
-                // the area's aspect ratio, e.g. 800x600 gives 800x1066.67.
-                return GetNormalSizePDFPage(__scrollAreaAspectRatio, _pdfRenderSize);
+                // A page that is not wide takes the full area width and a height of width divided by
+                // the page's aspect ratio, e.g. an 800 wide area and a 0.75 page give 800x1066.67.
+                return GetNormalSizePDFPage(1f / __pdfPageAspectRatio, _pdfRenderSize);
             }
             else
             {
