@@ -174,9 +174,9 @@ namespace Beltato.PDFContent.View
 					() =>
 					{
 						RawImage p_rawImage = _imagePdfPage;
-						// The spare image gets the visible page's size before the swap; the hidden
-						// one becomes the spare for the next switch.
-						_imagePdfNextPage.rectTransform.sizeDelta = p_rawImage.rectTransform.sizeDelta;
+						// The old image takes the incoming page's size before the swap; it is hidden
+						// and becomes the spare for the next switch.
+						p_rawImage.rectTransform.sizeDelta = _imagePdfNextPage.rectTransform.sizeDelta;
 						_imagePdfPage = _imagePdfNextPage;
 						_imagePdfNextPage = p_rawImage;
 						_imagePdfNextPage.gameObject.SetActive(false);
