@@ -43,9 +43,8 @@ namespace Beltato
             switch (p_axisValueType)
             {
                 case Card.AxisValueType.RISK:
-                    // Risk is returned unscaled while return is scaled by 100, unlike the
-                    // leaderboard entries, which scale both.
-                    return _riskValue;
+                    // Risk and return are both scaled by 100, like the leaderboard entries.
+                    return _riskValue * 100.0f;
                 case Card.AxisValueType.RETURN:
                     return _returnValue * 100.0f;
                 default:
