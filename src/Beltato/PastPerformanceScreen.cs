@@ -98,6 +98,8 @@ namespace Beltato
             DespawnSimpleView();
             RefreshStart(delegate(List<UserPerformanceVO> p_listUserPerformanceVO) 
             {
+                if (!gameObject.activeSelf)
+                    return;
                 InitializeSimpleView(p_listUserPerformanceVO);
                 UpdateBusinessObjectsVizualization();
                 // The loading indicator started in RefreshStart is stopped only on success here,
@@ -300,9 +302,10 @@ namespace Beltato
 
                         p_callbackFinish?.Invoke(listUserPerformanceVO);
                     }else{
-                        // On failure the screen stays active and the loading indicator is not
-                        // stopped, but the caller still gets onDone.
-                        onDone?.Invoke(_riskSlider.normalizedValue);
+                        // On failure the open screen is closed, which stops the loading indicator
+                        // and reports onDone.
+                        if (gameObject.activeSelf)
+                            Deactivate();
                     }
                 }
             );
