@@ -186,7 +186,7 @@ namespace Beltato
                 // Size is book value divided by initial cash for that step. A negative current
                 // step starts from 0, so the shape grows out of nothing toward the next step.
                 float bookValue = (p_roundedCurrentStep >= 0) ? portfolio.listBookValue[p_roundedCurrentStep] / GetPortfolioData().listInitialCash[p_roundedCurrentStep] : 0;
-                float bookValueNext = portfolio.listBookValue[p_roundedNextStep] / GetPortfolioData().listInitialCash[p_roundedCurrentStep];
+                float bookValueNext = portfolio.listBookValue[p_roundedNextStep] / GetPortfolioData().listInitialCash[p_roundedNextStep];
                 // Linear blend between the two steps. For example, 1.0 and 1.5 with an interval of
                 // 0.4 give 1.2.
                 float bookValueCurrentNext = bookValue + (bookValueNext - bookValue) * p_stepInterval;
@@ -776,9 +776,9 @@ namespace Beltato
             float percentageOriginalCash = Mathf.Clamp(currentMarketValue / originalCash, 1, Single.PositiveInfinity);
             float percentageNextCash = Mathf.Clamp(nextMarketValue / originalCash, 1, Single.PositiveInfinity);
             // For example, ratios 1.2 and 1.5 with an interval of 0.5 give a multiplier of 1.35 on
-            // _startingScale.
+            // the shape's x and y scale, while its flat z scale is kept.
             float sizeMultiplier = Mathf.Lerp(percentageOriginalCash, percentageNextCash, p_stepInterval);
-            _portfolioShape.transform.localScale = _startingScale * sizeMultiplier;
+            _portfolioShape.transform.localScale = new Vector3(sizeMultiplier, sizeMultiplier, _portfolioShape.transform.localScale.z);
             if (_cashText == null)
                 return;
             // The cash label's height is the same ratio times _textDistance, so the label rides on
@@ -792,8 +792,7 @@ namespace Beltato
         public void SetObjectScale(Vector3 p_newScale)
         {
             // The current scale is saved before the override is applied. SetObjectScale(float)
-            // then blends from the override at 0 back to this saved scale at 1. UpdateSize also
-            // multiplies this saved scale.
+            // then blends from the override at 0 back to this saved scale at 1.
             _startingScale = transform.localScale;
             _overridenScale = p_newScale;
             transform.localScale = p_newScale;
