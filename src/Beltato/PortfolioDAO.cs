@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
+using System.Globalization;
 using Mono.Data.Sqlite;
 using Albeza;
 using Albeza.DataGateway;
@@ -61,7 +62,7 @@ namespace Beltato
 				// the readers parse them back with Enum.Parse and GetDateTime, so enum names must
 				// stay unchanged.
 				string sql = "INSERT INTO Portfolio (userid, type, investmentStrategy, baseCurrency, localCurrency, initialCash, cash,  playMode, analysisStartDate, analysisEndDate, tradingStartDate, tradingEndDate, description, activeFlag, inceptionDate, closeDate) " +
-					" VALUES (@userID,'" + p_portfolioVO.portfolioType.ToString () + "','" + p_portfolioVO.investmentStrategy.ToString () + "','" + p_portfolioVO.baseCurrency.ToString () + "','" + p_portfolioVO.localCurrency.ToString () + "'" + "," + p_portfolioVO.initialCash + "," + p_portfolioVO.initialCash + ",'" + p_portfolioVO.playMode + "','" +
+					" VALUES (@userID,'" + p_portfolioVO.portfolioType.ToString () + "','" + p_portfolioVO.investmentStrategy.ToString () + "','" + p_portfolioVO.baseCurrency.ToString () + "','" + p_portfolioVO.localCurrency.ToString () + "'" + "," + p_portfolioVO.initialCash.ToString(CultureInfo.InvariantCulture) + "," + p_portfolioVO.initialCash.ToString(CultureInfo.InvariantCulture) + ",'" + p_portfolioVO.playMode + "','" +
 					as1 + "','" + ae + "','" + ts + "','" + te + "',@description," + active + ",'" + ti + "','" + tc + "');";
 				_dbcmd.CommandText = sql;
 				addParameter ("@userID", p_portfolioVO.userID);
@@ -71,6 +72,7 @@ namespace Beltato
 				if (_dbcmd.ExecuteNonQuery () != 1) {
 					Debug.Log("***** Portfolio Table Row NOT inserted!! *****");
 				}
+				_dbTrans.Commit ();
 			}
 			catch (SqliteException e) {
 				_dbTrans.Rollback();
@@ -78,7 +80,6 @@ namespace Beltato
 			}
 			finally
 			{
-				_dbTrans.Commit ();
 				_dbcmd.Dispose();
 			}
 
@@ -131,13 +132,14 @@ namespace Beltato
 				_dbcmd = _dbcon.CreateCommand();
 
 				string sql = "INSERT INTO PortfolioTree (portfolioID, parentPortfolioID, initialCash, allocationPercentage) " +
-					" VALUES (" + p_subPortfolioID + "," + p_portfolioID + "," + p_initialCash + "," + p_allocationPct +  ");";
+					" VALUES (" + p_subPortfolioID + "," + p_portfolioID + "," + p_initialCash.ToString(CultureInfo.InvariantCulture) + "," + p_allocationPct.ToString(CultureInfo.InvariantCulture) +  ");";
 				_dbcmd.CommandText = sql;
 
 				_dbTrans = _dbcon.BeginTransaction();
 				if (_dbcmd.ExecuteNonQuery () != 1) {
 					Debug.Log("***** Portfolio Table Row NOT inserted!! *****");
 				}
+				_dbTrans.Commit ();
 			}
 			catch (SqliteException e) {
 				_dbTrans.Rollback();
@@ -145,7 +147,6 @@ namespace Beltato
 			}
 			finally
 			{
-				_dbTrans.Commit ();
 				_dbcmd.Dispose();
 			}
 
@@ -198,6 +199,7 @@ namespace Beltato
 						Debug.Log("***** Portfolio  Security Row NOT inserted!! *****");
 					}
 				}
+				_dbTrans.Commit ();
 			}
 			catch (SqliteException e) {
 				_dbTrans.Rollback();
@@ -205,7 +207,6 @@ namespace Beltato
 			}
 			finally
 			{
-				_dbTrans.Commit ();
 				_dbcmd.Dispose();
 			}
 
@@ -377,7 +378,7 @@ namespace Beltato
 					while(_reader.Read())
 					{
 
-						if (_reader.GetValue (0).ToString () != " ") {
+						if (!_reader.IsDBNull (0) && _reader.GetValue (0).ToString () != " ") {
 
 							portfolioVO.portfolioID = _reader.GetInt32 (0);
 
@@ -698,8 +699,8 @@ namespace Beltato
 				_dbcmd = _dbcon.CreateCommand();
 				_dbTrans = _dbcon.BeginTransaction();
 				string sql_query = "Update Portfolio " +
-					" SET cash = " + p_portfolioVO.getCurrentCash()+ " , " +
-					" capitalAppreciation = " + capitalAppreciation + " , " +
+					" SET cash = " + p_portfolioVO.getCurrentCash().ToString(CultureInfo.InvariantCulture)+ " , " +
+					" capitalAppreciation = " + capitalAppreciation.ToString(CultureInfo.InvariantCulture) + " , " +
 					" analysisStartDate = '" + sd + "', analysisEndDate = '" + ed + "', tradingStartDate = '" + ts + "', tradingEndDate = '" + te + "' " +
 					"  where portfolioID = " + p_portfolioVO.portfolioID + " ;"; 
 				_dbcmd.CommandText = sql_query;
@@ -1050,10 +1051,12 @@ namespace Beltato
 					// against the same format.
 					string ad = rr.asOfDate.ToString ("yyyy-MM-dd");
 					string sql = "INSERT INTO PortfolioPerformance (portfolioID,asOfDate,cumulativeTotalReturn,periodicTotalReturn,capitalAppreciation,cumulativeRealizedGain,totalBookValue,risk,marketCap) " +
-						" VALUES (" + p_portfolioID + ",'" + ad + "'," + rr.cumulativeTotalReturn + "," + rr.periodicTotalReturn + "," + rr.capitalAppreciation + "," +
-						+rr.cumulativeRealizedGain + "," + rr.totalBookValue + "," + rr.risk + "," + rr.marketCap + ");";
+						" VALUES (" + p_portfolioID + ",'" + ad + "'," + rr.cumulativeTotalReturn.ToString(CultureInfo.InvariantCulture) + "," + rr.periodicTotalReturn.ToString(CultureInfo.InvariantCulture) + "," + rr.capitalAppreciation.ToString(CultureInfo.InvariantCulture) + "," +
+						rr.cumulativeRealizedGain.ToString(CultureInfo.InvariantCulture) + "," + rr.totalBookValue.ToString(CultureInfo.InvariantCulture) + "," + rr.risk.ToString(CultureInfo.InvariantCulture) + "," + rr.marketCap.ToString(CultureInfo.InvariantCulture) + ");";
 					_dbcmd.CommandText = sql;
+					_dbcmd.ExecuteNonQuery ();
 				}
+				_dbTrans.Commit ();
 			}
 			catch (SqliteException e) {
 				Debug.Log ("Sql exception " + e);
@@ -1062,7 +1065,6 @@ namespace Beltato
 			}
 			finally
 			{
-				_dbTrans.Commit ();
 				_dbcmd.Dispose ();
 			}
 		}
@@ -1080,16 +1082,17 @@ namespace Beltato
 			try {
 				// The row is matched on portfolioID plus the date only, mirroring the key that
 				// selectList uses to find existing rows.
-				sql = "UPDATE  PortfolioPerformance SET cumulativeTotalReturn =" + rr.cumulativeTotalReturn + 
-					",periodicTotalReturn =" + rr.periodicTotalReturn +
-					",capitalAppreciation =" + rr.capitalAppreciation +
-					",cumulativeRealizedGain =" + rr.cumulativeRealizedGain + 
-					",totalBookValue =" + rr.totalBookValue +
-					",risk =" + rr.risk +
-					",marketCap =" + rr.marketCap +
+				sql = "UPDATE  PortfolioPerformance SET cumulativeTotalReturn =" + rr.cumulativeTotalReturn.ToString(CultureInfo.InvariantCulture) + 
+					",periodicTotalReturn =" + rr.periodicTotalReturn.ToString(CultureInfo.InvariantCulture) +
+					",capitalAppreciation =" + rr.capitalAppreciation.ToString(CultureInfo.InvariantCulture) +
+					",cumulativeRealizedGain =" + rr.cumulativeRealizedGain.ToString(CultureInfo.InvariantCulture) + 
+					",totalBookValue =" + rr.totalBookValue.ToString(CultureInfo.InvariantCulture) +
+					",risk =" + rr.risk.ToString(CultureInfo.InvariantCulture) +
+					",marketCap =" + rr.marketCap.ToString(CultureInfo.InvariantCulture) +
 					" WHERE portfolioID = " + p_portfolioID + " AND asOfDate = '" + ad + "';";
 				_dbcmd.CommandText = sql;
-
+				_dbcmd.ExecuteNonQuery ();
+				_dbTrans.Commit ();
 			}
 
 			catch (SqliteException e) {
@@ -1099,7 +1102,6 @@ namespace Beltato
 			}
 			finally
 			{
-				_dbTrans.Commit ();
 				_dbcmd.Dispose ();
 			}
 		}
