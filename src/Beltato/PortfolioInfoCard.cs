@@ -373,6 +373,7 @@ namespace Beltato
                                 // Member equities are created with the flag set true, unlike held
                                 // equities, and always hide their symbol.
                                 simpleEquity.AInitializePredefined((PredefinedSecuritySerializedData)equity.GetSecurityData(), equity.GetShapeScale().x, true, equity.GetSecurityColor());
+                                simpleEquity.transform.SetParent(this.transform);
 
                                 float equityAxisXValue = equity.GetAxisValueByStep(_portfolioInfoAttributes.XAxisValueType, currentStepFloor);
                                 float equityAxisYValue = equity.GetAxisValueByStep(_portfolioInfoAttributes.YAxisValueType, currentStepFloor);
