@@ -339,6 +339,7 @@ namespace Beltato
                         PersistentStaticCanvas.instance.StopLoadingIndicator();
 
                         _requestedPageIndex = cardIndex;
+                        _portfolioViewerApplyStrategy._isDownloadingDataForDate = false;
                         _portfolioViewerApplyStrategy.TryEnableLateralTriggerGestures(_frontView);
                         _portfolioViewerApplyStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                         _frontView.SetCompetitionPeriodDropdownInteractable(true, true);
@@ -558,6 +559,12 @@ namespace Beltato
                             }
 
                             _frontView.onFinishedCloseInfoCard += __handleCloseSubPortfolioInfoCard;
+                        }
+                        else
+                        {
+                            _frontView.EnableInputs(_portfolioViewerApplyStrategy.inputsEnabled);
+                            _portfolioViewerApplyStrategy.TryEnableLateralTriggerGestures(_frontView);
+                            EnablePortfolioViewerInputs(true, true);
                         }
 
                         // The info card is closed whether or not the request succeeded.
