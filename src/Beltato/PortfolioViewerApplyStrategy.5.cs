@@ -283,6 +283,8 @@ namespace Beltato
 					_portfolioViewerApplyStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
 					_frontView.SetCompetitionPeriodDropdownInteractable(true);
 					_frontView.EnablePortfolioHierarchyInputs(true);
+					_portfolioViewerApplyStrategy._isDownloadingDataForDate = false;
+					_portfolioViewerApplyStrategy._onFinishDownloadDataForDate?.Invoke(false);
 				}
 				_portfolioViewerApplyStrategy.UpdateCardFormToCurrentPortfolio(_frontView);
 				_frontView.UpdateCardObjectsRepresentation();

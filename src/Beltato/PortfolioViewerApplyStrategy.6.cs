@@ -123,9 +123,9 @@ namespace Beltato
                     if (newPageIndex != _requestedPageIndex)
                     {
                         _requestedPageIndex = newPageIndex;
-                        // This flag stays set until one of the two request callbacks runs. The
-                        // stop-dragging handler reads it to decide whether to wait before starting
-                        // playforward again.
+                        // This flag stays set until one of the two request callbacks runs or the
+                        // request is stopped below. The stop-dragging handler reads it to decide
+                        // whether to wait before starting playforward again.
                         _strategy._isDownloadingDataForDate = true;
                         _strategy.TryEnableLateralTriggerGestures(_frontView, false);
                         _strategy.RequestPageDataForPage(currentCard, _frontView.GetTimePeriodsDictionary(),
@@ -158,6 +158,7 @@ namespace Beltato
                         BeltatoBackend.instance.CompeteManager.StopAllAsyncRequest(CompeteConnector.TagType.COMPETE);
                         PersistentStaticCanvas.instance.StopLoadingIndicator();
                         _requestedPageIndex = newPageIndex;
+                        _strategy._isDownloadingDataForDate = false;
                     }
                 }
 
