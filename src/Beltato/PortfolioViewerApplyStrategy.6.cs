@@ -96,10 +96,8 @@ namespace Beltato
 
             private void HandleOnFinishDownloadDataForPage(bool p_requestSuccess)
             {
-                // The callback clears itself after its first result, so only the first download to
-                // finish after Start can change the step. Later results reach only callbacks added
-                // when dragging stops.
-                _strategy._onFinishDownloadDataForDate = null;
+                // The callback stays set until Finish, so any download that fails during this step
+                // changes the step. Callbacks added when dragging stops also receive the results.
                 if (!p_requestSuccess)
                 {
                     ChangeStep(StepType.FRONTVIEW_EARLIER_DATE);
@@ -553,9 +551,9 @@ namespace Beltato
                     CardSerializedCollectionData collectionData = p_card.GetSerializedCollectionData();
                     collectionData.generatedSecurityGroupsHistory = SandboxHistoricCollectionState.GenerateCurrentSecurityGroupsHistory(_sandboxView);
                     collectionData.filterState = (PortfolioFilterState)p_card.ExtractPortfolioFilterState();
-                    // This stores a reference to the static list, not a copy. If the list is
-                    // rebuilt later, the saved collection data changes with it.
-                    collectionData.startingSecurityGroups = _listStartingSecurityGroups;
+                    // This stores a copy of the static list, so rebuilding the list later does not
+                    // change the saved collection data.
+                    collectionData.startingSecurityGroups = new List<SecurityGroup>(_listStartingSecurityGroups);
                     collectionData.comparePortfolioState = (CompareSandboxCollectionState)p_card.GetSerializedCompareState();
                     collectionData.groupRule = ((TimePerspectiveSlider)p_card.timePerspectiveSlider).targetGroupRuleType;
                     ChangeView(ViewType.FRONT_VIEW, delegate
