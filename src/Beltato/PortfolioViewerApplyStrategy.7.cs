@@ -344,7 +344,7 @@ namespace Beltato
 
                             if (__matchingConnectorInMainCard != null)
                             {
-                                if (__startingConnector.GetEquityPairConnectorSerializedData().pairActivated != __matchingConnectorInMainCard.GetEquityPairConnectorSerializedData().pairActivated)
+                                if (__matchingConnectorInMainCard.GetEquityPairConnectorSerializedData().pairActivated != true)
                                 {
                                     __hasChanges = true;
                                     break;
