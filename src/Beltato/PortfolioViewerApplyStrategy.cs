@@ -822,6 +822,10 @@ namespace Beltato
                     UXAnimation.UXAnimationController.instance[UXAnimation.AnimationInstanceType.PORTFOLIO_UI_CHANGE_LEVEL].CreateColorAnimation(1f, 0f, 0.5f, 0.4066251f, UXTween.EaseType.EaseOutQuart, _genericCanvas.feedbackAnimatorReporting.levelDisplayArrowColorImage, true, "D0BE12", "FFCE5F19");
                     UXAnimation.UXAnimationController.instance[UXAnimation.AnimationInstanceType.PORTFOLIO_UI_CHANGE_LEVEL].CreateColorAnimation(1f, 0f, 0.5f, 0f, UXTween.EaseType.EaseOutQuart, _genericCanvas.portfolioCreationOuterGlow, true, "FFFFFFFF", "FFFFFF00");
 
+                    __enableInputsForAnimation(true);
+                    TryEnableLateralTriggerGestures(p_frontView, true);
+                    onFinishChangePortfolioLevel?.Invoke();
+
                     p_callbackFinish?.Invoke();
                 }
                 else
