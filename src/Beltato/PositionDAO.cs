@@ -113,6 +113,7 @@ namespace Beltato
                     }
 
                 }
+                _dbTrans.Commit();
             }
             catch (SqliteException sqlex)
             {
@@ -124,7 +125,6 @@ namespace Beltato
             {
                 // Runs after every path through the insert block, including the return after a
                 // rollback.
-                _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
@@ -135,6 +135,7 @@ namespace Beltato
             _dbcmd = _dbcon.CreateCommand();
 
             string asOfDate = p_asOfDate.ToString("yyyy-MM-dd");
+            _reader = null;
 
             try
             {
@@ -176,9 +177,11 @@ namespace Beltato
             }
             finally
             {
-                // Runs even when ExecuteReader threw, in which case _reader still holds whatever
-                // the previous call left there.
-                _reader.Close();
+                // Runs even when ExecuteReader threw, in which case _reader is still null.
+                if (_reader != null)
+                {
+                    _reader.Close();
+                }
                 _dbcmd.Dispose();
             }
 
@@ -202,6 +205,7 @@ namespace Beltato
                 {
                     Debug.Log("***** Position Table Row NOT icleared!! *****");
                 }
+                _dbTrans.Commit();
             }
             catch (SqliteException sqlex)
             {
@@ -211,7 +215,6 @@ namespace Beltato
             }
             finally
             {
-                _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
