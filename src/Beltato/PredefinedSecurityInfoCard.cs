@@ -200,7 +200,7 @@ namespace Beltato
 
 		protected void ShowSecurityInformationAnimation()
 		{
-			_analysedSecurity.transform.localPosition = _analysedSecurityOriginalPosition;
+			_analysedSecurity.transform.position = _analysedSecurityOriginalPosition;
 
 			// The full texts are captured before the tween because each frame overwrites the
 			// labels with a shortened prefix.
