@@ -110,6 +110,11 @@ namespace Beltato
 				stars[i].SetActive( true );
 			}
 
+			for ( int i = p_listCumulativeReturn.Count; i < stars.Length; i++ )
+			{
+				stars[i].SetActive( false );
+			}
+
 			line.enabled = true;
 			// The line is rotated by the slope passed in rather than drawn between points; the
 			// multiplier exaggerates the angle for display.
@@ -248,6 +253,11 @@ namespace Beltato
 				
 				stars[i].transform.localPosition = new Vector3( posXValue, posYValue, stars[i].transform.localPosition.z );
 				stars[i].SetActive( true );
+			}
+
+			for ( int i = n; i < stars.Length; i++ )
+			{
+				stars[i].SetActive( false );
 			}
 			
 			
