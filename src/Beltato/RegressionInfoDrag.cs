@@ -47,13 +47,13 @@ namespace Beltato
 		private void SetInfoTextForOneEQuity()
 		{
 			// The one-asset text shows R² from R squared; the two-asset text shows R as the square
-			// root of R², which drops the sign of the correlation.
+			// root of R², given the sign of the regression slope.
 			infoText.text = "Slope = " + ( regressionBox.GetSlope() * 100 ).ToString( "N2" ) + "%" + "\n" + "R² = " + ( Mathf.Pow(regressionBox.GetR(), 2) * 100 ).ToString( "N2" ) + "%";
 		}
 		
 		private void SetInfoTextForTwoEquities()
 		{
-			infoText.text = "R = " + Mathf.Sqrt( regressionBox.GetRSquared() ).ToString( "N2" ) + "\n" + "Sigma = " + ( regressionBox.GetSigma() * 100 ).ToString( "N2" ) + "%";
+			infoText.text = "R = " + ( Mathf.Sign( regressionBox.GetSlope() ) * Mathf.Sqrt( regressionBox.GetRSquared() ) ).ToString( "N2" ) + "\n" + "Sigma = " + ( regressionBox.GetSigma() * 100 ).ToString( "N2" ) + "%";
 		}
 		
 		public void Show()
