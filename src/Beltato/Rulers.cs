@@ -852,7 +852,7 @@ namespace Beltato
                 {
                     _listVerticalRulerData[i].EnableRuler();
                 }
-                else if (((Component)_listVerticalRulerData[i]).transform.position.y < haxisOffsetY)
+                if (((Component)_listVerticalRulerData[i]).transform.position.y < haxisOffsetY)
                 {
                     _listVerticalRulerData[i].DisableRuler();
                 }
