@@ -681,7 +681,7 @@ namespace Beltato
         /// </summary>
         private void HandleTrackpadDragOnEquitiesPopupCard(DragInfo p_dragInfo)
         {
-            if (p_dragInfo.phase == GesturePhaseType.START)
+            if (p_dragInfo.phase == GesturePhaseType.START && _analiseStep == AnaliseStepType.POPUP_CARD_OPENED)
             {
                 _startDragPosition = Camera.main.ScreenToWorldPoint(new Vector3(p_dragInfo.currentScreenPosition.x, p_dragInfo.currentScreenPosition.y, 0));
                 _startDragPosition = new Vector3(_startDragPosition.x, _startDragPosition.y, -1f);
@@ -693,7 +693,7 @@ namespace Beltato
                 _dragPopupCardNoduleService.CancelTween();
             }
 
-            if (p_dragInfo.phase == GesturePhaseType.UPDATE)
+            if (p_dragInfo.phase == GesturePhaseType.UPDATE && _analiseStep == AnaliseStepType.POPUP_CARD_OPENED)
             {
                 Vector3 __popupCardCenterPositionSwipeVector = new Vector3(0, 0, -1f);
 
@@ -728,7 +728,7 @@ namespace Beltato
                 }
             }
 
-            if (p_dragInfo.phase == GesturePhaseType.FINISH)
+            if (p_dragInfo.phase == GesturePhaseType.FINISH && _analiseStep == AnaliseStepType.POPUP_CARD_OPENED)
             {
                 CancelAttemptToFixedDragValueCard(
                     () =>
@@ -1088,8 +1088,8 @@ namespace Beltato
             }, () =>
             {
                 _analiseStep = AnaliseStepType.SELECT_DATA;
-                // The step is back to SELECT_DATA but main-card input stays off here.
-                EnableMainCardInputEvents(false);
+                // The step is back to SELECT_DATA and main-card input is turned back on.
+                EnableMainCardInputEvents();
 
                 // Removing from the sandboxCardScroller and adding to the mainCard
                 for (int i = 0; i < __listScrollerCards.Count; ++i)
