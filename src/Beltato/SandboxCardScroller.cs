@@ -58,6 +58,8 @@ namespace Beltato
 	
 	private List<Card> _listCards = new List<Card> ();
 	
+	private Card _slidingCardCopy;
+	
 	public List<Card> scrollerCards{
 		get{return _listCards;}
 	}
@@ -88,6 +90,12 @@ namespace Beltato
 			gameObject.SetActive (true);
 			
 			// Clear cards:
+			_startingAnimationTweenService.CancelTween();
+			if (_slidingCardCopy != null) {
+				_slidingCardCopy.Clean ();
+				PoolManager.Instance.Despawn (PoolManager.PoolType.CARD, _slidingCardCopy.gameObject);
+				_slidingCardCopy = null;
+			}
 			for (int i = 0; i < _listCards.Count; i++) {
 				_listCards [i].Clean ();
 				PoolManager.Instance.Despawn (PoolManager.PoolType.CARD, _listCards [i].gameObject);
@@ -137,6 +145,7 @@ namespace Beltato
 		private void CreateCardCopy(int p_previousCardIndex){
 			
 			Card __cardCopy = PoolManager.Instance.Spawn (PoolManager.PoolType.CARD, null).GetComponent<Card> ();
+			_slidingCardCopy = __cardCopy;
 			__cardCopy.AInitialize (Card.CardBackgroundType.DEFAULT, Card.BusinessObjectTextsShowType.TICKER, Card.DateShowType.HIDDEN, Card.DateSizeType.SMALL, true, false, false, _listCards[p_previousCardIndex].GetCardData (true));
 			__cardCopy.SetCardCurrentStepInPeriod (Mathf.FloorToInt(__cardCopy.GetCardCurrentStepInPeriod ())-1);
 			__cardCopy.UpdateCardObjectsRepresentation ();
@@ -160,6 +169,9 @@ namespace Beltato
 				
 			Timer.WaitFrames(3, () => {
 			
+			if (_slidingCardCopy != __cardCopy)
+				return;
+			
 			AudioManager.instance.PlaySwipeLow();
 			
 			_startingAnimationTweenService.StartNewTween (__startingPositionX, __finalPositionX, 0.45f, EaseType.QUAD_OUT,
@@ -173,8 +185,9 @@ namespace Beltato
 					__cardCopy.transform.localPosition = new Vector3(__cardCopy.transform.localPosition.x, __cardCopy.transform.localPosition.y, _listCards [p_previousCardIndex].transform.localPosition.z);  // Restore the original distance to card
 					// A copy joins the list only after its slide ends, so Count shows finished
 					// cards and drives when the chain stops.
+					_slidingCardCopy = null;
 					_listCards.Add (__cardCopy);
-					if (_listCards.Count == _numberOfVisibleCards) {
+					if (_listCards.Count == _numberOfVisibleCards || __cardCopy.GetCardCurrentStepInPeriod () - 1 < 0) {
 						EnableCardsInputEvents ();
 						if (onFinishedStartScrollerAnimation != null){
 							onFinishedStartScrollerAnimation ();
