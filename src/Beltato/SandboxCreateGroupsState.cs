@@ -951,7 +951,6 @@ namespace Beltato
                     if (__wasPrimaryQuantileFound)
                     {
                         UpdateQuantile(_primaryQuantile, GroupSortOrder.X, __uQuantile, GroupSortOrder.Y);
-                        _verticalGroupHandler.SendToStartPosition();
                     }
                 }
                 
@@ -2037,7 +2036,7 @@ namespace Beltato
                     __generatedSecurityGroupSerializedData.cusip = (i + 1).ToString();
                     __generatedSecurityGroupSerializedData.lastRecalculatedPeriod = _mainCard.GetTimePeriodData();
 
-                    __averageMarketCap += __generatedSecurityGroupSerializedData.listMarketCap[0];
+                    __averageMarketCap += __generatedSecurityGroupSerializedData.listMarketCap[__step];
 
                     var __addedSecurityGroup = (SecurityGroup) _mainCard.AddBusinessObject(BusinessObject.BusinessObjectType.SECURITY, DataContainerType.VALUE_OBJECT, __generatedSecurityGroupSerializedData);
                     
