@@ -459,18 +459,18 @@ namespace Beltato {
             _selectedPairData.predictorEquityData = (EquitySerializedData)_predictorEquity.GetBusinessObjectData();
             _selectedPairData.predictedEquityData = (EquitySerializedData)_predictedEquity.GetBusinessObjectData();
 
-            // Only returns for steps where the equity exists are kept. The two lists are built
-            // independently, so they line up only when both equities exist in the same steps.
+            // Only returns for steps where both equities exist are kept, so the two lists line up
+            // step by step.
             List<float> _predictorReturnsPageValid = new List<float>();
             for (int i = 0; i < _selectedPairData.predictorEquityData.listExistInStep.Count; i++) {
-                if (_selectedPairData.predictorEquityData.listExistInStep[i] == true) {
+                if (_selectedPairData.predictorEquityData.listExistInStep[i] == true && i < _selectedPairData.predictedEquityData.listExistInStep.Count && _selectedPairData.predictedEquityData.listExistInStep[i] == true) {
                     _predictorReturnsPageValid.Add(_selectedPairData.predictorEquityData.listReturn[i]);
                 }
             }
 
             List<float> _predictedReturnsPageValid = new List<float>();
             for (int i = 0; i < _selectedPairData.predictedEquityData.listExistInStep.Count; i++) {
-                if (_selectedPairData.predictedEquityData.listExistInStep[i] == true) {
+                if (_selectedPairData.predictedEquityData.listExistInStep[i] == true && i < _selectedPairData.predictorEquityData.listExistInStep.Count && _selectedPairData.predictorEquityData.listExistInStep[i] == true) {
                     _predictedReturnsPageValid.Add(_selectedPairData.predictedEquityData.listReturn[i]);
                 }
             }
