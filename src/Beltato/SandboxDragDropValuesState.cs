@@ -1255,6 +1255,16 @@ namespace Beltato
 			CanvasLabelTransform.gameObject.SetActive(false);
 		}
 
+		/// <summary>
+		/// World bounds of the box collider computed from its center and size, which stay valid
+		/// while the collider is disabled.
+		/// </summary>
+		private Bounds GetBoundsTestColliderBounds()
+		{
+			Transform t = BoundsTestCollider.transform;
+			return new Bounds(t.TransformPoint(BoundsTestCollider.center), Vector3.Scale(BoundsTestCollider.size, t.lossyScale));
+		}
+
 		private void DragLabelStart()
 		{
 			// The label sits above the art by half its height, with a minimum of 0.5. The z of -10
@@ -1303,7 +1313,7 @@ namespace Beltato
 			_draggableMarket.AddDropLocation(YAxisDropLocation);
 			// Bounds are captured at this moment. MoveCardsDown and MoveCardsUp refresh them once
 			// they finish.
-			_draggableMarket.BoundsTest		= BoundsTestCollider.bounds;
+			_draggableMarket.BoundsTest		= GetBoundsTestColliderBounds();
 			// Dragging outside the group lowers the cards so the chart axes are free to drop on.
 			_draggableMarket.onExitBounds	+= MoveCardsDown;
 
@@ -1327,7 +1337,7 @@ namespace Beltato
 			_draggableMarket.onDragging		+= DraggingLabel;
 			_draggableMarket.onDragStart	+= DragLabelStart;
 			_draggableMarket.AddDropLocation(XAxisDropLocation);
-			_draggableMarket.BoundsTest		= BoundsTestCollider.bounds;
+			_draggableMarket.BoundsTest		= GetBoundsTestColliderBounds();
 			_draggableMarket.onExitBounds	+= MoveCardsDown;
 			_draggableMarket.DraggingEnabled = true;
 
@@ -1585,7 +1595,7 @@ namespace Beltato
 			_draggableTotalAssets.AInitialize(new List<DropLocation>() { YAxisDropLocation });
 			_dropLocationTotalAssets.onDragEnter		-= HoverStart_TA;
 			_dropLocationTotalAssets.onDragExit			-= HoverStop_TA;
-			_draggableTotalAssets.BoundsTest			= BoundsTestCollider.bounds;
+			_draggableTotalAssets.BoundsTest			= GetBoundsTestColliderBounds();
 			_draggableTotalAssets.onExitBounds			+= MoveCardsDown;
 			_draggableTotalAssets.onDragCancelled		+= MoveCardsUp;
 			_draggableTotalAssets.onDragStart			+= ShowLabel_AccrualTotalAssets;
@@ -1710,7 +1720,7 @@ namespace Beltato
 															EnableMainCardInputEvents	(false, false);
 															_TempPosition.y				= -2.45f - 6.5f;
 															BoundsTestCollider.transform.localPosition = _TempPosition;
-															if (_draggableMarket != null)	{ _draggableMarket.BoundsTest = BoundsTestCollider.bounds; }
+															if (_draggableMarket != null)	{ _draggableMarket.BoundsTest = GetBoundsTestColliderBounds(); }
 														}, 
 														TweenLoopType.NONE, 
 													Albeza.UpdateTimeType.UPDATE);
@@ -1737,7 +1747,7 @@ namespace Beltato
 															EnableMainCardInputEvents	(false, false);
 															_TempPosition.y				= -2.45f;
 															BoundsTestCollider.transform.localPosition = _TempPosition;
-															if (_draggableMarket != null)	{ _draggableMarket.BoundsTest = BoundsTestCollider.bounds; }
+															if (_draggableMarket != null)	{ _draggableMarket.BoundsTest = GetBoundsTestColliderBounds(); }
 														}, 
 														TweenLoopType.NONE, 
 													Albeza.UpdateTimeType.UPDATE);
