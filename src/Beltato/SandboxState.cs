@@ -219,6 +219,7 @@ namespace Beltato
                 // Clears the pressed flag once the fade completes, so a later button release in
                 // AUpdate does not rewind a transition that has already finished.
                 _isMainCardPressed = false;
+                _isCircularFadeToFrontViewStarted = false;
                 FinishedBackgroundChangeAnimation();
 
                 if (p_callbackFinish != null)
