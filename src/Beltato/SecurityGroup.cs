@@ -277,7 +277,7 @@ namespace Beltato
 		/// <summary>
 		/// Groups sort slightly in front at -0.03, shifted by 0.001 per group number so overlapping
 		/// groups don't z-fight. Only the label's first character is used, so "12" gives 1 and
-		/// yields -0.031; a non-digit first character makes Convert.ToInt32 throw.
+		/// yields -0.031; a non-digit first character falls back to the group number.
 		/// </summary>
 		public override float GetZOffset()
 		{
@@ -293,7 +293,8 @@ namespace Beltato
 				if (groupNumStr.Length > 1)
 					groupNumStr = groupNumStr.Remove(1);
 
-				offset =(Convert.ToInt32(groupNumStr)*0.001f);
+				int firstDigit;
+				offset = int.TryParse(groupNumStr, out firstDigit) ? (firstDigit * 0.001f) : (GetSecurityGroupData().groupNumber * 0.001f);
 			}
 			return ((-0.03f) - offset);
 		}
