@@ -75,9 +75,9 @@ namespace Beltato
 				creationDate = securityGroupVO.createDate;
 			}
 
-			// This always replaces the override taken from groupName above: it becomes the third
-			// argument, or "" when there are fewer than three.
-			groupNumberNameOverride = p_dataArgs.Length >= 3 ? (string)p_dataArgs[2] : "";
+			// A third data argument replaces the override taken from groupName above; with fewer
+			// than three, the override from groupName is kept.
+			groupNumberNameOverride = p_dataArgs.Length >= 3 ? (string)p_dataArgs[2] : groupNumberNameOverride;
 
 			return new object[] { securityGroupVO };
 		}
