@@ -293,10 +293,10 @@ namespace Beltato
         }
         else if (value > _levelOpenAllowed)
         {
-          // A new level is prepared only when the raised limit is above the level already open.
-          // Otherwise the completion callback of the currently opening level chains the next one.
-          // Setting the same value again changes nothing.
-          if (value > _levelOpenCurrent)
+          // A new level is prepared only when no level is pending and the raised limit is above
+          // the level already open. Otherwise the completion callback of the currently opening
+          // level chains the next one. Setting the same value again changes nothing.
+          if (value > _levelOpenCurrent && _levelOpenAllowed <= _levelOpenCurrent)
           {
             // Only the next level is prepared here. Later levels are prepared one by one from each
             // level's completion callback while _levelOpenAllowed is above the level just opened.
