@@ -293,7 +293,8 @@ namespace Beltato
                 }
             };
 
-            // onButtonPress is added to without being reset first. Each pick or tap hides the
+            // onButtonPress is added to without a reset, since DespawnBusinessObjectInstances calls
+            // Clear on each copy before it goes back to its pool. Each pick or tap hides the
             // selector and reports the item captured here.
             p_businessObjectSelectionInfo.businessObjectInstance.onButtonPress += (p_object, p_fingerUpEvent) =>
             {
@@ -466,13 +467,13 @@ namespace Beltato
               () =>
               {
                   // Colliders turn on only after the fan has settled, so a tap cannot land on a
-                  // copy that is still moving. The finish-open event is raised inside the loop, so
-                  // it fires once per item and never fires for an empty list.
+                  // copy that is still moving. The finish-open event is raised once, after the
+                  // loop.
                   for (int i = 0; i < _listBusinessObjects.Count; i++)
                   {
                       _listBusinessObjects[i].businessObjectInstance.SetColliderEnabled(true);
-                      onBusinessObjectSelectorFinishOpen?.Invoke();
                   }
+                  onBusinessObjectSelectorFinishOpen?.Invoke();
               });
         }
 
@@ -536,6 +537,9 @@ namespace Beltato
             DisableGestureBlockerInputs();
             HideBusinessObjectNameText(false);
             _selectorState = SelectorStateType.CLOSED;
+
+            gestureBlocker.GetComponent<Collider>().enabled = false;
+            rendererSelectorCircle.GetComponent<Renderer>().enabled = false;
 
             DespawnBusinessObjectInstances();
         }
@@ -680,11 +684,12 @@ namespace Beltato
                     _listBusinessObjects[i].businessObjectInstance.Clear();
 
                     // The type switch here has to match the pool each case spawns from in
-                    // CreateSimpleBusinessObjects, or instances end up in the wrong pool. EQUITY
-                    // has its own case, so the ETF type has no case here.
+                    // CreateSimpleBusinessObjects, or instances end up in the wrong pool. ETF
+                    // copies come from the equity pool, so ETF shares the EQUITY case.
                     switch (_listBusinessObjects[i].businessObjectInstance.GetBusinessObjectType())
                     {
                         case SimpleBusinessObject.SimpleBusinessObjectType.EQUITY:
+                        case SimpleBusinessObject.SimpleBusinessObjectType.ETF:
                             PoolManager.Instance.Despawn(PoolManager.PoolType.SIMPLE_EQUITY, _listBusinessObjects[i].businessObjectInstance.gameObject);
                             break;
                         case SimpleBusinessObject.SimpleBusinessObjectType.SECURITY_GROUP:
@@ -700,12 +705,9 @@ namespace Beltato
                             PoolManager.Instance.Despawn(PoolManager.PoolType.STATS_PAGE_BUSINESS_OBJECT, _listBusinessObjects[i].businessObjectInstance.gameObject);
                             break;
                         case SimpleBusinessObject.SimpleBusinessObjectType.LEADERBOARDS:
-                            // Leaderboard copies go back to the current-user pool or the general
-                            // pool depending on the email match. They are always spawned from the
-                            // general pool above.
-                            bool isCurrentUser = (_listBusinessObjects[i].businessObjectInstance as LeaderboardsPageBusinessObject).GetBusinessObjectUserPerformanceVO().userEmail == BeltatoBackend.instance.UserManager.User.email;
-                            PoolManager.PoolType poolType = isCurrentUser ? PoolManager.PoolType.LEADERBOARDS_PAGE_BO_CURRENT_USER : PoolManager.PoolType.LEADERBOARDS_PAGE_BO;
-                            PoolManager.Instance.Despawn(poolType, _listBusinessObjects[i].businessObjectInstance.gameObject);
+                            // Leaderboard copies go back to the general pool, since they are
+                            // always spawned from the general pool above.
+                            PoolManager.Instance.Despawn(PoolManager.PoolType.LEADERBOARDS_PAGE_BO, _listBusinessObjects[i].businessObjectInstance.gameObject);
                             break;
                         case SimpleBusinessObject.SimpleBusinessObjectType.PAST_PERFORMANCE:
                             PoolManager.Instance.Despawn(PoolManager.PoolType.PAST_PERFORMANCE_BO, _listBusinessObjects[i].businessObjectInstance.gameObject);
