@@ -691,7 +691,7 @@ namespace Beltato
                     }
                 }
             }
-            if (p_twistGesture.Phase == ContinuousGesturePhase.Ended && !_canListenToTwistInput)
+            if (p_twistGesture.Phase == ContinuousGesturePhase.Ended)
             {
                 _inputListener.onFingerDown += HandleFingerDown;
                 _inputListener.onPinch += HandlePinch;

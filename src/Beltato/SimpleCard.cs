@@ -277,9 +277,9 @@ namespace Beltato
                     __yAxisValue,
                     _minScaling.y, _maxScaling.y,
                     -(_cardSize.y / 2), (_cardSize.y / 2));
-            // Depth runs from -0.1 at shape scale 0 to -0.2 at scale 3 and beyond, because the
-            // average scale is clamped to 0..3. Example: an average scale of 1.5 gives -0.1 - 0.05
-            // = -0.15, so larger shapes sit nearer the camera, before the object's own offset is
+            // Depth runs from -0.1 at shape scale 0 to 0 at scale 3 and beyond, because the
+            // average scale is clamped to 0..3. Example: an average scale of 1.5 gives -0.1 + 0.05
+            // = -0.05, so larger shapes sit further back, before the object's own offset is
             // added.
             float __zPosition =
                 -0.1f + Mathf.Clamp(((p_businessObject.GetShapeScale().x + p_businessObject.GetShapeScale().y) / 2), 0, 3) * 0.1f / 3;
@@ -514,9 +514,8 @@ namespace Beltato
                         onTwistToRight();
                 }
             }
-            // Handlers are only re-added if a direction fired. A twist that ends without firing
-            // keeps finger-down, pinch and drag detached.
-            if (p_twistGesture.Phase == ContinuousGesturePhase.Ended && !_canListenToTwistInput)
+            // Handlers are re-added whenever a twist ends, whether or not a direction fired.
+            if (p_twistGesture.Phase == ContinuousGesturePhase.Ended)
             {
                 _inputListener.onFingerDown += HandleFingerDown;
                 _inputListener.onPinch += HandlePinch;
