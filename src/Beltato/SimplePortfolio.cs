@@ -407,8 +407,9 @@ namespace Beltato
 		//Update the state based on closed value
 		public void UpdateStateGraphics(bool p_isClosed)
 		{
-			// Both branches hide the first component renderer's object, and both set the number
-			// text to the activated info colour. Only the shape and symbol colours differ.
+			// The closed branch hides the first component renderer's object and the open branch
+			// shows it. Both set the number text to the activated info colour. The shape and
+			// symbol colours differ.
 			if (p_isClosed)
 			{
 				_portfolioColor = CompetePortfolioColors.DeactivatedShapeColor;
@@ -446,7 +447,7 @@ namespace Beltato
 				// Portfolio outline
 				if (_listShapeComponentRenderers != null && _listShapeComponentRenderers.Count > 0)
 				{
-					_listShapeComponentRenderers[0].gameObject.SetActive(false);
+					_listShapeComponentRenderers[0].gameObject.SetActive(true);
 				}
 			}
 
