@@ -692,6 +692,7 @@ namespace Beltato
                  // Snapshot of the open position count when trading finishes. Closing an info card
                  // compares against it to tell whether any position changed.
                  _initialPositionCount = _frontView.GetMainCard().GetBusinessObjectListByType<Position>(BusinessObject.BusinessObjectType.POSITION).Count;
+                 _progressSaved = false;
                 
             }
 
@@ -718,6 +719,8 @@ namespace Beltato
 				}
 			}
             private Portfolio _portfolio;
+
+            private bool _progressSaved;
 
             protected override void HandleCloseInfoCard(InfoCard.InfoCardType p_cardType)
             {
@@ -794,12 +797,17 @@ namespace Beltato
                 {
                     if (p_businessObject.GetBusinessObjectType() == BusinessObject.BusinessObjectType.PORTFOLIO)
 					{
-                        // Progress is saved before the results card opens, and only when a
-                        // portfolio is tapped with no positions open.
-                        SaveUserProgress ();
+                        // Progress is saved once, before the results card first opens, and only
+                        // when a portfolio is tapped with no positions open.
+                        if (!_progressSaved)
+                        {
+                            _progressSaved = true;
+                            SaveUserProgress ();
+                        }
                         OpenSimulateResultsInfoCard((Portfolio)p_businessObject);
 
 						// The Next handler is added here and removed in Finish.
+						_frontView.onSimulatePortfolioInfoCardPressedOnNextButton -= HandleOnButtonNextClick;
 						_frontView.onSimulatePortfolioInfoCardPressedOnNextButton += HandleOnButtonNextClick;
 					}
                     else
