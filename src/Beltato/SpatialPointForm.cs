@@ -18,6 +18,15 @@ namespace Beltato
         }
         
         private float _range;
+        private Action _axisTransitionCompletion;
+
+        // Runs the completion of an axis value type transition whose tween will no longer finish.
+        private void CompletePendingAxisTransition()
+        {
+            Action __completion = _axisTransitionCompletion;
+            _axisTransitionCompletion = null;
+            __completion?.Invoke();
+        }
 
         public override event Action<FormType, FormType, float> onTransitionStep;
 
@@ -368,6 +377,7 @@ namespace Beltato
 
             if (p_playTransition)
             {
+                CompletePendingAxisTransition();
                 // Connections and positions are refreshed before the tween starts, so the first
                 // interpolated frame works on current data.
                 UpdateConnectorsConnections();
@@ -419,6 +429,7 @@ namespace Beltato
 
             if (p_playTransition)
             {
+                CompletePendingAxisTransition();
                 UpdateConnectorsConnections();
                 UpdateAllBusinessObjectsRepresentation();
                 UpdateAllConnectorsRepresentation();
@@ -446,10 +457,12 @@ namespace Beltato
         public override void StopCardScaling()
         {
             _scaleLevelChangeTweenService.CancelTween();
+            CompletePendingAxisTransition();
         }
 
         public override void ChangeAxisValueTypes(Card.AxisValueType p_xAxisValueType, Card.AxisValueType p_yAxisValueType, Action<float> p_callbackTransitionAlpha = null, Action p_callbackChangeRulerText = null, Action p_callbackTransitionFinish = null)
         {
+            CompletePendingAxisTransition();
             Card.AxisValueType __originalXAxisValueType = _cardData.xAxisValueType;
             Card.AxisValueType __originalYAxisValueType = _cardData.yAxisValueType;
 
@@ -627,6 +640,12 @@ namespace Beltato
                 }
             }
 
+            _axisTransitionCompletion = delegate ()
+            {
+                _dictBusinessObjectInstances = __originalBusinessObjectInstances;
+                p_callbackTransitionFinish?.Invoke();
+            };
+
             // The 1.75 s tween drives three things at once: the axis scaling toward the new fit,
             // the position of each moved object from its snapshot to its predicted spot, and the
             // ruler fade through _range.
@@ -668,11 +687,11 @@ namespace Beltato
                 }
             }, delegate ()
             {
-                // The dictionary is put back only when the tween finishes. Until then, the moved
-                // objects stay out of _dictBusinessObjectInstances, so the regular representation
-                // updates do not overwrite their interpolated positions.
-                _dictBusinessObjectInstances = __originalBusinessObjectInstances;
-                p_callbackTransitionFinish?.Invoke();
+                // The dictionary is put back when the tween finishes, or when the tween is
+                // stopped or replaced before then. Until then, the moved objects stay out of
+                // _dictBusinessObjectInstances, so the regular representation updates do not
+                // overwrite their interpolated positions.
+                CompletePendingAxisTransition();
             });
         }
 
