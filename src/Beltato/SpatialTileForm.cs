@@ -6,6 +6,14 @@ using Albeza;
 namespace Beltato {
     public class SpatialTileForm : AxisForm {
         private float _range;
+        private Action _axisTransitionCompletion;
+
+        // Runs the completion of an axis value type transition whose tween will no longer finish.
+        private void CompletePendingAxisTransition() {
+            Action __completion = _axisTransitionCompletion;
+            _axisTransitionCompletion = null;
+            __completion?.Invoke();
+        }
 
         public override event Action<FormType, FormType, float> onTransitionStep;
         public override event Action<Vector2, Vector2> onRequestCardSetMinMaxScaling;
@@ -391,6 +399,7 @@ namespace Beltato {
             if (__distanceToNewMinScaling == Vector2.zero && __distanceToNewMaxScaling == Vector2.zero) p_playTransition = false;
             
             if (p_playTransition) {
+                CompletePendingAxisTransition();
                 // Objects and connectors are refreshed once before the tween so that the rescale
                 // animates from the current layout.
                 UpdateConnectorsConnections();
@@ -436,6 +445,7 @@ namespace Beltato {
             if (__distanceToNewMinScaling == Vector2.zero && __distanceToNewMaxScaling == Vector2.zero) p_playTransition = false;
             
             if (p_playTransition) {
+                CompletePendingAxisTransition();
                 UpdateConnectorsConnections();
                 UpdateAllBusinessObjectsRepresentation();
                 UpdateAllConnectorsRepresentation();
@@ -461,6 +471,7 @@ namespace Beltato {
         /// </summary>
         public override void StopCardScaling() {
             _scaleLevelChangeTweenService.CancelTween();
+            CompletePendingAxisTransition();
         }
 
         /// <summary>
@@ -469,6 +480,7 @@ namespace Beltato {
         /// positions, then tweens card scaling and object positions together.
         /// </summary>
         public override void ChangeAxisValueTypes(Card.AxisValueType p_xAxisValueType, Card.AxisValueType p_yAxisValueType, Action<float> p_callbackTransitionAlpha = null, Action p_callbackChangeRulerText = null, Action p_callbackTransitionFinish = null) {
+            CompletePendingAxisTransition();
             // Save the positions and values of the businessObjects and save a Data struct with information of the transition.
             Card.AxisValueType __oldXAxisValueType = _cardData.xAxisValueType;
             Card.AxisValueType __oldYAxisValueType = _cardData.yAxisValueType;
@@ -635,6 +647,12 @@ namespace Beltato {
                 }
             }
 
+            _axisTransitionCompletion = () => {
+                _dictBusinessObjectInstances = __originalBusinessObjectInstances;
+                
+                p_callbackTransitionFinish?.Invoke();
+            };
+            
             // Change the axes, move the businessObjects and the connectors.
             _scaleLevelChangeTweenService.StartNewTween(
                 0, 1,
@@ -683,12 +701,9 @@ namespace Beltato {
                         p_callbackTransitionAlpha(Mathf.Abs(_range));
                     }
                 }, () => {
-                    // The full instance set becomes live again only when the tween finishes.
-                    // Cancelling the tween before then would leave the moving objects out of the
-                    // live dictionaries.
-                    _dictBusinessObjectInstances = __originalBusinessObjectInstances;
-                    
-                    p_callbackTransitionFinish?.Invoke();
+                    // The full instance set becomes live again when the tween finishes, or
+                    // when the tween is stopped or replaced before then.
+                    CompletePendingAxisTransition();
                 }
             );
         }
