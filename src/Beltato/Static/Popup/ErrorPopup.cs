@@ -95,7 +95,7 @@ namespace Beltato.Static.Popup
 
         /// <summary>
         /// Shows a free-form message with an empty header and no icon or link button. The confirm
-        /// button's active state is left as the last Show set it.
+        /// button is always shown so the message can be dismissed.
         /// </summary>
         public void Show(string p_message, Action p_callbackFinish = null)
         {
@@ -105,6 +105,7 @@ namespace Beltato.Static.Popup
             _icon.gameObject.SetActive(false);
             _hyperLinkButton.gameObject.SetActive(false);
 
+            _confirmButton.gameObject.SetActive(true);
             ListenButtonEvents(p_callbackFinish, null);
 
             _popupHeader.text = "";
@@ -131,14 +132,15 @@ namespace Beltato.Static.Popup
             _hyperLinkButton.gameObject.SetActive(false);
             _confirmButton.gameObject.SetActive(true);
             
-            // A type with no case here keeps the previous header and text. LECTURE and COMPETITION
-            // set only the body, so the header stays as the last Show left it.
+            // A type with no case here keeps the previous header and text.
             switch (p_openOptions.errorType)
             {
                 case ErrorType.LECTURE:
+                    _popupHeader.text = "CONNECTION REQUIRED";
                     _popupText.text = "An internet connection is required to view this lecture.\nPlease reconnect and try again.";
                     break;
                 case ErrorType.COMPETITION:
+                    _popupHeader.text = "CONNECTION REQUIRED";
                     _popupText.text = "An internet connection is required to access this feature.\nPlease reconnect and try again.";
                     break;
                 case ErrorType.LOGIN:
