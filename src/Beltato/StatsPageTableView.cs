@@ -285,6 +285,7 @@ namespace Beltato
 			// down only by the part taller than _viewHeight.
 			totalHeigth -= 46;
 			newRectHeight += totalHeigth * -1;
+			_viewHeight = ((RectTransform)p_parentPanel.parent).rect.height;
 
 			if (p_listStatsData.Count > 0)
 			{
