@@ -668,8 +668,6 @@ namespace Beltato
 
 				_momentumLearnStrategy = _strategy as MomentumLearnStrategy;
 				_sandboxAnaliseDataState = _sandboxView.currentSandboxStateInstance as SandboxAnaliseDataState;
-				
-				_sandboxView.onHoldFingerOnMainCard += HoldFingerToFrontView;
 
 				// From level 3 the main card is forced into the spatial tile form, and the state
 				// change on finishing analysis is only wired up in the analyse data state.

@@ -845,6 +845,10 @@ namespace Beltato
 				() =>
 				{
 					_frontView.EnablePeriodSliderBarInputs(true, true);
+					_frontView.onTapMainCard -= HandleOnStrategyTapMainCardStopTrade;
+					_frontView.onStrategyClickButtonPlay -= HandleOnStrategyTapMainCardStopTrade;
+					_frontView.onPeriodSliderStartDragging -= HandleOnPeriodSliderStartDragging;
+					_frontView.onPeriodSliderStopDragging -= HandleOnPeriodSliderStopDragging;
 					_frontView.onTapMainCard += HandleOnStrategyTapMainCardStopTrade;
 					_frontView.onStrategyClickButtonPlay += HandleOnStrategyTapMainCardStopTrade;
 					_frontView.onPeriodSliderStartDragging += HandleOnPeriodSliderStartDragging;
@@ -1149,7 +1153,10 @@ namespace Beltato
 				_sandboxView.onHoldFingerOnMainCard += HoldFingerToFrontView;
 			}
 			
-			public override void Finish() {}
+			public override void Finish()
+			{
+				_sandboxView.onHoldFingerOnMainCard -= HoldFingerToFrontView;
+			}
 
 			protected virtual void HoldFingerToFrontView(Card p_card, FingerDownEvent p_fingerDownEvent)
 			{
