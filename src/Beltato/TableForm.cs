@@ -105,8 +105,8 @@ namespace Beltato
             _tableManager.CanvasSizeRepost(0.0f);
 
             // With no previous form, no animation plays and the finish callback fires at once. A
-            // previous form type with no case in PlayTransitionFromForm never invokes the
-            // callback.
+            // previous form type with no case in PlayTransitionFromForm also invokes the
+            // callback at once, with no animation.
             if ( p_previousFormType != FormType.NONE )
             {
                 PlayTransitionFromForm(p_previousFormType, p_previousFormArgs, p_finishTransitionCallback);
@@ -311,6 +311,10 @@ namespace Beltato
                 }
                 default:
                 {
+                    if ( p_finishTransitionCallback != null )
+                    {
+                        p_finishTransitionCallback();
+                    }
                     break;
                 }
             }
