@@ -77,6 +77,7 @@ namespace Beltato
 			catch (SqliteException e) {
 				_dbTrans.Rollback();
 				Debug.Log("Sql exception " + e);
+				return;
 			}
 			finally
 			{

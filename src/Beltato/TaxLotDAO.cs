@@ -93,11 +93,14 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
+                return l_taxLotVO;
             }
             finally
             {
-                _dbTrans.Commit();
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
 
@@ -264,12 +267,14 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
             }
             finally
             {
-                // Commit runs even after the rollback in the catch block.
-                _dbTrans.Commit();
+                // Commit runs only when the catch block did not roll back.
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
 
@@ -281,9 +286,9 @@ namespace Beltato
         {
             if (p_pVO == null)
                 Debug.Log("Null");
-            // Both comparisons use !=, and no type equals both values, so the condition is always
-            // true and the method returns before deleting.
-            if (p_pVO.portfolioType != PortfolioType.ACTUAL || p_pVO.portfolioType != PortfolioType.COMPETITION)
+            // Actual and competition portfolios are left untouched; only other portfolios have
+            // their lots deleted.
+            if (p_pVO.portfolioType == PortfolioType.ACTUAL || p_pVO.portfolioType == PortfolioType.COMPETITION)
             {
                 return;
             }
@@ -304,11 +309,13 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
             }
             finally
             {
-                _dbTrans.Commit();
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
@@ -331,11 +338,13 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
             }
             finally
             {
-                _dbTrans.Commit();
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
@@ -435,11 +444,13 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
             }
             finally
             {
-                _dbTrans.Commit();
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
@@ -464,11 +475,13 @@ namespace Beltato
             catch (SqliteException sqlex)
             {
                 _dbTrans.Rollback();
+                _dbTrans = null;
                 Debug.Log("Sql exception " + sqlex);
             }
             finally
             {
-                _dbTrans.Commit();
+                if (_dbTrans != null)
+                    _dbTrans.Commit();
                 _dbcmd.Dispose();
             }
         }
