@@ -145,6 +145,11 @@ namespace Beltato
         /// </summary>
         public override void Hide(bool p_animated = true, Action p_callbackFinish = null)
         {
+            if (_timerAlphaTexts != null)
+            {
+                _timerAlphaTexts.Cancel();
+            }
+
             _alphaTextsTweenService.CancelTween();
 
             Action<float> onTweenUpdate = delegate (float p_value)
