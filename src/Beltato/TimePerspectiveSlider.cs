@@ -533,7 +533,8 @@ namespace Beltato
         private void UpdateLines(bool p_forceUpdateEverything)
         {
             ResetOldLines();
-            DisableOutOfBoundsMessage();
+            if (_sliderModeType != TimePerspectiveView.SliderModeType.SET_TRADING_PERIOD)
+                DisableOutOfBoundsMessage();
 
             var __previousOutOfBounds = _outOfBounds;
 
