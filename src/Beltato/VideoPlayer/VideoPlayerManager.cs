@@ -113,6 +113,7 @@ namespace Beltato.VideoPlayer {
 
         private void VideoFinished() {
             onFinishedPlaying?.Invoke();
+            _currentState = PlayerState.PAUSED;
             _videoPlayerView.UpdatePlayButtonState(false);
         }
 
