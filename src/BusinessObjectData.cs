@@ -248,12 +248,10 @@ public class BusinessObjectData
 					HistoryData _objectHistory = new HistoryData();
 					
 					float.TryParse(p_listTrading[i][0], out _objectHistory.price);
-				  	// The index is advanced here and again below, so each pass reads price, shares
-				  	// and date from three consecutive rows, and the loop's own i++ skips a fourth
-				  	// row.
-				  	float.TryParse(p_listTrading[i++][1], out _objectHistory.shares);
+				  	// Each pass reads price, shares and date from the same row.
+				  	float.TryParse(p_listTrading[i][1], out _objectHistory.shares);
 
-					_objectHistory.date = p_listTrading[i++][2];
+					_objectHistory.date = p_listTrading[i][2];
 
 
 					_listTrading.Add(_objectHistory);
