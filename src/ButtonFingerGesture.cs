@@ -245,7 +245,7 @@ public class ButtonFingerGesture : FingerGestureListener, IButtonFingerGesture
   }
 
   // Cleared even while disabled, so a disabled button cannot keep the other buttons locked out.
-  _currentButton = null;
+  if (_currentButton == this) _currentButton = null;
  }
 
  private void Tap(TapGesture p_tapEvent)
