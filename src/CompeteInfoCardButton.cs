@@ -104,7 +104,9 @@ public class CompeteInfoCardButton : ButtonFingerGesture
 			case CompeteButtonState.HIDDEN:
 
 				// HIDDEN keeps each renderer's current RGB and only zeroes alpha, with no tween,
-				// so a fade still running on the tween services can overwrite this.
+				// after stopping any fade still running on the tween services.
+				_colorTweenService.CancelTween();
+				_colorTextTweenService.CancelTween();
 				_buttonFrameMiddleRenderer.material.color = new Color( _buttonFrameMiddleRenderer.material.color.r, _buttonFrameMiddleRenderer.material.color.g, _buttonFrameMiddleRenderer.material.color.b, 0.0f );
 				_buttonFrameRightRenderer.material.color = new Color( _buttonFrameRightRenderer.material.color.r, _buttonFrameRightRenderer.material.color.g, _buttonFrameRightRenderer.material.color.b, 0.0f );
 				_buttonFrameLeftRenderer.material.color = new Color( _buttonFrameLeftRenderer.material.color.r, _buttonFrameLeftRenderer.material.color.g, _buttonFrameLeftRenderer.material.color.b, 0.0f );
