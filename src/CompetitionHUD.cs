@@ -25,7 +25,7 @@ public class CompetitionHUD : MonoBehaviour
     public void Show()
     {
         // The tween service is created lazily on the first Show. If Hide is called before any
-        // Show, it hits a null service.
+        // Show, Hide creates it the same way.
         if (_alphaTweenService == null)
         {
             _alphaTweenService = Beltato.Optimization.Render.RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create();
@@ -38,6 +38,10 @@ public class CompetitionHUD : MonoBehaviour
 
     public void Hide()
     {
+        if (_alphaTweenService == null)
+        {
+            _alphaTweenService = Beltato.Optimization.Render.RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create();
+        }
         Debug.Log("Hide Competition Bar");
         _alphaTweenService.StartNewTween(_textureAlpha, 0, 0.2f, EaseType.CUBIC_OUT, SetAlpha);
     }
