@@ -67,7 +67,7 @@ public class CompositeIndexDAO
         {
             // If ExecuteReader throws, _reader still holds the previous reader, or null on the
             // first call.
-            _reader.Close();
+            if (_reader != null) _reader.Close();
             _dbcmd.Dispose();
         }
         return _listCIVO;
@@ -140,7 +140,7 @@ public class CompositeIndexDAO
         }
         finally
         {
-            _reader.Close();
+            if (_reader != null) _reader.Close();
             _dbcmd.Dispose();
         }
     }
@@ -181,7 +181,7 @@ public class CompositeIndexDAO
         }
         finally
         {
-            _reader2.Close();
+            if (_reader2 != null) _reader2.Close();
             _dbcmd2.Dispose();
         }
     }
@@ -226,7 +226,7 @@ public class CompositeIndexDAO
         }
         finally
         {
-            _reader2.Close();
+            if (_reader2 != null) _reader2.Close();
             _dbcmd2.Dispose();
         }
     }
