@@ -110,7 +110,7 @@ public class Contact : MonoBehaviour, ISelectHandler, IPointerClickHandler
     public void SetInteractable(bool p_enable)
     {
         // Clears selection before changing interactable when the compare matches.
-        if (EventSystem.current.gameObject == _userContactInputField.gameObject)
+        if (EventSystem.current.currentSelectedGameObject == _userContactInputField.gameObject)
         {
             EventSystem.current.SetSelectedGameObject(null);
         }
