@@ -302,6 +302,7 @@ private void ForceFixedSliderMovement()
     // Aligns the circle vertically with the track; only this path sets y.
     position.y = _sliderCornerLeftImage.transform.localPosition.y;
 
+    _circleButton.transform.localPosition = position;
     _circleImage.transform.localPosition = position;
     _circleShadowImage.transform.localPosition = new Vector3(position.x, 0, -0.005f);
 
