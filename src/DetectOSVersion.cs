@@ -14,7 +14,12 @@ public class DetectOSVersion
         {
             // Text from the first "10" is split on dots, so "Mac OS X 10.10.5" gives
             // ["10","10","5"] and the minor version read is 10.
-            string[] stringArray = os.Substring(os.IndexOf("10")).Split(new char[] { '.' });
+            int index = os.IndexOf("10");
+            if (index < 0)
+            {
+                return false;
+            }
+            string[] stringArray = os.Substring(index).Split(new char[] { '.' });
             int myOSversion = int.Parse(stringArray[1]);
             if (myOSversion <= 10)
             {
