@@ -63,12 +63,12 @@ public class EquityPairVO
 	}
 
     /// <summary>
-    /// The parameters are stored crosswise, so the predictor argument becomes predictedVO and the
-    /// reverse. The constructor's CUSIPs follow these stored fields.
+    /// Each parameter is stored in its matching field, the predictor argument in predictorVO and
+    /// the predicted argument in predictedVO. The constructor's CUSIPs follow these stored fields.
     /// </summary>
     public void SetEquitiesInPair(EquityVO p_predictorEquityVO, EquityVO p_predictedEquityVO) {
-        _predictorVO = p_predictedEquityVO;
-        _predictedVO = p_predictorEquityVO;
+        _predictorVO = p_predictorEquityVO;
+        _predictedVO = p_predictedEquityVO;
     }
 
 	/// <summary>
