@@ -191,8 +191,8 @@ public static class ExtensionMethods
         int __index = GetLastIndexBeforeOverflow(p_text);
 
         // Removing from index - 1 keeps index - 1 characters before the ellipsis; an index of 0
-        // makes Remove(-1) throw.
-        return (__index != -1) ? p_text.text.Remove(__index - 1) + "..." : p_text.text;
+        // keeps no characters.
+        return (__index != -1) ? p_text.text.Remove(Math.Max(__index - 1, 0)) + "..." : p_text.text;
     }
 
     /// <summary>
