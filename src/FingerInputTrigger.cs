@@ -9,6 +9,7 @@ public class FingerInputTrigger : FingerGestureListener {
     public event System.Action<FingerDownEvent> onFingerDownInput;
 
     public override void AInitialize() {
+        base.AInitialize();
         EnableInputs();
     }
 
