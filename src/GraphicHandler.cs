@@ -21,6 +21,7 @@ public class GraphicHandler
     private Dictionary<Transform, ITweenService> _dictionaryScaleTweens;
     private Dictionary<Transform, ITweenService> _dictionaryRotationTweens;
     private Dictionary<Renderer, ITweenService> _dictionaryColorTweens;
+    private Dictionary<Renderer, int> _dictionaryFadeIds = new Dictionary<Renderer, int>();
 
     public event Action<Vector3, Vector3> onPlaybackMovementStep;
     public event Action<Vector3, Vector3> onSettledZoom;
@@ -177,17 +178,32 @@ public class GraphicHandler
     public void FadeIn(Renderer p_renderer, float p_time)
     {
         p_renderer.gameObject.SetActive(true);
+        NextFadeId(p_renderer);
         Fade(p_renderer, p_time, 0f, 1f);
+    }
+
+    private int NextFadeId(Renderer p_renderer)
+    {
+        int l_id;
+        _dictionaryFadeIds.TryGetValue(p_renderer, out l_id);
+        l_id++;
+        _dictionaryFadeIds[p_renderer] = l_id;
+        return l_id;
     }
     
     public void FadeOut(Renderer p_renderer, float p_time)
     {
+        int l_fadeId = NextFadeId(p_renderer);
         Fade(p_renderer, p_time, 1f, 0f);
         // The object is deactivated only after the fade has had time to finish. This relies on the
         // timer and the tween using the same duration.
         Timer.WaitSeconds(p_time, () =>
         {
-            p_renderer.gameObject.SetActive(false);
+            int l_currentId;
+            if (_dictionaryFadeIds.TryGetValue(p_renderer, out l_currentId) && l_currentId == l_fadeId)
+            {
+                p_renderer.gameObject.SetActive(false);
+            }
         });
 
     }
