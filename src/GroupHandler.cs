@@ -76,8 +76,8 @@ public class GroupHandler : FingerGestureListener
         float percentageY = 0;
         // A zero-width range gives 0 rather than dividing by zero. Example: min x 2, max x 6,
         // position x 5 gives 0.75.
-        if (_maxPosition.x - _minPosition.x != 0) percentageX = (transform.position.x - _minPosition.x) / (_maxPosition.x - _minPosition.x);
-        if (_maxPosition.y - _minPosition.y != 0) percentageY = (transform.position.y - _minPosition.y) / (_maxPosition.y - _minPosition.y);
+        if (_maxPosition.x - _minPosition.x != 0) percentageX = (transform.localPosition.x - _minPosition.x) / (_maxPosition.x - _minPosition.x);
+        if (_maxPosition.y - _minPosition.y != 0) percentageY = (transform.localPosition.y - _minPosition.y) / (_maxPosition.y - _minPosition.y);
         return new Vector2(percentageX, percentageY);
     }
 
