@@ -36,7 +36,7 @@ public class InputHandler : MonoBehaviour
         {
             if (_instance == null)
             {
-                _instance = new InputHandler();
+                _instance = FindObjectOfType<InputHandler>();
             }
             return _instance;
         }
@@ -69,7 +69,7 @@ public class InputHandler : MonoBehaviour
 
     private void Awake()
     {
-        // The scene instance replaces any instance the getter created before Awake ran.
+        // The scene instance is stored here even if the getter has not looked it up yet.
         _instance = this;
         _canUseTap = true;
         // The pinch and twist recognizers must be assigned in the Inspector before Awake runs.
@@ -159,7 +159,12 @@ public class InputHandler : MonoBehaviour
 
     public void HandlerTwist(TwistGesture p_twist)
     {
-        // Selection is used here without a null check.
+        if (p_twist.Selection == null)
+        {
+            onTwist?.Invoke(p_twist);
+            return;
+        }
+
         if (p_twist.Selection.GetComponent<FingerGestureListener>() != null)
         {
             foreach (FingerGestureListener l_listener in p_twist.Selection.GetComponents<FingerGestureListener>())
