@@ -249,9 +249,8 @@ public class LabBeatTheEquityBenchmark : LabExperimentBase
                 ShowCircleHintForGrid(DirectionType.LONG);
             }
             
-            // The open event calls the base close handler, so opening a card runs the base close
-            // logic.
-            base.HandleFinishCloseInfoCard(p_infoCardType);
+            // The open event calls the base open handler.
+            base.HandleFinishOpenInfoCard(p_infoCardType);
         }
 
         protected override void HandleTilesChanged(int p_currentOwnedTiles, int p_previousOwnedTiles)
