@@ -249,7 +249,7 @@ public class LabIntroductionToPortfolio : LabExperimentBase
             else if (__ratio >= .7f && _currentHint != 2)
             {
                 //MODULE_0_LAB_0_HINT_4
-                HintManager.instance.HideTargetHint("MODULE_0_LAB_0_HINT_4");
+                HintManager.instance.HideTargetHint("MODULE_0_LAB_0_HINT_3");
                 HintManager.instance.ShowNewRectangleHintAtScreenPosition("MODULE_0_LAB_0_HINT_4", false, 1280, new Vector2(CameraManager.instance.screenWidth * .5f, CameraManager.instance.screenHeight * .2f), _greenHintOptions);
                 _currentHint = 2;
             }
