@@ -298,6 +298,8 @@ public class LocalConnector
                 {
                     Debug.Log("Sqlite Exception: " + e);
                     this._persistentSqliteTransaction.Rollback();
+                    this._persistentSqliteConnection.Close();
+                    return;
                 }
                 this._persistentSqliteCommand.CommandText = "INSERT INTO BeltatoBundleVersionTable (bundleVersion, saveDate) VALUES(@bundleVersion, @saveDate)";
                 this._persistentSqliteCommand.Parameters.AddWithValue("@bundleVersion", bundleVersion);
