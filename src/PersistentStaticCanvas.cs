@@ -201,6 +201,8 @@ public class PersistentStaticCanvas : MonoBehaviour, ILoadingIndicator {
 
 		if (_messageDelayNode != null)
 			_messageDelayNode.Cancel();
+		if (_messageAlphaTweenService != null)
+			_messageAlphaTweenService.CancelTween();
 		if (_dotDelayNode != null)
 			_dotDelayNode.Cancel();
 		ExtensionMethods.StopTextTweenNodule(_currentDotAnimationIndex);
@@ -258,6 +260,7 @@ public class PersistentStaticCanvas : MonoBehaviour, ILoadingIndicator {
 		yield return new WaitForSeconds(p_delayToShowMessage);
 
 		_textMessage.text = p_message;
+		_textMessage.color = new Color(_textMessage.color.r, _textMessage.color.g, _textMessage.color.b, 1);
 
 		_textMessage.enabled = true;
 
