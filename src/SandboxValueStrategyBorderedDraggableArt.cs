@@ -46,6 +46,7 @@ public class SandboxValueStrategyBorderedDraggableArt : MonoBehaviour, Draggable
             // reposition.
             GameObject l_StrategyCoverLocation = new GameObject();
             l_StrategyCoverLocation.transform.parent = DraggingArtObj.transform;
+            l_StrategyCoverLocation.transform.SetAsFirstSibling();
             l_StrategyCoverLocation.transform.localScale = Vector3.one;
 
             // The collider stays off while a drag is in progress and is switched on when the drag
