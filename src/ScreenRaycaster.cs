@@ -50,11 +50,9 @@ public class CollisionLayer3D : ICollisionLayer
     private Camera _mainCam;
     private float _rayThickness;
 
-    public CollisionLayer3D(LayerMask p_layer, float p_rayThickness = 0f)
+    public CollisionLayer3D(Camera p_camera, LayerMask p_layer, float p_rayThickness = 0f)
     {
-        // Rays always start from the camera that is main when the layer is constructed, not from
-        // the camera whose mask is passed in.
-        _mainCam = Camera.main;
+        _mainCam = p_camera;
         _layerMask = p_layer;
         _rayThickness = p_rayThickness;
     }
@@ -151,7 +149,7 @@ public class ScreenRaycaster : MonoBehaviour
     {
         _mainCam = Camera.main;
 
-        SortedDictionary<int, ICollisionLayer> __collisionLayers = new SortedDictionary<int, ICollisionLayer>();
+        List<KeyValuePair<float, ICollisionLayer>> __collisionLayers = new List<KeyValuePair<float, ICollisionLayer>>();
         foreach (var __cam in _cameras)
         {
             // A camera with any canvas bound to it gets only a UI layer, and its 3D objects are
@@ -161,18 +159,16 @@ public class ScreenRaycaster : MonoBehaviour
 
             if (__WorldSpaceCanvas.Count > 0)
             {
-                List<GraphicRaycaster> __RaycastUi = __WorldSpaceCanvas.Select(__c => __c.GetComponent<GraphicRaycaster>()).ToList();
-                // Depth is truncated to int, so depths 1.2 and 1.7 share key 1, and a second Add
-                // with the same key throws.
-                __collisionLayers.Add((int)__cam.depth, new CollisionLayerUI(__RaycastUi));
+                List<GraphicRaycaster> __RaycastUi = __WorldSpaceCanvas.Select(__c => __c.GetComponent<GraphicRaycaster>()).Where(__r => __r != null).ToList();
+                // Cameras that share a depth each keep their own layer.
+                __collisionLayers.Add(new KeyValuePair<float, ICollisionLayer>(__cam.depth, new CollisionLayerUI(__RaycastUi)));
             }
             else
-                __collisionLayers.Add((int)__cam.depth, new CollisionLayer3D(__cam.cullingMask, 0));
+                __collisionLayers.Add(new KeyValuePair<float, ICollisionLayer>(__cam.depth, new CollisionLayer3D(__cam, __cam.cullingMask, 0)));
         }
 
-        // The dictionary is sorted ascending by depth, so reversing puts the highest-depth,
-        // frontmost camera first.
-        _collisionLayers = __collisionLayers.Reverse().Select(x => x.Value).ToList();
+        // Sorting descending by depth puts the highest-depth, frontmost camera first.
+        _collisionLayers = __collisionLayers.OrderByDescending(x => x.Key).Select(x => x.Value).ToList();
     }
 
     public bool Raycast(Vector2 screenPos, out ScreenRaycastData hitData)
