@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using UnityEngine;
 using Beltato;
 using Beltato.Backend;
@@ -342,10 +343,10 @@ public class SecurityDAO{
 			_dbCommand.Dispose();
 		}
 
-		// A TOTAL below or equal to 1 counts as nothing open, so a single remaining share reports
-		// false. TOTAL returns 0.0 rather than NULL when no lots match, so the read never sees a
+		// A TOTAL of 0 or below counts as nothing open, so any remaining share or fraction reports
+		// true. TOTAL returns 0.0 rather than NULL when no lots match, so the read never sees a
 		// null.
-		if (l_sum > 1)
+		if (l_sum > 0)
 		{
 			return true;
 		}
@@ -722,11 +723,11 @@ public class SecurityDAO{
 
 			try
 			{
-				// Numbers are joined into the SQL with the default float-to-string conversion, so
-				// this text depends on the current culture's decimal separator.
+				// Numbers are joined into the SQL with the invariant culture, so the decimal
+				// separator is always a point.
 				l_sql = "INSERT INTO Model (portfolioID, regressionStartDate, regressionEndDate, predictedCUSIP, predictorCUSIP, slope, intercept, rSquare, sigma, xCoefficient, zCoefficient)  VALUES (" +
-				        p_portfolioID + ",'" + l_sqlRegressionStartS + "','" + l_sqlRegressionEndS + "',@predictedCUSIP,@predictorCUSIP," + l_model.slope +
-				        "," + l_model.yIntercept + "," + l_model.bestFit.rSquare + "," + l_model.bestFit.sigma + "," + l_model.xCoefficient + "," + l_model.zCoefficient + " );";
+				        p_portfolioID + ",'" + l_sqlRegressionStartS + "','" + l_sqlRegressionEndS + "',@predictedCUSIP,@predictorCUSIP," + l_model.slope.ToString(CultureInfo.InvariantCulture) +
+				        "," + l_model.yIntercept.ToString(CultureInfo.InvariantCulture) + "," + l_model.bestFit.rSquare.ToString(CultureInfo.InvariantCulture) + "," + l_model.bestFit.sigma.ToString(CultureInfo.InvariantCulture) + "," + l_model.xCoefficient.ToString(CultureInfo.InvariantCulture) + "," + l_model.zCoefficient.ToString(CultureInfo.InvariantCulture) + " );";
 				_dbCommand.CommandText = l_sql;
 				_dbCommand.Parameters.Clear();
 				AddParameter(_dbCommand, "@predictedCUSIP", l_model.predictedCUSIP);
