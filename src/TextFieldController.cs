@@ -37,6 +37,7 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
     TextFieldController.TextFieldStateType _currentState;
     Albeza.TimerNode _passwordCharNodule;
     Action _callbackOnValueChange;
+    int _transitionId;
 
     /// <summary>
     /// Switches the field's look either at once or by a fade. Symbols that end up hidden are
@@ -207,6 +208,7 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
         float p_finalBoxOutlineAlpha, float p_finalFieldNameTextAlpha, float p_finalMaskTypedTextAlpha, Action p_onTransitionFinished)
     {
         Color __color;
+        int __transitionId = ++_transitionId;
         // The background has to be enabled, or its fade would not render. The callers disable it
         // again when it should end up hidden.
         if (failureFieldBackground.enabled == false) failureFieldBackground.enabled = true;
@@ -229,6 +231,7 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
         RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create().StartNewTween(0f,
                     1.0f, 0.35f, EaseType.LINEAR, delegate (float p_value)
                     {
+                        if (__transitionId != _transitionId) return;
                         //CanvasGroup transition
                         _canvasGroup.alpha = __startCanvasGroupAlpha + (p_finalCanvasGroupAlpha - __startCanvasGroupAlpha) * p_value;
 
@@ -265,7 +268,7 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
                         else
                             typedText.color = new Color(typedText.color.r, typedText.color.g, typedText.color.b, __startMaskTypedTextAlpha + (p_finalMaskTypedTextAlpha - __startMaskTypedTextAlpha) * p_value);
 
-                    }, p_onTransitionFinished, Albeza.TweenLoopType.NONE, Albeza.UpdateTimeType.UPDATE);
+                    }, delegate () { if (__transitionId == _transitionId && p_onTransitionFinished != null) p_onTransitionFinished(); }, Albeza.TweenLoopType.NONE, Albeza.UpdateTimeType.UPDATE);
     }
 
     /// <summary>
@@ -275,6 +278,7 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
         float p_boxOutlineAlpha, float p_fieldNameTextAlpha, float p_maskTypedTextAlpha)
     {
         Color __color;
+        _transitionId++;
         if (failureFieldBackground.enabled == false) failureFieldBackground.enabled = true;
 
         //CanvasGroup transition
@@ -411,13 +415,13 @@ public class TextFieldController : MonoBehaviour, ISelectHandler, IPointerClickH
                     // revealed character is masked. While this timer is pending, the state
                     // switches leave the mask and text layers alone, because they check the timer
                     // field for null.
-                    _passwordCharNodule = Albeza.Timer.WaitSeconds(0.5f, () => { typedText.gameObject.SetActive(true); maskText.gameObject.SetActive(false); __inputField.caretWidth = 2; ChangeTextCharIndexToChar(__tempI, '*'); });
+                    _passwordCharNodule = Albeza.Timer.WaitSeconds(0.5f, () => { _passwordCharNodule = null; typedText.gameObject.SetActive(true); maskText.gameObject.SetActive(false); __inputField.caretWidth = 2; ChangeTextCharIndexToChar(__tempI, '*'); });
                 }
                 else
                 {
                     // On deletion nothing is revealed, so any pending reveal is dropped and the
                     // position is masked straight away.
-                    if (_passwordCharNodule != null) _passwordCharNodule.Cancel();
+                    if (_passwordCharNodule != null) { _passwordCharNodule.Cancel(); _passwordCharNodule = null; typedText.gameObject.SetActive(true); maskText.gameObject.SetActive(false); __inputField.caretWidth = 2; }
                     ChangeTextCharIndexToChar(i, '*');
                 }
             }
