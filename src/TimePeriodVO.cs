@@ -184,12 +184,12 @@ public class TimePeriodVO : System.ICloneable
     }
 
     /// <summary>
-    /// FindIndex never returns more than Count-1, so this always returns true.
+    /// Returns false when the date is the first one or is not in the list.
     /// </summary>
     public bool containsPreviousDate(DateTime p_date, AnalysisFrequencyType p_type)
     {
         int            findIndex        = _dictListEnvironmentDates[p_type].FindIndex(x => x == p_date);
-        if (findIndex > _dictListEnvironmentDates[p_type].Count-1) // over limits ?
+        if (findIndex <= 0) // first item or not found ?
         {
             return false;
         }
