@@ -77,6 +77,7 @@ public class TransactionDAO  {
 			catch(SqliteException e){
 				this._dbTrans.Rollback();
 				Debug.Log("Sql exception " + e);
+				return;
 			}
 			finally{
 				this._dbcmd.Dispose();
@@ -99,8 +100,6 @@ public class TransactionDAO  {
 				
 				while (this._reader.Read())
 				{
-					// MAX over no rows gives one NULL row, so GetInt32 can throw here if the
-					// insert failed.
 					p_transactionVO.ID = _reader.GetInt32(0);
 
 				}
@@ -126,8 +125,8 @@ public class TransactionDAO  {
 				_transactionVO.portfolioID =  p_portfolioID;
 				_transactionVO.cusip =  p_cusip;
 
-				// "hh" is the 12-hour clock, so afternoon times format the same as morning ones.
-				string dtStr = p_date.ToString("yyyy-MM-dd") + " " + p_date.ToString("hh:mm:ss.F");
+				// "HH" is the 24-hour clock, so afternoon times sort after morning ones.
+				string dtStr = p_date.ToString("yyyy-MM-dd") + " " + p_date.ToString("HH:mm:ss.F");
 
 				this._dbcmd = this._dbcon.CreateCommand();
 				
