@@ -30,6 +30,7 @@ namespace briraTix.Explore.Controls.DragDrop
         public Transform BuildDraggingArt(Draggable p_originalDraggable, HandlerDrag Drag)
         {
             Vector3 newDir = Vector3.Normalize(Camera.main.transform.forward);
+            Vector3 absDir = new Vector3(Mathf.Abs(newDir.x), Mathf.Abs(newDir.y), Mathf.Abs(newDir.z));
 
             if (DraggingArtObj == null)// If the dragging art doesn't already exist.
             {
@@ -69,10 +70,11 @@ namespace briraTix.Explore.Controls.DragDrop
                 
                 // To protect the new instance from subscribing to unintended events, the instance gets a child object that subscribes and allows drag phases.
                 var temp = new GameObject();
-                // This child is the copy's child 0 once the deferred destroys above have run;
-                // DropDraggingArt, ReturnToDraggingArt and the offset below all reach it through
-                // GetChild(0).
+                // This child is moved to child 0 at once, ahead of the original children whose
+                // destroy is deferred; DropDraggingArt, ReturnToDraggingArt and the offset below
+                // all reach it through GetChild(0).
                 temp.transform.parent = DraggingArtObj.transform;
+                temp.transform.SetAsFirstSibling();
                 temp.transform.localScale = Vector3.one;
                 BoxCollider temp_boxCollider = temp.AddComponent<BoxCollider>();
                 // The collider stays off while the finger is down and is turned on only after a
@@ -126,15 +128,15 @@ namespace briraTix.Explore.Controls.DragDrop
                     // The cover is pushed back along the view direction by the mesh depth on the
                     // axis the camera mostly faces, plus 0.0001 so it sits just behind and does
                     // not z-fight. Example: extents.z 0.1 gives a shift of 0.2001 along newDir.
-                    if (newDir.z >= newDir.x && newDir.z >= newDir.y)
+                    if (absDir.z >= absDir.x && absDir.z >= absDir.y)
                     {
                         parData.ArtCoverWhileAttachedAndDragging.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.z * 2 + .0001f);
                     }
-                    else if (newDir.x >= newDir.z && newDir.x >= newDir.y)
+                    else if (absDir.x >= absDir.z && absDir.x >= absDir.y)
                     {
                         parData.ArtCoverWhileAttachedAndDragging.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.x * 2 + .0001f);
                     }
-                    else if (newDir.y >= newDir.z && newDir.y >= newDir.x)
+                    else if (absDir.y >= absDir.z && absDir.y >= absDir.x)
                     {
                         parData.ArtCoverWhileAttachedAndDragging.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.y * 2 + .0001f);
                     }
@@ -164,15 +166,15 @@ namespace briraTix.Explore.Controls.DragDrop
 
             // Same depth push as the attached piece's cover: twice the extent on the dominant view
             // axis plus 0.0001.
-            if (newDir.z >= newDir.x && newDir.z >= newDir.y)
+            if (absDir.z >= absDir.x && absDir.z >= absDir.y)
             {
                 OldObjCover.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.z * 2 + .0001f);
             }
-            else if (newDir.x >= newDir.z && newDir.x >= newDir.y)
+            else if (absDir.x >= absDir.z && absDir.x >= absDir.y)
             {
                 OldObjCover.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.x * 2 + .0001f);
             }
-            else if (newDir.y >= newDir.z && newDir.y >= newDir.x)
+            else if (absDir.y >= absDir.z && absDir.y >= absDir.x)
             {
                 OldObjCover.transform.position -= newDir * (GetComponent<MeshRenderer>().bounds.extents.y * 2 + .0001f);
             }
