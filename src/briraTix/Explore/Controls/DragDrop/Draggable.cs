@@ -344,15 +344,16 @@ namespace briraTix.Explore.Controls.DragDrop
                 AudioManager.instance.PlayDragDrop();
                 if (DropLocation.DropLocationHovering != null)
                 {
-                    DroppedOn = DropLocation.DropLocationHovering;
+                    DropLocation hovering = DropLocation.DropLocationHovering;
+                    DroppedOn = hovering;
                     // DropOn clears the drag state and returns the copy's transform before the
                     // location takes it.
-                    DropLocation.DropLocationHovering.DroppedInto(DropOn());
+                    hovering.DroppedInto(DropOn());
                     Destroy(selectionBoxGameObject);
                     // A location that does not attach the dropped piece leaves it in place only
                     // briefly; the copy is then cleared as on a cancel, but onDragCancelled is not
                     // fired.
-                    if (!DropLocation.DropLocationHovering.AttachDroppedInObj)
+                    if (!hovering.AttachDroppedInObj)
                     {
                         ClearDragging();
                     }
@@ -388,8 +389,8 @@ namespace briraTix.Explore.Controls.DragDrop
                 AudioManager.instance.PlayDragDrop();
                 if (RaycastHitOnDropLocation(p_drag))
                 {
-                    // Trackpad drops only ever test the first drop location; an empty list fails
-                    // here.
+                    // Trackpad drops only ever test the first drop location.
+                    DroppedOn = _myDropLocations[0];
                     _myDropLocations[0].DroppedInto(DropOn());
                     Destroy(selectionBoxGameObject);
                     if (!_myDropLocations[0].AttachDroppedInObj)
@@ -468,13 +469,13 @@ namespace briraTix.Explore.Controls.DragDrop
 
         private bool RaycastHitOnDropLocation(DragInfo p_drag)
         {
-            Vector3 fwd = Camera.main.transform.TransformDirection(Vector3.forward);
+            Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition + (Vector3)p_drag.screenTotalMovement);
             RaycastHit[] hits;
-            // Casts from the start point plus the total drag movement along the camera's forward;
-            // a hit is found only on the first drop location.
-            hits = Physics.RaycastAll(Camera.main.ScreenToWorldPoint(Input.mousePosition + (Vector3)p_drag.screenTotalMovement), fwd);
+            // Casts from the main camera through the start point plus the total drag movement; a
+            // hit is found only on the first drop location.
+            hits = Physics.RaycastAll(ray.origin, ray.direction);
             bool hasDroppedLocation = false;
-            for (int i = 0; i < hits.Length; i++)
+            for (int i = 0; i < hits.Length && _myDropLocations.Count > 0; i++)
             {
                 if (hits[i].transform == _myDropLocations[0].transform)
                 {
@@ -603,7 +604,7 @@ namespace briraTix.Explore.Controls.DragDrop
                 {
                     _myDropLocations[0].OnEnterDropLocationBounds();
                 }
-                else
+                else if (_myDropLocations.Count > 0)
                 {
                     _myDropLocations[0].WhenNotOnDropLocationBounds();
                 }
