@@ -195,7 +195,8 @@ namespace briraTix.Explore.Controls.DragDrop
                     onDragExit();
             }
 
-            DropLocationHovering = null;
+            if (DropLocationHovering == this)
+                DropLocationHovering = null;
         }
         
         /// <summary>
