@@ -59,6 +59,33 @@ namespace Beltato.Tests
             TestSupport.RunUntil(() => __hint.gameObject.activeInHierarchy && __hint.canvasGroup.alpha == 1f);
         }
 
+        // The intro module's "tap a stock" hint placed at its "each circle is a stock" hint while that one is not on screen:
+        // nothing is shown, and both show once the reference hint is up.
+        [Fact]
+        public void AHintPlacedAtAHintNotOnScreenIsNotShownAndShowsLater()
+        {
+            using var __server = TestSupport.StartGame();
+            GameObject __prefab = EngineLoop.CreateSceneObject<HintRectangle>().gameObject;
+            __prefab.AddComponent<RectTransform>();
+            __prefab.AddComponent<CanvasGroup>();
+            PoolManager __pool = EngineLoop.CreateSceneObject<PoolManager>();
+            __pool.poolData = new List<PoolManager.PoolData> { new PoolManager.PoolData { type = PoolManager.PoolType.HINT_RECTANGLE, prefabObject = __prefab, buffer = 2 } };
+            TestSupport.RunUntil(() => PoolManager.Instance != null);
+            HintManager.instance.gameObject.AddComponent<RectTransform>();
+            bool __loaded = false;
+            HintManager.instance.Initialize("NA", () => __loaded = true);
+            TestSupport.RunUntil(() => __loaded);
+            HintOptions __options = new HintOptions(HintManager.PivotType.BOTTOM, HintManager.ColorType.YELLOW, HintManager.TextAlignmentType.LEFT, true);
+
+            HintManager.instance.ShowNewRectangleHintAtHint("TUTORIAL_STOCK_ACTION", "TUTORIAL_STOCK", false, 469f, HintManager.AlignmentType.NONE, __options);
+            Assert.Null(HintManager.instance.GetHint<HintRectangle>("TUTORIAL_STOCK_ACTION"));
+
+            HintManager.instance.ShowNewRectangleHintAtScreenPosition("TUTORIAL_STOCK", false, 780f, new Vector2(512f, 256f), new HintOptions());
+            HintManager.instance.ShowNewRectangleHintAtHint("TUTORIAL_STOCK_ACTION", "TUTORIAL_STOCK", false, 469f, HintManager.AlignmentType.NONE, __options);
+            Assert.Equal(TestSupport.Scalar("SELECT standaloneText FROM Hint WHERE state = @state AND region = @region", ("@state", "TUTORIAL_STOCK_ACTION"), ("@region", "NA")),
+                HintManager.instance.GetHint<HintRectangle>("TUTORIAL_STOCK_ACTION").hintText.text);
+        }
+
         // A TOC video, opened as GameScene opens the item the user clicks: played to its end, its TOC item is stored finished.
         [Fact]
         public void AVideoPlayedToItsEndStoresItsTOCItemFinished()

@@ -21,6 +21,7 @@ namespace Beltato.Tests
             public StrategyStep Step(StepType p_step) => CreateStep(p_step);
             public void EndLesson(PortfolioSerializedData p_portfolio, int p_level) => SaveUserPortfolioPerformance(p_portfolio, null, null, p_level);
             public View.ViewType CurrentView => _currentView;
+            public bool HasLeveraged { get => _hasLeveraged; set => _hasLeveraged = value; }
         }
 
         // A plain lab and a leverage lab. (Level 0 and unknown levels take the introduction lab, whose fixed 2011 series the shipped data does not cover.)
@@ -67,6 +68,50 @@ namespace Beltato.Tests
             var (rows, unsent) = Performance(email);
             Assert.Equal(new[] { (2, 0), (3, 1) }, rows.ConvertAll(r => (r.level, r.playAttempt)));
             Assert.Equal(2, Assert.Single(unsent).level);
+        }
+
+        // A lab played again on the same strategy (GameManager keeps one per mode) starts without the leverage of the run before,
+        // which the graph step shows as the run's outcome.
+        [Fact]
+        public void ALabPlayedAgainStartsWithoutTheLeverageOfTheRunBefore()
+        {
+            using var server = TestSupport.StartGame();
+            var views = new Dictionary<View.ViewType, View>
+            {
+                { View.ViewType.FRONT_VIEW, EngineLoop.CreateSceneObject<FrontView>() },
+                { View.ViewType.GRAPH_VIEW, EngineLoop.CreateSceneObject<GraphView>() },
+            };
+            var strategy = new OpenExperimentStrategy();
+            strategy.AInitialize();
+            strategy.Activate(views, EngineLoop.CreateSceneObject<GenericCanvas>(), null, 10);
+            // The run traded beyond its cash (what the trading step's leverage check records).
+            strategy.HasLeveraged = true;
+
+            strategy.Activate(views, EngineLoop.CreateSceneObject<GenericCanvas>(), null, 10);
+            Assert.False(strategy.HasLeveraged);
+        }
+
+        // Leaving the accrual lesson while its level still loads (no step has started yet) ends the strategy.
+        [Fact]
+        public void LeavingTheAccrualLessonWhileItsLevelLoadsEndsIt()
+        {
+            using var server = TestSupport.StartGame();
+            // The shipped data has no accrual scenario (4): its level 1 takes scenario 1's rows.
+            using (var __connection = new Mono.Data.Sqlite.SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH))
+            {
+                __connection.Open();
+                using var __command = __connection.CreateCommand();
+                __command.CommandText = "INSERT INTO ExperienceSpace SELECT 4, level, region, analysisFrequency, tradingFrequency, initialCash, analysisTimer, tradingTimer, tileMultiplier, baseCurrency, participationMode, analysisStartDate, analysisEndDate, tradingStartDate, tradingEndDate, compositeIndex FROM ExperienceSpace WHERE scenario = 1 AND level = 1;"
+                    + "INSERT INTO SecurityFilter SELECT cusip, symbol, 4, level, region FROM SecurityFilter WHERE scenario = 1 AND level = 1";
+                __command.ExecuteNonQuery();
+            }
+            var views = new Dictionary<View.ViewType, View> { { View.ViewType.FRONT_VIEW, EngineLoop.CreateSceneObject<FrontView>() } };
+            var strategy = new AccrualInvestingLearnStrategy();
+            strategy.AInitialize();
+            strategy.Activate(views, EngineLoop.CreateSceneObject<GenericCanvas>(), null, 1);
+
+            strategy.Deactivate();
+            Assert.False(strategy.isActive);
         }
 
         /// <summary>The level's portfolio at a lesson's end: one trading date, 3% up. (Scenario 1's levels 2 and 3 are not its last level, whose end would also close the portfolio.)</summary>
