@@ -6,6 +6,8 @@ using Beltato.Backend.Connector;
 using Beltato.Backend.Internal;
 using Beltato.Hub;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Beltato.Tests
@@ -123,6 +125,43 @@ namespace Beltato.Tests
             Assert.True(Wait<OnAddCompeteTestDataFinishEventArgs>(cb => __compete.AddCompeteTestData(__email, LAST_DAY, INCEPTION, LAST_DAY, true, false, (s, a) => cb(a))).IsSuccess);
             var __stored = Wait<OnGetCompeteTestDataFinishEventArgs>(cb => __compete.GetCompeteTestData(__email, (s, a) => cb(a))).CompeteTestUser;
             Assert.Equal((LAST_DAY, INCEPTION, true, false), (__stored.CurrentDate, __stored.StartDate, __stored.TestMode, __stored.FirstPlayAttempt));
+        }
+
+        // The tester panel loads a day stored three days past the last applied one: a week or a month back is refused, and its
+        // button applies that day instead of resetting the tester's competition.
+        [Fact]
+        public void TheTesterPanelAppliesAStoredDayAndStepsNoFurtherBackThanTheLastApplied()
+        {
+            using var __server = TestSupport.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            DateTime __latest = DateTime.Today.AddDays(-3);
+            Assert.True(Wait<OnAddCompeteTestDataFinishEventArgs>(cb => __compete.AddCompeteTestData(BeltatoBackend.instance.UserManager.User.email, DateTime.Today, __latest.AddMonths(-1), __latest, true, false, (s, a) => cb(a))).IsSuccess);
+
+            var __panel = EngineLoop.CreateSceneObject<CanvasSelectionDate>();
+            Button __Button(string p_name) => __panel.transform.Find(p_name).GetComponent<Button>();
+            void __Press(string p_name) => __Button(p_name).OnPointerClick(new PointerEventData(EventSystem.current));
+            // The user-type button's image and label, as the panel's prefab has them.
+            __Button("_buttonUserType").gameObject.AddComponent<Image>();
+            new GameObject("Text", typeof(Text)).transform.SetParent(__Button("_buttonUserType").transform);
+            bool __applied = false;
+            __panel.onClickApply = () => __applied = true;
+            try
+            {
+                __panel.AInitialize();
+                TestSupport.RunUntil(() => __Button("_buttonSync").interactable);
+
+                __Press("_buttonRemoveWeek");
+                __Press("_buttonRemoveMonth");
+                Assert.Equal(DateTime.Today, __panel.currentDay);
+                __Press("_buttonResetOrApply");
+                Assert.True(__applied);
+                Assert.Equal(__latest, __panel.GetLatestDate());
+            }
+            finally
+            {
+                // The panel's switch is process-wide; later tests start without the panel.
+                typeof(CanvasSelectionDate).GetField("_isEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
         }
 
         // A weekly card: the page's end step is a week, and the snapshot walks the period's visible daily dates through that week's date.
