@@ -83,6 +83,49 @@ namespace Beltato.Tests
             Assert.Equal(unrealized / 20000f, position.cumulativeTotalReturn, 4);
         }
 
+        // Two portfolios traded in a period that then runs on to a later end and is recalculated, as the front view
+        // recalculates its card's portfolios through BackendBusinessObjectData: each gets a return for every date
+        // of the new period, with its own trade's gain.
+        [Fact]
+        public void EachPortfolioRecalculatedForAPeriodRunOnToALaterEndGetsItsOwnReturns()
+        {
+            TestSupport.FreshEngine();
+            DataManager data = Start();
+            DateTime open = new DateTime(2024, 1, 11), traded = new DateTime(2024, 1, 16), end = new DateTime(2024, 1, 22);
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
+            time.SetCurrentPeriod(open, end, TimePeriodType.ANALYSIS, AnalysisFrequencyType.DAILY);
+            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
+            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            time.SetCurrentPeriod(open, traded, TimePeriodType.ANALYSIS, AnalysisFrequencyType.DAILY);
+
+            var backend = new BackendBusinessObjectData();
+            backend.AInitialize();
+            var earliest = new Dictionary<string, DateTime>();
+            var portfolios = new List<PortfolioVO> { NewPortfolio(), NewPortfolio() };
+            float[] values = { 40000f, 20000f };
+            for (int i = 0; i < portfolios.Count; i++)
+            {
+                data.createPortfolio(portfolios[i]);
+                Trade(data, portfolios[i], alfa, time, TransactionType.OL, open, values[i]);
+                data.savePosition(portfolios[i], open);
+                earliest.Add(portfolios[i].portfolioID.ToString(), open);
+                backend.AddBusinessObjectVO(BusinessObject.BusinessObjectType.PORTFOLIO, portfolios[i]);
+            }
+            time.SetCurrentPeriod(open, end, TimePeriodType.ANALYSIS, AnalysisFrequencyType.DAILY);
+            bool done = false;
+            backend.RecalculateBusinessObjectVOs(TimePeriodType.ANALYSIS, new Dictionary<TimePeriodType, TimePeriodVO> { { TimePeriodType.ANALYSIS, time } }, new List<DataRequestType>(), () => done = true, earliest);
+
+            Assert.True(done);
+            int dates = time.dictListEnvironmentDates[AnalysisFrequencyType.DAILY].Count;
+            for (int i = 0; i < portfolios.Count; i++)
+            {
+                Assert.Equal(dates, portfolios[i].listReturn.Count);
+                float gain = values[i] / Price(alfa, open) * (Price(alfa, end) - Price(alfa, open));
+                Assert.Equal(gain / 100000f, portfolios[i].listReturn[dates - 1].cumulativeTotalReturn, 4);
+            }
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
