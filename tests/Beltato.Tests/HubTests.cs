@@ -141,5 +141,47 @@ namespace Beltato.Tests
             Assert.False(__row.Data.isLocked);
             Assert.Equal(Colors.ui_body_element_text(ModeType.SIMULATE, false), __row.transform.Find("_textMessage").GetComponent<Text>().color);
         }
+
+        // The Compete tab after entering the competition (the viewer caches the entrance page): the first load lists the master;
+        // a reload keeps its rows and offers "New Strategy Portfolio"; after a strategy portfolio is created and its page fetched
+        // (the viewer's change of level), the next reload lists it too.
+        [Fact]
+        public void TheCompeteTabKeepsItsRowsOnReloadAndOffersANewStrategyPortfolio()
+        {
+            using var __server = TestSupport.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            DateTime __inception = new DateTime(2024, 1, 10), __lastDay = new DateTime(2024, 1, 22);
+            OnEnterFinishEventArgs __entered = CompeteTests.Wait<OnEnterFinishEventArgs>(cb => __compete.Enter(__email, __lastDay, 10, (s, a) => cb(a)));
+            Assert.True(__entered.IsSuccess);
+            CompetePaginationObject __entrancePage = __entered.CompeteEntranceData.pageRequestData;
+            string __masterId = __entrancePage.listPortfolioPageData.Find(p => p.portfolioType == PortfolioType.MASTER).portfolioID;
+            __compete.SetCurrentPagination(__entrancePage, __masterId, 10, AnalysisFrequencyType.DAILY, CompetitionHUDManager.TimeRangeType.MAX, 0);
+            BeltatoBackend.instance.SetCurrentGameInfo(ModeType.COMPETE, new CompeteInfo(ContentType.COMPETITION) { currentStrategy = StrategyType.PORTFOLIO_VIEWER, currentPortfolioID = __masterId, currentAnalysisFrequencyType = AnalysisFrequencyType.DAILY });
+
+            // The scene's pool of Compete rows: a prefab of the game's own row, with the SMALL icon settings.
+            CompeteTOCElement __prefab = EngineLoop.CreateSceneObject<CompeteTOCElement>();
+            __prefab.gameObject.AddComponent<VerticalLayoutGroup>();
+            RectTransform __text = new GameObject("text", typeof(RectTransform)).GetComponent<RectTransform>();
+            typeof(BaseTOCElement).GetField("_listIconSettingsData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(__prefab,
+                new List<BaseTOCElement.IconSettingsData> { new BaseTOCElement.IconSettingsData { iconSettings = BaseTOCElement.IconSettingsType.SMALL, iconTransform = __text, textTransform = __text } });
+            PoolManager __pool = EngineLoop.CreateSceneObject<PoolManager>();
+            __pool.poolData = new List<PoolManager.PoolData> { new PoolManager.PoolData { type = PoolManager.PoolType.TOC_ELEMENT_COMPETE, prefabObject = __prefab.gameObject, buffer = 1 } };
+            TestSupport.RunUntil(() => PoolManager.Instance != null);
+            MenuTOCState __toc = EngineLoop.CreateSceneObject<MenuTOCState>();
+            __toc.Init(ModeType.COMPETE);
+            Func<string[]> __rows = () => Array.ConvertAll(__toc.GetComponentsInChildren<CompeteTOCElement>(), r => r.Data.textMessage);
+
+            __toc.SetMenuTab(ModeType.COMPETE);
+            Assert.Equal(new[] { "Master Portfolio" }, __rows());
+            __toc.SetMenuTab(ModeType.COMPETE);
+            Assert.Equal(new[] { "Master Portfolio", "New Strategy Portfolio" }, __rows());
+
+            var __created = CompeteTests.Wait<OnCreateFinishEventArgs>(cb => __compete.CreatePortfolio(__email, PortfolioType.STRATEGY, StrategyType.MOMENTUM, 100000, __inception, (s, a) => cb(a)));
+            Assert.True(__created.IsSuccess);
+            CompeteTests.Wait<CompetePaginationObject>(cb => __compete.GetPagination(RequestProcessType.USER_GET, CompeteConnector.TagType.COMPETE, __created.CreatedPortfolioID, __inception, __lastDay, 10, 0, AnalysisFrequencyType.DAILY, cb, null));
+            __toc.SetMenuTab(ModeType.COMPETE);
+            Assert.Equal(new[] { "Master Portfolio", "Momentum Portfolio", "New Strategy Portfolio" }, __rows());
+        }
     }
 }
