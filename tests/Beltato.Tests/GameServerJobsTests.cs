@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Reflection;
 using Beltato.Backend.Connector;
@@ -89,6 +90,44 @@ namespace Beltato.Tests
             var __groups = Wait<OnSaveSecurityGroupFinishEventArgs>(cb => __compete.CommitSecurityGroupsToPortfolio(__id, new Dictionary<string, List<string>> { { "1", new List<string> { "000000A01", "000000B02" } } }, INCEPTION, LAST_DAY, INCEPTION, LAST_DAY, 10, AnalysisFrequencyType.DAILY, (s, a) => cb(a)));
             var __group = Assert.Single(__groups.ListSecurityGroupPageData);
             Assert.Equal(new[] { "000000A01", "000000B02" }, __group.listSecurityCUSIPs);
+        }
+
+        // Two create cards that wait on the same strategy's preview before it arrives both get it.
+        [Fact]
+        public void TwoCardsWaitingOnOnePreviewBothGetIt()
+        {
+            using var __server = TestSupport.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            CreateStrategyPortfolio(StrategyType.MOMENTUM, out _);
+            __compete.StartCacheCreatePortfolioPreview(BeltatoBackend.instance.UserManager.User.email, INCEPTION);
+            CompetePaginationObject __first = null, __second = null;
+            __compete.GetCachedCreatePortfolioPreview(StrategyType.MOMENTUM, p => __first = p);
+            __compete.GetCachedCreatePortfolioPreview(StrategyType.MOMENTUM, p => __second = p);
+            TestSupport.RunUntil(() => __first != null && __second != null);
+            Assert.Same(__first, __second);
+        }
+
+        // On a device whose culture writes a decimal comma (German), the offered pairs' R² and reliability are the server's decimals.
+        [Fact]
+        public void OnACommaDecimalDeviceThePairsRSquaredAndReliabilityAreTheServers()
+        {
+            using var __server = TestSupport.StartGame();
+            CultureInfo __culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var __offered = Wait<OnCheckAllPossibleFinishEventArgs>(cb => BeltatoBackend.instance.CompeteManager.GetAllPossibleSecurityPairs(INCEPTION, LAST_DAY, new List<string> { "000000A01", "000000B02", "000000C03" }, (s, a) => cb(a)));
+                Assert.Equal(3, __offered.ListSecurityPairsPageData.Count);
+                foreach (var __pair in __offered.ListSecurityPairsPageData)
+                {
+                    Assert.InRange(__pair.rSquared, 0f, 1f);
+                    Assert.InRange(__pair.reliability, -1f, 1f);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = __culture;
+            }
         }
 
         // The past-performance screen's simulation: one result per week's end before the last, a third of the region per group,

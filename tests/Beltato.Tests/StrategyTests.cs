@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using Beltato.Backend;
@@ -112,6 +113,30 @@ namespace Beltato.Tests
 
             strategy.Deactivate();
             Assert.False(strategy.isActive);
+        }
+
+        // On a device whose culture writes a decimal comma (German), the end of a lesson sends the level's return as a
+        // decimal that the server reads.
+        [Fact]
+        public void OnACommaDecimalDeviceALessonsReturnReachesTheServer()
+        {
+            using var server = TestSupport.StartGame();
+            string email = BeltatoBackend.instance.UserManager.User.email;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new OpenExperimentStrategy().EndLesson(LevelPortfolio(), 2);
+                TestSupport.RunUntil(() => Performance(email) is var p && p.rows.Count == 1 && p.unsent.Count == 0);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            using var http = new System.Net.Http.HttpClient();
+            var served = SimpleJSON.JSON.Parse(http.GetStringAsync(EnvironmentVariables.serverURL + "/api/userPerformance/" + email).Result)["response"]["data"][0];
+            Assert.Equal(0.03, double.Parse(served["portfolioCumulativeReturn"], CultureInfo.InvariantCulture), 6);
         }
 
         /// <summary>The level's portfolio at a lesson's end: one trading date, 3% up. (Scenario 1's levels 2 and 3 are not its last level, whose end would also close the portfolio.)</summary>
