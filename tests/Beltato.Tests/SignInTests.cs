@@ -164,5 +164,31 @@ namespace Beltato.Tests
             __server.Dispose();
             TestSupport.RunUntil(() => __lost);
         }
+
+        // A new e-mail goes on to the sign-up form (its slide in done); the e-mail check at its continue meets a server that is gone:
+        // the form gives its inputs and its back button back, so the user can go on.
+        [Fact]
+        public void ASignUpWhoseEmailCheckFailsGivesItsInputsBack()
+        {
+            using var __server = StartAtLogin("register", "{\"email\":\"ana@example.com\",\"password\":\"Secret123\",\"firstname\":\"Ana\",\"lastname\":\"Lima\"}", out _);
+            var __signIn = UnityEngine.Object.FindObjectOfType<SignInUpScreen>();
+            StartTests.Type(__signIn, "_emailTextField", "bia@example.com");
+            __signIn.HandleButtonClick("ContinueButton");
+            TestSupport.RunUntil(() => StartTests.ReadState(__signIn) == "EMAIL_NOT_REGISTERED");
+            __signIn.HandleButtonClick("ContinueButton");
+            TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<MailSignUpScreen>()?.backButton.interactable == true);
+            var __signUp = UnityEngine.Object.FindObjectOfType<MailSignUpScreen>();
+            foreach (var (__name, __text) in new[] { ("_passwordTextField", "Secret123"), ("_confirmPasswordTextField", "Secret123"), ("_firstNameTextField", "Bia"), ("_lastNameTextField", "Reis") })
+            {
+                var __field = Field<BeltatoInputField>(__signUp, __name);
+                __field.text = __text;
+                __field.GetComponent<InputField>().onEndEdit.Invoke(__text);
+            }
+
+            __server.Dispose();
+            __signUp.HandleButtonClick("ContinueButton");
+            Assert.False(__signUp.backButton.interactable);
+            TestSupport.RunUntil(() => __signUp.backButton.interactable);
+        }
     }
 }
