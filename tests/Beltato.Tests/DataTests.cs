@@ -126,6 +126,28 @@ namespace Beltato.Tests
             }
         }
 
+        // A long position of two shares closed down to its last share: the share is still open, so the security stays in the portfolio.
+        [Fact]
+        public void APositionClosedDownToItsLastShareStaysInThePortfolio()
+        {
+            TestSupport.FreshEngine();
+            DataManager data = Start();
+            DateTime open = new DateTime(2024, 1, 11), close = new DateTime(2024, 1, 19), end = new DateTime(2024, 1, 22);
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
+            time.SetCurrentPeriod(open, end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
+            PortfolioVO portfolio = NewPortfolio();
+            data.createPortfolio(portfolio);
+            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
+            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            float openPrice = Price(alfa, open);
+
+            Trade(data, portfolio, alfa, time, TransactionType.OL, open, 2 * openPrice);
+            Trade(data, portfolio, alfa, time, TransactionType.CL, close, openPrice);
+
+            Assert.Contains(ALFA, portfolio.securityList.Keys);
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
