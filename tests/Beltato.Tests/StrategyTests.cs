@@ -139,6 +139,32 @@ namespace Beltato.Tests
             Assert.Equal(0.03, double.Parse(served["portfolioCumulativeReturn"], CultureInfo.InvariantCulture), 6);
         }
 
+        // The end of a lesson removes the tax lots of its level's game portfolio, so a replay of the level starts without them.
+        [Fact]
+        public void TheEndOfALessonRemovesItsPortfoliosTaxLots()
+        {
+            using var server = TestSupport.StartGame();
+            DataManager data = DataManager.instance;
+            DateTime open = new DateTime(2024, 1, 11), end = new DateTime(2024, 1, 22);
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
+            time.SetCurrentPeriod(open, end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
+            var portfolio = new PortfolioVO { userID = BeltatoBackend.instance.UserManager.User.userID, portfolioType = PortfolioType.GAME, investmentStrategy = StrategyType.MOMENTUM, playMode = ModeType.LEARN, initialCash = 100000f };
+            portfolio.setCurrentCash(portfolio.initialCash);
+            data.createPortfolio(portfolio);
+            var alfa = (Beltato.Backend.VO.PredefinedSecurityVO)data.getSecurity("000000A01");
+            data.loadPriceData(new List<Beltato.Backend.VO.PredefinedSecurityVO> { alfa }, time);
+            var trade = new TransactionVO { type = TransactionType.OL, cusip = alfa.cusip, dateCreated = open, price = alfa.priceDataHistory.Find(p => p.date == open).adjustedPrice, txnValue = 40000f, portfolioID = portfolio.portfolioID };
+            data.createTransaction(trade, portfolio, alfa, time, open);
+            Func<long> lots = () => (long)TestSupport.Scalar("SELECT COUNT(*) FROM TaxLot WHERE portfolioID = @id", ("@id", portfolio.portfolioID));
+            Assert.Equal(1, lots());
+
+            PortfolioSerializedData level = LevelPortfolio();
+            level.portfolioVO = portfolio;
+            new OpenExperimentStrategy().EndLesson(level, 2);
+            Assert.Equal(0, lots());
+        }
+
         /// <summary>The level's portfolio at a lesson's end: one trading date, 3% up. (Scenario 1's levels 2 and 3 are not its last level, whose end would also close the portfolio.)</summary>
         private static PortfolioSerializedData LevelPortfolio()
         {
