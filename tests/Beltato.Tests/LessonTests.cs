@@ -86,6 +86,29 @@ namespace Beltato.Tests
                 HintManager.instance.GetHint<HintRectangle>("TUTORIAL_STOCK_ACTION").hintText.text);
         }
 
+        // Two players share the device: when the signed-in one finishes a TOC item and the server takes it, the other player's
+        // row for the same item keeps its own state and stays unsent.
+        [Fact]
+        public void AFinishedTOCItemLeavesAnotherPlayersRowForItAsItWas()
+        {
+            using var __server = TestSupport.StartGame();
+            using (var __connection = new SqliteConnection(DatabaseUtils.DB_CONNECTOR_PATH))
+            {
+                __connection.Open();
+                using var __command = __connection.CreateCommand();
+                __command.CommandText = "INSERT INTO UserTOC (userEmail, toc_id, completionState, sentToServer, lastUpdated) VALUES ('other@example.com', 2, 'HALF_FINISHED', 0, '2024-01-02 10:00:00')";
+                __command.ExecuteNonQuery();
+            }
+
+            bool __done = false;
+            BeltatoBackend.instance.UserManager.AddUserTOC(BeltatoBackend.instance.UserManager.User.email, 2, TOCVO.TOCVOStateType.FINISHED, () => __done = true);
+            TestSupport.RunUntil(() => __done);
+
+            Assert.Equal(1L, TestSupport.Scalar("SELECT sentToServer FROM UserTOC WHERE userEmail = @email AND toc_id = 2", ("@email", BeltatoBackend.instance.UserManager.User.email)));
+            Assert.Equal("HALF_FINISHED", TestSupport.Scalar("SELECT completionState FROM UserTOC WHERE userEmail = 'other@example.com' AND toc_id = 2"));
+            Assert.Equal(0L, TestSupport.Scalar("SELECT sentToServer FROM UserTOC WHERE userEmail = 'other@example.com' AND toc_id = 2"));
+        }
+
         // A TOC video, opened as GameScene opens the item the user clicks: played to its end, its TOC item is stored finished.
         [Fact]
         public void AVideoPlayedToItsEndStoresItsTOCItemFinished()
