@@ -191,7 +191,7 @@ public class AccrualInvestingSimulateStrategy : SimulateStrategy
 				{
 					// Securities are saved to the active portfolio only once the form change has
 					// finished, just before the gesture lock is released and the step moves on.
-					daj.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
+					_ownerStrategy.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
 					_frontView.SetMainCardGestureLocked(false);
 					ChangeStep(StepType.FRONTVIEW_AUTOMATIC_SELECT_SECURITY_FOR_SANDBOX);
 				});

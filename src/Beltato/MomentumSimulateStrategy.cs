@@ -186,7 +186,7 @@ namespace Beltato
                     {
                         // Securities are saved once the spatial form is reached, so the portfolio
                         // holds the selection that passed the minimum check.
-                        daj.SaveCardSecuritiesToActivePortfolio(this._frontView.GetMainCard().GetCardData(true));
+                        _ownerStrategy.SaveCardSecuritiesToActivePortfolio(this._frontView.GetMainCard().GetCardData(true));
 
                         this._frontView.SetMainCardGestureLocked(false);
 
@@ -283,15 +283,15 @@ namespace Beltato
                     this.EnableHoldFingerOnMainCard(true);
 
                     // Also, for this strategy we need that the grid button is always visible...
-                    this.daj._genericCanvas.ActivateSwitchFormButton(true);
-                    this.daj._genericCanvas.SetSwitchFormButtonCallback(this.HandleShowGridView);
+                    this._ownerStrategy._genericCanvas.ActivateSwitchFormButton(true);
+                    this._ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(this.HandleShowGridView);
                 });
             }
             public override void Finish()
             {
                 // The switch button callback is cleared so it cannot call into this step after it
                 // has finished.
-                this.daj._genericCanvas.SetSwitchFormButtonCallback(null);
+                this._ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(null);
                 // Without this, the hold handler would outlive the step and still open the front
                 // view from a later step.
                 this._sandboxView.onHoldFingerOnMainCard -= this.HoldFingerToFrontView;
@@ -312,7 +312,7 @@ namespace Beltato
             {
                 this._sandboxView.AttemptStartCircularTransitionToFrontView(p_fingerDownEvent, () =>
                 {
-                    this.daj._genericCanvas.ActivateSwitchFormButton(false);
+                    this._ownerStrategy._genericCanvas.ActivateSwitchFormButton(false);
 
                     this.ChangeView(View.ViewType.FRONT_VIEW, () =>
                     {
@@ -336,19 +336,19 @@ namespace Beltato
                 (this._sandboxView.canvas as SandboxViewCanvas).ShowDateTimeText(false);
 
                 // Display GridView...
-                this.daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                this._ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
 
                 this._sandboxView.GetMainCard().ChangeForm(FormType.STACKED_TILE, HandleFinishChangeToStackedTileForm);
             }
             private void HandleFinishChangeToStackedTileForm()
             {
                 // Now we can change the function of the switch button...
-                this.daj._genericCanvas.SetSwitchFormButtonCallback(this.HandleCloseGridView);
-                this.daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                this._ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(this.HandleCloseGridView);
+                this._ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
 
                 this._sandboxView.SetMainCardGestureLocked(true);
 
-                this.daj._genericCanvas.ShowGridDisplay(StrategyType.MOMENTUM, true);
+                this._ownerStrategy._genericCanvas.ShowGridDisplay(StrategyType.MOMENTUM, true);
 
                 // A tap trigger is shown only when the card holds at least one security group.
                 // Tapping it opens the restriction popup, and closing that popup turns the trigger
@@ -363,7 +363,7 @@ namespace Beltato
                         // open another one.
                         stackedFormData.DeactivateRestrictionTrigger();
 
-                        this.daj.OpenRestrictionPopup(AskType.STRATEGY_HAS_GROUPS, () =>
+                        this._ownerStrategy.OpenRestrictionPopup(AskType.STRATEGY_HAS_GROUPS, () =>
                         {
                             stackedFormData.ActivateRestrictionTrigger();
                         }, null, false);
@@ -374,14 +374,14 @@ namespace Beltato
             {
                 // Restriction: just allow users to close GridView after confirmed activated > than the minimum...
                 if (this._sandboxView.GetMainCard().GetCardData(true).numberOfActiveEquities >=
-                   this.daj._genericCanvas.GetSecurityLimitForStrategy(StrategyType.MOMENTUM).MinActivated)
+                   this._ownerStrategy._genericCanvas.GetSecurityLimitForStrategy(StrategyType.MOMENTUM).MinActivated)
                 {
-                    this.daj._genericCanvas.HideGridDisplay();
+                    this._ownerStrategy._genericCanvas.HideGridDisplay();
 
                     this._sandboxView.ShowRulers(0.4f);
 
                     // Disable switch form button inputs...
-                    this.daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                    this._ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
 
                     (this._sandboxView.canvas as SandboxViewCanvas).ShowDateTimeText(true);
 
@@ -409,15 +409,15 @@ namespace Beltato
 
                         // The switch button goes back to opening the grid, and its inputs come
                         // back only once the spatial form is reached.
-                        this.daj._genericCanvas.SetSwitchFormButtonCallback(this.HandleShowGridView);
-                        this.daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                        this._ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(this.HandleShowGridView);
+                        this._ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
 
-                        this.daj.SaveCardSecuritiesToActivePortfolio(this._sandboxView.GetMainCard().GetCardData(true));
+                        this._ownerStrategy.SaveCardSecuritiesToActivePortfolio(this._sandboxView.GetMainCard().GetCardData(true));
                     };
 
                     // Button inputs stay off during the form change so a second tap cannot start
                     // another transition.
-                    this.daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                    this._ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                     this._sandboxView.GetMainCard().ChangeForm(FormType.SPATIAL_TILE, callback);
                 }
             }

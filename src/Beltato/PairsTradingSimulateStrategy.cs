@@ -186,7 +186,7 @@ namespace Beltato
                     {
                         // Securities are saved to the active portfolio only after the card has
                         // finished changing to the spatial form.
-                        daj.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
+                        _ownerStrategy.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
                         AudioManager.instance.TurnUpBackgroundVolume();
                         _frontViewCanvas.SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
                         _frontView.SetMainCardGestureLocked(false);
@@ -250,27 +250,27 @@ namespace Beltato
             public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
             {
                 base.Start(p_strategy, p_view, p_args);
-                daj._genericCanvas.ActivateSwitchFormButton(true);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.ActivateSwitchFormButton(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                 // The switch button starts out opening the grid view; the grid handlers swap this
                 // callback back and forth.
-                daj._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
+                _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
             }
 
             public override void Finish()
             {
                 base.Finish();
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
             }
 
             private void HandleShowGridView()
             {
                 Action callback = () =>
                 {
-                    daj._genericCanvas.EnableSwitchFormButtonInputs(true);
-                    daj._genericCanvas.SetSwitchFormButtonCallback(HandleCloseGridView);
+                    _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
+                    _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleCloseGridView);
                     _sandboxView.SetMainCardGestureLocked(true);
-                    daj._genericCanvas.ShowGridDisplay(StrategyType.PAIRS_TRADING , true );
+                    _ownerStrategy._genericCanvas.ShowGridDisplay(StrategyType.PAIRS_TRADING , true );
                 };
 
                 // Inputs on the switch button stay off while the card changes form and are
@@ -279,13 +279,13 @@ namespace Beltato
                 _sandboxView.HideRulers(0.4f);
                 EnableHoldFingerToFrontView(false);
                 (_sandboxView.canvas as SandboxViewCanvas).ShowDateTimeText(false);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                 _sandboxView.GetMainCard().ChangeForm(FormType.STACKED_TILE, callback);
             }
 
             private void HandleCloseGridView() 
             {
-                daj._genericCanvas.HideGridDisplay();
+                _ownerStrategy._genericCanvas.HideGridDisplay();
                 _sandboxView.ShowRulers(0.4f);
                 (_sandboxView.canvas as SandboxViewCanvas).ShowDateTimeText(true);
 
@@ -320,12 +320,12 @@ namespace Beltato
 
                     EnableHoldFingerToFrontView(true);
 
-                    daj._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
-                    daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                    _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
+                    _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                     _sandboxView.SetMainCardGestureLocked(false);
                     ((_sandboxView.currentSandboxStateInstance) as SandboxCreatePairsState).InitializeEquityPairConnectors(true);
                 };
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                 _sandboxView.GetMainCard().ChangeForm(FormType.SPATIAL_TILE, callback);
             }
 
@@ -359,17 +359,17 @@ namespace Beltato
             protected override void StartWithPairs()
             {
                 base.StartWithPairs();
-                daj._genericCanvas.ActivateSwitchFormButton(true);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
-                daj._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);       
+                _ownerStrategy._genericCanvas.ActivateSwitchFormButton(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);       
             }
 
             protected override void StartWithoutPairs()    
             {
                 base.StartWithoutPairs();
-                daj._genericCanvas.ActivateSwitchFormButton(true);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
-                daj._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);  
+                _ownerStrategy._genericCanvas.ActivateSwitchFormButton(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);  
                 // The hold-finger handler is added here but not removed in Finish, unlike the
                 // other three handlers subscribed alongside it.
                 _frontView.onHoldFingerOnMainCard += HandleOnStrategyHoldFingerOnMainCard;
@@ -384,21 +384,21 @@ namespace Beltato
                  _frontView.onPeriodSliderStopDragging -= HandleOnPeriodSliderStopDragging;
                 _frontView.onFinishedCloseInfoCard -= HandleOnStrategyCloseSecurityInfoCardWithoutPairs;
                 _frontView.onTapMainCardBusinessObject -= HandleOnStrategyTapMainCardBusinessObjectWithoutTransactionsWithoutPairs;
-                daj._genericCanvas.SetSwitchFormButtonCallback(null);
+                _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(null);
                 // Any running security fade tween is cancelled when the step ends.
                 _fadeInOutSecuritiesTweenService.CancelTween();
             }
 
             protected override void HandleOnStrategyTapMainCardBusinessObjectWithoutTransactions(BusinessObject p_businessObject)
             {
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                 base.HandleOnStrategyTapMainCardBusinessObjectWithoutTransactions(p_businessObject);
             }
 
             protected override void HandleOnStrategyCloseSecurityInfoCard(InfoCard.InfoCardType p_type) 
             {
                 _frontView.EnablePeriodSliderBarInputs(false, true);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                 base.HandleOnStrategyCloseSecurityInfoCard(p_type);
             }
 
@@ -435,7 +435,7 @@ namespace Beltato
 
             private void StartFrontViewTrading()
             {
-                daj._genericCanvas.ActivateSwitchFormButton(false);
+                _ownerStrategy._genericCanvas.ActivateSwitchFormButton(false);
                 // Equities deactivated in the grid are removed from the card only when trading
                 // starts; until then they are just hidden.
                 for ( int i = 0 ; i < _listCardToBeRemovedEquities.Count ; i ++ ){
@@ -459,13 +459,13 @@ namespace Beltato
 
            private void HandleOnStrategyTapMainCardBusinessObjectWithoutTransactionsWithoutPairs(BusinessObject p_businessObject)
             {
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                 OpenInfoCardForBusinessObject(p_businessObject, false);
             }
 
             private void HandleOnStrategyCloseSecurityInfoCardWithoutPairs(InfoCard.InfoCardType p_type)
             {
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
             }
 
             private void HandleCloseGridView()
@@ -473,10 +473,10 @@ namespace Beltato
                 int count = _frontView.GetMainCard().GetCardData(true).numberOfActiveEquities;
                 // The grid only closes when the active equity count is within the pairs trading
                 // limits; the date reset and slider lock below run either way.
-                if (count >= daj._genericCanvas.GetSecurityLimitForStrategy(StrategyType.PAIRS_TRADING).MinActivated && count <= daj._genericCanvas.GetSecurityLimitForStrategy(StrategyType.PAIRS_TRADING).MaxActivated)
+                if (count >= _ownerStrategy._genericCanvas.GetSecurityLimitForStrategy(StrategyType.PAIRS_TRADING).MinActivated && count <= _ownerStrategy._genericCanvas.GetSecurityLimitForStrategy(StrategyType.PAIRS_TRADING).MaxActivated)
                 {
-                    daj._genericCanvas.HideGridDisplay();
-                    daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                    _ownerStrategy._genericCanvas.HideGridDisplay();
+                    _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                     _frontView.ShowRulers(0.4f);
                     _frontView.ChangeFrontViewCanvasState(FrontViewCanvas.FrontViewCanvasStateType.NONE);
                     _frontView.GetMainCard().ChangeForm(FormType.SPATIAL_TILE, () =>
@@ -495,12 +495,12 @@ namespace Beltato
                             }
                         }
                         EnableFrontViewHoldToSandbox(true);
-                        daj._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
-                        daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                        _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleShowGridView);
+                        _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                         // The main card stays gesture-locked after returning to spatial form in
                         // this step.
                         _frontView.SetMainCardGestureLocked(true);
-                        daj.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
+                        _ownerStrategy.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData(true));
                     });
                 }
                 _frontView.SetCardToAnalysisEndDate();
@@ -509,7 +509,7 @@ namespace Beltato
 
             private void HandleShowGridView()
             {
-                daj._genericCanvas.EnableSwitchFormButtonInputs(true);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
                 List<Security> securities = new List<Security>(_frontView.GetMainCard().GetBusinessObjectListByType<Security>(BusinessObject.BusinessObjectType.SECURITY));
                 //Hiding the non activated securities
                 for (int i = 0; i < securities.Count; i++)
@@ -526,14 +526,14 @@ namespace Beltato
                     // while the grid is shown.
                     stackedTileForm.onRestrictionTriggerTap = null;
                     stackedTileForm.DeactivateRestrictionTrigger();
-                    daj._genericCanvas.EnableSwitchFormButtonInputs(true);
-                    daj._genericCanvas.SetSwitchFormButtonCallback(HandleCloseGridView);
+                    _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(true);
+                    _ownerStrategy._genericCanvas.SetSwitchFormButtonCallback(HandleCloseGridView);
                     _frontView.ChangeFrontViewCanvasState(FrontViewCanvas.FrontViewCanvasStateType.DISABLED);
                     _frontView.SetMainCardGestureLocked(true);
-                    daj._genericCanvas.ShowGridDisplay(StrategyType.PAIRS_TRADING, true);
+                    _ownerStrategy._genericCanvas.ShowGridDisplay(StrategyType.PAIRS_TRADING, true);
                 };
                 EnableFrontViewHoldToSandbox(false);
-                daj._genericCanvas.EnableSwitchFormButtonInputs(false);
+                _ownerStrategy._genericCanvas.EnableSwitchFormButtonInputs(false);
                 _frontView.HideRulers(0.4f);
                 _frontView.GetMainCard().ChangeForm(FormType.STACKED_TILE, callback);
             }
@@ -564,7 +564,7 @@ namespace Beltato
 
             protected override void HandleInfoCardTapRestrictionTrigger()
             {
-                (daj as PairsTradingSimulateStrategy).OpenRestrictionPopup(AskType.EDIT_HISTORICAL_DATA, null, null, false);
+                (_ownerStrategy as PairsTradingSimulateStrategy).OpenRestrictionPopup(AskType.EDIT_HISTORICAL_DATA, null, null, false);
             }
 
             protected override void HandleOnPeriodSliderStopDragging(float p_percentage, TimePeriodType p_timePeriodType)

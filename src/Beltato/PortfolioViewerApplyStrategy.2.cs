@@ -712,7 +712,7 @@ namespace Beltato
             private int _requestedPageIndex;
 
             // The owning strategy, as the base step stores it.
-            private Strategy _applyStrategy => daj;
+            private Strategy _applyStrategy => _ownerStrategy;
 
             private PortfolioViewerApplyStrategy _portfolioViewerApplyStrategy
             {

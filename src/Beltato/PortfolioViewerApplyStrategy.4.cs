@@ -639,7 +639,7 @@ namespace Beltato
             /// </summary>
             private PortfolioViewerApplyStrategy _portfolioViewerApplyStrategy => GetApplyStrategy() as PortfolioViewerApplyStrategy;
 
-            private Strategy GetApplyStrategy() => daj;
+            private Strategy GetApplyStrategy() => _ownerStrategy;
         }
     }
 }

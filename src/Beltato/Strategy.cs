@@ -145,20 +145,20 @@ namespace Beltato
 			public event System.EventHandler<RequestChangeViewArgs> onRequestChangeView;
 			public event System.EventHandler<RequestChangeStepArgs> onRequestChangeStep;
 
-			protected Strategy daj;
+			protected Strategy _ownerStrategy;
 
 			// The steps of the learn, simulate and experiment strategies name the owning strategy so.
-			protected Strategy _strategy { get { return daj; } set { daj = value; } }
-			protected Strategy strategy => daj;
-			protected Strategy ownerStrategy => daj;
+			protected Strategy _strategy { get { return _ownerStrategy; } set { _ownerStrategy = value; } }
+			protected Strategy strategy => _ownerStrategy;
+			protected Strategy ownerStrategy => _ownerStrategy;
 
 			/// <summary>
-			/// Stores the owning strategy in daj; subclasses that override Start without calling
-			/// base must set daj themselves or daj stays null.
+			/// Stores the owning strategy in _ownerStrategy; subclasses that override Start without calling
+			/// base must set _ownerStrategy themselves or _ownerStrategy stays null.
 			/// </summary>
 			public virtual void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 			}
 			
 			public abstract void Finish();
@@ -207,13 +207,13 @@ namespace Beltato
 				switch (p_businessObject.GetBusinessObjectType())
 				{
 					case BusinessObject.BusinessObjectType.SECURITY:
-						_frontView.OpenInfoCardForSecurity(p_businessObject as Security, p_editMode, daj._leverageMultiplier);
+						_frontView.OpenInfoCardForSecurity(p_businessObject as Security, p_editMode, _ownerStrategy._leverageMultiplier);
 						break;
 					case BusinessObject.BusinessObjectType.POSITION:
-						_frontView.OpenSecurityInfoCardForPosition(p_businessObject as Position, p_editMode, daj._leverageMultiplier);
+						_frontView.OpenSecurityInfoCardForPosition(p_businessObject as Position, p_editMode, _ownerStrategy._leverageMultiplier);
 						break;
 					case BusinessObject.BusinessObjectType.PORTFOLIO:					
-						if (daj.ModeType == ModeType.COMPETE)
+						if (_ownerStrategy.ModeType == ModeType.COMPETE)
 						{
 							_frontView.OpenInfoCardForCompetePortfolio(p_businessObject as Portfolio, p_editMode);
 						}
@@ -253,7 +253,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_frontView = p_view as FrontView;
 				_frontViewCanvas = _frontView.canvas as FrontViewCanvas;
 				// The front view stays inactive after this step; a later view change is expected
@@ -296,7 +296,7 @@ namespace Beltato
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
 				base.Start(p_strategy, p_view);
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_frontView.EnablePeriodSliderBarInputs(false, true);
 				_frontView.StopPlayforward(() =>
 				{
@@ -365,7 +365,7 @@ namespace Beltato
 
 			protected virtual void HandleInfoCardTapRestrictionTrigger()
 			{
-				daj.OpenRestrictionPopup(Static.Popup.AskType.EDIT_HISTORICAL_DATA, null, null, false);
+				_ownerStrategy.OpenRestrictionPopup(Static.Popup.AskType.EDIT_HISTORICAL_DATA, null, null, false);
 			}
 		}
 
@@ -731,7 +731,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_frontView = p_view as FrontView;
 				_frontViewCanvas = _frontView.canvas as FrontViewCanvas;
 				AttemptToStartPlayforward();
@@ -958,7 +958,7 @@ namespace Beltato
 				
 				// The info card is editable only when CanTrade allows trading at the current card
 				// date.
-				OpenInfoCardForBusinessObject(p_businessObject, daj.CanTrade());
+				OpenInfoCardForBusinessObject(p_businessObject, _ownerStrategy.CanTrade());
 			}
 
 			protected virtual void HandleOnStrategyCloseSecurityInfoCard(InfoCard.InfoCardType p_type)
@@ -998,7 +998,7 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_frontView = p_view as FrontView;
 				_frontViewCanvas = _frontView.canvas as FrontViewCanvas;
 				AttemptToStartPlayforward();
@@ -1086,10 +1086,10 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_frontView = p_view as FrontView;
 				_frontViewCanvas = _frontView.canvas as FrontViewCanvas;
-				_genericCanvas = daj._genericCanvas;
+				_genericCanvas = _ownerStrategy._genericCanvas;
 			}
 
 			public override void Finish(){}
@@ -1148,7 +1148,7 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_sandboxView.onHoldFingerOnMainCard += HoldFingerToFrontView;
 			}
@@ -1191,7 +1191,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				HintManager.instance.HideTargetHint("ANALYSIS_END", HintManager.HintTransitionType.NONE);
 				
@@ -1228,7 +1228,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_dragDropSandboxState = _sandboxView.currentSandboxStateInstance as SandboxDragDropValuesState;
 				System.Action callbackAficheCards = () =>
@@ -1297,7 +1297,7 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_createGroupsSandboxState = _sandboxView.currentSandboxStateInstance as SandboxCreateGroupsState;
 			}
@@ -1318,7 +1318,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_createGroupsSandboxState = _sandboxView.currentSandboxStateInstance as SandboxCreateGroupsState;
 			}
@@ -1342,7 +1342,7 @@ namespace Beltato
 			{
 				if (p_groupCount > 0 && _lastGroupCount == 0)
 				{
-					_sandboxView.EnableInputs(daj.inputsEnabled);
+					_sandboxView.EnableInputs(_ownerStrategy.inputsEnabled);
 					_sandboxView.onHoldFingerOnMainCard += HandleOnHoldFingerOnMainCard;
 					// _lastGroupCount is only updated on these two transitions, so it stays at the
 					// first non-zero count until groups return to 0.
@@ -1429,7 +1429,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_dragDropSandboxState = _sandboxView.currentSandboxStateInstance as SandboxDragDropValuesState;
 				_dragDropSandboxState.EnableBM();
@@ -1462,7 +1462,7 @@ namespace Beltato
 
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_sandboxView = p_view as SandboxView;
 				_dragDropSandboxState = _sandboxView.currentSandboxStateInstance as SandboxDragDropValuesState;
 				_dragDropSandboxState.onFinishAxisTransition += HandleOnFinishAxisTransition;
@@ -1577,7 +1577,7 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_timePerspectiveView = p_view as TimePerspectiveView;
 				_timePerspectiveView.onFinishActivation += HandlerFinishEntranceTimePerspective;
 			}
@@ -1601,7 +1601,7 @@ namespace Beltato
 			
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				_graphView = p_view as GraphView;
 			}
 			public override void Finish(){}
@@ -1616,7 +1616,7 @@ namespace Beltato
 		{
 			public override void Start(Strategy p_strategy, View p_view, params object[] p_args)
 			{
-				daj = p_strategy;
+				_ownerStrategy = p_strategy;
 				AudioManager.instance.PlayCompletedLevel();
 			}
 			

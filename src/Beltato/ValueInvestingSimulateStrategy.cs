@@ -173,7 +173,7 @@ namespace Beltato
                     _frontView.GetMainCard().ChangeForm(FormType.SPATIAL_TILE, () =>
                     {
                         //Save main card to active portfolio
-                        daj.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData());
+                        _ownerStrategy.SaveCardSecuritiesToActivePortfolio(_frontView.GetMainCard().GetCardData());
                         _frontView.SetMainCardGestureLocked(false);
                         ChangeStep(StepType.FRONTVIEW_AUTOMATIC_SELECT_SECURITY_FOR_SANDBOX);
                     });
