@@ -8,25 +8,25 @@ namespace Beltato
 {
     public partial class PortfolioViewerApplyStrategy : ApplyStrategy
     {
-        private sealed partial class jw
+        private sealed partial class PageDataContext
         {
-            public ChangePortfolioLevelContext crc;
+            public ChangePortfolioLevelContext changeLevelContext;
             public CompetePaginationObject p_pageData;
-            public Predicate<Portfolio> crd;
-            public Action cre;
+            public Predicate<Portfolio> firstPagePortfolioPredicate;
+            public Action transitionFinishedCallback;
 
             internal void ApplyPortfolioPageData()
             {
                 FadeOutContext fadeOut = new FadeOutContext();
                 fadeOut.pageContext = this;
                 fadeOut.__listPortfoliosToKeep = new List<Portfolio>();
-                if (crc.__mainCardSelectedPortfolio != null)
+                if (changeLevelContext.__mainCardSelectedPortfolio != null)
                 {
-                    fadeOut.__listPortfoliosToKeep.Add(crc.__mainCardSelectedPortfolio);
+                    fadeOut.__listPortfoliosToKeep.Add(changeLevelContext.__mainCardSelectedPortfolio);
                 }
                 else
                 {
-                    fadeOut.__listPortfoliosToKeep.Add((Portfolio)crc.__mainCard.GetActivePortfolioObject());
+                    fadeOut.__listPortfoliosToKeep.Add((Portfolio)changeLevelContext.__mainCard.GetActivePortfolioObject());
                 }
 
                 // Builds the chain of portfolios to keep, from the active one up to the master. A
@@ -39,10 +39,10 @@ namespace Beltato
                     Portfolio lastPortfolio = fadeOut.__listPortfoliosToKeep[fadeOut.__listPortfoliosToKeep.Count - 1];
                     if (lastPortfolio.GetPortfolioData().portfolioType != PortfolioType.MASTER)
                     {
-                        Portfolio parentPortfolio = (Portfolio)crc.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, lastPortfolio.GetPortfolioData().parentPortfolioID);
+                        Portfolio parentPortfolio = (Portfolio)changeLevelContext.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, lastPortfolio.GetPortfolioData().parentPortfolioID);
                         if (lastPortfolio.GetPortfolioData().showAsStrategyPortfolio)
                         {
-                            parentPortfolio = (Portfolio)crc.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, parentPortfolio.GetPortfolioData().parentPortfolioID);
+                            parentPortfolio = (Portfolio)changeLevelContext.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, parentPortfolio.GetPortfolioData().parentPortfolioID);
                         }
                         fadeOut.__listPortfoliosToKeep.Add(parentPortfolio);
                         hasParent = true;
@@ -53,7 +53,7 @@ namespace Beltato
                     }
                 } while (hasParent);
 
-                List<BusinessObject> listAllBusinessObjects = crc.__mainCard.GetListOfAllBusinessObjects<BusinessObject>();
+                List<BusinessObject> listAllBusinessObjects = changeLevelContext.__mainCard.GetListOfAllBusinessObjects<BusinessObject>();
                 fadeOut.__listOfAllBusinessObjectsToRemove = new List<BusinessObject>();
                 fadeOut.__listOfAllSecuritiesToFadeOut = new List<BusinessObject>();
                 // Splits the current card content. Composite indexes, cash and portfolios stay,
@@ -79,9 +79,9 @@ namespace Beltato
                                     // be reloaded and hidden at alpha 0 while its old image fades
                                     // out. The copies are removed again when the fade-out
                                     // completes.
-                                    fadeOut.__listOfAllSecuritiesToFadeOut.Add(crc.cqw.CreateBusinessObjectCopy(businessObject, crc.__mainCard, false));
+                                    fadeOut.__listOfAllSecuritiesToFadeOut.Add(changeLevelContext.portfolioViewerApplyStrategy.CreateBusinessObjectCopy(businessObject, changeLevelContext.__mainCard, false));
                                 }
-                                ((PredefinedSecurity)businessObject).GetPredefinedSecurityData().ZeroAllDataLists(crc.__mainCard.GetTimePeriodData(), crc.__mainCard.GetListDataRequest());
+                                ((PredefinedSecurity)businessObject).GetPredefinedSecurityData().ZeroAllDataLists(changeLevelContext.__mainCard.GetTimePeriodData(), changeLevelContext.__mainCard.GetListDataRequest());
                                 continue;
                             }
                             break;
@@ -90,7 +90,7 @@ namespace Beltato
                 }
                 // Starts with every connector marked for removal. Connectors whose equity pair is
                 // still on the new page are taken out of this list further down.
-                fadeOut.__listOfAllConnectorsToRemove = new List<Connector>(crc.__mainCard.GetListOfAllConnectors<Connector>());
+                fadeOut.__listOfAllConnectorsToRemove = new List<Connector>(changeLevelContext.__mainCard.GetListOfAllConnectors<Connector>());
 
                 // When viewing one's own account, the ID passed in is the user ID, so the master
                 // entry is taken; otherwise the entry whose portfolio ID matches. If nothing
@@ -98,21 +98,21 @@ namespace Beltato
                 PortfolioPaginationObject viewedPortfolioPageData = default(PortfolioPaginationObject);
                 for (int i = 0; i < p_pageData.listPortfolioPageData.Count; i++)
                 {
-                    if (crc.p_portfolioOrUserID == BeltatoBackend.instance.UserManager.User.userID)
+                    if (changeLevelContext.p_portfolioOrUserID == BeltatoBackend.instance.UserManager.User.userID)
                     {
                         if (p_pageData.listPortfolioPageData[i].portfolioType == PortfolioType.MASTER)
                         {
                             viewedPortfolioPageData = p_pageData.listPortfolioPageData[i];
                         }
                     }
-                    else if (p_pageData.listPortfolioPageData[i].portfolioID == crc.p_portfolioOrUserID)
+                    else if (p_pageData.listPortfolioPageData[i].portfolioID == changeLevelContext.p_portfolioOrUserID)
                     {
                         viewedPortfolioPageData = p_pageData.listPortfolioPageData[i];
                     }
                 }
 
-                crc.__mainCard.GetCardData(true).listDataRequest = new List<DataRequestType>();
-                crc.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.PRICE_DATA);
+                changeLevelContext.__mainCard.GetCardData(true).listDataRequest = new List<DataRequestType>();
+                changeLevelContext.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.PRICE_DATA);
                 // Price data is always requested. Strategy sub-portfolios add the data their axes
                 // need later: momentum adds best-fit data, value investing adds cyrivexl data,
                 // and accrual adds cyrivexl plus accrual data.
@@ -121,37 +121,37 @@ namespace Beltato
                     switch (viewedPortfolioPageData.investmentStrategy)
                     {
                         case StrategyType.MOMENTUM:
-                            crc.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.BESTFIT_DATA);
+                            changeLevelContext.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.BESTFIT_DATA);
                             break;
                         case StrategyType.VALUE_INVESTING:
-                            crc.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.FINALCIAL_DATA);
+                            changeLevelContext.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.FINALCIAL_DATA);
                             break;
                         case StrategyType.ACCRUAL:
-                            crc.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.FINALCIAL_DATA);
-                            crc.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.ACCRUAL_DATA);
+                            changeLevelContext.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.FINALCIAL_DATA);
+                            changeLevelContext.__mainCard.GetCardData(true).listDataRequest.Add(DataRequestType.ACCRUAL_DATA);
                             break;
                     }
                 }
 
-                Dictionary<TimePeriodType, TimePeriodVO> dictTimePeriods = crc.p_frontView.GetTimePeriodsDictionary();
+                Dictionary<TimePeriodType, TimePeriodVO> dictTimePeriods = changeLevelContext.p_frontView.GetTimePeriodsDictionary();
                 // The trading period is cloned so that the page's period and page range are set on
                 // a copy before being stored in the front view's dictionary and applied to the
                 // card.
-                TimePeriodVO tradingTimePeriod = (TimePeriodVO)crc.__mainCard.GetTimePeriodData().Clone();
-                tradingTimePeriod.SetCurrentPeriod(p_pageData.startPeriodDate, p_pageData.endPeriodDate, TimePeriodType.TRADING, crc.__mainCard.GetAnalysisFrequency());
+                TimePeriodVO tradingTimePeriod = (TimePeriodVO)changeLevelContext.__mainCard.GetTimePeriodData().Clone();
+                tradingTimePeriod.SetCurrentPeriod(p_pageData.startPeriodDate, p_pageData.endPeriodDate, TimePeriodType.TRADING, changeLevelContext.__mainCard.GetAnalysisFrequency());
                 dictTimePeriods[TimePeriodType.TRADING] = tradingTimePeriod;
                 dictTimePeriods[TimePeriodType.TRADING].currentPeriod.currentPage.datesPerPage = p_pageData.datesPerPage;
                 dictTimePeriods[TimePeriodType.TRADING].currentPeriod.currentPage.startPageDate = p_pageData.startPageRangeDate;
                 dictTimePeriods[TimePeriodType.TRADING].currentPeriod.currentPage.endPageDate = p_pageData.endPageRangeDate;
                 dictTimePeriods[TimePeriodType.TRADING].currentPeriod.currentPage.startPageStep = p_pageData.startPageRangeStep;
                 dictTimePeriods[TimePeriodType.TRADING].currentPeriod.currentPage.endPageStep = p_pageData.endPageRangeStep;
-                crc.__mainCard.SetTimePeriod(dictTimePeriods[TimePeriodType.TRADING]);
-                crc.p_frontView.UpdateCardDate(crc.__mainCard.GetCardDate());
+                changeLevelContext.__mainCard.SetTimePeriod(dictTimePeriods[TimePeriodType.TRADING]);
+                changeLevelContext.p_frontView.UpdateCardDate(changeLevelContext.__mainCard.GetCardDate());
 
-                crc.cqw.AddListCompositeIndexPageDataToCard(crc.__mainCard, p_pageData.listCompositeIndexPageData);
-                crc.cqw.AddListPortfolioPageDataToCard(crc.__mainCard, p_pageData.listPortfolioPageData);
+                changeLevelContext.portfolioViewerApplyStrategy.AddListCompositeIndexPageDataToCard(changeLevelContext.__mainCard, p_pageData.listCompositeIndexPageData);
+                changeLevelContext.portfolioViewerApplyStrategy.AddListPortfolioPageDataToCard(changeLevelContext.__mainCard, p_pageData.listPortfolioPageData);
 
-                List<BusinessObject> listPortfolioObjects = crc.__mainCard.GetBusinessObjectListByType<BusinessObject>(BusinessObject.BusinessObjectType.PORTFOLIO);
+                List<BusinessObject> listPortfolioObjects = changeLevelContext.__mainCard.GetBusinessObjectListByType<BusinessObject>(BusinessObject.BusinessObjectType.PORTFOLIO);
                 PortfolioIdMatcher portfolioMatcher = new PortfolioIdMatcher();
                 portfolioMatcher.fadeOutContext = fadeOut;
                 portfolioMatcher.i = 0;
@@ -190,11 +190,11 @@ namespace Beltato
 
                 // Predefined securities are attached to the portfolio whose ID matches the first
                 // page entry, so the page must contain at least one portfolio.
-                Portfolio firstPagePortfolio = crc.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(crd ?? (crd = new Predicate<Portfolio>(IsFirstPagePortfolio)));
-                crc.cqw.AddListPredefinedSecurityPageDataToCard(crc.__mainCard, firstPagePortfolio, p_pageData.listSecurityPageData);
-                crc.cqw.AddListSecurityGroupPageDataToCard(crc.__mainCard, p_pageData.listSecurityGroupPageData, false);
-                crc.cqw.AddListPositionPageDataToCard(crc.__mainCard, p_pageData.listPositionPageData);
-                crc.cqw.AddListEquityPairPageDataToCard(crc.__mainCard, p_pageData.listEquityPairPageData);
+                Portfolio firstPagePortfolio = changeLevelContext.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(firstPagePortfolioPredicate ?? (firstPagePortfolioPredicate = new Predicate<Portfolio>(IsFirstPagePortfolio)));
+                changeLevelContext.portfolioViewerApplyStrategy.AddListPredefinedSecurityPageDataToCard(changeLevelContext.__mainCard, firstPagePortfolio, p_pageData.listSecurityPageData);
+                changeLevelContext.portfolioViewerApplyStrategy.AddListSecurityGroupPageDataToCard(changeLevelContext.__mainCard, p_pageData.listSecurityGroupPageData, false);
+                changeLevelContext.portfolioViewerApplyStrategy.AddListPositionPageDataToCard(changeLevelContext.__mainCard, p_pageData.listPositionPageData);
+                changeLevelContext.portfolioViewerApplyStrategy.AddListEquityPairPageDataToCard(changeLevelContext.__mainCard, p_pageData.listEquityPairPageData);
 
                 // A connector survives when both ends match the predicted and predictor CUSIPs of
                 // an equity pair on the new page, in either order. At most one connector is kept
@@ -219,28 +219,28 @@ namespace Beltato
                     }
                 }
 
-                CompetitionHUDManager.TimeRangeType selectedTimeRange = crc.__setPeriodToOneYear ? CompetitionHUDManager.TimeRangeType.ONE_YEAR : CompetitionHUDManager.TimeRangeType.ONE_MONTH;
-                crc.p_frontView.SetPeriodDropdownSelectedTimeRange(selectedTimeRange);
-                ((FrontViewCanvas)crc.p_frontView.canvas).ShowCompetitionHUDPortfolioInceptionText(crc.p_frontView.GetMainCardPlayedSteps(), crc.__mainCard.GetAnalysisFrequency(), false);
-                crc.__mainCard.UpdateConnectorsConnections();
-                crc.__mainCard.UpdateConnectorsRepresentation();
-                crc.p_frontView.UpdatePortfolioInceptionCurrentStep(crc.p_frontView.GetMainCardPlayedSteps());
-                crc.p_frontView.UpdatePeriodSliderPeriodAndStep();
-                crc.p_frontView.CreateZoomKeyStepsForPeriod(false, true, null);
-                ((FrontView)crc.cqw._dictViews[View.ViewType.FRONT_VIEW]).ClearLevelInCompetition();
+                CompetitionHUDManager.TimeRangeType selectedTimeRange = changeLevelContext.__setPeriodToOneYear ? CompetitionHUDManager.TimeRangeType.ONE_YEAR : CompetitionHUDManager.TimeRangeType.ONE_MONTH;
+                changeLevelContext.p_frontView.SetPeriodDropdownSelectedTimeRange(selectedTimeRange);
+                ((FrontViewCanvas)changeLevelContext.p_frontView.canvas).ShowCompetitionHUDPortfolioInceptionText(changeLevelContext.p_frontView.GetMainCardPlayedSteps(), changeLevelContext.__mainCard.GetAnalysisFrequency(), false);
+                changeLevelContext.__mainCard.UpdateConnectorsConnections();
+                changeLevelContext.__mainCard.UpdateConnectorsRepresentation();
+                changeLevelContext.p_frontView.UpdatePortfolioInceptionCurrentStep(changeLevelContext.p_frontView.GetMainCardPlayedSteps());
+                changeLevelContext.p_frontView.UpdatePeriodSliderPeriodAndStep();
+                changeLevelContext.p_frontView.CreateZoomKeyStepsForPeriod(false, true, null);
+                ((FrontView)changeLevelContext.portfolioViewerApplyStrategy._dictViews[View.ViewType.FRONT_VIEW]).ClearLevelInCompetition();
 
-                if (crc.p_portfolioOrUserID != BeltatoBackend.instance.UserManager.User.userID)
+                if (changeLevelContext.p_portfolioOrUserID != BeltatoBackend.instance.UserManager.User.userID)
                 {
-                    AlbezaDebug.Log(DebugTagType.PORTFOLIO_VIEWER, "p_portfolioOrUserID: " + crc.p_portfolioOrUserID);
-                    crc.__mainCard.SetActivePortfolioID(crc.p_portfolioOrUserID);
-                    Portfolio portfolio = (Portfolio)crc.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, crc.p_portfolioOrUserID);
-                    FrontView frontView = (FrontView)crc.cqw._dictViews[View.ViewType.FRONT_VIEW];
+                    AlbezaDebug.Log(DebugTagType.PORTFOLIO_VIEWER, "p_portfolioOrUserID: " + changeLevelContext.p_portfolioOrUserID);
+                    changeLevelContext.__mainCard.SetActivePortfolioID(changeLevelContext.p_portfolioOrUserID);
+                    Portfolio portfolio = (Portfolio)changeLevelContext.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, changeLevelContext.p_portfolioOrUserID);
+                    FrontView frontView = (FrontView)changeLevelContext.portfolioViewerApplyStrategy._dictViews[View.ViewType.FRONT_VIEW];
                     portfolio.SetPortfolioState(Portfolio.PortfolioState.SELECTED);
                     portfolio.SetColliderEnabled(true);
-                    crc.cqw.TryShowGridViewButton(frontView);
-                    DateTime cardDate = crc.__mainCard.GetCardDate();
-                    CompetitionHUDManager.TimeRangeType minorTimeRange = crc.cqw.GetMinorTimeRangeForDate(cardDate, crc.__mainCard.GetTimePeriodData().currentPeriod.endDate);
-                    bool isCreationDateInPeriod = crc.__mainCard.GetCardDate().Ticks >= portfolio.GetPortfolioData().creationDate.Ticks && crc.__mainCard.GetTimePeriodData().currentPeriod.endDate.Ticks > portfolio.GetPortfolioData().creationDate.Ticks;
+                    changeLevelContext.portfolioViewerApplyStrategy.TryShowGridViewButton(frontView);
+                    DateTime cardDate = changeLevelContext.__mainCard.GetCardDate();
+                    CompetitionHUDManager.TimeRangeType minorTimeRange = changeLevelContext.portfolioViewerApplyStrategy.GetMinorTimeRangeForDate(cardDate, changeLevelContext.__mainCard.GetTimePeriodData().currentPeriod.endDate);
+                    bool isCreationDateInPeriod = changeLevelContext.__mainCard.GetCardDate().Ticks >= portfolio.GetPortfolioData().creationDate.Ticks && changeLevelContext.__mainCard.GetTimePeriodData().currentPeriod.endDate.Ticks > portfolio.GetPortfolioData().creationDate.Ticks;
                     frontView.SetPeriodDropdownAvailableOptions(minorTimeRange, isCreationDateInPeriod);
                     frontView.SetCompetitionHUDNewPortfolioPeriodDates(p_pageData.startPeriodDate, p_pageData.endPeriodDate);
                     frontView.SetPeriodDropdownSelectedTimeRange(selectedTimeRange);
@@ -253,12 +253,12 @@ namespace Beltato
                             // sub-portfolio number at the card's current rounded step. That index
                             // must fall inside listSubPortfolioNumber, so the list needs at least
                             // one entry per step in the page.
-                            crc.cqw.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().listSubPortfolioNumber[crc.__mainCard.GetCardRoundedCurrentStepInPage()], true);
+                            changeLevelContext.portfolioViewerApplyStrategy.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().listSubPortfolioNumber[changeLevelContext.__mainCard.GetCardRoundedCurrentStepInPage()], true);
                         }
                     }
                     else
                     {
-                        crc.cqw.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, true);
+                        changeLevelContext.portfolioViewerApplyStrategy.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, true);
                     }
 
                     // Mirrors the ancestor walk at the top. A portfolio shown as a strategy
@@ -268,29 +268,29 @@ namespace Beltato
                     {
                         bool showAsStrategyPortfolio = portfolio.GetPortfolioData().showAsStrategyPortfolio;
                         string childPortfolioID = portfolio.GetPortfolioData().id;
-                        portfolio = (Portfolio)crc.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, portfolio.GetPortfolioData().parentPortfolioID);
+                        portfolio = (Portfolio)changeLevelContext.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, portfolio.GetPortfolioData().parentPortfolioID);
                         portfolio.SetPortfolioState(Portfolio.PortfolioState.DEACTIVATED);
                         portfolio.SetColliderEnabled(false);
                         if (showAsStrategyPortfolio)
                         {
-                            crc.cqw.AddLevelToCompetitionRightToLeft(childPortfolioID, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, true);
+                            changeLevelContext.portfolioViewerApplyStrategy.AddLevelToCompetitionRightToLeft(childPortfolioID, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, true);
                         }
                         else
                         {
-                            crc.cqw.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, false);
+                            changeLevelContext.portfolioViewerApplyStrategy.AddLevelToCompetitionRightToLeft(portfolio.GetPortfolioData().id, portfolio.GetPortfolioData().portfolioType, portfolio.GetPortfolioData().investmentStrategy, false);
                             portfolio.SetActivated(true);
                         }
                     }
                 }
                 else
                 {
-                    Portfolio masterPortfolio = crc.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(PortfolioViewerApplyStrategy.jj.cpy ?? (PortfolioViewerApplyStrategy.jj.cpy = new Predicate<Portfolio>(PortfolioViewerApplyStrategy.jj.cps.cqf)));
-                    FrontView frontView = (FrontView)crc.cqw._dictViews[View.ViewType.FRONT_VIEW];
+                    Portfolio masterPortfolio = changeLevelContext.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO).Find(PortfolioViewerApplyStrategy.MasterPortfolioMatcher.cachedPredicate ?? (PortfolioViewerApplyStrategy.MasterPortfolioMatcher.cachedPredicate = new Predicate<Portfolio>(PortfolioViewerApplyStrategy.MasterPortfolioMatcher.singleton.MatchesMasterPortfolio)));
+                    FrontView frontView = (FrontView)changeLevelContext.portfolioViewerApplyStrategy._dictViews[View.ViewType.FRONT_VIEW];
                     string masterPortfolioID = masterPortfolio.GetUniqueID();
-                    crc.__mainCard.SetActivePortfolioID(masterPortfolioID);
-                    DateTime cardDate = crc.__mainCard.GetCardDate();
-                    CompetitionHUDManager.TimeRangeType minorTimeRange = crc.cqw.GetMinorTimeRangeForDate(cardDate, crc.__mainCard.GetTimePeriodData().currentPeriod.endDate);
-                    bool isCreationDateInPeriod = crc.__mainCard.GetCardDate().Ticks >= masterPortfolio.GetPortfolioData().creationDate.Ticks && crc.__mainCard.GetTimePeriodData().currentPeriod.endDate.Ticks > masterPortfolio.GetPortfolioData().creationDate.Ticks;
+                    changeLevelContext.__mainCard.SetActivePortfolioID(masterPortfolioID);
+                    DateTime cardDate = changeLevelContext.__mainCard.GetCardDate();
+                    CompetitionHUDManager.TimeRangeType minorTimeRange = changeLevelContext.portfolioViewerApplyStrategy.GetMinorTimeRangeForDate(cardDate, changeLevelContext.__mainCard.GetTimePeriodData().currentPeriod.endDate);
+                    bool isCreationDateInPeriod = changeLevelContext.__mainCard.GetCardDate().Ticks >= masterPortfolio.GetPortfolioData().creationDate.Ticks && changeLevelContext.__mainCard.GetTimePeriodData().currentPeriod.endDate.Ticks > masterPortfolio.GetPortfolioData().creationDate.Ticks;
                     frontView.SetPeriodDropdownAvailableOptions(minorTimeRange, isCreationDateInPeriod);
                     frontView.SetCompetitionHUDNewPortfolioPeriodDates(p_pageData.startPeriodDate, p_pageData.endPeriodDate);
                     frontView.SetPeriodDropdownSelectedTimeRange(selectedTimeRange);
@@ -298,23 +298,23 @@ namespace Beltato
 
                 // New and kept content starts invisible. The fade-in tween later raises cash,
                 // indexes, securities, positions and the two connector types back to full alpha.
-                crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.CASH, 0f);
-                crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.COMPOSITE_INDEX, 0f);
-                crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.SECURITY, 0f);
-                crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.POSITION, 0f);
-                crc.__mainCard.SetAllConnectorsAlpha(0f);
+                changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.CASH, 0f);
+                changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.COMPOSITE_INDEX, 0f);
+                changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.SECURITY, 0f);
+                changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.POSITION, 0f);
+                changeLevelContext.__mainCard.SetAllConnectorsAlpha(0f);
 
                 // The card scale eases linearly from the current min/max to the values that fit
                 // the objects at the current rounded step. Both start at zero in case the fit call
                 // leaves them unset.
-                fadeOut.__initialMinScaling = crc.__mainCard.GetMinScaling();
-                fadeOut.__initialMaxScaling = crc.__mainCard.GetMaxScaling();
+                fadeOut.__initialMinScaling = changeLevelContext.__mainCard.GetMinScaling();
+                fadeOut.__initialMaxScaling = changeLevelContext.__mainCard.GetMaxScaling();
                 fadeOut.__finalMinScaling = Vector2.zero;
                 fadeOut.__finalMaxScaling = Vector2.zero;
-                crc.__mainCard.GetCardData(true).GetMinMaxScalingToFitBOsForStep(crc.__mainCard.GetCardRoundedCurrentStepInPage(), out fadeOut.__finalMinScaling, out fadeOut.__finalMaxScaling);
+                changeLevelContext.__mainCard.GetCardData(true).GetMinMaxScalingToFitBOsForStep(changeLevelContext.__mainCard.GetCardRoundedCurrentStepInPage(), out fadeOut.__finalMinScaling, out fadeOut.__finalMaxScaling);
                 // Step one of three: a 0.75 s linear fade-out. Its completion handler then removes
                 // the old objects and starts the fade-in.
-                crc.cqw._changePortfolioLevelTweenService.StartNewTween(0f, 1f, 0.75f, EaseType.LINEAR, new Action<float>(fadeOut.OnFadeOutTweenUpdate), new Action(fadeOut.OnFadeOutTweenComplete), TweenLoopType.NONE, UpdateTimeType.UPDATE);
+                changeLevelContext.portfolioViewerApplyStrategy._changePortfolioLevelTweenService.StartNewTween(0f, 1f, 0.75f, EaseType.LINEAR, new Action<float>(fadeOut.OnFadeOutTweenUpdate), new Action(fadeOut.OnFadeOutTweenComplete), TweenLoopType.NONE, UpdateTimeType.UPDATE);
             }
 
             /// <summary>
@@ -333,55 +333,55 @@ namespace Beltato
             /// </summary>
             internal void OnTransitionFinished()
             {
-                Action callback = crc.cqx ?? (crc.cqx = new Action(crc.crb));
-                if (crc.__mainCard.GetBusinessObjectListByType<Security>(BusinessObject.BusinessObjectType.SECURITY) != null)
+                Action callback = changeLevelContext.cachedCallbackGetPaginationSuccess ?? (changeLevelContext.cachedCallbackGetPaginationSuccess = new Action(changeLevelContext.callbackGetPaginationSuccess));
+                if (changeLevelContext.__mainCard.GetBusinessObjectListByType<Security>(BusinessObject.BusinessObjectType.SECURITY) != null)
                 {
-                    if (crc.__mainCard.GetBusinessObjectListByType<Security>(BusinessObject.BusinessObjectType.SECURITY).Find((Security x) => x.GetSecurityType() == Security.SecurityType.SECURITY_GROUP) != null)
+                    if (changeLevelContext.__mainCard.GetBusinessObjectListByType<Security>(BusinessObject.BusinessObjectType.SECURITY).Find((Security x) => x.GetSecurityType() == Security.SecurityType.SECURITY_GROUP) != null)
                     {
-                        if (crc.__mainCard.GetCurrentForm() != FormType.SPATIAL_POINT)
+                        if (changeLevelContext.__mainCard.GetCurrentForm() != FormType.SPATIAL_POINT)
                         {
-                            crc.__mainCard.ChangeForm(FormType.SPATIAL_POINT, callback);
+                            changeLevelContext.__mainCard.ChangeForm(FormType.SPATIAL_POINT, callback);
                         }
                         else
                         {
                             callback();
                         }
                     }
-                    else if (crc.__mainCard.GetCurrentForm() != FormType.SPATIAL_TILE)
+                    else if (changeLevelContext.__mainCard.GetCurrentForm() != FormType.SPATIAL_TILE)
                     {
-                        crc.__mainCard.ChangeForm(FormType.SPATIAL_TILE, callback);
+                        changeLevelContext.__mainCard.ChangeForm(FormType.SPATIAL_TILE, callback);
                     }
                     else
                     {
                         callback();
                     }
                 }
-                else if (crc.__mainCard.GetCurrentForm() != FormType.SPATIAL_TILE)
+                else if (changeLevelContext.__mainCard.GetCurrentForm() != FormType.SPATIAL_TILE)
                 {
-                    crc.__mainCard.ChangeForm(FormType.SPATIAL_TILE, callback);
+                    changeLevelContext.__mainCard.ChangeForm(FormType.SPATIAL_TILE, callback);
                 }
                 else
                 {
                     callback();
                 }
 
-                crc.p_frontView.SetCompetitionHUDNewPortfolioPeriodDates(p_pageData.startPeriodDate, p_pageData.endPeriodDate);
+                changeLevelContext.p_frontView.SetCompetitionHUDNewPortfolioPeriodDates(p_pageData.startPeriodDate, p_pageData.endPeriodDate);
                 // Playback stays disabled while the current step is the latest-date front view,
                 // because there is nothing further to play.
-                if (crc.cqw._currentStep.GetStepType() != Strategy.StepType.FRONTVIEW_LATEST_DATE)
+                if (changeLevelContext.portfolioViewerApplyStrategy._currentStep.GetStepType() != Strategy.StepType.FRONTVIEW_LATEST_DATE)
                 {
-                    (crc.p_frontView.canvas as FrontViewCanvas).ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
+                    (changeLevelContext.p_frontView.canvas as FrontViewCanvas).ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
                 }
             }
         }
 
         /// <summary>
-        /// What AttemptToChangePortfolioLevel hands to the page data it applies; crb runs once the
-        /// card has taken the new page (cqx caches it).
+        /// What AttemptToChangePortfolioLevel hands to the page data it applies; callbackGetPaginationSuccess runs once the
+        /// card has taken the new page (cachedCallbackGetPaginationSuccess caches it).
         /// </summary>
         private sealed class ChangePortfolioLevelContext
         {
-            public PortfolioViewerApplyStrategy cqw;
+            public PortfolioViewerApplyStrategy portfolioViewerApplyStrategy;
             public FrontView p_frontView;
             public string p_portfolioOrUserID;
             public bool p_isPortfolioCreation;
@@ -389,19 +389,19 @@ namespace Beltato
             public Portfolio __mainCardSelectedPortfolio;
             public bool __setPeriodToOneYear;
             public Action __callbackRequestFailed;
-            public Action cqx;
-            public Action crb;
+            public Action cachedCallbackGetPaginationSuccess;
+            public Action callbackGetPaginationSuccess;
         }
 
         /// <summary>
         /// The cached predicate that finds the MASTER portfolio.
         /// </summary>
-        private sealed class jj
+        private sealed class MasterPortfolioMatcher
         {
-            public static readonly jj cps = new jj();
-            public static Predicate<Portfolio> cpy;
+            public static readonly MasterPortfolioMatcher singleton = new MasterPortfolioMatcher();
+            public static Predicate<Portfolio> cachedPredicate;
 
-            internal bool cqf(Portfolio x)
+            internal bool MatchesMasterPortfolio(Portfolio x)
             {
                 return x.GetPortfolioData().portfolioType == PortfolioType.MASTER;
             }
@@ -421,7 +421,7 @@ namespace Beltato
             public List<BusinessObject> __listOfAllBusinessObjectsToRemove;
             public List<Connector> __listOfAllConnectorsToRemove;
             public List<Portfolio> __listPortfoliosToKeep;
-            public jw pageContext;
+            public PageDataContext pageContext;
 
             internal void OnFadeOutTweenUpdate(float p_value)
             {
@@ -429,16 +429,16 @@ namespace Beltato
                 // min of (2,4), the min becomes (1,2).
                 Vector2 minScaling = __initialMinScaling + (__finalMinScaling - __initialMinScaling) * p_value;
                 Vector2 maxScaling = __initialMaxScaling + (__finalMaxScaling - __initialMaxScaling) * p_value;
-                pageContext.crc.__mainCard.SetCardScaleAndRecalculateObjectsPositions(minScaling, maxScaling, false, 0f, null);
+                pageContext.changeLevelContext.__mainCard.SetCardScaleAndRecalculateObjectsPositions(minScaling, maxScaling, false, 0f, null);
                 foreach (BusinessObject security in __listOfAllSecuritiesToFadeOut)
                 {
                     security.SetAlpha(1f - p_value);
-                    pageContext.crc.__mainCard.UpdateBusinessObjectRepresentation(security);
+                    pageContext.changeLevelContext.__mainCard.UpdateBusinessObjectRepresentation(security);
                 }
                 foreach (BusinessObject businessObject in __listOfAllBusinessObjectsToRemove)
                 {
                     businessObject.SetAlpha(1f - p_value);
-                    pageContext.crc.__mainCard.UpdateBusinessObjectRepresentation(businessObject);
+                    pageContext.changeLevelContext.__mainCard.UpdateBusinessObjectRepresentation(businessObject);
                 }
                 foreach (Connector connector in __listOfAllConnectorsToRemove)
                 {
@@ -454,16 +454,16 @@ namespace Beltato
             {
                 FadeInContext fadeIn = new FadeInContext();
                 fadeIn.fadeOutContext = this;
-                pageContext.crc.cqw.RemoveBusinessObjectCopies(__listOfAllSecuritiesToFadeOut);
+                pageContext.changeLevelContext.portfolioViewerApplyStrategy.RemoveBusinessObjectCopies(__listOfAllSecuritiesToFadeOut);
                 for (int i = 0; i < __listOfAllBusinessObjectsToRemove.Count; i++)
                 {
-                    pageContext.crc.__mainCard.RemoveBusinessObject(__listOfAllBusinessObjectsToRemove[i]);
+                    pageContext.changeLevelContext.__mainCard.RemoveBusinessObject(__listOfAllBusinessObjectsToRemove[i]);
                 }
                 for (int i = 0; i < __listOfAllConnectorsToRemove.Count; i++)
                 {
-                    pageContext.crc.__mainCard.RemoveConnector(__listOfAllConnectorsToRemove[i]);
+                    pageContext.changeLevelContext.__mainCard.RemoveConnector(__listOfAllConnectorsToRemove[i]);
                 }
-                pageContext.crc.__mainCard.UpdateCardObjectsRepresentation();
+                pageContext.changeLevelContext.__mainCard.UpdateCardObjectsRepresentation();
 
                 fadeIn.__dictPortfoliosInitialPosition = new Dictionary<string, Vector3>();
                 fadeIn.__dictPortfoliosDistanceToFinalPosition = new Dictionary<string, Vector3>();
@@ -474,7 +474,7 @@ namespace Beltato
                 for (int i = 0; i < __listPortfoliosToKeep.Count; i++)
                 {
                     Portfolio keptPortfolio = __listPortfoliosToKeep[i];
-                    Portfolio newPortfolio = (Portfolio)pageContext.crc.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, keptPortfolio.GetUniqueID());
+                    Portfolio newPortfolio = (Portfolio)pageContext.changeLevelContext.__mainCard.GetBusinessObjectByUniqueID(BusinessObject.BusinessObjectType.PORTFOLIO, keptPortfolio.GetUniqueID());
                     if (newPortfolio != null)
                     {
                         fadeIn.__dictPortfoliosInitialPosition.Add(keptPortfolio.GetUniqueID(), keptPortfolio.transform.position);
@@ -490,7 +490,7 @@ namespace Beltato
 
                 // Every portfolio now on the card fades in except the kept ones, which stay
                 // visible and only move.
-                fadeIn.__listPortfoliosToFadeIn = pageContext.crc.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO);
+                fadeIn.__listPortfoliosToFadeIn = pageContext.changeLevelContext.__mainCard.GetBusinessObjectListByType<Portfolio>(BusinessObject.BusinessObjectType.PORTFOLIO);
                 KeptPortfolioMatcher keptMatcher = new KeptPortfolioMatcher();
                 keptMatcher.fadeInContext = fadeIn;
                 keptMatcher.i = 0;
@@ -504,7 +504,7 @@ namespace Beltato
                     keptMatcher.i++;
                 }
                 // Step two: a 0.75 s fade-in with quad-out easing.
-                pageContext.crc.cqw._changePortfolioLevelTweenService.StartNewTween(0f, 1f, 0.75f, EaseType.QUAD_OUT, new Action<float>(fadeIn.OnFadeInTweenUpdate), new Action(fadeIn.OnFadeInTweenComplete), TweenLoopType.NONE, UpdateTimeType.UPDATE);
+                pageContext.changeLevelContext.portfolioViewerApplyStrategy._changePortfolioLevelTweenService.StartNewTween(0f, 1f, 0.75f, EaseType.QUAD_OUT, new Action<float>(fadeIn.OnFadeInTweenUpdate), new Action(fadeIn.OnFadeInTweenComplete), TweenLoopType.NONE, UpdateTimeType.UPDATE);
             }
         }
 
@@ -540,12 +540,12 @@ namespace Beltato
 
             internal void OnFadeInTweenUpdate(float p_value)
             {
-                fadeOutContext.pageContext.crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.CASH, p_value);
-                fadeOutContext.pageContext.crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.COMPOSITE_INDEX, p_value);
-                fadeOutContext.pageContext.crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.SECURITY, p_value);
-                fadeOutContext.pageContext.crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.POSITION, p_value);
-                fadeOutContext.pageContext.crc.__mainCard.SetConnectorsAlphaForType(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR, p_value);
-                fadeOutContext.pageContext.crc.__mainCard.SetConnectorsAlphaForType(Connector.ConnectorType.TRANSACTION_CONNECTOR, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.CASH, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.COMPOSITE_INDEX, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.SECURITY, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.POSITION, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetConnectorsAlphaForType(Connector.ConnectorType.EQUITY_PAIR_CONNECTOR, p_value);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetConnectorsAlphaForType(Connector.ConnectorType.TRANSACTION_CONNECTOR, p_value);
                 for (int i = 0; i < __listPortfoliosToFadeIn.Count; i++)
                 {
                     __listPortfoliosToFadeIn[i].SetAlpha(p_value);
@@ -569,33 +569,33 @@ namespace Beltato
             {
                 EquityRatiosContext equityRatios = new EquityRatiosContext();
                 equityRatios.fadeInContext = this;
-                fadeOutContext.pageContext.crc.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.PORTFOLIO, 1f);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.SetBusinessObjectsAlphaForType(BusinessObject.BusinessObjectType.PORTFOLIO, 1f);
                 for (int i = 0; i < __listPortfoliosToFadeOut.Count; i++)
                 {
-                    fadeOutContext.pageContext.crc.__mainCard.RemoveBusinessObject(__listPortfoliosToFadeOut[i]);
+                    fadeOutContext.pageContext.changeLevelContext.__mainCard.RemoveBusinessObject(__listPortfoliosToFadeOut[i]);
                 }
-                fadeOutContext.pageContext.crc.p_frontView.CreateZoomKeyStepsForPeriod(false, true, null);
-                fadeOutContext.pageContext.crc.__mainCard.UpdateConnectorsConnections();
-                fadeOutContext.pageContext.crc.__mainCard.UpdateConnectorsRepresentation();
+                fadeOutContext.pageContext.changeLevelContext.p_frontView.CreateZoomKeyStepsForPeriod(false, true, null);
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.UpdateConnectorsConnections();
+                fadeOutContext.pageContext.changeLevelContext.__mainCard.UpdateConnectorsRepresentation();
                 // Sigma is shown only for a pairs-trading active portfolio when the player is not
                 // creating a portfolio.
-                if ((fadeOutContext.pageContext.crc.__mainCard.GetActivePortfolioObject() as Portfolio).GetPortfolioData().investmentStrategy == StrategyType.PAIRS_TRADING && !fadeOutContext.pageContext.crc.p_isPortfolioCreation)
+                if ((fadeOutContext.pageContext.changeLevelContext.__mainCard.GetActivePortfolioObject() as Portfolio).GetPortfolioData().investmentStrategy == StrategyType.PAIRS_TRADING && !fadeOutContext.pageContext.changeLevelContext.p_isPortfolioCreation)
                 {
-                    fadeOutContext.pageContext.crc.__mainCard.ShowSigma();
+                    fadeOutContext.pageContext.changeLevelContext.__mainCard.ShowSigma();
                 }
                 else
                 {
-                    fadeOutContext.pageContext.crc.__mainCard.HideSigma();
+                    fadeOutContext.pageContext.changeLevelContext.__mainCard.HideSigma();
                 }
 
-                equityRatios.__callbackChangeAxisFinish = fadeOutContext.pageContext.cre ?? (fadeOutContext.pageContext.cre = new Action(fadeOutContext.pageContext.OnTransitionFinished));
+                equityRatios.__callbackChangeAxisFinish = fadeOutContext.pageContext.transitionFinishedCallback ?? (fadeOutContext.pageContext.transitionFinishedCallback = new Action(fadeOutContext.pageContext.OnTransitionFinished));
                 // Equity ratios are fetched only for a strategy sub-portfolio created on the
                 // latest environment date, outside portfolio creation. The axes then change in the
                 // response handler, and OnTransitionFinished runs after that. In every other case
                 // it runs at once.
-                if (!fadeOutContext.pageContext.crc.p_isPortfolioCreation && fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetPortfolioData().portfolioType == PortfolioType.STRATEGY_SUB && fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetPortfolioData().creationDate == fadeOutContext.pageContext.crc.__mainCard.GetTimePeriodData().GetLatestEnvironmentDate())
+                if (!fadeOutContext.pageContext.changeLevelContext.p_isPortfolioCreation && fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetPortfolioData().portfolioType == PortfolioType.STRATEGY_SUB && fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetPortfolioData().creationDate == fadeOutContext.pageContext.changeLevelContext.__mainCard.GetTimePeriodData().GetLatestEnvironmentDate())
                 {
-                    BeltatoBackend.instance.CompeteManager.GetEquityRatiosForPortfolio(Beltato.Backend.Connector.RequestProcessType.USER_GET, fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetUniqueID(), fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy, new Action<List<EquityRatioPaginationObject>>(equityRatios.OnEquityRatiosReceived), fadeOutContext.pageContext.crc.__callbackRequestFailed);
+                    BeltatoBackend.instance.CompeteManager.GetEquityRatiosForPortfolio(Beltato.Backend.Connector.RequestProcessType.USER_GET, fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetUniqueID(), fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy, new Action<List<EquityRatioPaginationObject>>(equityRatios.OnEquityRatiosReceived), fadeOutContext.pageContext.changeLevelContext.__callbackRequestFailed);
                     return;
                 }
                 equityRatios.__callbackChangeAxisFinish();
@@ -620,11 +620,11 @@ namespace Beltato
 
             internal void OnEquityRatiosReceived(List<EquityRatioPaginationObject> p_listEquityRatioPageData)
             {
-                fadeInContext.fadeOutContext.pageContext.crc.cqw.UpdateEquitiesRatios(fadeInContext.fadeOutContext.pageContext.crc.p_frontView.GetMainCard(), p_listEquityRatioPageData, fadeInContext.fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy);
+                fadeInContext.fadeOutContext.pageContext.changeLevelContext.portfolioViewerApplyStrategy.UpdateEquitiesRatios(fadeInContext.fadeOutContext.pageContext.changeLevelContext.p_frontView.GetMainCard(), p_listEquityRatioPageData, fadeInContext.fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy);
                 // Risk and return are the default axes for strategies not listed below.
                 Card.AxisValueType xAxisValueType = Card.AxisValueType.RISK;
                 Card.AxisValueType yAxisValueType = Card.AxisValueType.RETURN;
-                switch (fadeInContext.fadeOutContext.pageContext.crc.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy)
+                switch (fadeInContext.fadeOutContext.pageContext.changeLevelContext.p_frontView.GetCardActivePortfolio().GetPortfolioData().investmentStrategy)
                 {
                     case StrategyType.MOMENTUM:
                         xAxisValueType = Card.AxisValueType.CORRELATION;
@@ -639,7 +639,7 @@ namespace Beltato
                         yAxisValueType = Card.AxisValueType.ACCRUAL;
                         break;
                 }
-                fadeInContext.fadeOutContext.pageContext.crc.__mainCard.ChangeAxisValueTypes(xAxisValueType, yAxisValueType, __callbackChangeAxisFinish);
+                fadeInContext.fadeOutContext.pageContext.changeLevelContext.__mainCard.ChangeAxisValueTypes(xAxisValueType, yAxisValueType, __callbackChangeAxisFinish);
             }
         }
     }

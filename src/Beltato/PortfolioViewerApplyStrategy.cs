@@ -892,13 +892,13 @@ namespace Beltato
                 }
             };
 
-            // The page is first applied to the main card (jw); the success path above runs once
+            // The page is first applied to the main card (PageDataContext); the success path above runs once
             // that transition has finished.
-            var __changeLevelContext = new ChangePortfolioLevelContext { cqw = this, p_frontView = p_frontView, p_portfolioOrUserID = p_portfolioOrUserID, p_isPortfolioCreation = p_isPortfolioCreation, __mainCard = __mainCard, __mainCardSelectedPortfolio = __mainCardSelectedPortfolio, __setPeriodToOneYear = __setPeriodToOneYear, __callbackRequestFailed = __callbackRequestFailed };
+            var __changeLevelContext = new ChangePortfolioLevelContext { portfolioViewerApplyStrategy = this, p_frontView = p_frontView, p_portfolioOrUserID = p_portfolioOrUserID, p_isPortfolioCreation = p_isPortfolioCreation, __mainCard = __mainCard, __mainCardSelectedPortfolio = __mainCardSelectedPortfolio, __setPeriodToOneYear = __setPeriodToOneYear, __callbackRequestFailed = __callbackRequestFailed };
             Action<CompetePaginationObject> __callbackApplyPageData = (p_pageData) =>
             {
-                __changeLevelContext.crb = () => __callbackGetPaginationSuccess(p_pageData);
-                new jw { crc = __changeLevelContext, p_pageData = p_pageData }.ApplyPortfolioPageData();
+                __changeLevelContext.callbackGetPaginationSuccess = () => __callbackGetPaginationSuccess(p_pageData);
+                new PageDataContext { changeLevelContext = __changeLevelContext, p_pageData = p_pageData }.ApplyPortfolioPageData();
             };
 
             // The change is requested with 10 dates per page, at the page that holds the current
