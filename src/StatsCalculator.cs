@@ -15,11 +15,11 @@ public static class StatsCalculator
     /// </summary>
     public static double computeSD(List<float> p_listReturns)
     {
-        float num = 0f;
-        float num2 = 0f;
-        float num3 = 0f;
-        float num4 = 0f;
-        float num5 = 0f;
+        float mean = 0f;
+        float sum = 0f;
+        float sumOfSquares = 0f;
+        float variance = 0f;
+        float deviation = 0f;
         if (p_listReturns == null || p_listReturns.Count <= 1)
         {
             return 0.0;
@@ -27,26 +27,26 @@ public static class StatsCalculator
 
         for (int i = 0; i < p_listReturns.Count; i++)
         {
-            num2 += p_listReturns[i];
+            sum += p_listReturns[i];
         }
 
-        num = num2 / p_listReturns.Count;
+        mean = sum / p_listReturns.Count;
         foreach (float current in p_listReturns)
         {
-            num5 = current - num;
-            num3 += num5 * num5;
+            deviation = current - mean;
+            sumOfSquares += deviation * deviation;
         }
 
         if (p_listReturns.Count > 1)
         {
-            num4 = num3 / (p_listReturns.Count - 1);
+            variance = sumOfSquares / (p_listReturns.Count - 1);
         }
         else
         {
-            num4 = num3 / p_listReturns.Count;
+            variance = sumOfSquares / p_listReturns.Count;
         }
 
-        return Math.Sqrt(num4);
+        return Math.Sqrt(variance);
     }
 
     /// <summary>
@@ -446,20 +446,20 @@ public static class StatsCalculator
     public static float calculateSigmaDiffCumulativeReturn(List<float> p_diffCumulativeReturn)
     {
         float mean = 0f;
-        float num = 0f;
-        float num2 = 0f;
+        float sum = 0f;
+        float sumOfSquares = 0f;
 
         for (int i = 0; i < p_diffCumulativeReturn.Count; i++)
         {
-            num += p_diffCumulativeReturn[i];
+            sum += p_diffCumulativeReturn[i];
         }
-        mean = num / (float)p_diffCumulativeReturn.Count;
+        mean = sum / (float)p_diffCumulativeReturn.Count;
         for (int i = 0; i < p_diffCumulativeReturn.Count; i++)
         {
-            num2 += (p_diffCumulativeReturn[i] - mean) * (p_diffCumulativeReturn[i] - mean);
+            sumOfSquares += (p_diffCumulativeReturn[i] - mean) * (p_diffCumulativeReturn[i] - mean);
         }
 
-        return Mathf.Sqrt(num2 / (float)p_diffCumulativeReturn.Count);
+        return Mathf.Sqrt(sumOfSquares / (float)p_diffCumulativeReturn.Count);
     }
    
 }
