@@ -39,8 +39,8 @@ public static class ExtensionMethods
         }
         // Keeps floor((Length - 1) * progress) characters, so "hello" at 0.5 gives "he"; progress
         // 1 is handled above to return the full string.
-        float num = (float)((p_text.Length - 1) * p_progress);
-        return (!(num >= 0f)) ? string.Empty : p_text.Remove((int)num);
+        float visibleLength = (float)((p_text.Length - 1) * p_progress);
+        return (!(visibleLength >= 0f)) ? string.Empty : p_text.Remove((int)visibleLength);
     }
 
     /// <summary>
@@ -58,10 +58,10 @@ public static class ExtensionMethods
         {
             // Visible count lags one behind the eased share, e.g. 10 characters at value 0.5 shows
             // 4; the text only ever grows and never reaches full length until the finish callback.
-            float num = Mathf.Floor(__text.Length * p_value) - 1;
-            if (p_textMesh.text.Length < num && num <= __text.Length - 1)
+            float visibleLength = Mathf.Floor(__text.Length * p_value) - 1;
+            if (p_textMesh.text.Length < visibleLength && visibleLength <= __text.Length - 1)
             {
-                p_textMesh.text = __text.Remove((int)num);
+                p_textMesh.text = __text.Remove((int)visibleLength);
             }
         }, () =>
         {
@@ -108,10 +108,10 @@ public static class ExtensionMethods
         {
             // With 20 characters, start 5 and value 0.4: floor(15 * 0.4) - 1 + 5 = 10 characters
             // shown.
-            float num = Mathf.Floor((__text.Length - p_startIndex) * p_value) - 1 + p_startIndex;
-            if (p_text.text.Length < num && num <= __text.Length - 1)
+            float visibleLength = Mathf.Floor((__text.Length - p_startIndex) * p_value) - 1 + p_startIndex;
+            if (p_text.text.Length < visibleLength && visibleLength <= __text.Length - 1)
             {
-                p_text.text = __text.Remove((int)num);
+                p_text.text = __text.Remove((int)visibleLength);
             }
         }, () =>
         {
@@ -155,10 +155,10 @@ public static class ExtensionMethods
         {
             // Unlike the total-duration version there is no minus one, so the count runs one
             // character ahead of it.
-            float num = Mathf.Floor((__text.Length - p_startIndex) * p_value) + p_startIndex;
-            if (p_text.text.Length < num && num <= __text.Length - 1)
+            float visibleLength = Mathf.Floor((__text.Length - p_startIndex) * p_value) + p_startIndex;
+            if (p_text.text.Length < visibleLength && visibleLength <= __text.Length - 1)
             {
-                p_text.text = __text.Remove((int)num);
+                p_text.text = __text.Remove((int)visibleLength);
             }
         }, () =>
         {
