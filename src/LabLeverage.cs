@@ -205,16 +205,16 @@ public class LabLeverage : LabExperimentBase
             NextSubstep();
         }
 
-        private void HandleInfoCardClose(InfoCard.InfoCardType p_infoCardType0)
+        private void HandleInfoCardClose(InfoCard.InfoCardType p_infoCardType)
         {
             _view.onFinishedCloseInfoCard -= HandleInfoCardClose;
             // Advances only when at least one position exists after the card closes. A null or
             // empty list sends the learner back to the buy hint.
             List<Position> list = _mainCard.GetBusinessObjectListByType<Position>(BusinessObject.BusinessObjectType.POSITION);
-            bool flag = list != null && list.Count > 0;
+            bool hasPositions = list != null && list.Count > 0;
             HideAllHints();
             HideCircleHint();
-            if (flag)
+            if (hasPositions)
             {             
                 NextSubstep();
             }

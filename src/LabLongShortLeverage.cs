@@ -267,7 +267,7 @@ public class LabLongShortLeverage : LabExperimentBase
 	    /// short phase and exactly 2 ends the long phase. Any other count re-shows the prompt with
 	    /// the same hint ID.
 	    /// </summary>
-	    private void HandleInfoCardClose(InfoCard.InfoCardType p_infoCardType0)
+	    private void HandleInfoCardClose(InfoCard.InfoCardType p_infoCardType)
 	    {
 		    _view.onFinishedCloseInfoCard -= HandleInfoCardClose;
 			_view.onTapMainCardBusinessObject -= HandleTapBusinessObject;
