@@ -99,7 +99,7 @@ public class CompositeIndexVO{
 			}else {	
 				
 				irr.gain = _listIndexWeeklyPrice[i].price - _listIndexWeeklyPrice[0].price;
-				irr.cumulativeTotalReturn 	= (float)irr.gain / _listIndexWeeklyPrice[0].price;
+				irr.cumulativeTotalReturn 	= irr.gain / _listIndexWeeklyPrice[0].price;
 				// Step-over-step return against the previous week, not against the first price.
 				irr.periodicReturn = (float)((_listIndexWeeklyPrice[i].price / _listIndexWeeklyPrice[i-1].price) - 1f) * 1;
 			}

@@ -203,10 +203,10 @@ public class TransactionDAO  {
 						if(this._reader.GetValue(0).ToString() != ""){
 							string type = this._reader.GetValue(0).ToString();
 							_transactionVO.type =  (TransactionType)Enum.Parse(typeof(TransactionType), type);
-							_transactionVO.dateCreated = (System.DateTime)_reader.GetDateTime(1);
-							_transactionVO.price = (float)_reader.GetFloat(2);
-							_transactionVO.txnValue = (float)_reader.GetFloat(3);
-							_transactionVO.ID = (int)_reader.GetInt32(4);
+							_transactionVO.dateCreated = _reader.GetDateTime(1);
+							_transactionVO.price = _reader.GetFloat(2);
+							_transactionVO.txnValue = _reader.GetFloat(3);
+							_transactionVO.ID = _reader.GetInt32(4);
 						}else{
 							return null;
 						}

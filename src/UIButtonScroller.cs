@@ -60,7 +60,7 @@ public class UIButtonScroller : MonoBehaviour, IUIButtonScroller
 
     private void HandleOnButtonSelect(BaseEventData p_eventData)
     {
-        RectTransform buttonRect = ((GameObject)p_eventData.selectedObject).GetComponent<RectTransform>();
+        RectTransform buttonRect = p_eventData.selectedObject.GetComponent<RectTransform>();
         // Only vertical scrolling is adjusted; a horizontal-only list is left as it is.
         if(_scrollRect.vertical)
         {

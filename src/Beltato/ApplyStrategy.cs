@@ -902,7 +902,7 @@ namespace Beltato
 						l_activeConnector = null;
 					}
 
-					float l_reliabilityValue = (float)p_listEquityPairPageData[i].reliability;
+					float l_reliabilityValue = p_listEquityPairPageData[i].reliability;
 					// Reliability above 0.5 shrinks red as 0.78/r - 0.78 (r=1 gives 0, r=0.75
 					// gives 0.26); at or below 0.5 red stays at 0.78. Reliability must not be zero
 					// or negative on the upper branch, which only runs for r > 0.5.
@@ -968,11 +968,11 @@ namespace Beltato
 								l_param_2 += (float)l_security.GetSecurityData().slope;
 								break;
 							case StrategyType.VALUE_INVESTING:
-								l_param_1 += (float)l_security.GetSecurityData().earningsToPrice;
-								l_param_2 += (float)l_security.GetSecurityData().bookToMarket;
+								l_param_1 += l_security.GetSecurityData().earningsToPrice;
+								l_param_2 += l_security.GetSecurityData().bookToMarket;
 								break;
 							case StrategyType.ACCRUAL:
-								l_param_1 += (float)l_security.GetSecurityData().earningsToPrice;
+								l_param_1 += l_security.GetSecurityData().earningsToPrice;
 								l_param_2 += (float)l_security.GetSecurityData().accrualRatio;
 								break;
 						}

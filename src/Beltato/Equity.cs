@@ -485,7 +485,7 @@ namespace Beltato
                     __ratioValue = equityData.bookToMarket;
                     break;
                 case Card.EquityGraphicComplementType.RATIO_BOX_EARNINGS_TO_PRICE:
-                    __ratioValue = (float)equityData.earningsToPrice;
+                    __ratioValue = equityData.earningsToPrice;
                     break;
             }
             
@@ -537,7 +537,7 @@ namespace Beltato
                     }
                     else if (_currentGraphicComplementInstance.GetEquityGraphicComplementType() == Card.EquityGraphicComplementType.RATIO_BOX_EARNINGS_TO_PRICE)
                     {
-                        __ratioValue = (float) GetEquityData().earningsToPrice;
+                        __ratioValue = GetEquityData().earningsToPrice;
                     }
 
                     _currentGraphicComplementInstance.transform.localPosition = new Vector3(shapeRenderer.transform.localScale.x / 2, shapeRenderer.transform.localScale.y / -2, -.01f);

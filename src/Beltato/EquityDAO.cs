@@ -195,7 +195,7 @@ namespace Beltato
 							// Going through a yyyy-MM-dd string drops the time of day, so
 							// 2020-03-05 14:30 becomes 2020-03-05 00:00.
 							if (!_dbReader.IsDBNull (0))
-								earliestDate = DateTime.Parse(((DateTime)_dbReader.GetDateTime(0)).ToString("yyyy-MM-dd"));
+								earliestDate = DateTime.Parse(_dbReader.GetDateTime(0).ToString("yyyy-MM-dd"));
 						}
 						_dbReader.Close ();
 					}

@@ -512,7 +512,7 @@ public class GraphView : View
                             lLineHeader.text = "Group " + (lSecurityGroupSerializedData.groupNumber);
                         }else
                         {
-                            lLineHeader.text = "Group " + ((string)(lSecurityGroupSerializedData.groupNumberNameOverride));
+                            lLineHeader.text = "Group " + lSecurityGroupSerializedData.groupNumberNameOverride;
                         }
 
                         lLineHeader.SetShapeColor(SecurityGroupColors.SecurityGroupColor.ColorByMode());

@@ -289,7 +289,7 @@ namespace Beltato
           {
             // Works out how many tiles the floored value is ahead of the count already shown; a
             // large step can switch on several tiles in one frame.
-            int newActiveQuads = (int)Mathf.FloorToInt(p_value) - __equitiesActiveCount;
+            int newActiveQuads = Mathf.FloorToInt(p_value) - __equitiesActiveCount;
 
             for (int i = 0; i < newActiveQuads; ++i)
             {

@@ -2659,8 +2659,8 @@ namespace Beltato
 				{
 					HintManager.instance.HideTargetHint("EXPLANATION_TRADING_COMPLETE", HintManager.HintTransitionType.NONE);
 
-					(this._frontViewCanvas as FrontViewCanvas).SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
-					(this._frontViewCanvas as FrontViewCanvas).ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
+					this._frontViewCanvas.SetPlaybackButtonImageForAction(FrontViewCanvas.ButtonActionType.PLAY);
+					this._frontViewCanvas.ChangePlaybackButtonState(FrontViewCanvas.PlaybackButtonState.ENABLED);
 
 					_introModuleStrategy.onExitPlayfoward?.Invoke();
 					ChangeStep(StepType.FRONTVIEW_SUCCESS_FAILURE);
@@ -3086,7 +3086,7 @@ namespace Beltato
 
 					// The hint goes on the side of the portfolio nearer the centre. World x >= 0
 					// puts it to the left, with a 0.5 offset keeping it clear of the portfolio.
-					Vector3 portfolioWorldPos = (Vector3)(_frontView.GetMainCard().GetActivePortfolioObject() as Portfolio).transform.position;
+					Vector3 portfolioWorldPos = (_frontView.GetMainCard().GetActivePortfolioObject() as Portfolio).transform.position;
 					if (portfolioWorldPos.x >= 0)
 					{
 						hintOptions = new HintOptions(HintManager.PivotType.LEFT, HintManager.ColorType.YELLOW, HintManager.TextAlignmentType.LEFT, true);

@@ -294,8 +294,8 @@ namespace Beltato
                         // listAlpha, listBeta and listBenchmarkReturn are never filled in this
                         // path.
                         listUnallocatedCash.Add(portfolioVO.initialCash);
-                        listTotalLong.Add((float) __currentPortfolioRiskReturn.totalLong);
-                        listTotalShort.Add((float) __currentPortfolioRiskReturn.totalShort);
+                        listTotalLong.Add(__currentPortfolioRiskReturn.totalLong);
+                        listTotalShort.Add(__currentPortfolioRiskReturn.totalShort);
                     }
                     else
                     {

@@ -555,7 +555,7 @@ namespace Beltato
                     // change the saved collection data.
                     collectionData.startingSecurityGroups = new List<SecurityGroup>(_listStartingSecurityGroups);
                     collectionData.comparePortfolioState = (CompareSandboxCollectionState)p_card.GetSerializedCompareState();
-                    collectionData.groupRule = ((TimePerspectiveSlider)p_card.timePerspectiveSlider).targetGroupRuleType;
+                    collectionData.groupRule = p_card.timePerspectiveSlider.targetGroupRuleType;
                     ChangeView(ViewType.FRONT_VIEW, delegate
                     {
                         ChangeStep(StepType.FRONTVIEW_EARLIER_DATE, collectionData, GroupingSecuritiesStageType.CUSTOM_ANALYSIS);

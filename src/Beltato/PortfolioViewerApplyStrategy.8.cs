@@ -213,7 +213,7 @@ namespace Beltato
 
         this._strategy._genericCanvas.HideGridDisplay();
 
-        CardSerializedData cardData = (CardSerializedData)mainCard.GetCardData();
+        CardSerializedData cardData = mainCard.GetCardData();
 
         DateTime date = cardData.date;
         DateTime startDate = cardData.timePeriodVO.currentPeriod.startDate;

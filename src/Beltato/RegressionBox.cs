@@ -77,11 +77,11 @@ namespace Beltato
 			 // The one-asset fit values come from DataManager; the local sums stay zero on this
 			 // path.
 			 StatsCalculator.BestFit bestFit = DataManager.instance.getBestFitforReturn( listPredictorEquityReturns );
-			_sigmaDiffCumulativeReturn = ( float )bestFit.sigma;
-			_slope = ( float )bestFit.slope;
-			_intercept = ( float )bestFit.intercept;
-			_rSquared = ( float )bestFit.rSquare;
-			_r = ( float )bestFit.R;
+			_sigmaDiffCumulativeReturn = bestFit.sigma;
+			_slope = bestFit.slope;
+			_intercept = bestFit.intercept;
+			_rSquared = bestFit.rSquare;
+			_r = bestFit.R;
 			
 					
 
@@ -204,7 +204,7 @@ namespace Beltato
 			// Ordinary least squares slope of predicted on predictor; the denominator is zero when
 			// every predictor value is the same.
 			_slope = ( n * _sumRegressionValues - _sumCumulativeReturnAsset2 * _sumCumulativeReturnAsset1 ) / ( ( n * _sumCumulativeReturnAsset2Sq ) - ( _sumCumulativeReturnAsset2 * _sumCumulativeReturnAsset2) );
-			_intercept = ( float )( ( _sumCumulativeReturnAsset1 - ( _slope * _sumCumulativeReturnAsset2 ) ) / n );
+			_intercept = ( ( _sumCumulativeReturnAsset1 - ( _slope * _sumCumulativeReturnAsset2 ) ) / n );
 
 			for ( int i = 0; i < n; i++ )
 			{

@@ -350,7 +350,7 @@ namespace Beltato
 
             // Half the tick height, so the tick sits above the axis line rather than centred on
             // it.
-            float verticalBarSize = ((Component)_listHorizontalRulerData[0]).transform.localScale.y / 2.0f;
+            float verticalBarSize = _listHorizontalRulerData[0].transform.localScale.y / 2.0f;
             _transformHorizontalRulersParent.localPosition = new Vector3(0.0f, _rulersHorizontalPositionY, _transformHorizontalRulersParent.localPosition.z);
             _transformHorizontalTextsParent.localPosition = new Vector3(0.0f, _transformHorizontalTextsParent.localPosition.y, _transformHorizontalTextsParent.localPosition.z);
 
@@ -423,8 +423,8 @@ namespace Beltato
                 // Any tick whose world x falls left of this point is hidden, even if it was
                 // enabled above. The threshold is built from the bar's local x, so it assumes the
                 // local and world x origins line up.
-                float haxisOffsetY = ((Component)_rendererVerticalBar).transform.localPosition.x + _rulerLength / 2.0f;
-                if (((Component)_listHorizontalRulerData[i]).transform.position.x < haxisOffsetY)
+                float haxisOffsetY = _rendererVerticalBar.transform.localPosition.x + _rulerLength / 2.0f;
+                if (_listHorizontalRulerData[i].transform.position.x < haxisOffsetY)
                 {
                     _listHorizontalRulerData[i].DisableRuler();
                 }
@@ -438,7 +438,7 @@ namespace Beltato
 
                 // World distance between the first two ticks, used as the width of one full
                 // interval. This requires at least two horizontal ruler objects.
-                float ruleScale = ((Component)_listHorizontalRulerData[1]).transform.position.x - ((Component)_listHorizontalRulerData[0]).transform.position.x;
+                float ruleScale = _listHorizontalRulerData[1].transform.position.x - _listHorizontalRulerData[0].transform.position.x;
                 float rulersStart = -p_cardSize.x * 0.5f + GetRulersLength();
                 float rulersEnd = p_cardSize.x * 0.5f;
 
@@ -464,20 +464,20 @@ namespace Beltato
 
                             // The first interval, or any interval reaching past the start gap, is
                             // clipped to begin at rulersStart and rescaled to that shorter width.
-                            if (i == 0 || ((Component)_listHorizontalRulerData[i]).transform.position.x - ruleScale < rulersStart)
+                            if (i == 0 || _listHorizontalRulerData[i].transform.position.x - ruleScale < rulersStart)
                             {
-                                finalScaling *= ruleScale / (((Component)_listHorizontalRulerData[i]).transform.position.x - rulersStart);
-                                quadScale = new Vector3((((Component)_listHorizontalRulerData[i]).transform.position.x - rulersStart) * finalScaling, (GetRulersLength()), 1.0f);
-                                if (((Component)_listHorizontalRulerData[i]).transform.position.x - quadScale.x < rulersStart)
+                                finalScaling *= ruleScale / (_listHorizontalRulerData[i].transform.position.x - rulersStart);
+                                quadScale = new Vector3((_listHorizontalRulerData[i].transform.position.x - rulersStart) * finalScaling, (GetRulersLength()), 1.0f);
+                                if (_listHorizontalRulerData[i].transform.position.x - quadScale.x < rulersStart)
                                 {
-                                    quadScale.x = ((Component)_listHorizontalRulerData[i]).transform.position.x - rulersStart;
+                                    quadScale.x = _listHorizontalRulerData[i].transform.position.x - rulersStart;
                                 }
-                                quadPosition = new Vector3(((Component)_listHorizontalRulerData[i]).transform.position.x - quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
+                                quadPosition = new Vector3(_listHorizontalRulerData[i].transform.position.x - quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
                             }
                             else
                             {
                                 quadScale = new Vector3(ruleScale * finalScaling, (GetRulersLength()), 1.0f);
-                                quadPosition = new Vector3(((Component)_listHorizontalRulerData[i]).transform.position.x - quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
+                                quadPosition = new Vector3(_listHorizontalRulerData[i].transform.position.x - quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
                             }
                         }
                         else if (i == listHorizontalRulersValues.Count && listHorizontalRulersValues[i - 1] + step > _benchmarkRisk)
@@ -497,8 +497,8 @@ namespace Beltato
                             }
                             else
                             {
-                                quadScale = new Vector3(rulersEnd - ((Component)_listHorizontalRulerData[i - 1]).transform.position.x, (GetRulersLength()), 1.0f);
-                                quadPosition = new Vector3(((Component)_listHorizontalRulerData[i - 1]).transform.position.x + quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
+                                quadScale = new Vector3(rulersEnd - _listHorizontalRulerData[i - 1].transform.position.x, (GetRulersLength()), 1.0f);
+                                quadPosition = new Vector3(_listHorizontalRulerData[i - 1].transform.position.x + quadScale.x * 0.5f, _transformHorizontalBar.position.y, _transformHorizontalBar.position.z - 0.01f);
                             }
                         }
                         else
@@ -641,7 +641,7 @@ namespace Beltato
                     // Example: card width 4, offset 0.2 and label "1.5%" (4 characters) give 4 -
                     // (0.2 + 0.39 * 2) = 3.02.
                     float newWidth = p_cardSize.x - (_verticalRulersOffsetX + (_VerticalRulerTextInitialOffsetX + _VerticalRulerCharacterOffsetX * textLength) * 2);
-                    ((Component)_listVerticalRulerData[i]).transform.localScale = new Vector3(newWidth, ((Component)_listVerticalRulerData[i]).transform.localScale.y, ((Component)_listVerticalRulerData[i]).transform.localScale.z);
+                    _listVerticalRulerData[i].transform.localScale = new Vector3(newWidth, _listVerticalRulerData[i].transform.localScale.y, _listVerticalRulerData[i].transform.localScale.z);
 
                     // Despite its name, this holds the Y coordinate of the tick on the card.
                     finalPositionX = AUtilities.GetRelativeNewPosition(_listVerticalRulersValues[i], p_minScaling, p_maxScaling, -p_cardSize.y / 2, p_cardSize.y / 2);
@@ -658,7 +658,7 @@ namespace Beltato
                     // solid zero line.
                     if (line && !(_listVerticalRulersValues[i] == 0.0f))
                     {
-                        ((Component)_listVerticalRulerData[i]).transform.localScale = new Vector3(((Component)_listVerticalRulerData[i]).transform.localScale.x, 0.025f, ((Component)_listVerticalRulerData[i]).transform.localScale.z);
+                        _listVerticalRulerData[i].transform.localScale = new Vector3(_listVerticalRulerData[i].transform.localScale.x, 0.025f, _listVerticalRulerData[i].transform.localScale.z);
                         _listVerticalRulerData[i].rulerRenderer.material = _materialRulerDotted;
                         if (Camera.main.aspect >= 1.7f)
                         {
@@ -671,7 +671,7 @@ namespace Beltato
                     }
                     else if (!line && _listVerticalRulersValues[i] == 0.0f)
                     {
-                        ((Component)_listVerticalRulerData[i]).transform.localScale = new Vector3(((Component)_listVerticalRulerData[i]).transform.localScale.x, 0.028f, ((Component)_listVerticalRulerData[i]).transform.localScale.z);
+                        _listVerticalRulerData[i].transform.localScale = new Vector3(_listVerticalRulerData[i].transform.localScale.x, 0.028f, _listVerticalRulerData[i].transform.localScale.z);
                         _listVerticalRulerData[i].rulerRenderer.material = _materialRulerFull;
                     }
 
@@ -704,8 +704,8 @@ namespace Beltato
 
                 // Ticks below the top edge of the horizontal bar are hidden. As above, a world y
                 // is compared with a local y plus half the bar thickness.
-                float vaxisOffsetY = ((Component)_rendererHorizontalBar).transform.localPosition.y + _rulerLength / 2.0f;
-                if (((Component)_listVerticalRulerData[i]).transform.position.y < vaxisOffsetY)
+                float vaxisOffsetY = _rendererHorizontalBar.transform.localPosition.y + _rulerLength / 2.0f;
+                if (_listVerticalRulerData[i].transform.position.y < vaxisOffsetY)
                 {
                     _listVerticalRulerData[i].DisableRuler();
                 }
@@ -718,7 +718,7 @@ namespace Beltato
             {
                 // Vertical spacing between the first two ticks, so at least two vertical ruler
                 // objects are required.
-                float ruleScale = ((Component)_listVerticalRulerData[1]).transform.position.y - ((Component)_listVerticalRulerData[0]).transform.position.y;
+                float ruleScale = _listVerticalRulerData[1].transform.position.y - _listVerticalRulerData[0].transform.position.y;
                 float rulersStart = -p_cardSize.y * 0.5f + GetRulersLength();
                 float rulersEnd = p_cardSize.y * 0.5f;
 
@@ -738,7 +738,7 @@ namespace Beltato
                                 // rulersStart. The value at rulersStart is min + rulerLength *
                                 // step / ruleScale. If the benchmark is at or below the visible
                                 // minimum, no quad is drawn.
-                                if (((Component)_listVerticalRulerData[i]).transform.position.y - ruleScale < rulersStart)
+                                if (_listVerticalRulerData[i].transform.position.y - ruleScale < rulersStart)
                                 {
                                     if (_benchmarkReturn > p_minScaling)
                                     {
@@ -757,17 +757,17 @@ namespace Beltato
                                 {
                                     finalScaling = (_benchmarkReturn - (_listVerticalRulersValues[i] - step)) / step;
                                     quadScale = new Vector3(GetRulersLength(), (ruleScale * finalScaling), 1.0f);
-                                    quadPosition = new Vector3(_transformVerticalBar.position.x, ((Component)_listVerticalRulerData[i]).transform.position.y - ruleScale + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
+                                    quadPosition = new Vector3(_transformVerticalBar.position.x, _listVerticalRulerData[i].transform.position.y - ruleScale + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
                                 }
                             }
                             else
                             {
                                 quadScale = new Vector3(GetRulersLength(), ruleScale, 1.0f);
-                                if (((Component)_listVerticalRulerData[i]).transform.position.y - quadScale.y < rulersStart)
+                                if (_listVerticalRulerData[i].transform.position.y - quadScale.y < rulersStart)
                                 {
-                                    quadScale.y = ((Component)_listVerticalRulerData[i]).transform.position.y - rulersStart;
+                                    quadScale.y = _listVerticalRulerData[i].transform.position.y - rulersStart;
                                 }
-                                quadPosition = new Vector3(_transformVerticalBar.position.x, ((Component)_listVerticalRulerData[i]).transform.position.y - quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
+                                quadPosition = new Vector3(_transformVerticalBar.position.x, _listVerticalRulerData[i].transform.position.y - quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
                             }
                         }
                         else if (i == _listVerticalRulersValues.Count && _benchmarkReturn > _listVerticalRulersValues[i - 1])
@@ -775,18 +775,18 @@ namespace Beltato
                             if (_listVerticalRulersValues[i - 1] + step > _benchmarkReturn)
                             {
                                 finalScaling = (_benchmarkReturn - _listVerticalRulersValues[i - 1]) / step;
-                                finalScaling *= ruleScale / (rulersEnd - ((Component)_listVerticalRulerData[i - 1]).transform.position.y);
-                                quadScale = new Vector3(GetRulersLength(), (rulersEnd - ((Component)_listVerticalRulerData[i - 1]).transform.position.y) * finalScaling, 1.0f);
-                                if(((Component)_listVerticalRulerData[i - 1]).transform.position.y + quadScale.y > rulersEnd)
+                                finalScaling *= ruleScale / (rulersEnd - _listVerticalRulerData[i - 1].transform.position.y);
+                                quadScale = new Vector3(GetRulersLength(), (rulersEnd - _listVerticalRulerData[i - 1].transform.position.y) * finalScaling, 1.0f);
+                                if(_listVerticalRulerData[i - 1].transform.position.y + quadScale.y > rulersEnd)
                                 {
-                                    quadScale.y = rulersEnd - ((Component)_listVerticalRulerData[i - 1]).transform.position.y;
+                                    quadScale.y = rulersEnd - _listVerticalRulerData[i - 1].transform.position.y;
                                 }
-                                quadPosition = new Vector3(_transformVerticalBar.position.x, ((Component)_listVerticalRulerData[i - 1]).transform.position.y + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
+                                quadPosition = new Vector3(_transformVerticalBar.position.x, _listVerticalRulerData[i - 1].transform.position.y + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
                             }
                             else
                             {
-                                quadScale = new Vector3(GetRulersLength(), rulersEnd - ((Component)_listVerticalRulerData[i - 1]).transform.position.y, 1.0f);
-                                quadPosition = new Vector3(_transformVerticalBar.position.x, ((Component)_listVerticalRulerData[i - 1]).transform.position.y + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
+                                quadScale = new Vector3(GetRulersLength(), rulersEnd - _listVerticalRulerData[i - 1].transform.position.y, 1.0f);
+                                quadPosition = new Vector3(_transformVerticalBar.position.x, _listVerticalRulerData[i - 1].transform.position.y + quadScale.y * 0.5f, _transformVerticalBar.position.z - 0.01f);
                             }
                         }
                         else
@@ -845,14 +845,14 @@ namespace Beltato
         /// </summary>
         public void UpdateVerticalRulersLines(bool p_horizontalBarEnabled)
         {
-            float haxisOffsetY = p_horizontalBarEnabled ? ((Component)_rendererHorizontalBar).transform.localPosition.y + _rulerLength / 2.0f : ((Component)_rendererHorizontalBar).transform.localPosition.y - _rulerLength / 2.0f;
+            float haxisOffsetY = p_horizontalBarEnabled ? _rendererHorizontalBar.transform.localPosition.y + _rulerLength / 2.0f : _rendererHorizontalBar.transform.localPosition.y - _rulerLength / 2.0f;
             for (int i = 0; i < _listVerticalRulerData.Count; i++)
             {
                 if (i < _listVerticalRulersValues.Count)
                 {
                     _listVerticalRulerData[i].EnableRuler();
                 }
-                if (((Component)_listVerticalRulerData[i]).transform.position.y < haxisOffsetY)
+                if (_listVerticalRulerData[i].transform.position.y < haxisOffsetY)
                 {
                     _listVerticalRulerData[i].DisableRuler();
                 }

@@ -918,8 +918,8 @@ namespace Beltato {
 				case InputType.MOUSE:
 					// Each wheel unit changes the range by 0.05 of its start width, which is 1/3 ×
 					// 0.15. Scrolling up (positive) narrows the range, which zooms in.
-					scaleShift.x = (_initialScalingRange.x * (-((float)p_inputData.DeltaScreenPosition.x / 3)) * _constMousePinchSensitivity);
-					scaleShift.y = (_initialScalingRange.y * (-((float)p_inputData.DeltaScreenPosition.y / 3)) * _constMousePinchSensitivity);
+					scaleShift.x = (_initialScalingRange.x * (-(p_inputData.DeltaScreenPosition.x / 3)) * _constMousePinchSensitivity);
+					scaleShift.y = (_initialScalingRange.y * (-(p_inputData.DeltaScreenPosition.y / 3)) * _constMousePinchSensitivity);
 					break;
 				case InputType.TRACKPAD:
 				case InputType.FINGER:

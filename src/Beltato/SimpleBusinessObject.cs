@@ -288,9 +288,9 @@ namespace Beltato
         {
             // Skips the write when the shader already holds this scale; w is always 1 so the
             // comparison matches what was stored.
-            if (new Vector4((float)p_cardLocalScale.x, (float)p_cardLocalScale.y, (float)p_cardLocalScale.z, 1) != shapeRenderer.material.GetVector("_CardLocalScale"))
+            if (new Vector4(p_cardLocalScale.x, p_cardLocalScale.y, p_cardLocalScale.z, 1) != shapeRenderer.material.GetVector("_CardLocalScale"))
             {
-                shapeRenderer.material.SetVector("_CardLocalScale", new Vector4((float)p_cardLocalScale.x, (float)p_cardLocalScale.y, (float)p_cardLocalScale.z, 1));
+                shapeRenderer.material.SetVector("_CardLocalScale", new Vector4(p_cardLocalScale.x, p_cardLocalScale.y, p_cardLocalScale.z, 1));
             }
         }
 
@@ -307,8 +307,8 @@ namespace Beltato
         /// <param name="p_position"></param>
         public virtual void UpdateGraphicsRenderingTransformPosition(Vector3 p_position)
         {
-            shapeRenderer.material.SetVector("_TransformLocalPosition", new Vector4((float)p_position.x, (float)p_position.y, (float)p_position.z, 1));
-            shapeRenderer.material.SetVector("_TransformLocalScale", new Vector4((float)shapeRenderer.transform.localScale.x, (float)shapeRenderer.transform.localScale.y, (float)shapeRenderer.transform.localScale.z, 1));
+            shapeRenderer.material.SetVector("_TransformLocalPosition", new Vector4(p_position.x, p_position.y, p_position.z, 1));
+            shapeRenderer.material.SetVector("_TransformLocalScale", new Vector4(shapeRenderer.transform.localScale.x, shapeRenderer.transform.localScale.y, shapeRenderer.transform.localScale.z, 1));
         }
 
         /// <summary>

@@ -149,11 +149,11 @@ namespace Beltato
 		
 		public virtual void UpdateGraphicsRenderingCardLocalScale(Vector3 p_cardLocalScale)
 		{
-			if(new Vector4((float)p_cardLocalScale.x, (float)p_cardLocalScale.y, (float)p_cardLocalScale.z, 1) != GetComponent<Renderer>().material.GetVector("_CardLocalScale"))
+			if(new Vector4(p_cardLocalScale.x, p_cardLocalScale.y, p_cardLocalScale.z, 1) != GetComponent<Renderer>().material.GetVector("_CardLocalScale"))
 			{
 				// Only x and y are sent; z is always written as 1, so a differing z makes the
 				// check above rewrite the same value each call.
-				GetComponent<Renderer>().material.SetVector("_CardLocalScale", new Vector4((float)p_cardLocalScale.x, (float)p_cardLocalScale.y, 1, 1));
+				GetComponent<Renderer>().material.SetVector("_CardLocalScale", new Vector4(p_cardLocalScale.x, p_cardLocalScale.y, 1, 1));
 			}
 		}
 
@@ -170,8 +170,8 @@ namespace Beltato
 		/// <param name="p_position"></param>
 		public virtual void UpdateGraphicsRenderingTransformPosition(Vector3 p_position)
 		{
-			GetComponent<Renderer>().material.SetVector("_TransformLocalPosition", new Vector4((float)p_position.x, (float)p_position.y, (float)p_position.z, 1));
-			GetComponent<Renderer>().material.SetVector("_TransformLocalScale", new Vector4((float)transform.localScale.x, (float)transform.localScale.y, (float)transform.localScale.z, 1));
+			GetComponent<Renderer>().material.SetVector("_TransformLocalPosition", new Vector4(p_position.x, p_position.y, p_position.z, 1));
+			GetComponent<Renderer>().material.SetVector("_TransformLocalScale", new Vector4(transform.localScale.x, transform.localScale.y, transform.localScale.z, 1));
 		}
 
 		public virtual void ResetConnector()

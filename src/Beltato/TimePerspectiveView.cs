@@ -2318,7 +2318,7 @@ namespace Beltato
             {
                 TimeCardData __otherCardData = (TimeCardData) p_otherCard;
 
-                if (((TimeCardData) this).card.transform.localPosition.z >
+                if (this.card.transform.localPosition.z >
                     __otherCardData.card.transform.localPosition.z)
                 {
                     return 1;
