@@ -390,7 +390,7 @@ public class LabHedging : LabExperimentBase
                     
                     // The cap compares against the last entry of listMarketValue, so that list
                     // must not be empty.
-                    if (p_currentOwnedTiles * 20000f >= portfolioMarketValue[portfolioMarketValue.Count - 1])
+                    if (p_currentOwnedTiles * SecurityInfoCard.GridTileValue >= portfolioMarketValue[portfolioMarketValue.Count - 1])
                     {
                         (_view.GetCurrentInfoCard() as PredefinedSecurityInfoCard).DisableConfirmButton();
                         return;

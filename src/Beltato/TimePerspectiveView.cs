@@ -1236,7 +1236,7 @@ namespace Beltato
                     // The final z is 7 units per daily step behind the nearest card. The
                     // lowest-step term cancels out. Example: the current index is 100 and a card
                     // at index 97 ends at (100 - 97) * 7 = 21.
-                    float __finalPosition = (__currentCardIndex - __stepLowestValue - (__cardDailyIndex - __stepLowestValue)) * 7;
+                    float __finalPosition = (__currentCardIndex - __stepLowestValue - (__cardDailyIndex - __stepLowestValue)) * DistanceBetweenCards;
                     
                     __dictCardsInitialPosition[__dateWeek].Add(__initialPosition);
                     __dictCardsDifferenceToFinalPosition[__dateWeek].Add(__finalPosition - __initialPosition);
