@@ -1,17 +1,39 @@
+using System;
+
 namespace Beltato
 {
-using UnityEngine;
+    public class SecurityInfoCardAttributes : InfoCardAttributes
+    {
 
-	public class SecurityInfoCardAttributes
-	{
-		/// <summary>
-		/// The step may be fractional; info cards floor it to index per-step data.
-		/// </summary>
-		public float currentStep;
-		public bool canDoTransactions;
-		public bool usePortfolioLeverage;
-        public Vector2 cardSize;
-        public Card.AxisValueType XAxisValueType;
-        public Card.AxisValueType YAxisValueType;
+        public System.DateTime currentPeriodEndDate;
+
+        public bool usePortfolioLeverage
+        {
+            get
+            {
+                // True whenever leverage is at least 1, including the default of 1; only values
+                // below 1 turn portfolio leverage off.
+                return leverage >= 1;
+            }
+        }
+
+        public bool canDoTransactions;
+
+        public int numberOfOpenTiles;
+
+        public float unrealizedGain;
+
+        public float marketCap;
+
+        /// <summary>
+        /// Starts at 1, so usePortfolioLeverage is true until a lower value is assigned.
+        /// </summary>
+        public float leverage = 1;
+
+        public float totalLong;
+
+        public float totalShort;
+
+        public DirectionType positionType;
     }
 }
