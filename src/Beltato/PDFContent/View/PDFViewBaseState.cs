@@ -74,7 +74,7 @@ namespace Beltato.PDFContent.View
             return __imageSize;
         }
 
-        protected virtual Vector2 GetNormalSizePDFPage(float p_scrollAreaAspectRatio, Vector2 p_size) { return new Vector2(p_size.x, p_size.x * p_scrollAreaAspectRatio); }
+        protected virtual Vector2 GetNormalSizePDFPage(float p_pageHeightToWidthRatio, Vector2 p_size) { return new Vector2(p_size.x, p_size.x * p_pageHeightToWidthRatio); }
 
         public virtual void HandleClick(Vector2 p_clickPosition, Canvas p_pdfCanvas) { }
         public virtual void HandleDrag(Vector2 p_startingPos, Vector2 p_currentPos, Canvas p_pdfCanvas) { }

@@ -193,10 +193,10 @@ namespace Beltato.PDFContent.View
 			});
 		}
 
-		protected override Vector2 GetNormalSizePDFPage(float p_thumbnailAreaAspectRatio, Vector2 p_size)
+		protected override Vector2 GetNormalSizePDFPage(float p_pageHeightToWidthRatio, Vector2 p_size)
 		{
 			// Width derives from height: a 300 high cell with ratio 1.5 gives a 200 wide size.
-			return new Vector2(p_size.y / p_thumbnailAreaAspectRatio, p_size.y);
+			return new Vector2(p_size.y / p_pageHeightToWidthRatio, p_size.y);
 		}
 
 		#endregion
