@@ -47,12 +47,12 @@ public interface ICollisionLayer
 public class CollisionLayer3D : ICollisionLayer
 {
     public LayerMask _layerMask;
-    private Camera _mainCam;
+    private Camera _camera;
     private float _rayThickness;
 
     public CollisionLayer3D(Camera p_camera, LayerMask p_layer, float p_rayThickness = 0f)
     {
-        _mainCam = p_camera;
+        _camera = p_camera;
         _layerMask = p_layer;
         _rayThickness = p_rayThickness;
     }
@@ -64,7 +64,7 @@ public class CollisionLayer3D : ICollisionLayer
 
     public bool RaycastLayer(Vector2 p_screenPos, out ScreenRaycastData p_hitData)
     {
-        Ray ray = _mainCam.ScreenPointToRay(p_screenPos);
+        Ray ray = _camera.ScreenPointToRay(p_screenPos);
 
         bool isCollision = false;
         p_hitData = new ScreenRaycastData();
