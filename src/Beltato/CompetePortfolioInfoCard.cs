@@ -1096,9 +1096,9 @@ namespace Beltato
 
                     // A failure shows an error popup, then the card shows "Not Available" and
                     // the timeout indicator instead of sending the request again.
-                    Action __retryGetPagination = null;
+                    Action __getPagination = null;
 
-                    __retryGetPagination = () =>
+                    __getPagination = () =>
                     {
                         BeltatoBackend.instance.CompeteManager.GetPagination(
                             RequestProcessType.PARALLEL,
@@ -1127,7 +1127,7 @@ namespace Beltato
                             );
                     };
 
-                    __retryGetPagination();
+                    __getPagination();
                 }
                 else if (_baseCompetePortfolioAttributes is CompeteCreateStrategyPortfolioInfoCardAttributes)
                 {
