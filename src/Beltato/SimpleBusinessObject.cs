@@ -136,7 +136,7 @@ namespace Beltato
         protected void ListenInputListenerEvents()
         {
             // Clearing first keeps a second initialization from firing onButtonPress twice; the
-            // hover and finger-up lambdas are not cleared and stack up on each call.
+            // hover and finger-up lambdas were already cleared by the listener's AInitialize.
             _inputListener.ClearListenerOnButtonPress();
 
             _inputListener.onButtonPress += (FingerUpEvent p_fingerUpEvent) =>
