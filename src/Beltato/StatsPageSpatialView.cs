@@ -277,8 +277,8 @@ namespace Beltato
             this._simpleView.onSimpleBusinessObjectFinishClose -= HandleBusinessObjectSeletorFinishClose;
             this._simpleView.onSimpleBusinessObjectFinishClose += HandleBusinessObjectSeletorFinishClose;
 
-            // The lambdas cannot be unsubscribed; they build up if the pool hands back the same
-            // SimpleView.
+            // The lambdas cannot be unsubscribed; CleanAndDisable clears them through
+            // ClearSimpleView before the SimpleView goes back to the pool.
             this._simpleView.onTapSimpleBusinessObject += (SimpleBusinessObject p_simpleBO) =>
             {
                 HandleOnTapSimpleBusinessObject(p_simpleBO, this._currentStrategy);
