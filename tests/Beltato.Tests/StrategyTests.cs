@@ -127,7 +127,9 @@ namespace Beltato.Tests
             try
             {
                 new OpenExperimentStrategy().EndLesson(LevelPortfolio(), 2);
-                TestSupport.RunUntil(() => Performance(email) is var p && p.rows.Count == 1 && p.unsent.Count == 0);
+                // The two reads of Performance may fall before and after the row's insert, so the row itself must show the play
+                // attempt that the server's reply gives it.
+                TestSupport.RunUntil(() => Performance(email) is var p && p.rows.Count == 1 && p.rows[0].playAttempt == 1 && p.unsent.Count == 0);
             }
             finally
             {
