@@ -165,6 +165,9 @@ namespace Beltato.Tests
             level.portfolioVO = portfolio;
             new OpenExperimentStrategy().EndLesson(level, 2);
             Assert.Equal(0, lots());
+            // The lesson's performance is stored and sent after the lesson ends: the test ends once the server took it, so that
+            // none of that work runs on into the next test's database.
+            TestSupport.RunUntil(() => Performance(BeltatoBackend.instance.UserManager.User.email).rows is var rows && rows.Count == 1 && rows[0].playAttempt == 1);
         }
 
         /// <summary>The level's portfolio at a lesson's end: one trading date, 3% up. (Scenario 1's levels 2 and 3 are not its last level, whose end would also close the portfolio.)</summary>
