@@ -48,16 +48,8 @@ namespace Beltato.Tests
         [Fact]
         public void ALongPositionOpenedAndPartlyClosedIsStoredAndReadBackAsTheGameComputesIt()
         {
-            TestSupport.FreshEngine();
-            DataManager data = Start();
             DateTime open = new DateTime(2024, 1, 11), close = new DateTime(2024, 1, 19), end = new DateTime(2024, 1, 22);
-            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
-            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
-            time.SetCurrentPeriod(open, end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
-            PortfolioVO portfolio = NewPortfolio();
-            data.createPortfolio(portfolio);
-            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
-            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            var (data, time, portfolio, alfa) = StartTrading(open, end);
             float openPrice = Price(alfa, open), closePrice = Price(alfa, close);
 
             TransactionVO opening = Trade(data, portfolio, alfa, time, TransactionType.OL, open, 40000f);
@@ -130,16 +122,8 @@ namespace Beltato.Tests
         [Fact]
         public void APositionClosedDownToItsLastShareStaysInThePortfolio()
         {
-            TestSupport.FreshEngine();
-            DataManager data = Start();
             DateTime open = new DateTime(2024, 1, 11), close = new DateTime(2024, 1, 19), end = new DateTime(2024, 1, 22);
-            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
-            time.SetEarliestAndLatestDates(open, end, AnalysisFrequencyType.DAILY);
-            time.SetCurrentPeriod(open, end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
-            PortfolioVO portfolio = NewPortfolio();
-            data.createPortfolio(portfolio);
-            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
-            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            var (data, time, portfolio, alfa) = StartTrading(open, end);
             float openPrice = Price(alfa, open);
 
             Trade(data, portfolio, alfa, time, TransactionType.OL, open, 2 * openPrice);
@@ -168,6 +152,21 @@ namespace Beltato.Tests
             EngineLoop.RunFrame();
             EngineLoop.Reset();
             return Start();
+        }
+
+        /// <summary>The start, a LEARN Momentum trading period from p_open to p_end, a new portfolio and ALFA's prices loaded for the period.</summary>
+        private static (DataManager data, TimePeriodVO time, PortfolioVO portfolio, PredefinedSecurityVO alfa) StartTrading(DateTime p_open, DateTime p_end)
+        {
+            TestSupport.FreshEngine();
+            DataManager data = Start();
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(p_open, p_end, AnalysisFrequencyType.DAILY);
+            time.SetCurrentPeriod(p_open, p_end, TimePeriodType.TRADING, AnalysisFrequencyType.DAILY);
+            PortfolioVO portfolio = NewPortfolio();
+            data.createPortfolio(portfolio);
+            var alfa = (PredefinedSecurityVO)data.getSecurity(ALFA);
+            data.loadPriceData(new List<PredefinedSecurityVO> { alfa }, time);
+            return (data, time, portfolio, alfa);
         }
 
         private static PortfolioVO NewPortfolio()
