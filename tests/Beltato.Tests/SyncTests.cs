@@ -61,5 +61,26 @@ namespace Beltato.Tests
             Refresh();
             Assert.Equal(__weekly, Count("SELECT COUNT(*) FROM EquityHistory"));
         }
+
+        // A play recorded on another device reaches the local UserPerformance at the sync with the server's initial cash and market cap each in its own column.
+        [Fact]
+        public void TheSyncStoresAServerPlaysInitialCashApartFromItsMarketCap()
+        {
+            using var __server = TestSupport.StartGame();
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            using (var __http = new HttpClient())
+            {
+                var __body = new StringContent("{\"userID\":\"" + __email + "\",\"scenario\":\"1\",\"level\":\"1\",\"datePlayed\":\"2024-01-02\",\"portfolioID\":\"7\","
+                    + "\"marketCap\":\"11500\",\"initialCash\":\"10000\",\"compositeIndex\":\"SPX\",\"playMode\":\"LEARN\"}", Encoding.UTF8, "application/json");
+                Assert.True(__http.PostAsync(EnvironmentVariables.serverURL + "/api/userPerformance/", __body).Result.IsSuccessStatusCode);
+            }
+
+            bool? __synced = null;
+            BeltatoBackend.instance.SyncDataService.Sync(null, () => __synced = true, () => __synced = false);
+            TestSupport.RunUntil(() => __synced != null);
+            Assert.True(__synced);
+            Assert.Equal(10000.0, System.Convert.ToDouble(TestSupport.Scalar("SELECT portfolioInitialCash FROM UserPerformance WHERE userEmail = @email", ("@email", __email))));
+            Assert.Equal(11500.0, System.Convert.ToDouble(TestSupport.Scalar("SELECT portfolioMarketCap FROM UserPerformance WHERE userEmail = @email", ("@email", __email))));
+        }
     }
 }

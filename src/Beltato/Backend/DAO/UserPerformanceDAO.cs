@@ -91,8 +91,7 @@ namespace Beltato.Backend.DAO {
                 __sqliteData.Add("playAttempt", p_listUserPerformanceObject[i].PlayAttempt.ToString());
                 __sqliteData.Add("portfolioID", p_listUserPerformanceObject[i].PortfolioID.ToString());
                 __sqliteData.Add("portfolioMarketCap", p_listUserPerformanceObject[i].PortfolioPerformance.MarketCap.ToString());
-                // portfolioInitialCash is stored from MarketCap here.
-                __sqliteData.Add("portfolioInitialCash", p_listUserPerformanceObject[i].PortfolioPerformance.MarketCap.ToString());
+                __sqliteData.Add("portfolioInitialCash", p_listUserPerformanceObject[i].PortfolioPerformance.InitialCash.ToString());
                 __sqliteData.Add("portfolioCumulativeReturn", p_listUserPerformanceObject[i].PortfolioPerformance.CumulativeReturn.ToString());
                 __sqliteData.Add("portfolioGain", p_listUserPerformanceObject[i].PortfolioPerformance.Gain.ToString());
                 __sqliteData.Add("portfolioPeriodicReturn", p_listUserPerformanceObject[i].PortfolioPerformance.PeriodicReturn.ToString());
