@@ -80,6 +80,18 @@ namespace Beltato.Tests
             Assert.Null(__result.UserObject);
         }
 
+        [Theory]
+        [InlineData(404)]
+        [InlineData(401)]
+        public void AnyOtherErrorStatusBecomesAGeneralRequestError(int p_status)
+        {
+            OnCheckUserDetailsFinishEventArgs __result = CheckUserDetails(p_status, "{\"response\":{\"type\":\"error\",\"data\":\"refused\"}}", out _);
+
+            Assert.Equal(RequestErrorType.ERROR, __result.RequestErrorType);
+            Assert.False(__result.IsSuccess);
+            Assert.Null(__result.UserObject);
+        }
+
         [Fact]
         public void AUserRegistersLogsInAndIsReadBackThroughTheUserManager()
         {

@@ -39,8 +39,6 @@ namespace Beltato.Backend.Connector
                 (p_source, p_eventArgs) =>
                 {
                     byte[] pdfFileBytes = null;
-                    // Non-success codes without a kind of their own also arrive as NONE, so the
-                    // bytes may be an error body rather than a PDF.
                     if (p_eventArgs.Error == RequestErrorType.NONE)
                     {
                         pdfFileBytes = p_eventArgs.Response.dataAsBytes;

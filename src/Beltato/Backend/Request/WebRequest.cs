@@ -248,8 +248,7 @@ namespace Beltato.Backend.Request
                     {
                         UnityEngine.Debug.Log("p_httpResponse.StatusCode: " + p_httpResponse.StatusCode);
                         // Only 500, 403 and 400 get their own error kinds. Any other non-success
-                        // code, such as 404 or 401, falls through to NONE below, so callers must
-                        // check StatusCode themselves.
+                        // code, such as 404 or 401, falls through to ERROR below.
                         if (p_httpResponse.StatusCode == 500)
                         {
                             p_callbackFinish?.Invoke(null,
@@ -278,7 +277,7 @@ namespace Beltato.Backend.Request
                         else
                         {
                             p_callbackFinish?.Invoke(null,
-                                new OnRequestFinishEventArgs(RequestErrorType.NONE, p_originalRequest,
+                                new OnRequestFinishEventArgs(RequestErrorType.ERROR, p_originalRequest,
                                     new WebRequestResponse(p_httpResponse.StatusCode,
                                         p_httpResponse.DataAsText,
                                         p_httpResponse.Data)));

@@ -6,8 +6,8 @@ using BestHTTP;
 namespace Beltato.Backend.Connector.External
 {
     /// <summary>
-    /// Tells whether the game's server can be reached: any HTTP reply from its base URL counts as
-    /// connected, a failed request (no connection, time-out, server error) as not.
+    /// Tells whether the game's server can be reached: a success reply from its base URL counts as
+    /// connected, a failed request (no connection, time-out, error status) as not.
     /// </summary>
     public class ConnectionStatusConnector : BaseBeltatoConnector
     {
