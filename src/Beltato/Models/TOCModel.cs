@@ -44,7 +44,7 @@ namespace Beltato.Models
                     DeleteDataFromTable(new SqliteDelete(this._tableName));
 
                     //calls method that will translate dictionary to actual insert/update to the table.
-                    this.InsertAndUpdatePageDataAsync<DBConnectionClasses.SimulateSecurities>(p_eventArgs.NodeResults, _tableName, _arrayWhereKeys,
+                    this.InsertAndUpdatePageDataAsync<DBConnectionClasses.TOC>(p_eventArgs.NodeResults, _tableName, _arrayWhereKeys,
                         (a) =>
                         {
                             // The refresh time is recorded only after all rows are written, and
