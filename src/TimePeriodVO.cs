@@ -42,8 +42,8 @@ public class TimePeriodVO : System.ICloneable
         _currentPeriod.startDate                = p_startDate;
         _currentPeriod.endDate                  = p_endDate;
 
-        // A start date missing from the list gives -1.
-        currentPeriod.startStep                 = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_startDate) ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_startDate) : -1; // -1 means the date's not in the list
+        // A start date missing from the list starts the period at the next date in the list.
+        currentPeriod.startStep                 = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_startDate) ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_startDate) : _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x > p_startDate);
         // An end date missing from the list gives 9999. Example: start found at 5 and end missing
         // makes endPageStep 9999 - 5 = 9994.
         currentPeriod.endStep                   = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_endDate)   ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_endDate) : 9999;                  // 9999 means the date's not in the list

@@ -132,6 +132,20 @@ namespace Beltato.Tests
             Assert.Contains(ALFA, portfolio.securityList.Keys);
         }
 
+        // A period set to start on a Saturday, which has no trade date, starts on the Monday after it.
+        [Fact]
+        public void APeriodStartingOnADayWithoutTradesStartsOnTheNextTradeDate()
+        {
+            TestSupport.FreshEngine();
+            DataManager data = Start();
+            TimePeriodVO time = data.GetDefaultTimePeriod(ModeType.LEARN, StrategyType.MOMENTUM, new List<AnalysisFrequencyType> { AnalysisFrequencyType.DAILY }, "NA", 1, 1);
+            time.SetEarliestAndLatestDates(new DateTime(2024, 1, 11), new DateTime(2024, 1, 22), AnalysisFrequencyType.DAILY);
+
+            time.SetCurrentPeriod(new DateTime(2024, 1, 13), new DateTime(2024, 1, 22), TimePeriodType.ANALYSIS, AnalysisFrequencyType.DAILY);
+
+            Assert.Equal(new DateTime(2024, 1, 15), time.getDateForStepInPeriod(0));
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
