@@ -89,6 +89,28 @@ namespace Beltato.Tests
         }
 
         [Fact]
+        public void ASingleMonthPlanIsListedByItsMonthlyPriceAndTheCheapestPerMonthIsTheBestValue()
+        {
+            Start();
+            BeltatoBackend.instance.Initialize();
+            BeltatoBackend __backend = BeltatoBackend.instance;
+            __backend.productsBucket.Add(new IAPConnector.StoreSpecificDefinition { storeIndependentID = "yearly", label = "Yearly", localizedPrice = 60, isoCurrencyCode = "USD", subscriptionPeriod = SubscriptionPeriodType.YEARLY, interval = 1 });
+            __backend.productsBucket.Add(new IAPConnector.StoreSpecificDefinition { storeIndependentID = "monthly", label = "Monthly", localizedPrice = 10, isoCurrencyCode = "USD", subscriptionPeriod = SubscriptionPeriodType.MONTHLY, interval = 1 });
+            SubscriptionScreenContainer __c = EngineLoop.CreateSceneObject<SubscriptionScreenContainer>();
+            var __creator = new SubscriptionProductsCreator(new SubscriptionProductFactory(__c.prefabSubscriptionProduct, __c.parentProducts), __backend.productsProvider, new ServerSubscriptionPricingStrategy());
+
+            __creator.CreateProducts();
+
+            // 10 a month for the month, 60 for a year is 5 a month: the year is listed last, as the best value.
+            var __first = (SubscriptionProductView)__creator.products[0];
+            var __last = (SubscriptionProductView)__creator.products[1];
+            Assert.Equal("MONTHLY", __first.transform.Find("_textButton").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal("YEARLY", __last.transform.Find("_textButton").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.False(__first.transform.Find("_bestValueDisplay").gameObject.activeSelf);
+            Assert.True(__last.transform.Find("_bestValueDisplay").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void TheMenuLocksATOCItemWhosePremiumFeatureIsNotHeld()
         {
             TestSupport.FreshEngine();

@@ -64,16 +64,13 @@ namespace Beltato.Hub
 				p_listCreationData.Add(data);
 
 				// Relies on SubscriptionPeriodType values rising with period length. A 3-month or
-				// yearly plan shows a monthly price. Daily, weekly and single-month plans keep the
-				// default priceMonth.
+				// yearly plan shows a monthly price. Every plan gets its priceMonth, by which the
+				// plans are sorted.
 				data.showPriceMonth = (int)data.data.subscriptionPeriod > (int)SubscriptionPeriodType.MONTHLY ||
 				                      (data.data.subscriptionPeriod == SubscriptionPeriodType.MONTHLY &&
 				                       data.data.interval > 1);
 
-				if (data.showPriceMonth)
-				{
-					data.priceMonth = _pricingStrategy.GetPriceMonth(data.data);
-				}
+				data.priceMonth = _pricingStrategy.GetPriceMonth(data.data);
 			}
 		}
 
@@ -81,9 +78,8 @@ namespace Beltato.Hub
 		{
 			p_listCreationData.Sort((SubscriptionProductCreationData a, SubscriptionProductCreationData b) =>
 			{
-				// Comparing b to a sorts descending, for example 10, 8, 5. Plans without a monthly
-				// price sort by their default priceMonth. List.Sort is unstable, so equal prices
-				// may swap order.
+				// Comparing b to a sorts descending, for example 10, 8, 5. List.Sort is unstable,
+				// so equal prices may swap order.
 				return b.priceMonth.CompareTo(a.priceMonth);
 			});
 		}
