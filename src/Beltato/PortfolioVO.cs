@@ -612,9 +612,10 @@ namespace Beltato
             if (_listPortfolioRiskReturn.Count > 0)
             {
                 PortfolioRiskReturn retCurrent = _listPortfolioRiskReturn[_listPortfolioRiskReturn.Count - 1];
-                // Initial cash is subtracted because totalBookValue already includes it.
-                currentMarketCap = retCurrent.totalBookValue + retCurrent.totalUnrealizedGain
-                        + _currentCash - initialCash;
+                // totalBookValue is initial cash plus realized gain, which cash already holds, so
+                // the positions' cost is taken from their long and short book values.
+                currentMarketCap = retCurrent.totalLong - retCurrent.totalShort + retCurrent.totalUnrealizedGain
+                        + _currentCash;
             }
             else
 			{

@@ -132,6 +132,19 @@ namespace Beltato.Tests
             Assert.Contains(ALFA, portfolio.securityList.Keys);
         }
 
+        // 40000 of the 100000 put in ALFA: the portfolio is still worth its cash, the position's cost and the position's gain.
+        [Fact]
+        public void APortfolioWithCashInAPositionIsWorthItsCashThePositionsCostAndItsGain()
+        {
+            DateTime open = new DateTime(2024, 1, 11), end = new DateTime(2024, 1, 22);
+            var (data, time, portfolio, alfa) = StartTrading(open, end);
+
+            Trade(data, portfolio, alfa, time, TransactionType.OL, open, 40000f);
+
+            float gain = 40000f / Price(alfa, open) * (Price(alfa, end) - Price(alfa, open));
+            Assert.Equal(100000f + gain, portfolio.getCurrentMarketCap(), 1);
+        }
+
         // A period set to start on a Saturday, which has no trade date, starts on the Monday after it.
         [Fact]
         public void APeriodStartingOnADayWithoutTradesStartsOnTheNextTradeDate()
