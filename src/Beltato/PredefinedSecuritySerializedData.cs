@@ -47,9 +47,9 @@ namespace Beltato
 			this.displaySymbol = this._securityVO.displaySymbol;
 			this.companyName = this._securityVO.companyName;
 			this.sector = this._securityVO.sector;
-			// Every security built from a value object is marked ETF here, whatever the VO holds,
-			// so securityType must be set before ParseMarketCapType reads it on the next lines.
-			this.securityType = Security.SecurityType.ETF;
+			// The VO's type text is read as the page data's is, and one that names no type gives
+			// EQUITY. securityType must be set before ParseMarketCapType reads it on the next lines.
+			Enum.TryParse(SecurityUtils.SnakeCaseAllCaps(this._securityVO.securityType ?? ""), out this.securityType);
 			this.securityColor = this.ConvertHexToColor(this._securityVO.colorHex);
 			this.marketCapType = this.ParseMarketCapType(this._securityVO.marketCapType);
 			this.marketType = this._securityVO.marketType;

@@ -145,6 +145,18 @@ namespace Beltato.Tests
             Assert.Equal(100000f + gain, portfolio.getCurrentMarketCap(), 1);
         }
 
+        [Fact]
+        public void AnEquityInitializedFromItsValueObjectIsAnEquity()
+        {
+            DateTime open = new DateTime(2024, 1, 11), end = new DateTime(2024, 1, 22);
+            var (_, time, _, alfa) = StartTrading(open, end);
+            var security = new PredefinedSecuritySerializedData();
+
+            security.InitializeData(time, new List<DataRequestType>(), DataContainerType.VALUE_OBJECT, alfa);
+
+            Assert.Equal(Security.SecurityType.EQUITY, security.securityType);
+        }
+
         // A period set to start on a Saturday, which has no trade date, starts on the Monday after it.
         [Fact]
         public void APeriodStartingOnADayWithoutTradesStartsOnTheNextTradeDate()
