@@ -44,9 +44,8 @@ public class TimePeriodVO : System.ICloneable
 
         // A start date missing from the list starts the period at the next date in the list.
         currentPeriod.startStep                 = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_startDate) ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_startDate) : _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x > p_startDate);
-        // An end date missing from the list gives 9999. Example: start found at 5 and end missing
-        // makes endPageStep 9999 - 5 = 9994.
-        currentPeriod.endStep                   = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_endDate)   ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_endDate) : 9999;                  // 9999 means the date's not in the list
+        // An end date missing from the list ends the period at the date before it in the list.
+        currentPeriod.endStep                   = _dictListEnvironmentDates[p_analysisFrequencyType].Contains(p_endDate)   ? _dictListEnvironmentDates[p_analysisFrequencyType].FindIndex(x => x == p_endDate) : _dictListEnvironmentDates[p_analysisFrequencyType].FindLastIndex(x => x < p_endDate);
 
         _currentPeriod.currentPage                  = new CurrentTimePeriod.CurrentPeriodPage();
         _currentPeriod.currentPage.startPageDate    = _currentPeriod.startDate ;

@@ -171,6 +171,19 @@ namespace Beltato.Tests
             Assert.Equal(new DateTime(2024, 1, 15), time.getDateForStepInPeriod(0));
         }
 
+        // A period set to end on a Saturday ends on the Friday before it: a security's data for it has a step for each trade date from Thursday 11 to Friday 19.
+        [Fact]
+        public void APeriodEndingOnADayWithoutTradesEndsOnTheTradeDateBeforeIt()
+        {
+            var (_, time, _, alfa) = StartTrading(new DateTime(2024, 1, 11), new DateTime(2024, 1, 22));
+            time.SetCurrentPeriod(new DateTime(2024, 1, 11), new DateTime(2024, 1, 20), TimePeriodType.ANALYSIS, AnalysisFrequencyType.DAILY);
+            var security = new PredefinedSecuritySerializedData();
+
+            security.InitializeData(time, new List<DataRequestType>(), DataContainerType.VALUE_OBJECT, alfa);
+
+            Assert.Equal(7, security.listExistInStep.Count);
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
