@@ -194,11 +194,9 @@ namespace Beltato
         Card mainCard = this._cardView.GetMainCard();
 
         StackedTileForm stackedForm = (StackedTileForm)mainCard.GetCurrentFormData();
-        stackedForm.DeactivateRestrictionTrigger();
-        stackedForm.onRestrictionTriggerTap = null;
 
         // With fewer than two active equities the switch is refused and the user stays on the
-        // grid. The restriction trigger has already been turned off above.
+        // grid. The restriction trigger is turned off only below, once the switch goes ahead.
         if (mainCard.GetCardData().numberOfActiveEquities < 2)
         {
           return;
@@ -210,6 +208,9 @@ namespace Beltato
         {
           return;
         }
+
+        stackedForm.DeactivateRestrictionTrigger();
+        stackedForm.onRestrictionTriggerTap = null;
 
         this._strategy._genericCanvas.HideGridDisplay();
 
