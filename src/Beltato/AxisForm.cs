@@ -1745,12 +1745,8 @@ namespace Beltato
 
 			if (shouldRender)
 			{
-				// Connectors are activated here only while portfolios are shown; with portfolios
-				// off, a connector that should render keeps whatever active state it already had.
-				if (_dictFilteredBusinessObjectTypes[BusinessObject.BusinessObjectType.PORTFOLIO])
-				{
-					p_connector.Activate(true);
-				}
+				// A connector that should render is activated whether or not portfolios are shown.
+				p_connector.Activate(true);
 
 				p_connector.UpdateLinePoints();
 
