@@ -750,14 +750,14 @@ namespace Beltato
                     null);
                 _listCardsPositionTweenService.Add(__alphaTweenService);
 
-                RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create();
-                __alphaTweenService.StartNewTween(_listGraphLineCards[__index].transform.localPosition, _listStartPositionLineGraph[__index],
+                ITweenService __positionTweenService = RenderFrameRateServiceLocator.instance.tweenServiceFactory.Create();
+                __positionTweenService.StartNewTween(_listGraphLineCards[__index].transform.localPosition, _listStartPositionLineGraph[__index],
                     DurationAnimationLineMovement, EaseType.CUBIC_IN_OUT, (Vector3 p_value) =>
                     {
                         _listGraphLineCards[__index].transform.localPosition = p_value;
                     },
                     null);
-                _listNodPositionTweenService.Add(__alphaTweenService);
+                _listNodPositionTweenService.Add(__positionTweenService);
 
                 for (int j = 0; j < _listCardMovementPerspective.Count; j++)
                 {
