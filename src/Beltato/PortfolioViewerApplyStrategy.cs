@@ -747,14 +747,13 @@ namespace Beltato
                         // of the arguments does not set its sign. For example, indices 40 and 55
                         // give a span of 15 steps.
                         var competitionInCompletedTimeframeRange = MathUtil.GetAbsolutePeriodValue(dates.IndexOf(investmentStrategy.creationDate), dates.IndexOf(__creationDate));
-                        _ = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.WEEKLY];
+                        var weeklyTradeDates = BeltatoBackend.instance.CompeteManager.competeTradeDates[AnalysisFrequencyType.WEEKLY];
 
 
                         #region Setto cache
                         // Seeds the creation snapshot cache with the child's current equity, keyed
                         // by the parent strategy's id at the step of the day before creation. The
-                        // weekly entry below reuses the index from the daily trade-date list,
-                        // because tradeDates was read for DAILY.
+                        // weekly entry below takes that day's index in the weekly trade-date list.
                         BeltatoBackend.instance.CompeteManager.SetPortfolioCreationSnapshotEquityCachedResult(investmentStrategy.id,
                                                                                                         AnalysisFrequencyType.DAILY,
                                                                                                         dates.IndexOf(__creationDate),
@@ -762,7 +761,7 @@ namespace Beltato
                                                                                                         __childPortfolio.investmentStrategy);
                         BeltatoBackend.instance.CompeteManager.SetPortfolioCreationSnapshotEquityCachedResult(investmentStrategy.id,
                                                                                                         AnalysisFrequencyType.WEEKLY,
-                                                                                                        tradeDates.IndexOf(__creationDate),
+                                                                                                        weeklyTradeDates.IndexOf(__creationDate),
                                                                                                         __childPortfolio.GetEquity(),
                                                                                                         __childPortfolio.investmentStrategy);
 
@@ -786,7 +785,7 @@ namespace Beltato
                                                                                                                                                                       investmentStrategy.investmentStrategy);
                                                                                   BeltatoBackend.instance.CompeteManager.SetPortfolioCreationSnapshotEquityCachedResult(p_id,
                                                                                                                                                                       AnalysisFrequencyType.WEEKLY,
-                                                                                                                                                                      tradeDates.IndexOf(__creationDate),
+                                                                                                                                                                      weeklyTradeDates.IndexOf(__creationDate),
                                                                                                                                                                       p_equity,
                                                                                                                                                                       investmentStrategy.investmentStrategy);
                                                                                   break;
