@@ -16,9 +16,9 @@ namespace Beltato
             {
                 if (_instance == null)
                 {
-                    // The `new` fallback builds an object that Unity does not attach. The real
-                    // instance is set in AInitialize.
-                    _instance = new ExternalDataManager();
+                    // The instance is built as the scenes build it: DataManager's AInitialize adds
+                    // this component to its object and initializes it, which sets the instance.
+                    new GameObject(typeof(DataManager).Name, typeof(DataManager)).GetComponent<DataManager>().AInitialize();
                 }
                 return _instance;
             }

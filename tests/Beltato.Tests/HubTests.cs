@@ -88,6 +88,23 @@ namespace Beltato.Tests
             Assert.True(__last.transform.Find("_bestValueDisplay").gameObject.activeSelf);
         }
 
+        // A scene that reads the external data manager before the start has made the data manager (the tutorial's hints):
+        // it gets the data manager's own, which loads the shipped database's hints.
+        [Fact]
+        public void TheExternalDataManagerReadBeforeTheDataManagerIsMadeLoadsTheHints()
+        {
+            TestSupport.FreshEngine();
+            Assert.Equal("", LocalConnector.CreateStreamingAssetsDB());
+            SecureFile.Encrypt(DatabaseUtils.DB_STREAMING_ASSETS, DatabaseUtils.DB_STREAMING_ASSETS);
+
+            Dictionary<string, HintVO> __hints = null;
+            ExternalDataManager.instance.LoadAllHints("NA", p_hints => __hints = p_hints);
+            TestSupport.RunUntil(() => __hints != null);
+
+            Assert.Same(DataManager.instance.External, ExternalDataManager.instance);
+            Assert.Equal(TestSupport.Scalar("SELECT standaloneText FROM Hint WHERE state = @state AND region = @region", ("@state", "PAIR_TRANSACTION_TIP"), ("@region", "NA")), __hints["PAIR_TRANSACTION_TIP"].hintText);
+        }
+
         [Fact]
         public void ASingleMonthPlanIsListedByItsMonthlyPriceAndTheCheapestPerMonthIsTheBestValue()
         {
