@@ -830,7 +830,7 @@ namespace Beltato
                             ErrorPopup.Instance.Show(new ErrorPopupOpenOptions(ErrorType.FACEBOOK_LOGIN_ERROR),
                                 () =>
                                 {
-                                    ChangeState(_currentStateType, false, _currentStateType);
+                                    ChangeState(_currentStateType, false, false);
                                     _isValidating = false;
                                     EnableInputs();
                                 });
@@ -910,7 +910,7 @@ namespace Beltato
                             ErrorPopup.Instance.Show(new ErrorPopupOpenOptions(ErrorType.APPLE_LOGIN_ERROR),
                                 () =>
                                 {
-                                    ChangeState(_currentStateType, false, _currentStateType);
+                                    ChangeState(_currentStateType, false, false);
                                     _isValidating = false;
                                     EnableInputs();
                                 });

@@ -138,6 +138,32 @@ namespace Beltato.Tests
             }
         }
 
+        // At the password, an Apple sign-in whose id check meets a server that is gone shows its error; closing it
+        // gives the registered e-mail state and the inputs back.
+        [Fact]
+        public void AnAppleSignInWhoseIdCheckFailsGivesThePasswordStateBack()
+        {
+            typeof(Beltato.Backend.Connector.External.AppleSignInConnector).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            using var __server = StartAtPassword(null, out var __screen, out _);
+            AppleAuthManager.IsCurrentPlatformSupported = true;
+            AppleAuthManager.SignedInCredential = new AppleCredential { User = "apple-ana", State = CredentialState.Authorized };
+            try
+            {
+                __server.Dispose();
+                __screen.HandleButtonClick("AppleSignInButton");
+                var __popup = ErrorPopup.Instance;
+                TestSupport.RunUntil(() => __popup.gameObject.activeSelf && Field<CanvasGroup>(__popup, "_canvas").interactable);
+                Field<Button>(__popup, "_confirmButton").onClick.Invoke();
+                TestSupport.RunUntil(() => Field<CanvasGroup>(__screen, "_loginButtonsCanvasGroup").interactable);
+                Assert.Equal("EMAIL_REGISTERED", StartTests.ReadState(__screen));
+            }
+            finally
+            {
+                AppleAuthManager.IsCurrentPlatformSupported = false;
+                AppleAuthManager.SignedInCredential = null;
+            }
+        }
+
         // The check that the start began goes on in the game scene: the server stops, and the loss is reported.
         [Fact]
         public void ALostConnectionIsReportedAfterASceneChange()
