@@ -1,7 +1,9 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Albeza;
 using Albeza.TimerService;
+using Albeza.Utilities;
 using Albeza.Utilities.Unity;
 using Beltato.Backend.DAO;
 using Beltato.Optimization.Render;
@@ -64,6 +66,24 @@ namespace Beltato.Tests
             Assert.Equal(1, __framesFired);
             Assert.Equal(1, __secondsFired);
             Assert.Equal(0, __cancelledFired);
+        }
+
+        // The scenes' fade keeps full-rate rendering through a coroutine on the shared service; its end stops that one alone.
+        [Fact]
+        public void AFadeEndingLeavesTheOtherCoroutinesOfTheSharedServiceRunning()
+        {
+            TestSupport.FreshEngine();
+            var __frameRateController = new RenderFrameRateController(new OnDemandRenderingService(), new FrameRateService(), new TimerService());
+            int __ticks = 0;
+            IEnumerator Count() { while (true) { __ticks++; yield return null; } }
+            new CoroutineService().StartCoroutine(Count());
+            bool __faded = false;
+
+            new RenderFrameRateScreenFadeService(new ScreenFadeService(), __frameRateController, new CoroutineService()).FadeScreen(FadeScreenType.FADE_IN_BLACK, 0.2f, EaseType.LINEAR, () => __faded = true);
+            TestSupport.RunUntil(() => __faded, 30);
+            int __ticksAtFadeEnd = __ticks;
+            EngineLoop.Run(3);
+            Assert.Equal(__ticksAtFadeEnd + 3, __ticks);
         }
 
         private class ArgsScene : Albeza.Scene

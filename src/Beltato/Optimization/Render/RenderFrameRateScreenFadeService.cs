@@ -16,6 +16,7 @@ namespace Beltato.Optimization.Render {
 
         private Action _callback;
         private bool _isActive;
+        private Coroutine _coroutine;
 
         public RenderFrameRateScreenFadeService(IScreenFadeService p_base,
                                                 IRenderFrameRateController p_renderFrameRateController,
@@ -32,13 +33,13 @@ namespace Beltato.Optimization.Render {
             // The wrapper's own callback goes to the base, so the caller's callback runs only
             // after the coroutine has been stopped.
             _base.FadeScreen(p_fadeType, p_duration, p_curve, HandleCallback);
-            _coroutineService.StartCoroutine(RenderFrameRateCoroutine());
+            _coroutine = _coroutineService.StartCoroutine(RenderFrameRateCoroutine());
         }
 
         private void HandleCallback() {
             _isActive = false;
-            // Stops every coroutine on the shared service, not only the one started by this fade.
-            _coroutineService.StopAllCorroutines();
+            // Stops only the coroutine started by this fade; the shared service's others go on.
+            _coroutineService.StopCorroutine(_coroutine);
             _callback?.Invoke();
         }
 
