@@ -86,6 +86,24 @@ namespace Beltato.Tests
             Assert.Equal(__ticksAtFadeEnd + 3, __ticks);
         }
 
+        // A frame's coroutines run between its updates and its late updates: a float tween asked to run in late update
+        // has not moved yet when they run, and has moved once the frame ends.
+        [Fact]
+        public void AFloatTweenOfTheRenderServiceRunsInTheUpdateItAsksFor()
+        {
+            TestSupport.FreshEngine();
+            var __frameRateController = new RenderFrameRateController(new OnDemandRenderingService(), new FrameRateService(), new TimerService());
+            var __tween = new RenderFrameRateTweenServiceFactory(__frameRateController).Create();
+            float __value = 0f, __valueSeenByCoroutine = -1f;
+            IEnumerator Watch() { yield return null; __valueSeenByCoroutine = __value; }
+
+            __tween.StartNewTween(0f, 1f, 1f, EaseType.LINEAR, p => __value = p, null, TweenLoopType.NONE, UpdateTimeType.LATE_UPDATE);
+            new CoroutineService().StartCoroutine(Watch());
+            EngineLoop.RunFrame();
+            Assert.Equal(0f, __valueSeenByCoroutine);
+            Assert.True(__value > 0f);
+        }
+
         private class ArgsScene : Albeza.Scene
         {
             public static object[] awakeArgs, startArgs;

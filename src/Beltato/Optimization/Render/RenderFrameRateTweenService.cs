@@ -46,9 +46,7 @@ namespace Beltato.Optimization.Render {
 
         public void StartNewTween(float p_startValue, float p_endValue, float p_duration, EaseType p_easeType, Action<float> p_callbackUpdate, Action p_callbackFinish = null, TweenLoopType p_tweenLoopType = TweenLoopType.NONE, UpdateTimeType p_updateTimeType = UpdateTimeType.UPDATE) {
             _callbackUpdateFloat = p_callbackUpdate;
-            // The caller's update time type is not forwarded; the base always receives
-            // UpdateTimeType.UPDATE.
-            _base.StartNewTween(p_startValue, p_endValue, p_duration, p_easeType, HandleTweenUpdate, p_callbackFinish, p_tweenLoopType, UpdateTimeType.UPDATE);
+            _base.StartNewTween(p_startValue, p_endValue, p_duration, p_easeType, HandleTweenUpdate, p_callbackFinish, p_tweenLoopType, p_updateTimeType);
         }
 
         public void StartNewTween(float p_startValue, float p_endValue, float p_duration, AnimationCurve p_animationCurve, Action<float> p_callbackUpdate, Action p_callbackFinish = null) {
