@@ -223,6 +223,23 @@ namespace Beltato.Tests
 
             Assert.Equal(new[] { 3f, 4f, 5f }, __chart);
         }
+
+        // The leaderboards row asks for the entered player's rank in its region, then in a group it is not ranked in:
+        // the second answer is the group's (none), asked of the server, not the region's rank again.
+        [Fact]
+        public void ARankAskedForAnotherGroupIsThatGroupsRank()
+        {
+            using var __server = TestSupport.StartGame();
+            CompeteManager __compete = BeltatoBackend.instance.CompeteManager;
+            string __email = BeltatoBackend.instance.UserManager.User.email;
+            Assert.True(Wait<OnEnterFinishEventArgs>(cb => __compete.Enter(__email, LAST_DAY, 10, (s, a) => cb(a))).IsSuccess);
+            Assert.Equal(1, Wait<LeaderboardUserRank>(cb => __compete.GetLeaderboardsRank(__email, BeltatoBackend.instance.UserManager.User.region, (r, c) => cb(r))).rank);
+
+            (LeaderboardUserRank rank, bool cached)? __group = null;
+            __compete.GetLeaderboardsRank(__email, "GROUP1", (r, c) => __group = (r, c));
+            TestSupport.RunUntil(() => __group != null);
+            Assert.Equal(((LeaderboardUserRank)null, false), __group.Value);
+        }
     }
 
     /// <summary>The subscription screen, its products and descriptions synced from the game-server stand-in at start-up.</summary>

@@ -13,10 +13,11 @@ namespace Beltato.Backend
     public class CompeteInterpreter
     {
         /// <summary>
-        /// Filled by the first GetLeaderboardsRank response and never reset in this class, so later
-        /// calls get that first rank whatever the filter or group.
+        /// Filled by the latest GetLeaderboardsRank response and never reset in this class; later
+        /// calls get it back only for the same user and filter or group, kept in the key below.
         /// </summary>
         private LeaderboardUserRank _leaderboardUserRank;
+        private string _leaderboardUserRankKey;
         
         private CompeteCache _competeCache;
 
@@ -525,11 +526,13 @@ namespace Beltato.Backend
         {
             // A null rank from the first request leaves this null, so the next call asks the
             // server again.
-            if (_leaderboardUserRank == null)
+            string __key = p_userEmail + "/" + p_filterOrGroup;
+            if (_leaderboardUserRank == null || _leaderboardUserRankKey != __key)
             {
                 ConnectorManager.BeltatoAPI.Leaderboards.GetUserRank(p_userEmail, p_filterOrGroup, (p_rank) =>
                 {
                     _leaderboardUserRank = p_rank;
+                    _leaderboardUserRankKey = __key;
                     
                     // NOT A CACHED DATA
                     p_callbackFinish.Invoke(_leaderboardUserRank, false);
