@@ -276,15 +276,14 @@ namespace Beltato
 
             if (p_isMonth)
             {
-                // For months the threshold is today minus the step plus one day, and for days or
-                // weeks it is today plus the step minus one. If the current day is at or past the
-                // threshold, it snaps back to today instead of advancing. With step 7 that is
-                // today + 6.
+                // The threshold is today minus the step plus one day, for months as for days or
+                // weeks. If the current day is at or past the threshold, it snaps back to today
+                // instead of advancing past it. With step 7 that is today - 6.
                 newDate = DateTime.Today.AddMonths(-p_dates).AddDays(1);
             }
             else
             {
-                newDate = DateTime.Today.AddDays(p_dates - 1);
+                newDate = DateTime.Today.AddDays(-p_dates + 1);
             }
 
             if (_currentDay < newDate)

@@ -240,6 +240,29 @@ namespace Beltato.Tests
             TestSupport.RunUntil(() => __group != null);
             Assert.Equal(((LeaderboardUserRank)null, false), __group.Value);
         }
+
+        // The tester panel with no stored dates is at today: a week forward, like a day or a month forward, stays at today.
+        [Fact]
+        public void TheTesterPanelAtTodayStepsNoWeekIntoTheFuture()
+        {
+            using var __server = TestSupport.StartGame();
+            var __panel = EngineLoop.CreateSceneObject<CanvasSelectionDate>();
+            Button __Button(string p_name) => __panel.transform.Find(p_name).GetComponent<Button>();
+            __Button("_buttonUserType").gameObject.AddComponent<Image>();
+            new GameObject("Text", typeof(Text)).transform.SetParent(__Button("_buttonUserType").transform);
+            try
+            {
+                __panel.AInitialize();
+                TestSupport.RunUntil(() => __Button("_buttonSync").interactable);
+
+                __Button("_buttonAddWeek").OnPointerClick(new PointerEventData(EventSystem.current));
+                Assert.Equal(DateTime.Today, __panel.currentDay);
+            }
+            finally
+            {
+                typeof(CanvasSelectionDate).GetField("_isEnabled", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
+        }
     }
 
     /// <summary>The subscription screen, its products and descriptions synced from the game-server stand-in at start-up.</summary>
