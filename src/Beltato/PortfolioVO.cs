@@ -412,7 +412,7 @@ namespace Beltato
 				}
 
 				//Need to use book value(initial investment) here rather than market value, since risk is based on initial cash
-				float cumulativeTotalReturn = totalUnrealizedGain/totalBookValue;
+				float cumulativeTotalReturn = positionRiskReturn.bookValue != 0f ? totalUnrealizedGain/totalBookValue : 0;
 				if (positionDirection == DirectionType.SHORT)
 				{
 					cumulativeTotalReturn = cumulativeTotalReturn * (-1);

@@ -184,6 +184,21 @@ namespace Beltato.Tests
             Assert.Equal(7, security.listExistInStep.Count);
         }
 
+        // 40000 long in ALFA, then 40000 short in it: on the short's day the long and short book values cancel, and the
+        // position's cumulative return is zero rather than a division by that zero book value.
+        [Fact]
+        public void APositionWhoseLongAndShortBookValuesCancelHasACumulativeReturnOfZero()
+        {
+            DateTime open = new DateTime(2024, 1, 11), shorted = new DateTime(2024, 1, 19), end = new DateTime(2024, 1, 22);
+            var (data, time, portfolio, alfa) = StartTrading(open, end);
+
+            Trade(data, portfolio, alfa, time, TransactionType.OL, open, 40000f);
+            Trade(data, portfolio, alfa, time, TransactionType.OS, shorted, 40000f);
+
+            PortfolioVO.PositionRiskReturn position = portfolio.listPositionReturn.FindLast(p => p.asOfDate == shorted);
+            Assert.Equal((0f, 0f), (position.bookValue, position.cumulativeTotalReturn));
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
