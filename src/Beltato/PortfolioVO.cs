@@ -754,7 +754,11 @@ namespace Beltato
 		public float getTreynorRatio(StatsCalculator.BestFit p_bf, TimePeriodVO p_timePeriod, int p_currentStep)
 		{
 			float averageReturns = getAveragePeriodicReturn(p_timePeriod, p_currentStep);
-			// Uses the absolute slope of the fit as beta. A slope of zero divides by zero.
+			// Uses the absolute slope of the fit as beta. A slope of zero gives a ratio of zero.
+			if(p_bf.slope == 0)
+			{
+				return 0.0f;
+			}
 			float treynorRatio = averageReturns / (float)Math.Abs(p_bf.slope);
 			return treynorRatio;
 		}

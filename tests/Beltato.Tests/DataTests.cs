@@ -199,6 +199,18 @@ namespace Beltato.Tests
             Assert.Equal((0f, 0f), (position.bookValue, position.cumulativeTotalReturn));
         }
 
+        // A portfolio whose returns do not move with the benchmark (a fit with a slope of zero) has a Treynor ratio of zero, as
+        // a Sharpe ratio with no risk is zero, rather than a division by that zero slope.
+        [Fact]
+        public void APortfolioWithAZeroBetaHasATreynorRatioOfZero()
+        {
+            DateTime open = new DateTime(2024, 1, 11), end = new DateTime(2024, 1, 22);
+            var (data, time, portfolio, alfa) = StartTrading(open, end);
+            Trade(data, portfolio, alfa, time, TransactionType.OL, open, 40000f);
+
+            Assert.Equal(0f, portfolio.getTreynorRatio(StatsCalculator.BestFit.linear, time, 3));
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
