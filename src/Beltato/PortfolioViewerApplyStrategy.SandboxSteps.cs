@@ -68,13 +68,14 @@ namespace Beltato
                     _sandboxView.EnableInputs(false);
 
                     bool __hasGroupChanges = false;
-                    // With equal counts, only missing group numbers or a shifted creation date
-                    // mark a change; the members inside a group are not compared.
+                    // With equal counts, a missing group number, a group whose members differ or a
+                    // shifted creation date marks a change.
                     if (dictGroupNumberWithListSecurityIDs.Count == _listStartingSecurityGroups.Count)
                     {
                         for (int i = 0; i < _listStartingSecurityGroups.Count; i++)
                         {
-                            if (dictGroupNumberWithListSecurityIDs.ContainsKey(_listStartingSecurityGroups[i].groupNumberText.text) == false)
+                            if (dictGroupNumberWithListSecurityIDs.TryGetValue(_listStartingSecurityGroups[i].groupNumberText.text, out List<string> __listSecurityIDs) == false
+                                || new HashSet<string>(__listSecurityIDs).SetEquals(_listStartingSecurityGroups[i].GetSecurityGroupData().listSecurityIDs) == false)
                             {
                                 __hasGroupChanges = true;
                                 break;
