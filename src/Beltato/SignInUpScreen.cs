@@ -960,6 +960,14 @@ namespace Beltato
                         ChangeState(SignInUpScreenStateType.EMAIL_NOT_CONFIRMED, false);
                     });
                 }
+                if (_userType == UserType.EXPIRED)
+                {
+                    ErrorPopup.Instance.Show(new ErrorPopupOpenOptions(ErrorType.SUBSCRIPTION_EXPIRED), () =>
+                    {
+                        EnableInputs();
+                        ChangeState(SignInUpScreenStateType.EMAIL_EXPIRED, false);
+                    });
+                }
             };
 
             // _isValidating is set before the request and cleared in onFinish on every path,
