@@ -662,9 +662,10 @@ namespace Beltato
         private void AuthenticateTypedEmailAndChangeToCorrespondingState()
         {
             // The checks are separate ifs rather than else-ifs, but _userType holds one value, so
-            // at most one branch runs. EXPIRED, INVALID and INACTIVE_NSE leave the state to
-            // AuthenticateTypedEmail, or leave it unchanged. The inputs are then re-enabled only
-            // by the paths that call EnableInputs.
+            // at most one branch runs. INVALID leaves the state to AuthenticateTypedEmail. This may
+            // run while the window still slides back, so INACTIVE_NSE does not change screen
+            // here: the valid-email state's continue checks again and goes to DEFINE_PASSWORD.
+            // The inputs are then re-enabled only by the paths that call EnableInputs.
             Action onFinish = () =>
             {
                 PersistentStaticCanvas.instance.StopLoadingIndicator(false);
@@ -680,6 +681,14 @@ namespace Beltato
                 if (_userType == UserType.INACTIVE)
                 {
                     ChangeState(SignInUpScreenStateType.EMAIL_NOT_CONFIRMED, false);
+                }
+                if (_userType == UserType.INACTIVE_NSE)
+                {
+                    ChangeState(SignInUpScreenStateType.EMAIL_VALID, false);
+                }
+                if (_userType == UserType.EXPIRED)
+                {
+                    ChangeState(SignInUpScreenStateType.EMAIL_EXPIRED, false);
                 }
             };
 
