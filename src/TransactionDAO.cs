@@ -157,8 +157,8 @@ public class TransactionDAO  {
 						}
 						case  ListPosition.PREVIOUS:
 						{
-							// PREVIOUS and NEXT add no ORDER BY or LIMIT, so every matching row is
-							// read and the last one read wins.
+							// PREVIOUS and NEXT add no LIMIT, so every matching row is read and the
+							// last one read wins; NEXT reads the latest first, so the earliest wins.
 							_sqlQuery1 = "SELECT type,lastUpdate,price,txnValue,ID ";
 
 							_sqlQuery3 = " AND lastUpdate <= @date" +  ";";
@@ -169,7 +169,7 @@ public class TransactionDAO  {
 						{
 							_sqlQuery1 = "SELECT type,lastUpdate,price,txnValue,ID ";
 
-							 _sqlQuery3 = " AND lastUpdate >= @date" +  ";";
+							 _sqlQuery3 = " AND lastUpdate >= @date ORDER BY lastUpdate DESC, ID DESC" +  ";";
 							addParameter(this._dbcmd, "@date", dtStr);
 							break;
 						}
