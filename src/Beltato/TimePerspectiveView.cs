@@ -612,9 +612,8 @@ namespace Beltato
         
         public void UpdateTimePeriodsDict(DateTime p_cardDate)
         {
-            // Does nothing when no card shows p_cardDate. A missing match gives a null entry, and
-            // reading .card on it throws before the check can help.
-            if (_listTimeViewCards.Find(x => x.card.GetCardDate() == p_cardDate).card == null)
+            // Does nothing when no card shows p_cardDate.
+            if (_listTimeViewCards.Find(x => x.card.GetCardDate() == p_cardDate)?.card == null)
             {
                 return;
             }
