@@ -951,7 +951,8 @@ namespace Beltato
                         TimeCardData __newWeeklyCard = new TimeCardData();
                         __newWeeklyCard.card = PoolManager.Instance.Spawn(PoolManager.PoolType.CARD, null).GetComponent<Card>();
                         __newWeeklyCard.card.AInitialize(Card.CardBackgroundType.DEFAULT, Card.BusinessObjectTextsShowType.HIDDEN, Card.DateShowType.DATE, Card.DateSizeType.LARGE, true, false, false, p_recalculatedCardData);
-                        __newWeeklyCard.card.SetCardDate(__listWeeklyDates[__dailyCardWeeklyMostAhead - (i + 1)]);
+                        // Past the first weekly date, a card repeats it, as SetCardDates does.
+                        __newWeeklyCard.card.SetCardDate(__listWeeklyDates[Mathf.Max(__dailyCardWeeklyMostAhead - (i + 1), 0)]);
 
                         // A new card starts 35 units per step back. Its alpha is 1 within the
                         // row's depth, fades linearly over the next gap, and is 0 beyond that.
