@@ -1141,7 +1141,7 @@ namespace Beltato
         /// <summary>
         /// Switches the row to daily cards. Each weekly card becomes the anchor of its week, and
         /// the daily cards spread out from it. The 6 new daily cards end at the nearest card's
-        /// daily index and count backward, so that index must be at least 5.
+        /// daily index and count backward; past the first daily date, a card repeats it.
         /// </summary>
         private void ChangeAnalysisFrequencyToDaily(CardSerializedData p_recalculatedCardData, Action p_callbackFinish = null)
         {
@@ -1162,7 +1162,7 @@ namespace Beltato
             for (int i = 0; i < NumberOfCards; i++)
             {
                 // Walks backward through daily dates from the nearest card.
-                DateTime __newCardDate = __listDailyDates[__currentCardIndex - i];
+                DateTime __newCardDate = __listDailyDates[Mathf.Max(__currentCardIndex - i, 0)];
                 
                 // __currentWeek == DateTime.MinValue, if is the case, then we assume that we haven't reached the next week, or weekly card yet.
                 
@@ -1170,8 +1170,8 @@ namespace Beltato
 
                 TimeCardData __timeCardWeekly = _listTimeViewCardsInOrder.Find(x => x.card.GetCardDate() == __newCardDate);
                 // A daily date that matches a weekly card starts a new group. The daily cards
-                // after it join that group until the next match.
-                if (__timeCardWeekly != null)
+                // after it join that group until the next match, as does a repeated first date.
+                if (__timeCardWeekly != null && !__dictCardsByRelativeWeek.ContainsKey(__newCardDate))
                 {
                     __currentWeek = __timeCardWeekly.card.GetCardDate();
                     __dictCardsByRelativeWeek.Add(__currentWeek, new List<TimeCardData>());
