@@ -1071,6 +1071,7 @@ namespace Beltato
                     }
                     
                     // Despawn daily cards
+                    ClearTimeViewCardsAndDragListenerEvents();
                     for (int i = 0; i < _listTimeViewCardsInOrder.Count; i++)
                     {
                         if (_listTimeViewCardsInOrder[i].rendererFrameSelected != null)
@@ -1084,6 +1085,7 @@ namespace Beltato
 
                     // Make the weekly the main used list.
                     _listTimeViewCards = __listWeeklyCards;
+                    ListenCardEvents();
                     
                     for (int i = 0; i < _listTimeViewCards.Count; i++)
                     {
@@ -1293,6 +1295,7 @@ namespace Beltato
             }, () =>
             {
                 // Despawn weekly cards
+                ClearTimeViewCardsAndDragListenerEvents();
                 for (int i = 0; i < _listTimeViewCards.Count; i++)
                 {
                     Destroy(_listTimeViewCards[i].rendererFrameSelected.gameObject);
@@ -1307,6 +1310,7 @@ namespace Beltato
                 {
                     _listTimeViewCards.Add(__listNewDailyCards[i]);
                 }
+                ListenCardEvents();
 
                 for (int i = 0; i < _listTimeViewCards.Count; i++)
                 {
