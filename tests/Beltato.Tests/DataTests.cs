@@ -211,6 +211,24 @@ namespace Beltato.Tests
             Assert.Equal(0f, portfolio.getTreynorRatio(StatsCalculator.BestFit.linear, time, 3));
         }
 
+        // Three trades recorded a day apart: the one next from a day before them all is the first one recorded.
+        [Fact]
+        public void TheNextTransactionFromADateIsTheFirstOneRecordedFromIt()
+        {
+            TestSupport.FreshEngine();
+            var connection = Start().localDB.GetPersistentSqliteConnection();
+            var transactions = new TransactionDAO(connection);
+            foreach (TransactionType type in new[] { TransactionType.OL, TransactionType.CL, TransactionType.OS })
+                transactions.createTransaction(new TransactionVO { type = type, cusip = ALFA, dateCreated = new DateTime(2024, 1, 11), price = 10f, txnValue = 100f }, 77);
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = "UPDATE 'Transaction' SET lastUpdate = datetime('2024-01-01 10:00:00', '+' || ID || ' days') WHERE portfolioID = 77";
+                command.ExecuteNonQuery();
+            }
+
+            Assert.Equal(TransactionType.OL, transactions.getTransaction(77, ALFA, ListPosition.NEXT, new DateTime(2024, 1, 1)).type);
+        }
+
         /// <summary>The start's own steps: the shipped database built from the dump and encrypted (player/Program.cs), then DataManager as StarterScene makes it.</summary>
         private static DataManager Start()
         {
@@ -266,24 +284,6 @@ namespace Beltato.Tests
             var transaction = new TransactionVO { type = p_type, cusip = p_security.cusip, dateCreated = p_date, price = Price(p_security, p_date), txnValue = p_value, portfolioID = p_portfolio.portfolioID };
             p_data.createTransaction(transaction, p_portfolio, p_security, p_time, p_time.currentPeriod.startDate);
             return transaction;
-        }
-
-        // Three trades recorded a day apart: the one next from a day before them all is the first one recorded.
-        [Fact]
-        public void TheNextTransactionFromADateIsTheFirstOneRecordedFromIt()
-        {
-            TestSupport.FreshEngine();
-            var connection = Start().localDB.GetPersistentSqliteConnection();
-            var transactions = new TransactionDAO(connection);
-            foreach (TransactionType type in new[] { TransactionType.OL, TransactionType.CL, TransactionType.OS })
-                transactions.createTransaction(new TransactionVO { type = type, cusip = ALFA, dateCreated = new DateTime(2024, 1, 11), price = 10f, txnValue = 100f }, 77);
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = "UPDATE 'Transaction' SET lastUpdate = datetime('2024-01-01 10:00:00', '+' || ID || ' days') WHERE portfolioID = 77";
-                command.ExecuteNonQuery();
-            }
-
-            Assert.Equal(TransactionType.OL, transactions.getTransaction(77, ALFA, ListPosition.NEXT, new DateTime(2024, 1, 1)).type);
         }
     }
 }
